@@ -1,0 +1,88 @@
+using System.Collections.Generic;
+using System.Data;
+using System.IO;
+using System.Text;
+using System;
+using System.Runtime;
+
+namespace BellaRia.Bgl
+{
+    public class ParkingSubSection
+    {
+        public short numParkings;
+
+        public List<TaxiwayParking> parkings = new List<TaxiwayParking>();                
+
+        public ParkingSubSection(FileStream fsSource, int parkingIndex, short sType)
+        {
+            byte[] data = new byte[6];
+
+            // read the type and size
+            int readBytes = fsSource.Read(data, 0, 6);
+            UInt16 type = BitConverter.ToUInt16(data, 0);
+            UInt32 size = BitConverter.ToUInt32(data, 2);
+
+            // read the data
+            if (size < 8 || size - 6 > fsSource.Length - fsSource.Position)
+                throw new InvalidDataException("Invalid parking record size: " + size);
+            data = new byte[size - 6];
+            readBytes = fsSource.Read(data, 0, (int)size - 6);
+
+            numParkings = BitConverter.ToInt16(data, 0);
+            int pos = 2;
+            try
+            {
+                for (int i = 0; i < numParkings; ++i)
+                {
+                    int dword = BitConverter.ToInt32(data, pos);
+                    // Suffix bits 0-5, name count bits 8-11, name index bits 12-23, airline code
+                    // count in the top byte.
+                    int suffix = dword & 0x3f;
+                    int nameIndex = (dword >> 12) & 0xfff;
+                    int numNames = (dword >> 8) & 0xf;
+                    int taxiWaysPoints = dword >> 24;
+                    float radius = BitConverter.ToSingle(data, pos + 4);
+                    float baseOrHeading = BitConverter.ToSingle(data, pos + 8); //first byte might already be part of the trigon!
+                    float trigoX = BitConverter.ToSingle(data, pos + 12);
+                    float trigoZ = BitConverter.ToSingle(data, pos + 16);
+                    float trigoX2 = BitConverter.ToSingle(data, pos + 20);
+                    float trigoZ2 = BitConverter.ToSingle(data, pos + 24);
+                    double lon = BglCalc.LongitudeFromDword(BitConverter.ToInt32(data, pos + 28));
+                    double lat = BglCalc.LatitudeFromDword(BitConverter.ToInt32(data, pos + 32));
+
+                    TaxiwayParking parking = new TaxiwayParking(parkingIndex++, suffix, nameIndex, numNames, 
+                       lat, lon, Convert.ToDouble(baseOrHeading), Convert.ToDouble(radius), 
+                       Convert.ToDouble(trigoX), Convert.ToDouble(trigoZ), Convert.ToDouble(trigoX2), Convert.ToDouble(trigoZ2));
+
+                    // type 173 has additional altitude information
+                    if (sType == (short)0xad)
+                    {
+                        parking.altitude = Convert.ToDouble(BitConverter.ToUInt32(data, pos + 36) / 1000d / Definitions.FeetInMeters);
+                        // Type 0xad spots are 40 bytes with an altitude at +36; other types are 36
+                        // bytes.
+                        pos += 40;
+                    } 
+                    else
+                    {
+                        pos += 36;
+                    }
+
+                    // read sub records for icaoCode
+                    if (taxiWaysPoints > 0)
+                    {
+                        // Each airline code is a 4-byte ASCII field after the spot, so the next
+                        // spot starts after them.
+                        for (int subItem = 0; subItem < taxiWaysPoints; ++subItem)
+                        {                            
+                            string icaoCode = Encoding.ASCII.GetString(data, pos, 4).TrimEnd('\0');
+                            parking.icaoCodes.Add(icaoCode);
+                            pos += 4;
+                        }
+                    }
+                    parkings.Add(parking);
+                }
+            }
+            catch { }
+        }
+    }
+}

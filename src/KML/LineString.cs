@@ -1,0 +1,13 @@
+namespace BellaRia.KML
+{
+    /// <summary>
+    /// Coordinates hold newline-separated longitude,latitude,altitude triples in metres.
+    /// </summary>
+    public class LineString
+    {
+        public int extrude;
+        public int tesselate;
+        public string altitudeMode;
+        public string coordinates;
+    }
+}
