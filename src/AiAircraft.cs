@@ -100,7 +100,7 @@ namespace BellaRia
         public DateTime parkTimestamp;
         public SlewDataset slewSet;
 
-        public MainDialog.acHeadingStruct headingStruct = null;
+        public MainDialog.acHeadingStruct headingStruct;
         public List<GeoLocation> taxiRoute = new List<GeoLocation>();
         public List<GeoLocation> takeoffRoute = new List<GeoLocation>();
         public List<GeoLocation> currentRoute = new List<GeoLocation>();
@@ -302,7 +302,7 @@ namespace BellaRia
             {
                 return false;
             }
-            if (profile.mode == OPERATION_MODE.FLIGHT)
+            if (profile.mode == OPERATION_MODE.LIVE)
             {
                 // update flight information
                 if (ola.from != null && (fromICAO == null || (fromICAO != null && !fromICAO.StartsWith(ola.from))))
@@ -354,11 +354,8 @@ namespace BellaRia
                 newData = false;
                 return false;
             }
-            if (actualHeading < 0)
-            {
-                actualHeading = ola.position.Heading;
-            }
-            if ((profile.mode == OPERATION_MODE.FLIGHT || profile.LiveTaxiOut) && !requestCreate && objectId == 0)
+            actualHeading = ola.position.Heading;
+            if ((profile.mode == OPERATION_MODE.LIVE || profile.LiveTaxiOut) && !requestCreate && objectId == 0)
             {
                 // check query for takeoff:
                 currentLoc = ola.position.clone();
@@ -530,25 +527,27 @@ namespace BellaRia
                         assignedRunway = runwayPoint.RwId;
 
                         userDistance = GeoCalc.distanceFeet(runwayPoint.MyLocation, MainDialog.Instance.userPosition) / Definitions.NmInFeet;
-                        // The full gate-to-runway taxi is only built in flight mode with live
+                        // The full gate-to-runway taxi is only built in live mode with live
                         // takeoff enabled, and only when the runway is within 15 nm of the user.
-                        if (profile.mode == OPERATION_MODE.FLIGHT && profile.LiveTakeOff && userDistance < 15)
+                        if (profile.mode == OPERATION_MODE.LIVE && profile.LiveTakeOff && userDistance < 15)
                         {
                             switchedToLive = true;
                             if (profile.LiveTaxiOut && airportMap != null)
                             {
                                 airportMap.Reset(true);
                                 // A gate already holding this aircraft is preferred; otherwise the
-                                // closest fitting gate within radius 5 of the runway point is
-                                // used, filtered by airline and cargo.
+                                // closest gate to the runway point that fits the model's wingspan
+                                // (aircraft.cfg feet, converted to metres) is used, away from the user and
+                                // filtered by airline and cargo.
                                 departureGate = MainDialog.Instance.GetGateWithAircraft(this);
                                 if (departureGate == null)
                                 {
+                                    AiModel model = profile.aiDB != null ? profile.GetModelFromDatabase(title) : null;
                                     departureGate = airportMap.GetClosestGate(
                                         runwayPoint.MyLocation,
-                                        runwayPoint.MyLocation,
-                                        5, // max search radius
-                                        this.atcAirline,
+                                        MainDialog.Instance.userPosition,
+                                        model != null ? model.wingSpan * Definitions.FeetInMeters : 0,
+                                        this.airline.ICAO,
                                         true,
                                         false,
                                         this.isCargoPlane
@@ -603,8 +602,8 @@ namespace BellaRia
                                     // the gate to the runway.
                                     taxiRoute = finder.GetShortestPath(airportMap);
                                     // A route needs at least two points; a single point or an
-                                    // empty result leaves the aircraft without a pushback and
-                                    // falls through with taxiRoute cleared.
+                                    // empty result frees the gate and falls back to the direct
+                                    // takeoff below.
                                     if (taxiRoute.Count > 1)
                                     {
                                         taxiRoute.Reverse();
@@ -722,11 +721,13 @@ namespace BellaRia
                                     else
                                     {
                                         taxiRoute.Clear();
+                                        departureGate.Occupied = false;
                                         Console.WriteLine("No route found for " + callsign);
                                     }
                                 }
                             }
-                            else
+                            // Without live taxi-out, or when no taxi route was found, the aircraft
+                            // takes off directly from the runway.
                             {
                                 Console.WriteLine("Direct takeoff for " + callsign);
                                 trafficState = TRAFFICSTATE.TAKEOFF_ROLL;
@@ -879,7 +880,7 @@ namespace BellaRia
                             // start virtual airplane here if present
                             if (profile.LiveTakeOff && currentLoc != null)
                             {
-                                var wprwHeading = GeoCalc.degreeBearing(NextWaypoint, NextWaypoint);
+                                var wprwHeading = GeoCalc.degreeBearing(currentLoc, NextWaypoint);
                                 if (runwayPoint == null || Math.Abs(GeoCalc.GetAngleBetween(runwayPoint.heading, wprwHeading)) > 45)
                                 {
                                     if (Definitions.logCreates)
@@ -1228,7 +1229,7 @@ namespace BellaRia
                 newRow.CreateCells(dgview);
                 newRow.Cells[0].Value = _objectId;
                 newRow.Cells[1].Value = callsign;
-                newRow.Cells[1].ToolTipText = (this.mode == OPERATION_MODE.FLIGHT ? trafficState.ToString() : aiTrafficState) + " " + assignedRunway;
+                newRow.Cells[1].ToolTipText = (this.mode == OPERATION_MODE.LIVE ? trafficState.ToString() : aiTrafficState) + " " + assignedRunway;
                 newRow.Cells[2].Value = DisplayedType();
                 newRow.Cells[2].ToolTipText = title ?? "";
                 newRow.Cells[3].Value = airline != null ? airline.Name : "";
@@ -1249,7 +1250,7 @@ namespace BellaRia
             else
             {
                 foundRow.Cells[1].Value = callsign + (Definitions.logRoutes ? " (" + mode.ToString() + ")" : "");
-                foundRow.Cells[1].ToolTipText = (this.mode == OPERATION_MODE.FLIGHT ? trafficState.ToString() : aiTrafficState) + " " + (this.trafficState == TRAFFICSTATE.TAXI_IN && arrivalGate != null ? arrivalGate.StrId : assignedRunway);
+                foundRow.Cells[1].ToolTipText = (this.mode == OPERATION_MODE.LIVE ? trafficState.ToString() : aiTrafficState) + " " + (this.trafficState == TRAFFICSTATE.TAXI_IN && arrivalGate != null ? arrivalGate.StrId : assignedRunway);
                 foundRow.Cells[2].Value = DisplayedType();
                 foundRow.Cells[2].ToolTipText = title ?? "";
                 foundRow.Cells[3].Value = airline != null ? airline.Name : "";

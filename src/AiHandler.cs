@@ -62,13 +62,12 @@ namespace BellaRia
         }
 
         /// <summary>
-        /// Returns null once liveAI holds max_AI aircraft; callers must check for it. The test is
-        /// ==, so a list already above the limit is not stopped.
+        /// Returns null once liveAI holds max_AI aircraft or more; callers must check for it.
         /// </summary>
         public AiAircraft GetNewAiAircraft(int mode, GeoLocation startLocation, string callsign, string icao24, string type, 
             AirlineCode airline, string flightnumber, string tailnumber)
         {
-            if (liveAI.Count == max_AI)
+            if (liveAI.Count >= max_AI)
             {
                 return null;
             }
@@ -162,6 +161,7 @@ namespace BellaRia
             }
             else
             {
+                newAc.startLocation.Altitude = newAc.startLoc.Altitude;
                 newAc.startLocation.Latitude = newAc.startLoc.Latitude;
                 newAc.startLocation.Longitude = newAc.startLoc.Longitude;
             }
@@ -267,11 +267,10 @@ namespace BellaRia
                     {
                         // Level flight: maxRange is 25–75% of range and minRange lies between 50
                         // and maxRange; offset2 keeps the remainder for the destination search.
-                        // rnd.Next throws if maxRange is below 50, which the enclosing catch turns
-                        // into a false return.
+                        // Below 50, minRange is maxRange.
                         int maxRange = rnd.Next(Convert.ToInt32(newAc.range * 0.25), Convert.ToInt32(newAc.range * 0.75));
                         // offset if possible below 50nm
-                        double minRange = rnd.Next(50, maxRange);
+                        double minRange = rnd.Next(Math.Min(50, maxRange), maxRange);
                         offset2 = maxRange - minRange;
                         GeoLocation geoLoc_1 = GeoCalc.FindPointAtDistanceFrom(newAc.startLoc, reverseHeading, minRange);
                         ainfo_1 = profile.rwDB.GetClosestHub(geoLoc_1, 2000, newAc.runwayLength);
@@ -356,6 +355,7 @@ namespace BellaRia
                                 }
                                 MainDialog.Instance.createSimObjectFIFO.Enqueue(newAc);
                                 if (Definitions.logCreates) profile.logIt("SimAiParked enqueue: " + newAc.callsign);
+                                return true;
                             }
                             else
                             {
@@ -365,8 +365,8 @@ namespace BellaRia
                                     profile.logIt("CreatePlaneParkedIgnore: " + newAc.icao24 + " " + newAc.callsign + " " + newAc.fromICAO.Substring(0, 4) + " " + newAc.toICAO.Substring(0, 4));
                                 }
                             }
-                            // Both the parked and the ignored paths return false because no route
-                            // request was queued.
+                            // The parked path returns true because its object is being created;
+                            // the ignored path returns false.
                             return false;
                         }
 
@@ -868,12 +868,12 @@ namespace BellaRia
                                     {
                                         map.StartNode = aiac.departureGate;
                                         List<GeoLocation> routeToTake = taxiRoutSearcher.GetShortestPath(map);
-                                        // Each taxi point is inserted at index 0, so the route
-                                        // ends up in reverse order of the returned list.
+                                        // The taxi points go in front of the runway points in
+                                        // the returned gate-to-runway order.
                                         for (int i = 0; i < routeToTake.Count; i++)
                                         {
                                             routeToTake[i].AirSpeed = 5;
-                                            aiac.aifp.waypoints.Insert(0, routeToTake[i]);
+                                            aiac.aifp.waypoints.Insert(i, routeToTake[i]);
                                         }
                                     }
                                      
@@ -1112,8 +1112,8 @@ namespace BellaRia
                         aiac.startLocation.Longitude = loc.Longitude;
                         aiac.startLocation.Heading = GeoCalc.degreeBearing(loc, aiac.helipadLoc);
                         aiac.startLocation.Altitude = loc.Altitude;
-                        // OnGround is set to 1 even though the altitude is the cruise value.
-                        aiac.startLocation.OnGround = 1;
+                        // The helicopter starts in the air at the cruise value.
+                        aiac.startLocation.OnGround = 0;
                         MainDialog.Instance.createSimObjectFIFO.Enqueue(aiac);
                         // The standard flight model is created as non-ATC aircraft; the other
                         // flight model is created as a simulated object and marked to freeze.
@@ -1464,9 +1464,10 @@ namespace BellaRia
                             }
                         }
                     }
-                    catch (COMException)
+                    catch (COMException ex)
                     {
-                        routeFinderTimer.Stop();
+                        // The timer keeps running; a replaced handler is stopped through _StopMe.
+                        profile.logIt("RouteFinderTimer: " + aircraft.callsign + " " + ex.Message);
                     }
                     catch
                     {
@@ -2804,10 +2805,10 @@ namespace BellaRia
                     {
                         try
                         {
-                            if (File.Exists(createdAi.aifp.flightPlanFile))
+                            if (File.Exists(createdAi.aifp.flightPlanFile + ".pln"))
                             {
                                 profile.logIt("fppos: " + createdAi.aifp.fpPos);
-                                using (StreamReader sr = new StreamReader(createdAi.aifp.flightPlanFile, Encoding.Default, true))
+                                using (StreamReader sr = new StreamReader(createdAi.aifp.flightPlanFile + ".pln", Encoding.Default, true))
                                 {
                                     String line;
                                     while ((line = sr.ReadLine()) != null)
@@ -2997,7 +2998,7 @@ namespace BellaRia
                     {
                         int maxRange = rnd.Next(Convert.ToInt32(newAc.range * 0.25), Convert.ToInt32(newAc.range * 0.75));
                         // offset if possible below 50nm
-                        double minRange = rnd.Next(50, maxRange);
+                        double minRange = rnd.Next(Math.Min(50, maxRange), maxRange);
                         offset2 = maxRange - minRange;
                         GeoLocation geoLoc_1 = GeoCalc.FindPointAtDistanceFrom(newAc.startLoc, reverseHeading, minRange);
                         ainfo_1 = profile.rwDB.GetClosestHub(geoLoc_1, 2000, newAc.runwayLength);
@@ -3108,7 +3109,7 @@ namespace BellaRia
                     {
                         int maxRange = rnd.Next(Convert.ToInt32(existingAc.range * 0.25), Convert.ToInt32(existingAc.range * 0.75));
                         // offset if possible below 50nm
-                        double minRange = rnd.Next(50, maxRange);
+                        double minRange = rnd.Next(Math.Min(50, maxRange), maxRange);
                         offset2 = maxRange - minRange;
                         GeoLocation geoLoc_1 = GeoCalc.FindPointAtDistanceFrom(existingAc.currentLoc, reverseHeading, minRange);
                         ainfo_1 = profile.rwDB.GetClosestHub(geoLoc_1, 2000, existingAc.runwayLength);
@@ -3178,17 +3179,17 @@ namespace BellaRia
                                 existingAc.aifp.waypoints.Clear();
                                 if (d_source < 35 * Definitions.NmInFeet)
                                 {
-                                    double heading = GeoCalc.degreeBearing(ainfo_1.MyLocation, existingAc.startLoc);
+                                    double heading = GeoCalc.degreeBearing(ainfo_1.MyLocation, existingAc.currentLoc);
                                     GeoLocation geoLoc_1 = GeoCalc.FindPointAtDistanceFrom(ainfo_1.MyLocation, heading, 40);
                                     existingAc.aifp.waypoints.Add(geoLoc_1);
                                 }
-                                existingAc.aifp.waypoints.Add(existingAc.startLoc);
+                                existingAc.aifp.waypoints.Add(existingAc.currentLoc);
                                 // fpPos points past the current-position waypoint so the plan
                                 // continues from there.
                                 existingAc.aifp.fpPos = Convert.ToDouble(existingAc.aifp.waypoints.Count);
                                 if (d_dest > 80 * Definitions.NmInFeet)
                                 {
-                                    double heading = GeoCalc.degreeBearing(ainfo_2.MyLocation, existingAc.startLoc);
+                                    double heading = GeoCalc.degreeBearing(ainfo_2.MyLocation, existingAc.currentLoc);
                                     GeoLocation geoLoc_2 = GeoCalc.FindPointAtDistanceFrom(ainfo_2.MyLocation, heading, 60);
                                     existingAc.aifp.waypoints.Add(geoLoc_2);
                                 }
@@ -3197,7 +3198,7 @@ namespace BellaRia
                         if (profile.mode == OPERATION_MODE.HYBRID)
                         {
                             existingAc.aifp.waypoints.Clear();
-                            existingAc.aifp.waypoints.Add(existingAc.startLoc);
+                            existingAc.aifp.waypoints.Add(existingAc.currentLoc);
                             existingAc.aifp.fpPos = 1;
                         }
                         if(create) MainDialog.Instance.EnqueueRouteRequest(existingAc);

@@ -261,16 +261,17 @@ namespace BellaRia
             dataBaseFile = Path.Combine(configPath, "LLTX_Database.sqlite");
             // The shipped database is looked up under "Default" in the current working directory,
             // so the process must start from the install folder. modelDatabasePath and icaoFile
-            // are also relative to that folder.
-            if (!File.Exists(dataBaseFile))
-            {
-                File.Copy(
-                    Path.Combine(Path.Combine(Directory.GetCurrentDirectory(), "Default"),
-                                                                 "LLTX_Database.sqlite"),
-                                                                 dataBaseFile);
-            }
+            // are also relative to that folder. A missing shipped copy is logged like any other
+            // database error.
             try
             {
+                if (!File.Exists(dataBaseFile))
+                {
+                    File.Copy(
+                        Path.Combine(Path.Combine(Directory.GetCurrentDirectory(), "Default"),
+                                                                     "LLTX_Database.sqlite"),
+                                                                     dataBaseFile);
+                }
                 // A version mismatch replaces the user's SQLite file with the shipped copy, so
                 // anything stored in it is lost. The reopen skips the check so that the shipped
                 // file is accepted as it is.
@@ -452,6 +453,18 @@ namespace BellaRia
         {
             get { return parameters.flightAwareUrl; }
             set { parameters.flightAwareUrl = value; }
+        }
+
+        public string MetarUrl
+        {
+            get { return parameters.metarUrl; }
+            set { parameters.metarUrl = value; }
+        }
+
+        public string TimeUrl
+        {
+            get { return parameters.timeUrl; }
+            set { parameters.timeUrl = value; }
         }
 
         public double FlightAwareFeeClass2
@@ -1051,8 +1064,8 @@ namespace BellaRia
             }
 
             // Fourth stage: any model of the reported type, ignoring the airline. It is reached
-            // when aiDB is null or when every stage above came up empty.
-            if (AllowArtificialAi && aicft.displayedType != null && aicft.displayedType.Length > 0)
+            // when every stage above came up empty; without aiDB it is skipped.
+            if (aiDB != null && AllowArtificialAi && aicft.displayedType != null && aicft.displayedType.Length > 0)
             {
                 //try any airliner
                 if (logCreates)
@@ -1951,7 +1964,6 @@ namespace BellaRia
             }
             if (userAdjustDB.acEngEffectAdjust == null)
             {
-                userAdjustDB = new UserAdjustmentsDB();
                 userAdjustDB.acEngEffectAdjust =
                     new List<EngineEffectAdjustment>();
             }
@@ -2048,9 +2060,8 @@ namespace BellaRia
                 offlineDB.gaplanes.Add(new OfflineModel("Piper Cherokee 180 Paint2", "P28A", false));
             }
 
-            // A list with fewer than two pads counts as missing and is replaced by the three
-            // seeded pads, so a single user-made pad is lost.
-            if (offlineDB.virtualHelipads == null || offlineDB.virtualHelipads.Count < 2)
+            // A missing list is replaced by the three seeded pads.
+            if (offlineDB.virtualHelipads == null)
             {
                 offlineDB.virtualHelipads = new List<VirtualHelipad>();
                 VirtualHelipad vpad = new VirtualHelipad();

@@ -25,6 +25,9 @@ namespace BellaRia
             {
                 // Handlers only fire while the message pump calls ReceiveMessage, so attaching
                 // them here, before the subscriptions below, does not lose any events.
+                // The main data loop comes first, so a failing call further down cannot leave it
+                // unsubscribed.
+                simconnect.OnRecvSimobjectData += new SimConnect.RecvSimobjectDataEventHandler(simconnect_OnRecvSimobjectData);
                 simconnect.OnRecvOpen += new SimConnect.RecvOpenEventHandler(simconnect_OnRecvOpen);
                 simconnect.OnRecvQuit += new SimConnect.RecvQuitEventHandler(simconnect_OnRecvQuit);
 
@@ -223,10 +226,6 @@ namespace BellaRia
                 simconnect.AddClientEventToNotificationGroup(NOTIFICATION_GROUPS.GROUP_SLEW, EVENTS.AXIS_SLEW_BANK_SET, false);
                 simconnect.MapClientEventToSimEvent(EVENTS.AXIS_SLEW_PITCH_SET, "AXIS_SLEW_PITCH_SET");
                 simconnect.AddClientEventToNotificationGroup(NOTIFICATION_GROUPS.GROUP_SLEW, EVENTS.AXIS_SLEW_PITCH_SET, false);
-                // This pairs a freeze client ID with a slew axis event name, and the ID added to
-                // the group is the pitch one from the line above.
-                simconnect.MapClientEventToSimEvent(EVENTS.FREEZE_LATITUDE_LONGITUDE_TOGGLE, "AXIS_SLEW_PITCH_SET");
-                simconnect.AddClientEventToNotificationGroup(NOTIFICATION_GROUPS.GROUP_SLEW, EVENTS.AXIS_SLEW_PITCH_SET, false);
 
                 // electrics, engines, jetway and exits
                 simconnect.MapClientEventToSimEvent(EVENTS.TOGGLE_MASTER_BATTERY_ALTERNATOR, "TOGGLE_MASTER_BATTERY_ALTERNATOR");
@@ -344,11 +343,11 @@ namespace BellaRia
                     SimConnect.SIMCONNECT_UNUSED);
                 simconnect.AddToDataDefinition(DEFINITIONS.AC_POSITIONSTRUCT, "AMBIENT VISIBILITY", "Meters", SIMCONNECT_DATATYPE.FLOAT64, 0,
                     SimConnect.SIMCONNECT_UNUSED);
-                // This variable is added twice, so the struct must hold two consecutive long
-                // fields here to keep every later offset correct.
+                // Precipitation state and rate fill the two consecutive long fields precipState
+                // and precipRate.
                 simconnect.AddToDataDefinition(DEFINITIONS.AC_POSITIONSTRUCT, "AMBIENT PRECIP STATE", "Mask", SIMCONNECT_DATATYPE.INT64, 0,
                     SimConnect.SIMCONNECT_UNUSED);
-                simconnect.AddToDataDefinition(DEFINITIONS.AC_POSITIONSTRUCT, "AMBIENT PRECIP STATE", "Mask", SIMCONNECT_DATATYPE.INT64, 0,
+                simconnect.AddToDataDefinition(DEFINITIONS.AC_POSITIONSTRUCT, "AMBIENT PRECIP RATE", "millimeters of water", SIMCONNECT_DATATYPE.INT64, 0,
                     SimConnect.SIMCONNECT_UNUSED);
                 simconnect.AddToDataDefinition(DEFINITIONS.AC_POSITIONSTRUCT, "LOCAL DAY OF WEEK", "number", SIMCONNECT_DATATYPE.INT64, 0,
                     SimConnect.SIMCONNECT_UNUSED);
@@ -510,9 +509,9 @@ namespace BellaRia
                     SimConnect.SIMCONNECT_UNUSED); // add 2015
                 simconnect.AddToDataDefinition(DEFINITIONS.AI_DATASTRUCT, "LIGHT STROBE", "Bool", SIMCONNECT_DATATYPE.INT32, 0,
                     SimConnect.SIMCONNECT_UNUSED); // add 2015
-                simconnect.AddToDataDefinition(DEFINITIONS.AI_DATASTRUCT, "LIGHT BEACON", "Bool", SIMCONNECT_DATATYPE.INT32, 0,
-                    SimConnect.SIMCONNECT_UNUSED); // add 2015
                 simconnect.AddToDataDefinition(DEFINITIONS.AI_DATASTRUCT, "LIGHT NAV", "Bool", SIMCONNECT_DATATYPE.INT32, 0,
+                    SimConnect.SIMCONNECT_UNUSED); // add 2015
+                simconnect.AddToDataDefinition(DEFINITIONS.AI_DATASTRUCT, "LIGHT BEACON", "Bool", SIMCONNECT_DATATYPE.INT32, 0,
                     SimConnect.SIMCONNECT_UNUSED); // add 2015
                 // The AI definition also reads COM1 in coded form, like the user definition above.
                 simconnect.AddToDataDefinition(DEFINITIONS.AI_DATASTRUCT, "COM ACTIVE FREQUENCY:1", "Frequency BCD16", SIMCONNECT_DATATYPE.FLOAT64, 0, // 03.11.16 add for stop announcements
@@ -728,7 +727,7 @@ namespace BellaRia
                     SimConnect.SIMCONNECT_UNUSED);
                 simconnect.AddToDataDefinition(DEFINITIONS.TIMEDATA, "ZULU YEAR", "Number", SIMCONNECT_DATATYPE.INT32, 0,
                     SimConnect.SIMCONNECT_UNUSED);
-                simconnect.AddToDataDefinition(DEFINITIONS.TIMEDATA, "TIME ZONE OFFSET", "seconds", SIMCONNECT_DATATYPE.INT64, 0,
+                simconnect.AddToDataDefinition(DEFINITIONS.TIMEDATA, "TIME ZONE OFFSET", "seconds", SIMCONNECT_DATATYPE.INT32, 0,
                     SimConnect.SIMCONNECT_UNUSED);
                 simconnect.RegisterDataDefineStruct<timeStruct>(DEFINITIONS.TIMEDATA);
 
@@ -824,9 +823,6 @@ namespace BellaRia
                 simconnect.AddToDataDefinition(DEFINITIONS.CONTROL_SURFACES, "ELEVATOR POSITION", "Position", SIMCONNECT_DATATYPE.FLOAT64, 0,
                     SimConnect.SIMCONNECT_UNUSED);
                 simconnect.RegisterDataDefineStruct<setElevatorStruct>(DEFINITIONS.CONTROL_SURFACES);
-
-                // check every returned trafficID for its existance
-                simconnect.OnRecvSimobjectData += new SimConnect.RecvSimobjectDataEventHandler(simconnect_OnRecvSimobjectData);
 
             }
             catch (COMException ex)

@@ -8,6 +8,7 @@ using BellaRia.Database;
 using BellaRia.ConfigFiles;
 using System.Linq;
 using System.Collections.Concurrent;
+using System.ComponentModel;
 
 namespace BellaRia 
 {
@@ -279,12 +280,16 @@ namespace BellaRia
         // is called every time the aircraft is changed from this point
         private void simconnect_OnRecvSystemState(SimConnect sender, SIMCONNECT_RECV_SYSTEM_STATE recEvent)
         {
-            aircraftInitialized = false;
+            // Only "AircraftLoaded" is asked for under SYSTEM_STATE; its answer is the aircraft path.
+            if (recEvent.dwRequestID != (uint)DATA_REQUESTS.SYSTEM_STATE)
+                return;
             // airFile is null only before the first aircraft report. That first report also stops
             // the connection timer. Later reports only request aircraft data again when the
-            // aircraft file has changed.
+            // aircraft file has changed; until that data is back the aircraft counts as not
+            // initialized.
             if (airFile == null)
             {
+                aircraftInitialized = false;
                 dsConnectionTimer.Stop();
                 dsConnectionTimer.Enabled = false;
 
@@ -294,18 +299,19 @@ namespace BellaRia
             else if (!airFile.Equals(recEvent.szString))
             {
                 // there seems to be a new aircraft config, load it
+                aircraftInitialized = false;
                 selectedAircraftCfg = null;
                 airFile = recEvent.szString;
                 simconnect.RequestDataOnSimObject(DATA_REQUESTS.REQUEST_AC_DATA, DEFINITIONS.AC_DATA, SimConnect.SIMCONNECT_OBJECT_ID_USER, SIMCONNECT_PERIOD.ONCE, SIMCONNECT_DATA_REQUEST_FLAG.DEFAULT, 0, 0, 0);
             }
         }
 
-        // we listen for Sim enter/exit while NOT in a mission / flight, currently not in use but necessary to get the initial aircraft data, so we keep it but ignore
+        // a new user aircraft, or a new flight that may bring one, while connected
         private void simconnect_OnRecvEventFilename(SimConnect sender, SIMCONNECT_RECV_EVENT_FILENAME recEvent)
         {
             switch ((EVENTS)recEvent.uEventID)
             {
-                case EVENTS.SIM_START:
+                case EVENTS.AIRCRAFT_LOADED:
                     aircraftInitialized = false;
                     if (airFile == null)
                     {
@@ -324,13 +330,10 @@ namespace BellaRia
                         // the repositioning happens in the code of requestdataonsimobject
                     }
                     break;
-                // The aircraft is marked uninitialized right away. The reset itself waits for the
-                // "Sim" system state reply.
-                case EVENTS.SIM_STOP:
-                    aircraftInitialized = false;
-                    simconnect.RequestSystemState(DATA_REQUESTS.SYSTEM_STATE, "Sim");
-                    // listen to SYSTEM STATE Sim, indicating we really have left the sim
-                    // the reset happens there
+                // The file name is the flight's, so the aircraft it brings is asked for as a
+                // system state; its reply reloads the aircraft data when the aircraft changed.
+                case EVENTS.FLIGHT_LOADED:
+                    simconnect.RequestSystemState(DATA_REQUESTS.SYSTEM_STATE, "AircraftLoaded");
                     break;
             }
         }
@@ -479,6 +482,11 @@ namespace BellaRia
                     }
                     break;
 
+                case (uint)EVENTS.SIMSTART:
+                    // a flight starts: its user aircraft is asked for like at connect
+                    simconnect.RequestSystemState(DATA_REQUESTS.SYSTEM_STATE, "AircraftLoaded");
+                    break;
+
                 case (uint)EVENTS.CRASHED:
                     {
                         // Setting the last METAR time a minute back makes the next weather refresh
@@ -527,7 +535,7 @@ namespace BellaRia
                     }
                     break;
 
-                case (uint)EVENTS.CUR_AIR_COMBUSTION_SET:
+                case (uint)EVENTS.MIXTURE_SET:
                     // Only when the user aircraft is initialized and PreventEngineShutdown is on
                     // is a mixture set to 0 answered by writing back the saved combustion data. A
                     // saved mixture of 0 means there is nothing to restore.
@@ -713,6 +721,299 @@ namespace BellaRia
             return Result;
         }
 
+
+        /// <summary>
+        /// The main data loop. Every data reply on a single object arrives here and goes on by
+        /// its request id: the user aircraft per frame and per second, the user aircraft's title
+        /// and files, objects the simulator added, and the per-object polls of the AI aircraft.
+        /// </summary>
+        private void simconnect_OnRecvSimobjectData(SimConnect sender, SIMCONNECT_RECV_SIMOBJECT_DATA data)
+        {
+            uint rid = data.dwRequestID;
+            try
+            {
+                if (rid == (uint)DATA_REQUESTS.USER_DATA_LOOP)
+                {
+                    UserDataLoop((acPositionStruct)data.dwData[0]);
+                }
+                else if (rid == (uint)DATA_REQUESTS.ONE_SECOND_LOOP)
+                {
+                    oneSecStruct = (acPositionStruct)data.dwData[0];
+                    OneSecondLoop();
+                }
+                else if (rid == (uint)DATA_REQUESTS.REQUEST_AC_DATA)
+                {
+                    ReadUserAircraft((acStruct)data.dwData[0]);
+                }
+                else if (rid == (uint)DATA_REQUESTS.REQUEST_OBJECT_CHECK)
+                {
+                    CheckAddedObject(data.dwObjectID, (checkObjectStruct)data.dwData[0]);
+                }
+                else if (data.dwDefineID == (uint)DEFINITIONS.AI_DATASTRUCT &&
+                    ((rid >= (uint)DATA_REQUESTS.NATIVE_AI_DATA_BASE && rid <= (uint)DATA_REQUESTS.NATIVE_AI_DATA_END) ||
+                     (rid >= (uint)DATA_REQUESTS.OFFLINE_AI_DATA_BASE && rid <= (uint)DATA_REQUESTS.OFFLINE_AI_DATA_END) ||
+                     (rid >= (uint)DATA_REQUESTS.FSX_HELO_DATA_BASE && rid <= (uint)DATA_REQUESTS.FSX_HELO_DATA_END)))
+                {
+                    UpdateAiAircraft(data.dwObjectID, (aiDataStruct)data.dwData[0]);
+                }
+            }
+            catch (Exception ex)
+            {
+                profile.logIt("simconnect_OnRecvSimobjectData " + rid + ": " + ex.Message);
+                profile.logIt(ex.StackTrace);
+            }
+        }
+
+        /// <summary>
+        /// Per visual frame: the user aircraft's position.
+        /// </summary>
+        private void UserDataLoop(acPositionStruct v)
+        {
+            userAcpSus = v;
+            GeoLocation pos = new GeoLocation(v.latitude, v.longitude, v.altitude);
+            pos.AltAGL = v.altAGL;
+            pos.Heading = GeoCalc.RadiansToDegrees(v.heading);
+            pos.GroundSpeed = v.speed;
+            pos.AirSpeed = v.ias;
+            pos.VerticalSpeed = v.vs * 60;
+            pos.OnGround = (uint)v.onGround;
+            userPosition = pos;
+            globalWindDirection = v.windDir;
+        }
+
+        /// <summary>
+        /// Per second: the user position goes to the data client, a complete batch of flights
+        /// from it is taken into the aircraft (aged first, obsolete ones removed after), one
+        /// ready aircraft at a time gets its flight details on a background worker, and the
+        /// counters are shown.
+        /// </summary>
+        private void OneSecondLoop()
+        {
+            if (myOnlineClient != null)
+            {
+                _userPosition.Enqueue(userPosition.clone());
+            }
+            if (aiHandler == null)
+            {
+                return;
+            }
+            // The client fills _aircraftList with a whole batch before it sets the signal.
+            if (_signal.WaitOne(0))
+            {
+                PrepareForUpdate();
+                int count = 0;
+                OnlineAircraft ola;
+                while (_aircraftList.TryDequeue(out ola))
+                {
+                    count++;
+                    UpdateFromFeed(ola);
+                }
+                numAircraft = count;
+                RemoveObsolete();
+            }
+            if (!backgroundWorkerRunning && NumReady() > 0 && myOnlineClient != null)
+            {
+                foreach (AiAircraft ac in createAiBuffer.Values)
+                {
+                    if (ac.requestCreate)
+                    {
+                        ac.requestCreate = false;
+                        ac.liveryRequested = true;
+                        BackgroundWorker worker = new BackgroundWorker();
+                        worker.DoWork += new DoWorkEventHandler(backgroundWorker1_DoWork);
+                        worker.RunWorkerCompleted += new RunWorkerCompletedEventHandler(backgroundWorker1_RunWorkerCompleted);
+                        myBackWorkers.Add(worker);
+                        lbnumbw.Text = myBackWorkers.Count.ToString();
+                        backgroundWorkerRunning = true;
+                        worker.RunWorkerAsync(new OnlineTypeWorkerObject() { onlineClient = myOnlineClient, createAc = ac });
+                        break;
+                    }
+                }
+            }
+            labelTotalFlights.Text = aiHandler.ActiveAircraft.ToString();
+            labelAllFlights.Text = numAircraft.ToString();
+            lbMyFlightData.Text = capturedAircraft == null ? "" : capturedAircraft.callsign + " " + (capturedAircraft.airline != null ? capturedAircraft.airline.Name : "") + " " + capturedAircraft.fromICAO + "-" + capturedAircraft.toICAO;
+        }
+
+        /// <summary>
+        /// One flight of the feed. A created aircraft takes the report as its next waypoint. A
+        /// new one waits in createAiBuffer until AddWaypoint finds it ready (live mode) or at once
+        /// (the modes that fly a plan), then requestCreate hands it to the background worker.
+        /// Removed and deleted flights stay out.
+        /// </summary>
+        private void UpdateFromFeed(OnlineAircraft ola)
+        {
+            if (ola.icao24 == null || ola.position == null || removedAi.Contains(ola.icao24) || deletedAi.Contains(ola.icao24))
+            {
+                return;
+            }
+            AiAircraft ac = aiHandler.getAiAircraft(ola.icao24);
+            if (ac != null)
+            {
+                ac.RefreshData(ola);
+                ac.AddWaypoint(ola, FeedAirportMap(ac, ola));
+                return;
+            }
+            if (!createAiBuffer.TryGetValue(ola.icao24, out ac))
+            {
+                ac = aiHandler.GetNewAiAircraft((int)profile.mode, ola.position.clone(), ola.callsign, ola.icao24, ola.type,
+                    profile.GetAirlineForFlight(ola.callsign), ola.flightnumber, ola.tailnumber);
+                if (ac == null)
+                {
+                    return;
+                }
+                ac.InitFlightData(ola);
+                createAiBuffer.Add(ola.icao24, ac);
+            }
+            if (!ac.requestCreate && !ac.liveryRequested)
+            {
+                if (ac.AddWaypoint(ola, FeedAirportMap(ac, ola)) || profile.mode != OPERATION_MODE.LIVE)
+                {
+                    ac.requestCreate = true;
+                }
+            }
+        }
+
+        /// <summary>
+        /// The departure airport's map for a flight reported on the ground (its taxi route is
+        /// built on it), else null.
+        /// </summary>
+        private Database.Map FeedAirportMap(AiAircraft ac, OnlineAircraft ola)
+        {
+            if (ola.position.OnGround == 1 && ac.fromICAO != null)
+            {
+                return GetAirportMap(ac.fromICAO);
+            }
+            return null;
+        }
+
+        /// <summary>
+        /// The poll of one AI aircraft: its simulator position, its grid row, and in live mode
+        /// the waypoints the feed brought since the last poll.
+        /// </summary>
+        private void UpdateAiAircraft(uint objectId, aiDataStruct v)
+        {
+            AiAircraft ac = aiHandler == null ? null : aiHandler.getAiAircraft(objectId);
+            if (ac == null)
+            {
+                return;
+            }
+            GeoLocation loc = new GeoLocation(v.latitude, v.longitude, v.altitude);
+            loc.AltAGL = v.altAGL;
+            loc.Heading = GeoCalc.RadiansToDegrees(v.heading);
+            loc.GroundSpeed = v.groundSpeed;
+            loc.AirSpeed = v.ias;
+            loc.VerticalSpeed = v.vs * 60;
+            loc.OnGround = (uint)v.isOnGround;
+            ac.currentLoc = loc;
+            ac.aiTrafficState = v.trafficState;
+            if (ac.mode == OPERATION_MODE.LIVE && ac.newData && ac.trafficState != TRAFFICSTATE.PARKED)
+            {
+                ac.newData = false;
+                if (ac.trafficState == TRAFFICSTATE.TAKEOFF_ROLL)
+                {
+                    aiHandler.SendWaypointListToPlane(ac);
+                }
+                else if (ac.trafficState != TRAFFICSTATE.PUSHBACK_START)
+                {
+                    aiHandler.SendWaypointsToPlane(ac);
+                }
+            }
+            ac.addToView(dataGridView1, userPosition, loc, 'L');
+        }
+
+        /// <summary>
+        /// The user aircraft's title and engine state, its aircraft.cfg and the simulator's
+        /// cameras.cfg with the view categories the AI view steps through.
+        /// </summary>
+        private void ReadUserAircraft(acStruct v)
+        {
+            aircraftName = v;
+            restoreCombustion.throttle_1 = v.throttle_1;
+            restoreCombustion.throttle_2 = v.throttle_2;
+            restoreCombustion.throttle_3 = v.throttle_3;
+            restoreCombustion.throttle_4 = v.throttle_4;
+            restoreCombustion.mixture_1 = v.mixture_1;
+            restoreCombustion.mixture_2 = v.mixture_2;
+            restoreCombustion.mixture_3 = v.mixture_3;
+            restoreCombustion.mixture_4 = v.mixture_4;
+            restoreCombustion.combustion_1 = v.combustion_1;
+            restoreCombustion.combustion_2 = v.combustion_2;
+            restoreCombustion.combustion_3 = v.combustion_3;
+            restoreCombustion.combustion_4 = v.combustion_4;
+            restoreElevator.elevatorPosition = v.elevatorPosition;
+            try
+            {
+                string air = airFile;
+                // The simulator may name the .air file relative to its own folder.
+                if (air != null && !Path.IsPathRooted(air) && !string.IsNullOrEmpty(profile.SimObjectsDir))
+                {
+                    air = Path.Combine(Path.GetDirectoryName(profile.SimObjectsDir.TrimEnd('\\', '/')), air);
+                }
+                string aircraftCfg = air == null ? null : Path.Combine(Path.GetDirectoryName(air), "aircraft.cfg");
+                if (aircraftCfg != null && File.Exists(aircraftCfg))
+                {
+                    selectedAircraftCfg = new AircraftCfg(aircraftCfg);
+                    selectedCamerasCfg = new CamerasCfg(aircraftCfg);
+                }
+                camerasCfgFileName = SimCamerasCfgPath();
+                if (File.Exists(camerasCfgFileName))
+                {
+                    categories = new CamerasCfg(camerasCfgFileName).categories;
+                }
+            }
+            catch (Exception ex)
+            {
+                profile.logIt("aircraft files of " + airFile + ": " + ex.Message);
+            }
+            aircraftInitialized = true;
+        }
+
+        /// <summary>
+        /// An object the simulator added. With RemoveDefault, aircraft that this program did not
+        /// create (the simulator's own traffic) are removed again.
+        /// </summary>
+        private void CheckAddedObject(uint objectId, checkObjectStruct v)
+        {
+            if (!profile.RemoveDefault || v.isUserSim == 1 || aiHandler == null)
+            {
+                return;
+            }
+            if (!v.category.Equals("Airplane", StringComparison.OrdinalIgnoreCase) && !v.category.Equals("Helicopter", StringComparison.OrdinalIgnoreCase))
+            {
+                return;
+            }
+            if (aiHandler.getAiAircraft(objectId) != null || staticAIObjectIds.Contains(objectId) || GetDataPool.ContainsKey(objectId))
+            {
+                return;
+            }
+            // Own aircraft whose id is not bound yet, and chasers, carry the titles of pending
+            // creates.
+            foreach (AiAircraft ac in createSimObjectFIFO)
+            {
+                if (v.title.Equals(ac.title))
+                {
+                    return;
+                }
+            }
+            foreach (AiAircraft ac in aiHandler.liveAI.Concat(aiHandler.offlineTraffic))
+            {
+                if (ac.chaserObjectId == objectId)
+                {
+                    return;
+                }
+            }
+            if (CreateAiChaserFiFo.Count > 0)
+            {
+                return;
+            }
+            if (Definitions.logRemoves)
+            {
+                profile.logIt("remove default AI " + objectId + " " + v.title);
+            }
+            simconnect.AIRemoveObject(objectId, DATA_REQUESTS.REQUEST_GENERIC_REMOVE);
+            viewableAIObjectIds.Remove(objectId);
+        }
 
         private void ShowInfoText( AiAircraft closestAi )
         {            

@@ -8,8 +8,6 @@ using System.Data.SQLite;
 using System.Linq;
 using System.Drawing;
 using System.Collections.Concurrent;
-using BellaRia.Airlines;
-using BellaRia.FLP;
 using BellaRia.OfflineTraffic;
 using BellaRia.Database;
 

@@ -11,7 +11,6 @@ using Microsoft.FlightSimulator.SimConnect;
 using BellaRia;
 using BellaRia.Database;
 using System.Data.SQLite;
-using BellaRia.Helpers;
 using BellaRia.RunwayCam;
 using BellaRia.OfflineTraffic;
 
@@ -169,6 +168,10 @@ namespace BellaRia
 		}
 
 		private void LiveModeSettings_FormClosed(object sender, FormClosedEventArgs e)
+		{
+        }
+
+		private void Selroudlg_FormClosed(object sender, FormClosedEventArgs e)
 		{
         }
 

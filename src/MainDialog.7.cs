@@ -7,7 +7,6 @@ using System.Media;
 using System.Net.Sockets;
 using System.Data.SQLite;
 
-using MelbetraCDA11;
 
 namespace BellaRia
 {
@@ -50,7 +49,7 @@ namespace BellaRia
             CLIENT_KEY_EVENTS
         };
         /// <summary>
-        /// Client event IDs run from 0 to 68 in declaration order; inserting a member shifts every
+        /// Client event IDs run from 0 to 69 in declaration order; inserting a member shifts every
         /// ID after it.
         /// </summary>
         public enum EVENTS
@@ -123,7 +122,8 @@ namespace BellaRia
             ELEVATOR_SET,
             TOGGLE_PUSHBACK,
             TUG_HEADING,
-            TUG_SPEED
+            TUG_SPEED,
+            COM_RADIO
         };
         /// <summary>
         /// The IDs named one by one run from 0 to 44 and must stay below 1000, where the reserved
@@ -204,7 +204,7 @@ namespace BellaRia
         };
 
         /// <summary>
-        /// Explicit values keep these clear of the 0 to 68 range used by EVENTS.
+        /// Explicit values keep these clear of the 0 to 69 range used by EVENTS.
         /// </summary>
         public enum MENU_EVENTS
         {

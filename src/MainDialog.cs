@@ -405,6 +405,9 @@ namespace BellaRia
             delayTimer = new System.Windows.Forms.Timer();
             delayTimer.Interval = 1000;
             delayTimer.Tick += new EventHandler(DelayTimer_Tick);
+            // Runs from OnRecvOpen until the first aircraft report arrives.
+            dsConnectionTimer.Interval = 5000;
+            dsConnectionTimer.Tick += new EventHandler(DsConnectionTimer_Tick);
             Load += new EventHandler(MainDialog_Load);
             lastCreate = DateTime.Now;
             Deactivate += new EventHandler(DlgLostFocus);
@@ -431,6 +434,18 @@ namespace BellaRia
                 labelCost.Visible = true;
             }
             labelCost.Text = "Collecting data " + delayCounter;
+        }
+
+        /// <summary>
+        /// Asks again for the user aircraft while the simulator has not yet reported it, e.g.
+        /// while it still sits in its start screen.
+        /// </summary>
+        private void DsConnectionTimer_Tick(object sender, EventArgs e)
+        {
+            if (simconnect != null)
+            {
+                simconnect.RequestSystemState(DATA_REQUESTS.SYSTEM_STATE, "AircraftLoaded");
+            }
         }
 
         /// <summary>
@@ -514,7 +529,7 @@ namespace BellaRia
             cbStaticAc.Checked = profile.AddStaticAircraft;
             nudStaticCount.Value = Convert.ToDecimal(profile.staticAircraftPercentage);
             SetModelDbImage();
-            if (profile.mode == OPERATION_MODE.LIVETRAFFIC)
+            if (profile.mode == OPERATION_MODE.LIVE)
             {
                 rbLiveLive.Checked = true;
             }
@@ -614,6 +629,350 @@ namespace BellaRia
             // Clears the singleton, so a later Instance access builds a new form instead of
             // returning this closed one.
             instance = null;
+        }
+
+        /// <summary>
+        /// With "suspend refresh" set, the traffic grid stops refreshing while the window is in
+        /// the background, so the simulator gets the time instead.
+        /// </summary>
+        private void DlgLostFocus(object sender, EventArgs e)
+        {
+            suspended = profile.SuspendRefresh;
+        }
+
+        private void GainedFocus(object sender, EventArgs e)
+        {
+            suspended = false;
+        }
+
+        /// <summary>
+        /// The detect range in nautical miles, shown in the group's title.
+        /// </summary>
+        private void trBRange_Scroll(object sender, EventArgs e)
+        {
+            profile.RadarRange = trBRange.Value;
+            gbDetectRange.Text = "Detect range: " + trBRange.Value + " nm";
+        }
+
+        /// <summary>
+        /// Stores the data source of the checked radio. FlightAware has no radio of its own and is
+        /// shown under RealTraffic, so it is kept while that radio is checked. Without a data
+        /// source there is no live traffic, so live and hybrid mode are then not offered.
+        /// </summary>
+        private void rBOperations_CheckedChanged(object sender, EventArgs e)
+        {
+            if (rbOpenSky.Checked)
+            {
+                profile.Datasource = DATASOURCE.OPENSKY;
+            }
+            else if (rbRealTraffic.Checked && profile.Datasource != DATASOURCE.FLIGHTAWARE)
+            {
+                profile.Datasource = DATASOURCE.REALTRAFFIC;
+            }
+            else if (rbNoDatasource.Checked)
+            {
+                profile.Datasource = DATASOURCE.NONE;
+            }
+            if (Definitions.RestrictModesByDatasource)
+            {
+                bool live = profile.Datasource != DATASOURCE.NONE;
+                rbLiveLive.Enabled = live;
+                bLiveSettings.Enabled = live;
+                rbHybridMode.Enabled = live;
+                bHybridSettings.Enabled = live;
+                if (!live && (rbLiveLive.Checked || rbHybridMode.Checked))
+                {
+                    rbSimAi.Checked = true;
+                }
+            }
+        }
+
+        private void rbLiveLive_CheckedChanged(object sender, EventArgs e)
+        {
+            if (rbLiveLive.Checked)
+            {
+                profile.mode = OPERATION_MODE.LIVE;
+                ReconnectForMode();
+            }
+        }
+
+        private void rbSimAi_CheckedChanged(object sender, EventArgs e)
+        {
+            if (rbSimAi.Checked)
+            {
+                profile.mode = OPERATION_MODE.SIMAI;
+                ReconnectForMode();
+            }
+        }
+
+        /// <summary>
+        /// A new mode takes effect on a new connection. If the first attempt comes too early for
+        /// the simulator, the connection timer tries again every 5 s.
+        /// </summary>
+        private void ReconnectForMode()
+        {
+            if (buttonDisconnect.Enabled)
+            {
+                buttonDisconnect_Click(null, null);
+                buttonConnect_Click(null, null);
+            }
+        }
+
+        private void cbRemoveDefault_Click(object sender, EventArgs e)
+        {
+            profile.RemoveDefault = cbRemoveDefault.Checked;
+        }
+
+        private void cbSuspend_Click(object sender, EventArgs e)
+        {
+            profile.SuspendRefresh = cbSuspend.Checked;
+        }
+
+        private void cbAllowFillIn_Click(object sender, EventArgs e)
+        {
+            profile.AllowArtificialAi = cbAllowFillIn.Checked;
+        }
+
+        private void cbAutoWeather_Click(object sender, EventArgs e)
+        {
+            profile.AutoRefreshWeather = cbAutoWeather.Checked;
+        }
+
+        private void cbAutoTime_Click(object sender, EventArgs e)
+        {
+            profile.AutoRefreshTime = cbAutoTime.Checked;
+        }
+
+        private void cbAutoRange_Click(object sender, EventArgs e)
+        {
+            profile.AutoAdjustRange = cbAutoRange.Checked;
+        }
+
+        private void cbLowAltLimit_Click(object sender, EventArgs e)
+        {
+            profile.LowerAltitudeLimit = cbLowAltLimit.Checked;
+        }
+
+        /// <summary>
+        /// Shows which AI model set the model database maps to (Definitions.*_MODELS).
+        /// </summary>
+        private void SetModelDbImage()
+        {
+            Image[] images = { BellaRia.Properties.Resources.ModelDb_Custom, BellaRia.Properties.Resources.ModelDb_MT6,
+                BellaRia.Properties.Resources.ModelDb_UT2, BellaRia.Properties.Resources.ModelDb_WOAI,
+                BellaRia.Properties.Resources.ModelDb_UTL, BellaRia.Properties.Resources.ModelDb_BVAI,
+                BellaRia.Properties.Resources.ModelDb_FLAI, BellaRia.Properties.Resources.ModelDb_AIGAIM };
+            if (profile.AiModelsType >= 0 && profile.AiModelsType < images.Length)
+            {
+                pictureBoxModelDB.Image = images[profile.AiModelsType];
+            }
+        }
+        #endregion
+
+        #region called by other classes
+        /// <summary>
+        /// Notes a created aircraft title; the list is written by WriteCreateLog and shown after a
+        /// simulator crash.
+        /// </summary>
+        public void AddToCreateLog(string line)
+        {
+            createdAi.Add(line);
+        }
+
+        /// <summary>
+        /// Keeps the aircraft from being created again while connected.
+        /// </summary>
+        public void IgnoreAircraft(string icao24)
+        {
+            if (!removedAi.Contains(icao24))
+            {
+                removedAi.Add(icao24);
+            }
+        }
+
+        /// <summary>
+        /// True if the simulator listed the airport nearby within the last 30 seconds.
+        /// </summary>
+        public bool IsAirportInCache(string icao)
+        {
+            return icao != null && cachedIcaos.ContainsKey(icao);
+        }
+
+        /// <summary>
+        /// Hands the aircraft to the route finder thread, which answers in _RouteResultQueue.
+        /// </summary>
+        public void EnqueueRouteRequest(AiAircraft ac)
+        {
+            _RouteRequestQueue.Enqueue(ac);
+        }
+
+        /// <summary>
+        /// Drops the aircraft from the create buffer, so a later feed update may request it
+        /// again. who tells the caller apart in the log.
+        /// </summary>
+        public void RemoveFromCreateBuffer(string icao24, int who)
+        {
+            if (icao24 != null && createAiBuffer.Remove(icao24) && Definitions.logCreates)
+            {
+                profile.logIt("RemoveFromCreateBuffer " + icao24 + " (" + who + ")");
+            }
+        }
+
+        /// <summary>
+        /// The taxi map of the airport, built once per connection. An airport whose map cannot be
+        /// built is remembered in failedApIcaos and not tried again; null then.
+        /// </summary>
+        public Database.Map GetAirportMap(string icao)
+        {
+            Database.Map map = null;
+            if (icao == null || failedApIcaos.Contains(icao))
+            {
+                return null;
+            }
+            if (!airportMaps.TryGetValue(icao, out map))
+            {
+                try
+                {
+                    map = mapFactory.GenerateMapForIcao(icao, userPosition, true);
+                }
+                catch (Exception ex)
+                {
+                    profile.logIt("GetAirportMap " + icao + ": " + ex.Message);
+                    map = null;
+                }
+                if (map == null)
+                {
+                    failedApIcaos.Add(icao);
+                }
+                else
+                {
+                    airportMaps.Add(icao, map);
+                }
+            }
+            return map;
+        }
+
+        /// <summary>
+        /// The current UTC from the time server (the local clock when it does not answer).
+        /// utcTimer_Tick counts the seconds from here and asks again after 900.
+        /// </summary>
+        private void GetCurrentTime()
+        {
+            dateTimeUtc = googleTimeClient.GetUtcTime();
+            utcOffestSeconds = 0;
+        }
+
+        /// <summary>
+        /// Starts the route finder window on its own thread; one thread serves every connection.
+        /// </summary>
+        private void InitRouteFinder()
+        {
+            if (routeFinderThread != null && routeFinderThread.IsAlive)
+            {
+                return;
+            }
+            routeFinderThread = new Thread(ThreadProcRouteFinder);
+            routeFinderThread.IsBackground = true;
+            routeFinderThread.Start();
+        }
+
+        /// <summary>
+        /// Runs on routeFinderThread; ShowDialog gives the route finder its own message loop.
+        /// </summary>
+        private void ThreadProcRouteFinder()
+        {
+            RouteFinderWindow = new OnlineClient.RouteFinderSC();
+            RouteFinderWindow.ShowDialog();
+        }
+
+        /// <summary>
+        /// Shows the RealTraffic wait window until the client sets _closeWaitDlg.
+        /// </summary>
+        private void ShowWaitWindow()
+        {
+            CloseWaitWindow();
+            waitdlg = new OnlineClient.WaitForRealTraffic();
+            waitdlg.StartPosition = FormStartPosition.CenterParent;
+            waitdlg.Show(this);
+        }
+
+        private void CloseWaitWindow()
+        {
+            if (waitdlg != null)
+            {
+                if (!waitdlg.IsDisposed)
+                {
+                    waitdlg.Close();
+                }
+                waitdlg = null;
+            }
+            _closeWaitDlg = false;
+        }
+
+        /// <summary>
+        /// The simulator's own cameras.cfg in its application data folder.
+        /// </summary>
+        private string SimCamerasCfgPath()
+        {
+            string appData = Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData);
+            switch (actualSim)
+            {
+                case SIMULATOR.FSX:
+                    return System.IO.Path.Combine(appData, "Microsoft", "FSX", "cameras.cfg");
+                case SIMULATOR.FSX_SE:
+                    return System.IO.Path.Combine(appData, "Microsoft", "FSX-SE", "cameras.cfg");
+                case SIMULATOR.P3D_V1:
+                    return System.IO.Path.Combine(appData, "Lockheed Martin", "Prepar3D", "cameras.cfg");
+                default:
+                    return System.IO.Path.Combine(appData, "Lockheed Martin", "Prepar3D v" + actualSim.ToString().Substring(actualSim.ToString().Length - 1), "cameras.cfg");
+            }
+        }
+
+        /// <summary>
+        /// True when the simulator's cameras.cfg has an "Airtraffic" category that view cycling
+        /// reaches, which the AI view needs.
+        /// </summary>
+        private bool IsCamerasCfgAdjusted()
+        {
+            try
+            {
+                string fileName = SimCamerasCfgPath();
+                if (System.IO.File.Exists(fileName))
+                {
+                    BellaRia.ConfigFiles.Category cat = new BellaRia.ConfigFiles.CamerasCfg(fileName).GetCategory("Airtraffic");
+                    return cat != null && !cat.cycleHidden;
+                }
+            }
+            catch (Exception ex)
+            {
+                profile.logIt("cameras.cfg: " + ex.Message);
+            }
+            return false;
+        }
+
+        /// <summary>
+        /// Patches the simulator's cameras.cfg for the AI view (issue "AI view").
+        /// </summary>
+        private void AdjustCamerasCfg()
+        {
+            throw new NotImplementedException();
+        }
+
+        /// <summary>
+        /// Fetches the flight's data again (issue "Live traffic").
+        /// </summary>
+        private void RefreshAircraft(uint objectId)
+        {
+            throw new NotImplementedException();
+        }
+        /// <summary>
+        /// Adds the fee of one FlightAware query to the session's cost shown in labelCost.
+        /// </summary>
+        public void ShowFlightAwareCost(double fee)
+        {
+            flightAwareCost += fee;
+            labelCost.Text = "Cost: $" + flightAwareCost.ToString("F4", profile.numberFormat);
+            labelCost.Visible = true;
         }
         #endregion
 
@@ -880,6 +1239,9 @@ namespace BellaRia
             removedAi.Clear();
             deletedAi.Clear();
             airportMaps.Clear();
+            // The next connection reads the user aircraft again.
+            airFile = null;
+            dsConnectionTimer.Stop();
             viewableAIObjectIds.Clear();
             dataGridView1.Rows.Clear();
             this.simConnectionTimer.Stop();

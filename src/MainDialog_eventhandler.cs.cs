@@ -1,9 +1,4 @@
-using FS_AR;
-using FS_WX_V1;
-using FS_WX_V2;
 using BellaRia.Database;
-using BellaRia.FlightLogger;
-using BellaRia.Helpers;
 using BellaRia.RunwayCam;
 using Microsoft.FlightSimulator.SimConnect;
 using System;
@@ -143,7 +138,6 @@ namespace BellaRia
          * o- we want to keep updating flights from live feed, so we need to do that in a separate thread
          */
 
-        List<BackgroundWorker> myBackWorkers = new List<BackgroundWorker>();
         BackgroundWorker myWorker;
 
         /*
@@ -214,7 +208,7 @@ namespace BellaRia
 
         public void PrepareForUpdate()
         {
-            if (profile.mode == RunMode.online)
+            if (profile.mode == OPERATION_MODE.LIVE)
             {
                 // Each update cycle adds one to the obsolete count of every live aircraft. The
                 // counter is not reset here, so the reset has to happen when a feed update matches
@@ -237,7 +231,7 @@ namespace BellaRia
                 // Online aircraft that are en route or landing are never removed as obsolete, only
                 // ones on the ground or in other states. After 15 counts without a refresh, the
                 // aircraft is removed.
-                if (ac.mode == RunMode.online && ac.trafficState != TRAFFICSTATE.ENROUTE && ac.trafficState != TRAFFICSTATE.LANDING && ac.trafficState != TRAFFICSTATE.SIMAI_ENROUTE)
+                if (ac.mode == OPERATION_MODE.LIVE && ac.trafficState != TRAFFICSTATE.ENROUTE && ac.trafficState != TRAFFICSTATE.LANDING && ac.trafficState != TRAFFICSTATE.SIMAI_ENROUTE)
                 {
                     if (ac.obsoleteCount >= 15)
                     {
@@ -288,31 +282,31 @@ namespace BellaRia
 
                 switch (data.dwRequestID)
                 {
-                    case (uint)DATA_REQUESTS.REQUEST_TAXI_BEACON:
+                    case (uint)DATA_REQUESTS.MARKER_CREATE:
                         markerIds.Add(data.dwObjectID);
                         break;
 
-                    case (uint)DATA_REQUESTS.REQUEST_TAXI_LIGHT:
+                    case (uint)DATA_REQUESTS.TAXILIGHT_CREATE:
                         taxilightIds.Add(data.dwObjectID);
                         break;
 
-                    case (uint)DATA_REQUESTS.CREATE_SIMULATED_AIRCRAFT_WAYPOINTS_DATA:
+                    case (uint)DATA_REQUESTS.CREATE_LIVE_AIRCRAFT:
                         aiHandler.createWaypointsForAi(data.dwObjectID);
                         break;
 
-                    case (uint)DATA_REQUESTS.REQUEST_SIMULATED_AIRCRAFT_DATA:
+                    case (uint)DATA_REQUESTS.CREATE_SIMAI_AIRCRAFT:
                         aiHandler.assignIdToAi(data.dwObjectID);
                         break;
 
-                    case (uint)DATA_REQUESTS.SWITCH_TO_LIVE_AIRCRAFT_DATA:
+                    case (uint)DATA_REQUESTS.SWITCH_TO_LIVE_AIRCRAFT:
                         aiHandler.SwitchToLiveAi(data.dwObjectID);
                         break;
 
-                    case (uint)DATA_REQUESTS.SWITCH_TO_SIMULATED_AIRCRAFT_DATA:
+                    case (uint)DATA_REQUESTS.SWITCH_TO_SIMAI_AIRCRAFT:
                         aiHandler.SwitchToSimAi(data.dwObjectID);
                         break;
 
-                    case (uint)DATA_REQUESTS.CREATE_LIVE_STATIC_AIRCRAFT_DATA:
+                    case (uint)DATA_REQUESTS.CREATE_STATIC_AIRCRAFT:
                         // DequeueCreatedAc returning false ends this case without side effects.
                         // This means a creation callback with no queued aircraft leaves only an
                         // orphan sim object.
@@ -339,7 +333,7 @@ namespace BellaRia
                         simconnect.RequestDataOnSimObject(DATA_REQUESTS.REQUEST_STATIC_AIRCRAFT_DATA, DEFINITIONS.CHECK_OBJECT, data.dwObjectID, SIMCONNECT_PERIOD.ONCE, SIMCONNECT_DATA_REQUEST_FLAG.DEFAULT, 0, 0, 0);
                         break;
 
-                    case (uint)DATA_REQUESTS.CREATE_LIVE_PARKED_AIRCRAFT_DATA:
+                    case (uint)DATA_REQUESTS.CREATE_PARKED_AIRCRAFT:
                         if (!DequeueCreatedAc(out ac)) { break; }
                         if (Definitions.logCreates) { Console.WriteLine("Created parked " + ac.callsign); }
 
@@ -359,7 +353,7 @@ namespace BellaRia
 
                         break;
 
-                    case (uint)DATA_REQUESTS.REQUEST_OFFLINE_AIRCRAFT_DATA:
+                    case (uint)DATA_REQUESTS.CREATE_OFFLINE_AIRCRAFT:
                         if (!DequeueCreatedAc(out ac)) { break; }
                         if (Definitions.logCreates) { Console.WriteLine("Created offline " + ac.callsign); }
 
@@ -380,7 +374,7 @@ namespace BellaRia
 
                         break;
 
-                    case (uint)DATA_REQUESTS.REPLACE_OFFLINE_AI_AIRCRAFT_DATA:
+                    case (uint)DATA_REQUESTS.REPLACE_OFFLINE_AIRCRAFT:
                         if (!DequeueCreatedAc(out ac)) { break; }
                         if (Definitions.logCreates) { Console.WriteLine("Replaced offline " + ac.callsign); }
 
@@ -400,7 +394,7 @@ namespace BellaRia
                         simconnect.RequestDataOnSimObject(DATA_REQUESTS.REPLACE_OFFLINE_AIRCRAFT_DATA, DEFINITIONS.AI_DATASTRUCT, data.dwObjectID, SIMCONNECT_PERIOD.ONCE, SIMCONNECT_DATA_REQUEST_FLAG.DEFAULT, 0, 0, 0);
                         break;
 
-                    case (uint)DATA_REQUESTS.CREATE_SIMULATED_AI_AIRCRAFT_DATA:
+                    case (uint)DATA_REQUESTS.CREATE_OFFLINE_ENROUTE_AIRCRAFT:
                         if (!DequeueCreatedAc(out ac)) { break; }
                         if (Definitions.logCreates) { Console.WriteLine("Created offline enroute " + ac.callsign); }
 
@@ -410,12 +404,12 @@ namespace BellaRia
 
                         break;
 
-                    case (uint)DATA_REQUESTS.CREATE_HELIPAD_OBJECT_REQUEST:
+                    case (uint)DATA_REQUESTS.CREATE_HELIPAD_OBJECT:
                         simconnect.RequestDataOnSimObject(DATA_REQUESTS.CREATE_HELIPAD_OBJECT_DATA, DEFINITIONS.REPOSITION_STRUCT, data.dwObjectID, SIMCONNECT_PERIOD.ONCE, SIMCONNECT_DATA_REQUEST_FLAG.DEFAULT, 0, 0, 0);
 
                         break;
 
-                    case (uint)DATA_REQUESTS.ATTACH_TO_AI_AIRCRAFT:
+                    case (uint)DATA_REQUESTS.ATTACH_AI_OBJECT:
                         // As with chasers, attach callbacks are matched to AttachToAiFiFo strictly
                         // in request order. An empty queue throws, and the catch below logs it.
                         AiAircraft ac2 = AttachToAiFiFo[0];
@@ -425,7 +419,7 @@ namespace BellaRia
                         break;
 
 
-                    case (uint)DATA_REQUESTS.AI_GROUND_STICK_REQUEST:
+                    case (uint)DATA_REQUESTS.CREATE_GROUND_OBJECT:
                         // The ground object is frozen in altitude as soon as it exists. It is then
                         // recorded on the aircraft that heads CreateGroundForAiFiFo.
                         simconnect.TransmitClientEvent(data.dwObjectID, EVENTS.FREEZE_ALTITUDE_TOGGLE, 1, NOTIFICATION_GROUPS.GROUP_FREEZE, SIMCONNECT_EVENT_FLAG.GROUPID_IS_PRIORITY);
@@ -441,18 +435,18 @@ namespace BellaRia
 
                         break;
 
-                    case (uint)DATA_REQUESTS.REQUEST_AI_AIRCRAFT_TRACKER:
+                    case (uint)DATA_REQUESTS.CREATE_AI_TRACKER:
                         aiTrackerObjectId = data.dwObjectID;
 
                         break;
 
-                    case (uint)DATA_REQUESTS.ATTACH_ENGINE_EFFECT_OBJECT:
+                    case (uint)DATA_REQUESTS.CREATE_ENGINE_EFFECT:
                         AiAircraft ac3 = CreateEngineEffectFiFo[0];
                         CreateEngineEffectFiFo.RemoveAt(0);
                         ac3.engineEffects.Add(data.dwObjectID);
                         break;
 
-                    case (uint)DATA_REQUESTS.REQUEST_USER_AIRCRAFT_TRACKER:
+                    case (uint)DATA_REQUESTS.ATTACH_TRACKER_OBJECT:
                         attachedTrackerid = data.dwObjectID;
                         // Observers that were aimed at the user aircraft are retargeted to the new
                         // tracker object, and their track is reapplied.

@@ -38,9 +38,9 @@ namespace BellaRia
         }
 
         /// <summary>
-        /// Throws NullReferenceException when ActivateSim found no installed simulator.
+        /// Null when ActivateSim found no installed simulator.
         /// </summary>
-        public string PathToSimulator { get { return mySim.SimDirectory; } }
+        public string PathToSimulator { get { return mySim != null ? mySim.SimDirectory : null; } }
 
         /// <summary>
         /// read all entries for scenery.cfg configuration file
@@ -408,13 +408,13 @@ namespace BellaRia
                 if (File.Exists(KeyFSX_SE_Path_file))
                 {
                     RegistryKey FSXSimDirectory = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, RegistryView.Registry32);
-                    FSXSimDirectory = FSXSimDirectory.OpenSubKey(@"SOFTWARE\DovetailGames\FSX");
+                    FSXSimDirectory = FSXSimDirectory.OpenSubKey(@"SOFTWARE\Microsoft\Microsoft Games\Flight Simulator\10.0");
                     object PathToFSXDir = null;
                     if (FSXSimDirectory != null)
-                        PathToFSXDir = FSXSimDirectory.GetValue("install_path");
+                        PathToFSXDir = FSXSimDirectory.GetValue("SetupPath");
 
                     if (PathToFSXDir != null && Directory.Exists(PathToFSXDir.ToString()))
-                        mySim = new Simulator(SIMULATOR.FSX_SE, PathToFSXDir.ToString(), KeyFSX_SE_Path_file);
+                        mySim = new Simulator(SIMULATOR.FSX, PathToFSXDir.ToString(), KeyFSX_SE_Path_file);
                 }
             }
         }

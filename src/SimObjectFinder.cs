@@ -234,13 +234,13 @@ namespace BellaRia
         }
 
         /// <summary>
-        /// Builds liveryData from all SimObjects paths of the simulator and sorts it; throws if no
+        /// Builds liveryData from all SimObjects paths of the simulator and sorts it; empty if no
         /// simulator was found.
         /// </summary>
         public void Scan()
         {
             List<string> pathes = new List<string>();
-            mySim.GetSimObjectsPaths(pathes);
+            if (mySim != null) mySim.GetSimObjectsPaths(pathes);
             if (Definitions.logSimo) foreach (string path in pathes) profile.logIt("Path to scan: <" + path + ">");
             liveryData = new List<Livery>();
             foreach (string path in pathes)
@@ -327,13 +327,13 @@ namespace BellaRia
                 if (File.Exists(KeyFSX_SE_Path_file))
                 {
                     RegistryKey FSXSimDirectory = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, RegistryView.Registry32);
-                    FSXSimDirectory = FSXSimDirectory.OpenSubKey(@"SOFTWARE\DovetailGames\FSX");
+                    FSXSimDirectory = FSXSimDirectory.OpenSubKey(@"SOFTWARE\Microsoft\Microsoft Games\Flight Simulator\10.0");
                     object PathToFSXDir = null;
                     if (FSXSimDirectory != null)
-                        PathToFSXDir = FSXSimDirectory.GetValue("install_path");
+                        PathToFSXDir = FSXSimDirectory.GetValue("SetupPath");
 
                     if (PathToFSXDir != null && Directory.Exists(PathToFSXDir.ToString()))
-                        mySim = new Simulator(SIMULATOR.FSX_SE, PathToFSXDir.ToString(), KeyFSX_SE_Path_file);
+                        mySim = new Simulator(SIMULATOR.FSX, PathToFSXDir.ToString(), KeyFSX_SE_Path_file);
                 }
             }
         }

@@ -93,7 +93,7 @@ namespace BellaRia.Bgl
             longitude = BglCalc.LongitudeFromDword(BitConverter.ToInt32(data, 12));
             latitude = BglCalc.LatitudeFromDword(BitConverter.ToInt32(data, 16));
             // Altitude is stored in millimetres and converted the same way as the tower altitude.
-            altitude = BitConverter.ToUInt32(data, 20) / 1000d / Definitions.FeetInMeters;
+            altitude = BitConverter.ToInt32(data, 20) / 1000d / Definitions.FeetInMeters;
 
             towerLongitude = BglCalc.LongitudeFromDword(BitConverter.ToInt32(data, 24));
             towerLatitude = BglCalc.LatitudeFromDword(BitConverter.ToInt32(data, 28));
@@ -107,8 +107,8 @@ namespace BellaRia.Bgl
             traffic = data[53];
             zero = BitConverter.ToInt16(data, 54);
 
-            // start reading the reference to subsections
-            uint remainingSize = this.size - 56;
+            // start reading the reference to subsections, after the header bytes actually read
+            uint remainingSize = this.size - (uint)data.Length;
             int taxiPointIndex = 0, parkingIndex = 0;
             short subType;
             uint secSubSize;
@@ -132,7 +132,7 @@ namespace BellaRia.Bgl
                         // pad/null - pad memory to certain size or restart 512 byte sections.
                     case 0x00:
                         // reset pointer back to correct pos
-                        fsSource.Seek(2, SeekOrigin.Current);
+                        fsSource.Seek(-4, SeekOrigin.Current);
                         secSubSize = 2;
                         continue;
                     // primary Runway section (no offsets)

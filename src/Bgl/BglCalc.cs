@@ -34,8 +34,9 @@ namespace BellaRia.Bgl
             }
 
             List<int> digits = new List<int>();
+            if (b > 0 && b <= 37) digits.Add(b);
             // Base-38 digits, most significant first; the leading digit is added once the quotient
-            // drops to 37 or below.
+            // drops to 37 or below (a one-character ident is that digit alone).
             while (b > 37)
             {
                 int modulo = b % 38;

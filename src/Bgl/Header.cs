@@ -63,7 +63,7 @@ namespace BellaRia.Bgl
             {
                 Section section = new Section(fsSource);
 
-                //only NAMES and APT sections are stored
+                //only APT and WAYPOINT sections are stored
                 if (section.type == 0x03)
                     sections.Add(section);
                 if (section.type == 0x22)

@@ -146,7 +146,7 @@ namespace BellaRia.Database
 
         if (OnRw && RwName != null)
         {
-            var fallback = GetClosestRunwayPoint(loc);
+            var fallback = GetClosestRunwayPointOnRunway(loc, RwName);
             if (fallback != null)
             {
                 List<Edge> taxiways = new List<Edge>();
@@ -176,9 +176,9 @@ namespace BellaRia.Database
                     {
                         List<Edge> taxiways = new List<Edge>();
                         visited.Clear();
-                        // Requires the gate to have at least one connection, otherwise indexing
-                        // [0] throws.
-                        gateNodes.Add(gate.Connections[0]);
+                        // A stand without connections gives no gate edge.
+                        if (gate.Connections.Count > 0)
+                            gateNodes.Add(gate.Connections[0]);
                         FindTaxiConnectionsForGate(gate, taxiways);
                         foreach (Edge e in taxiways)
                         {
@@ -651,8 +651,8 @@ namespace BellaRia.Database
             Node closestNode = null;
             foreach (Node n in Nodes)
             {
-                // Requires an exact, case-sensitive StrId match with rwid.
-                if (n.Type == 2 && n.StrId.Equals(rwid))
+                // Requires an exact, case-sensitive StrId match with rwid; a null StrId never matches.
+                if (n.Type == 2 && rwid != null && rwid.Equals(n.StrId))
                 {
                     double dist = GeoCalc.distanceFeet(loc, n.Point);
                     if (closest == 0 || dist < closest)

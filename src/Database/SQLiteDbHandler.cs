@@ -70,8 +70,8 @@ namespace BellaRia.Database
 
             int nullPos;
 
-            // cut off after a NULL char
-            if ((nullPos = source.IndexOf("\0")) == 0)
+            // cut off after a NULL char (ordinal char search: the string overload is culture-sensitive)
+            if ((nullPos = source.IndexOf('\0')) == 0)
                 return "";
             // Everything from the first NUL onward is dropped, so "ab\0cd" becomes "ab"; a leading
             // NUL yields an empty string.

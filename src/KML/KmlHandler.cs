@@ -336,7 +336,7 @@ namespace BellaRia.KML
                         // through to the taxiway style.
                         if (edge.Type == 2)
                         {
-                            pmark.Style.LineStyle.color = "7fFF0000";
+                            pmark.Style.LineStyle.color = "7f0000FF";
                             pmark.name = "runway point";
                             pmark.description = "";
                         }

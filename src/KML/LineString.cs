@@ -1,3 +1,5 @@
+using System.Xml.Serialization;
+
 namespace BellaRia.KML
 {
     /// <summary>
@@ -6,6 +8,7 @@ namespace BellaRia.KML
     public class LineString
     {
         public int extrude;
+        [XmlElement("tessellate")]
         public int tesselate;
         public string altitudeMode;
         public string coordinates;

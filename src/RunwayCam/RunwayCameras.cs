@@ -116,7 +116,7 @@ namespace BellaRia.RunwayCam
                     double heading = GeoCalc.degreeBearing(filteredPoints[0], filteredPoints[1]);
                     foreach (GeoLocation p in filteredPoints)
                     {
-                        if (GeoCalc.GetAngleBetween(p.Heading, heading) < 45)
+                        if (Math.Abs(GeoCalc.GetAngleBetween(p.Heading, heading)) < 45)
                         {
                             prependLabel = p.Description;
                             break;
@@ -227,15 +227,14 @@ namespace BellaRia.RunwayCam
             {
                 numPart -= 36;
             }
-            // Any suffix other than exactly "L" becomes "L", so "R", "C" or anything longer all
-            // map to "L".
+            // "L" and "R" swap; "C" and any other suffix stay as they are.
             if (suffix.Length > 0)
             {
                 if (suffix.Equals("L"))
                 {
                     suffix = "R";
                 }
-                else
+                else if (suffix.Equals("R"))
                 {
                     suffix = "L";
                 }

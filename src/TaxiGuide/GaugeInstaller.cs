@@ -5,7 +5,7 @@ using System.Drawing;
 using System.IO;
 using System.Text;
 using System.Windows.Forms;
-using BellaRia.Configfiles;
+using BellaRia.ConfigFiles;
 
 namespace BellaRia.TaxiGuide
 {
@@ -123,12 +123,14 @@ namespace BellaRia.TaxiGuide
 
         private void buttonRestorePanel_Click(object sender, EventArgs e)
         {
-            if (airFile != null)
+            if (airFile != null && panelcfg != null)
             {
                 FileInfo fi = new FileInfo(airFile);
                 if (fi.Exists)
                 {
-                    FileInfo panelfi = new FileInfo(Path.Combine(Path.Combine(fi.Directory.FullName, "Panel"), "panel.cfg"));
+                    // The backup lies where the file was written: the alias folder when the
+                    // aircraft's panel.cfg names one.
+                    FileInfo panelfi = new FileInfo(Path.Combine(panelcfg.panelDir.FullName, "panel.cfg"));
                     string origName = panelfi.FullName + "_orig";
                     if (File.Exists(origName))
                     {

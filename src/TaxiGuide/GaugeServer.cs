@@ -68,8 +68,9 @@ namespace BellaRia.TaxiGuide
                 listener.Bind(localEndPoint);
                 listener.Listen(100);
 
-                // Set the event to nonsignaled state.  
-                if (!_stopnow)
+                // Accept one gauge connection after another, so the gauge can connect again after
+                // its panel window was closed, until the server is stopped.
+                while (!_stopnow)
                 {
                     allDone.Reset();
 
@@ -140,8 +141,9 @@ namespace BellaRia.TaxiGuide
 
                     // A complete key code consists of three colon-separated parts.  
                     content = state.sb.ToString();
-                    int nCodes = content.Split(':').Length;
-                    if (nCodes == 3)
+                    string[] parts = content.Split(':');
+                    int nCodes = parts.Length;
+                    if (nCodes == 3 && parts[2].Length > 0)
                     {
                         RemoteKeyCode code = new RemoteKeyCode(content);
                         inputDlg._KeyEvents.Enqueue(code);
@@ -157,6 +159,16 @@ namespace BellaRia.TaxiGuide
                             state.sb = new StringBuilder();
                             responseHandler.BeginReceive(state.buffer, 0, StateObject.BufferSize, 0, new AsyncCallback(ReadCallback), state);
                         }
+                    }
+                    else
+                    {
+                        // A key code split across packets: keep what came and read the rest. Text
+                        // with more than three parts cannot be split into codes and is dropped.
+                        if (nCodes > 3)
+                        {
+                            state.sb = new StringBuilder();
+                        }
+                        responseHandler.BeginReceive(state.buffer, 0, StateObject.BufferSize, 0, new AsyncCallback(ReadCallback), state);
                     }
                 }
             }

@@ -173,7 +173,9 @@ namespace BellaRia.TaxiGuide
                 startMinimized = false; // Once only
                 WindowState = FormWindowState.Minimized;
             }
-            bGaugeInstall.Visible = false;
+            // The installer edits the loaded aircraft's panel.cfg, so it is offered once the
+            // simulator has reported that aircraft.
+            bGaugeInstall.Visible = MainDialog.Instance.airFile != null;
         }
 
         // The listener thread - to avoid blocking the main GUI thread

@@ -29,13 +29,14 @@ namespace BellaRia.TaxiGuide
                 return Distance1.CompareTo(Distance2);
             }
 
-            // A named GATE or PARK entry still sorts after an unnamed link, whose case returns 1.
+            // A named GATE or PARK entry also sorts before an unnamed link, mirroring the case
+            // below that returns 1.
             if (!String.IsNullOrEmpty(e1.TaxiWayName) && String.IsNullOrEmpty(e2.TaxiWayName))
             {
                 // Named one is preferred
                 if (e1.TaxiWayName.Contains("GATE") || e1.TaxiWayName.Contains("PARK"))
                 {
-                    return 1;
+                    return -1;
                 }
                 return -1;
             }

@@ -3,18 +3,22 @@ using System;
 using System.Collections.Generic;
 using System.Runtime.InteropServices;
 using System.Windows.Forms;
-using static BellaRia.Client;
 
 namespace BellaRia.UserAdjustment
 {
     public partial class AdjustEngineEffect : Form
     {       
         const int WM_USER_SIMCONNECT = 0x0467;
+        /// <summary>
+        /// Title of the exhaust effect SimObject placed behind each jet engine.
+        /// </summary>
+        public const string EffectTitle = "LLTX_Engine_Exhaust";
 
         enum DATA_REQUESTS
         {
             GET_ENGINE_POS,
             CREATE_ENGINE_EFFECT,
+            REMOVE_ENGINE_EFFECT,
         };
 
         enum DEFINITIONS
@@ -176,7 +180,7 @@ namespace BellaRia.UserAdjustment
             {
                 case DATA_REQUESTS.CREATE_ENGINE_EFFECT:
                     // Only CREATE_ENGINE_EFFECT replies are recorded. These object ids make up the
-                    // list that RemoveEngineEffects empties.
+                    // list whose objects RemoveEngineEffects removes.
                     this.engineEffects.Add(data.dwObjectID);
                     break;
             }
@@ -196,7 +200,7 @@ namespace BellaRia.UserAdjustment
                     // back by one more metre. For example, a z of -10 feet with the usual 0.3048
                     // factor gives -3.048 - 1.0 = -4.048.
                     enginePosM.z = rd.enginePos.z * Definitions.FeetInMeters - 1.0;
-
+                    PlaceEngineEffect(enginePosM);
                     break;
             }
         }
@@ -261,8 +265,36 @@ namespace BellaRia.UserAdjustment
             }
         }
 
+        /// <summary>
+        /// Creates an effect object at the exhaust: the aircraft's position moved by the exhaust
+        /// offset plus the edited shift, both in metres (x to the right, y up, z forward).
+        /// </summary>
+        private void PlaceEngineEffect(SIMCONNECT_DATA_XYZ exhaustM)
+        {
+            GeoLocation acLoc = toMerge.currentLoc;
+            double forwardNm = (exhaustM.z + toEdit.shiftZ) / Definitions.FeetInMeters / Definitions.NmInFeet;
+            double rightNm = (exhaustM.x + toEdit.shiftX) / Definitions.FeetInMeters / Definitions.NmInFeet;
+            GeoLocation p = GeoCalc.FindPointAtDistanceFrom(acLoc, acLoc.Heading, forwardNm);
+            p = GeoCalc.FindPointAtDistanceFrom(p, acLoc.Heading + 90, rightNm);
+
+            SIMCONNECT_DATA_INITPOSITION pos;
+            pos.Latitude = p.Latitude;
+            pos.Longitude = p.Longitude;
+            pos.Altitude = acLoc.Altitude + (exhaustM.y + toEdit.shiftY) / Definitions.FeetInMeters;
+            pos.Pitch = 0;
+            pos.Bank = 0;
+            pos.Heading = acLoc.Heading;
+            pos.OnGround = 0;
+            pos.Airspeed = 0;
+            simconnect.AICreateSimulatedObject(EffectTitle, pos, DATA_REQUESTS.CREATE_ENGINE_EFFECT);
+        }
+
         private void RemoveEngineEffects()
         {
+            foreach (uint effectId in engineEffects)
+            {
+                simconnect.AIRemoveObject(effectId, DATA_REQUESTS.REMOVE_ENGINE_EFFECT);
+            }
             engineEffects.Clear();
         }
     }

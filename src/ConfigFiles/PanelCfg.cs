@@ -3,7 +3,7 @@ using System.IO;
 using System.Text;
 using System.Collections.Generic;
 
-namespace BellaRia.Configfiles
+namespace BellaRia.ConfigFiles
 {
     /**
     * Processing the panel.cfg

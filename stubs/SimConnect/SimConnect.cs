@@ -1,0 +1,1179 @@
+// Stand-in for the simulator's managed SimConnect library, used only to run the program here
+// (no simulator runs on this machine). It keeps the objects the program creates and the values it
+// writes, answers requests from them and from the user aircraft state the tester gives, and
+// records every call that reaches "the simulator". Settings (environment variables):
+//   SIMCONNECT_STANDIN_NOSIM=1        the constructor throws COMException (no simulator running)
+//   SIMCONNECT_STANDIN_APPNAME=name   simulator name sent in Open (default "SimConnect stand-in")
+//   SIMCONNECT_STANDIN_BUILD=n        build number sent in Open (default 0)
+//   SIMCONNECT_STANDIN_USER=path      key=value lines: the user aircraft state
+//   SIMCONNECT_STANDIN_CONTROL=path   text file the tester appends commands to
+//   SIMCONNECT_STANDIN_LOG=path       readable log of what reached the simulator
+using System;
+using System.Collections.Generic;
+using System.Globalization;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Runtime.InteropServices;
+using System.Text;
+using System.Threading;
+using System.Windows.Forms;
+
+namespace Microsoft.FlightSimulator.SimConnect
+{
+    /// <summary>
+    /// One connection to the (stand-in) simulator. Replies are queued and announced to the window
+    /// given at construction with its message number; ReceiveMessage raises the next one.
+    /// </summary>
+    public class SimConnect : IDisposable
+    {
+        /// <summary>Object id that means the user aircraft.</summary>
+        public const uint SIMCONNECT_OBJECT_ID_USER = 0;
+        /// <summary>Placeholder for an unused id argument.</summary>
+        public const uint SIMCONNECT_UNUSED = uint.MaxValue;
+
+        /// <summary>Handler of the Open message.</summary>
+        public delegate void RecvOpenEventHandler(SimConnect sender, SIMCONNECT_RECV_OPEN data);
+        /// <summary>Handler of the Quit message.</summary>
+        public delegate void RecvQuitEventHandler(SimConnect sender, SIMCONNECT_RECV data);
+        /// <summary>Handler of a system state answer.</summary>
+        public delegate void RecvSystemStateEventHandler(SimConnect sender, SIMCONNECT_RECV_SYSTEM_STATE data);
+        /// <summary>Handler of an exception message.</summary>
+        public delegate void RecvExceptionEventHandler(SimConnect sender, SIMCONNECT_RECV_EXCEPTION data);
+        /// <summary>Handler of client data.</summary>
+        public delegate void RecvClientDataEventHandler(SimConnect sender, SIMCONNECT_RECV_CLIENT_DATA data);
+        /// <summary>Handler of by-type object data.</summary>
+        public delegate void RecvSimobjectDataBytypeEventHandler(SimConnect sender, SIMCONNECT_RECV_SIMOBJECT_DATA_BYTYPE data);
+        /// <summary>Handler of events.</summary>
+        public delegate void RecvEventEventHandler(SimConnect sender, SIMCONNECT_RECV_EVENT data);
+        /// <summary>Handler of object added/removed events.</summary>
+        public delegate void RecvEventObjectAddremoveEventHandler(SimConnect sender, SIMCONNECT_RECV_EVENT_OBJECT_ADDREMOVE data);
+        /// <summary>Handler of events carrying a file name.</summary>
+        public delegate void RecvEventFilenameEventHandler(SimConnect sender, SIMCONNECT_RECV_EVENT_FILENAME data);
+        /// <summary>Handler of assigned object ids.</summary>
+        public delegate void RecvAssignedObjectIdEventHandler(SimConnect sender, SIMCONNECT_RECV_ASSIGNED_OBJECT_ID data);
+        /// <summary>Handler of airport lists.</summary>
+        public delegate void RecvAirportListEventHandler(SimConnect sender, SIMCONNECT_RECV_AIRPORT_LIST data);
+        /// <summary>Handler of object data.</summary>
+        public delegate void RecvSimobjectDataEventHandler(SimConnect sender, SIMCONNECT_RECV_SIMOBJECT_DATA data);
+
+        /// <summary>Raised once after the connection opens.</summary>
+        public event RecvOpenEventHandler OnRecvOpen;
+        /// <summary>Raised when the simulator quits.</summary>
+        public event RecvQuitEventHandler OnRecvQuit;
+        /// <summary>Raised with the answer to RequestSystemState.</summary>
+        public event RecvSystemStateEventHandler OnRecvSystemState;
+        /// <summary>Raised for errors of earlier calls (the stand-in reports none).</summary>
+        public event RecvExceptionEventHandler OnRecvException;
+        /// <summary>Raised with requested client data.</summary>
+        public event RecvClientDataEventHandler OnRecvClientData;
+        /// <summary>Raised with each object's data for RequestDataOnSimObjectType.</summary>
+        public event RecvSimobjectDataBytypeEventHandler OnRecvSimobjectDataBytype;
+        /// <summary>Raised for system events, mapped client events and menu/text results.</summary>
+        public event RecvEventEventHandler OnRecvEvent;
+        /// <summary>Raised when an object is added or removed.</summary>
+        public event RecvEventObjectAddremoveEventHandler OnRecvEventObjectAddremove;
+        /// <summary>Raised for system events that carry a file name.</summary>
+        public event RecvEventFilenameEventHandler OnRecvEventFilename;
+        /// <summary>Raised with the object id of each AICreate* call, in call order.</summary>
+        public event RecvAssignedObjectIdEventHandler OnRecvAssignedObjectId;
+        /// <summary>Raised with airport lists (the stand-in sends none).</summary>
+        public event RecvAirportListEventHandler OnRecvAirportList;
+        /// <summary>Raised with requested object data.</summary>
+        public event RecvSimobjectDataEventHandler OnRecvSimobjectData;
+
+        /// <summary>One value held for an object, with the units it was given in.</summary>
+        private class Val
+        {
+            public double N;
+            public string S;
+            public double[] X;
+            public string Unit;
+        }
+
+        /// <summary>An object in the simulator: the user aircraft or one that was created.</summary>
+        private class SimObj
+        {
+            public uint Id;
+            public bool Aircraft;
+            public Dictionary<string, Val> Vars = new Dictionary<string, Val>();
+            public object[] Waypoints;
+            public string FlightPlan;
+        }
+
+        private class Datum
+        {
+            public string Name;
+            public string Units;
+            public SIMCONNECT_DATATYPE Type;
+        }
+
+        private class Request
+        {
+            public uint Rid, Did, Oid;
+            public SIMCONNECT_PERIOD Period;
+            public DateTime Last;
+            public bool Pending;
+        }
+
+        private class ClientRequest
+        {
+            public uint Rid, Did;
+            public string Area;
+            public bool ChangedOnly;
+            public byte[] Last;
+            public bool Pending;
+        }
+
+        private class MenuItem
+        {
+            public string Text;
+            public uint EventId, Data;
+        }
+
+        private const uint UserId = 1;
+        private static readonly Dictionary<uint, SimObj> objects = new Dictionary<uint, SimObj>();
+        private static readonly Dictionary<string, byte[]> clientAreas = new Dictionary<string, byte[]>(StringComparer.OrdinalIgnoreCase);
+        private static readonly List<SimConnect> live = new List<SimConnect>();
+        private static uint nextObjectId = 2;
+        private static string userAircraftPath = "";
+        private static uint simState;
+        private static readonly string logPath = Environment.GetEnvironmentVariable("SIMCONNECT_STANDIN_LOG");
+        private static readonly string controlPath = Environment.GetEnvironmentVariable("SIMCONNECT_STANDIN_CONTROL");
+        private static long controlPos = (controlPath != null && File.Exists(controlPath)) ? new FileInfo(controlPath).Length : 0;
+        private static readonly MethodInfo wndProc = typeof(Control).GetMethod("WndProc",
+            BindingFlags.Instance | BindingFlags.NonPublic, null, new Type[] { typeof(Message).MakeByRefType() }, null);
+
+        private readonly string name;
+        private readonly IntPtr hWnd;
+        private readonly int message;
+        private readonly System.Windows.Forms.Timer frameTimer = new System.Windows.Forms.Timer();
+        private readonly Queue<Action> queue = new Queue<Action>();
+        private bool disposed;
+        private readonly Dictionary<uint, List<Datum>> defines = new Dictionary<uint, List<Datum>>();
+        private readonly Dictionary<uint, Type> defineTypes = new Dictionary<uint, Type>();
+        private readonly Dictionary<uint, Type> clientDefineTypes = new Dictionary<uint, Type>();
+        private readonly Dictionary<uint, List<uint[]>> clientDefines = new Dictionary<uint, List<uint[]>>();
+        private readonly Dictionary<uint, string> clientDataNames = new Dictionary<uint, string>();
+        private readonly Dictionary<uint, string> eventNames = new Dictionary<uint, string>();
+        private readonly Dictionary<uint, uint> eventGroups = new Dictionary<uint, uint>();
+        private readonly Dictionary<string, uint> systemEvents = new Dictionary<string, uint>(StringComparer.OrdinalIgnoreCase);
+        private readonly List<MenuItem> menuItems = new List<MenuItem>();
+        private readonly Dictionary<uint, Request> periodic = new Dictionary<uint, Request>();
+        private readonly Dictionary<uint, ClientRequest> clientRequests = new Dictionary<uint, ClientRequest>();
+        private uint? menuTextEvent;
+
+        /// <summary>
+        /// Opens a connection; replies are announced to window hWnd with message userEventWin32.
+        /// Throws COMException when SIMCONNECT_STANDIN_NOSIM=1 (no simulator running).
+        /// </summary>
+        public SimConnect(string szName, IntPtr hWnd, uint userEventWin32, WaitHandle hEventHandle, uint configIndex)
+        {
+            if (Environment.GetEnvironmentVariable("SIMCONNECT_STANDIN_NOSIM") == "1")
+            {
+                Log(szName + ": refused, no simulator (SIMCONNECT_STANDIN_NOSIM=1)");
+                throw new COMException("No simulator is running (SIMCONNECT_STANDIN_NOSIM=1)", unchecked((int)0x80004005));
+            }
+            name = szName;
+            this.hWnd = hWnd;
+            message = (int)userEventWin32;
+            if (!objects.ContainsKey(UserId))
+            {
+                objects[UserId] = new SimObj { Id = UserId, Aircraft = true };
+                LoadUserState();
+            }
+            live.Add(this);
+            SIMCONNECT_RECV_OPEN open = new SIMCONNECT_RECV_OPEN();
+            open.szApplicationName = Environment.GetEnvironmentVariable("SIMCONNECT_STANDIN_APPNAME") ?? "SimConnect stand-in";
+            uint build;
+            uint.TryParse(Environment.GetEnvironmentVariable("SIMCONNECT_STANDIN_BUILD"), out build);
+            open.dwApplicationBuildMajor = build;
+            Note("OPEN as \"" + open.szApplicationName + "\" build " + build);
+            Enqueue(() => OnRecvOpen?.Invoke(this, open));
+            frameTimer.Interval = 66;
+            frameTimer.Tick += FrameTick;
+            frameTimer.Start();
+        }
+
+        /// <summary>Raises the next queued reply, if any; called when the window gets the message.</summary>
+        public void ReceiveMessage()
+        {
+            if (disposed || queue.Count == 0)
+            {
+                return;
+            }
+            queue.Dequeue()();
+        }
+
+        /// <summary>Closes the connection; nothing is delivered afterwards.</summary>
+        public void Dispose()
+        {
+            if (disposed)
+            {
+                return;
+            }
+            disposed = true;
+            frameTimer.Stop();
+            frameTimer.Dispose();
+            queue.Clear();
+            live.Remove(this);
+            Note("CLOSE");
+        }
+
+        /// <summary>Adds a datum (simulation variable) to a data definition.</summary>
+        public void AddToDataDefinition(Enum defineId, string datumName, string unitsName, SIMCONNECT_DATATYPE datumType, float epsilon, uint datumId)
+        {
+            uint did = Id(defineId);
+            if (!defines.ContainsKey(did))
+            {
+                defines[did] = new List<Datum>();
+            }
+            defines[did].Add(new Datum { Name = Key(datumName), Units = unitsName, Type = datumType });
+        }
+
+        /// <summary>Sets the struct that data of a definition is delivered as.</summary>
+        public void RegisterDataDefineStruct<T>(Enum defineId)
+        {
+            defineTypes[Id(defineId)] = typeof(T);
+        }
+
+        /// <summary>Sets the struct that data of a definition is delivered as, for one kind of message.</summary>
+        public void RegisterStruct<TRecv, T>(Enum id)
+        {
+            if (typeof(TRecv) == typeof(SIMCONNECT_RECV_CLIENT_DATA))
+            {
+                clientDefineTypes[Id(id)] = typeof(T);
+            }
+            else
+            {
+                defineTypes[Id(id)] = typeof(T);
+            }
+        }
+
+        /// <summary>Requests an object's data once or periodically; NEVER cancels the request id.</summary>
+        public void RequestDataOnSimObject(Enum requestId, Enum defineId, uint objectId, SIMCONNECT_PERIOD period, SIMCONNECT_DATA_REQUEST_FLAG flags, uint origin, uint interval, uint limit)
+        {
+            uint rid = Id(requestId), did = Id(defineId), oid = Obj(objectId);
+            if (period == SIMCONNECT_PERIOD.NEVER)
+            {
+                periodic.Remove(rid);
+            }
+            else if (period == SIMCONNECT_PERIOD.ONCE)
+            {
+                object[] data = BuildData(did, oid);
+                if (data != null)
+                {
+                    Enqueue(() => OnRecvSimobjectData?.Invoke(this, new SIMCONNECT_RECV_SIMOBJECT_DATA { dwRequestID = rid, dwObjectID = oid, dwDefineID = did, dwData = data }));
+                }
+            }
+            else
+            {
+                periodic[rid] = new Request { Rid = rid, Did = did, Oid = oid, Period = period, Last = DateTime.MinValue };
+            }
+        }
+
+        /// <summary>Requests the data of every aircraft within radiusMeters of the user, one message each.</summary>
+        public void RequestDataOnSimObjectType(Enum requestId, Enum defineId, uint radiusMeters, SIMCONNECT_SIMOBJECT_TYPE type)
+        {
+            uint rid = Id(requestId), did = Id(defineId);
+            SimObj user = objects[UserId];
+            foreach (SimObj o in objects.Values.Where(o => o.Aircraft).OrderBy(o => o.Id).ToList())
+            {
+                if (Distance(user, o) <= radiusMeters)
+                {
+                    uint oid = o.Id;
+                    object[] data = BuildData(did, oid);
+                    Enqueue(() => OnRecvSimobjectDataBytype?.Invoke(this, new SIMCONNECT_RECV_SIMOBJECT_DATA_BYTYPE { dwRequestID = rid, dwObjectID = oid, dwDefineID = did, dwData = data }));
+                }
+            }
+        }
+
+        /// <summary>Writes an object's data (a struct for the definition, or an object[] of waypoints).</summary>
+        public void SetDataOnSimObject(Enum defineId, uint objectId, SIMCONNECT_DATA_SET_FLAG flags, object data)
+        {
+            uint did = Id(defineId), oid = Obj(objectId);
+            SimObj o;
+            List<Datum> def;
+            if (!objects.TryGetValue(oid, out o) || !defines.TryGetValue(did, out def) || def.Count == 0)
+            {
+                Note("SET define " + did + " on unknown object or define, id=" + oid);
+                return;
+            }
+            if (data is object[])
+            {
+                o.Waypoints = (object[])((object[])data).Clone();
+                Note("WAYPOINTS id=" + oid + " count=" + o.Waypoints.Length + " " + string.Join("; ", o.Waypoints.OfType<SIMCONNECT_DATA_WAYPOINT>().Select(w =>
+                    F(w.Latitude) + "," + F(w.Longitude) + " alt " + F(w.Altitude) + " flags " + w.Flags + " kts " + F(w.ktsSpeed))));
+                return;
+            }
+            byte[] bytes = StructBytes(data);
+            int pos = 0;
+            StringBuilder sb = new StringBuilder();
+            foreach (Datum d in def)
+            {
+                int size = Size(d.Type);
+                if (pos + size > bytes.Length)
+                {
+                    break;
+                }
+                Val v = new Val { Unit = d.Units };
+                switch (d.Type)
+                {
+                    case SIMCONNECT_DATATYPE.INT32: v.N = BitConverter.ToInt32(bytes, pos); break;
+                    case SIMCONNECT_DATATYPE.INT64: v.N = BitConverter.ToInt64(bytes, pos); break;
+                    case SIMCONNECT_DATATYPE.FLOAT64: v.N = BitConverter.ToDouble(bytes, pos); break;
+                    case SIMCONNECT_DATATYPE.XYZ: v.X = new double[] { BitConverter.ToDouble(bytes, pos), BitConverter.ToDouble(bytes, pos + 8), BitConverter.ToDouble(bytes, pos + 16) }; break;
+                    case SIMCONNECT_DATATYPE.STRING64:
+                    case SIMCONNECT_DATATYPE.STRING256: v.S = Encoding.Default.GetString(bytes, pos, size).Split('\0')[0]; break;
+                    default: continue;
+                }
+                pos += size;
+                o.Vars[d.Name] = v;
+                sb.Append(" " + d.Name + "=" + Show(v));
+            }
+            Note("SET id=" + oid + " define " + did + ":" + sb);
+        }
+
+        /// <summary>Asks for a system state: "AircraftLoaded" (aircraft file) or "Sim" (1 while flying).</summary>
+        public void RequestSystemState(Enum requestId, string state)
+        {
+            SIMCONNECT_RECV_SYSTEM_STATE reply = new SIMCONNECT_RECV_SYSTEM_STATE { dwRequestID = Id(requestId), szString = "" };
+            if (string.Equals(state, "AircraftLoaded", StringComparison.OrdinalIgnoreCase))
+            {
+                reply.szString = userAircraftPath;
+            }
+            else if (string.Equals(state, "Sim", StringComparison.OrdinalIgnoreCase))
+            {
+                reply.dwInteger = simState;
+            }
+            Enqueue(() => OnRecvSystemState?.Invoke(this, reply));
+        }
+
+        /// <summary>Subscribes a client event id to a named system event.</summary>
+        public void SubscribeToSystemEvent(Enum eventId, string systemEventName)
+        {
+            systemEvents[systemEventName] = Id(eventId);
+        }
+
+        /// <summary>Maps a client event id to a simulator event name.</summary>
+        public void MapClientEventToSimEvent(Enum eventId, string eventName)
+        {
+            eventNames[Id(eventId)] = eventName;
+        }
+
+        /// <summary>Adds a client event to a notification group, so this client hears when it fires.</summary>
+        public void AddClientEventToNotificationGroup(Enum groupId, Enum eventId, bool maskable)
+        {
+            eventGroups[Id(eventId)] = Id(groupId);
+        }
+
+        /// <summary>Sends a mapped event to an object in the simulator.</summary>
+        public void TransmitClientEvent(uint objectId, Enum eventId, uint data, Enum groupId, SIMCONNECT_EVENT_FLAG flags)
+        {
+            uint eid = Id(eventId), oid = Obj(objectId);
+            string simEvent;
+            if (!eventNames.TryGetValue(eid, out simEvent))
+            {
+                simEvent = "#" + eid;
+            }
+            Note("EVENT " + simEvent + " id=" + oid + " data=" + data);
+            ApplySimEvent(simEvent, oid, data);
+        }
+
+        /// <summary>Adds an item to the simulator's add-on menu; data comes back with its selection.</summary>
+        public void MenuAddItem(string menuItem, Enum menuEventId, uint data)
+        {
+            menuItems.Add(new MenuItem { Text = menuItem, EventId = Id(menuEventId), Data = data });
+            Note("MENU add \"" + menuItem + "\" event " + Id(menuEventId) + " data " + data);
+        }
+
+        /// <summary>Adds a sub-item under a menu item.</summary>
+        public void MenuAddSubItem(Enum menuEventId, string menuItem, Enum subMenuEventId, uint data)
+        {
+            menuItems.Add(new MenuItem { Text = menuItem, EventId = Id(subMenuEventId), Data = data });
+            Note("MENU add \"" + menuItem + "\" event " + Id(subMenuEventId) + " data " + data + " under event " + Id(menuEventId));
+        }
+
+        /// <summary>Shows text or a menu ('\0'-separated title, prompt and entries) in the simulator.</summary>
+        public void Text(SIMCONNECT_TEXT_TYPE type, float timeSeconds, Enum eventId, object data)
+        {
+            // The text is read from the struct's string field, not marshalled: Mono's marshaller
+            // stops a string at its first '\0', and a menu holds several.
+            FieldInfo field = data == null ? null : data.GetType().GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic).FirstOrDefault(f => f.FieldType == typeof(string));
+            string text = (data as string ?? (field == null ? null : field.GetValue(data) as string) ?? "").TrimEnd('\0').Replace('\0', '|');
+            if (type == SIMCONNECT_TEXT_TYPE.MENU)
+            {
+                menuTextEvent = Id(eventId);
+            }
+            Note("TEXT " + type + " " + timeSeconds + "s event " + Id(eventId) + " \"" + text + "\"");
+        }
+
+        /// <summary>Creates a simulated object (no ATC) and answers with its object id.</summary>
+        public void AICreateSimulatedObject(string szContainerTitle, SIMCONNECT_DATA_INITPOSITION initPos, Enum requestId)
+        {
+            SimObj o = NewObject(szContainerTitle, false);
+            SetPosition(o, initPos);
+            Created(o, requestId, "SIMOBJECT");
+        }
+
+        /// <summary>Creates an aircraft outside ATC and answers with its object id.</summary>
+        public void AICreateNonATCAircraft(string szContainerTitle, string szTailNumber, SIMCONNECT_DATA_INITPOSITION initPos, Enum requestId)
+        {
+            SimObj o = NewObject(szContainerTitle, true);
+            SetString(o, "ATC ID", szTailNumber);
+            SetPosition(o, initPos);
+            Created(o, requestId, "NONATC");
+        }
+
+        /// <summary>Creates an aircraft parked at an airport and answers with its object id.</summary>
+        public void AICreateParkedATCAircraft(string szContainerTitle, string szTailNumber, string szAirportID, Enum requestId)
+        {
+            SimObj o = NewObject(szContainerTitle, true);
+            SetString(o, "ATC ID", szTailNumber);
+            SetString(o, "AI TRAFFIC FROMAIRPORT", szAirportID);
+            SetNumber(o, "SIM ON GROUND", 1, null);
+            Created(o, requestId, "PARKED at " + szAirportID);
+        }
+
+        /// <summary>Creates an aircraft flying a flight plan and answers with its object id.</summary>
+        public void AICreateEnrouteATCAircraft(string szContainerTitle, string szTailNumber, int iFlightNumber, string szFlightPlanPath, double dFlightPlanPosition, bool bTouchAndGo, Enum requestId)
+        {
+            SimObj o = NewObject(szContainerTitle, true);
+            SetString(o, "ATC ID", szTailNumber);
+            SetString(o, "ATC FLIGHT NUMBER", iFlightNumber.ToString(CultureInfo.InvariantCulture));
+            o.FlightPlan = szFlightPlanPath;
+            Created(o, requestId, "ENROUTE flight " + iFlightNumber + " plan \"" + szFlightPlanPath + "\" at " + F(dFlightPlanPosition) + " touchAndGo " + bTouchAndGo);
+        }
+
+        /// <summary>Gives an AI aircraft a flight plan.</summary>
+        public void AISetAircraftFlightPlan(uint objectId, string szFlightPlanPath, Enum requestId)
+        {
+            SimObj o;
+            if (objects.TryGetValue(Obj(objectId), out o))
+            {
+                o.FlightPlan = szFlightPlanPath;
+            }
+            Note("FLIGHTPLAN id=" + objectId + (o == null ? " (unknown object)" : "") + " \"" + szFlightPlanPath + "\"");
+        }
+
+        /// <summary>Removes an AI object; subscribers hear ObjectRemoved.</summary>
+        public void AIRemoveObject(uint objectId, Enum requestId)
+        {
+            RemoveObject(objectId);
+        }
+
+        /// <summary>Maps a client data area name to a client data id.</summary>
+        public void MapClientDataNameToID(string szClientDataName, Enum clientDataId)
+        {
+            clientDataNames[Id(clientDataId)] = szClientDataName;
+        }
+
+        /// <summary>Adds a piece (offset, size in bytes) to a client data definition.</summary>
+        public void AddToClientDataDefinition(Enum defineId, uint dwOffset, uint dwSizeOrType, float fEpsilon, uint datumId)
+        {
+            uint did = Id(defineId);
+            if (!clientDefines.ContainsKey(did))
+            {
+                clientDefines[did] = new List<uint[]>();
+            }
+            clientDefines[did].Add(new uint[] { dwOffset, dwSizeOrType });
+        }
+
+        /// <summary>Creates a client data area of the given size (kept if it already exists).</summary>
+        public void CreateClientData(Enum clientDataId, uint dwSize, SIMCONNECT_CREATE_CLIENT_DATA_FLAG flags)
+        {
+            string area = AreaName(clientDataId);
+            byte[] old;
+            clientAreas.TryGetValue(area, out old);
+            if (old == null || old.Length < dwSize)
+            {
+                byte[] bytes = new byte[dwSize];
+                if (old != null)
+                {
+                    old.CopyTo(bytes, 0);
+                }
+                clientAreas[area] = bytes;
+            }
+        }
+
+        /// <summary>Requests client data each frame (CHANGED: only when it differs); NEVER cancels.</summary>
+        public void RequestClientData(Enum clientDataId, Enum requestId, Enum defineId, SIMCONNECT_CLIENT_DATA_PERIOD period, SIMCONNECT_CLIENT_DATA_REQUEST_FLAG flags, uint origin, uint interval, uint limit)
+        {
+            uint rid = Id(requestId);
+            if (period == SIMCONNECT_CLIENT_DATA_PERIOD.NEVER)
+            {
+                clientRequests.Remove(rid);
+                return;
+            }
+            ClientRequest r = new ClientRequest { Rid = rid, Did = Id(defineId), Area = AreaName(clientDataId) };
+            r.ChangedOnly = (flags & SIMCONNECT_CLIENT_DATA_REQUEST_FLAG.CHANGED) != 0;
+            r.Last = r.ChangedOnly ? ReadClientData(r.Area, r.Did) : null;
+            clientRequests[rid] = r;
+        }
+
+        /// <summary>Writes a struct into a client data area through a client data definition.</summary>
+        public void SetClientData(Enum clientDataId, Enum defineId, SIMCONNECT_CLIENT_DATA_SET_FLAG flags, uint dwReserved, object data)
+        {
+            string area = AreaName(clientDataId);
+            byte[] bytes = StructBytes(data);
+            List<uint[]> def;
+            if (!clientDefines.TryGetValue(Id(defineId), out def))
+            {
+                def = new List<uint[]> { new uint[] { 0, (uint)bytes.Length } };
+            }
+            int pos = 0;
+            foreach (uint[] piece in def)
+            {
+                int n = (int)Math.Min(piece[1], (uint)(bytes.Length - pos));
+                WriteArea(area, (int)piece[0], bytes, pos, n);
+                pos += n;
+            }
+            Note("CLIENTDATA " + area + " = " + ShowBytes(bytes));
+        }
+
+        private void Enqueue(Action reply)
+        {
+            queue.Enqueue(reply);
+            Control target = Control.FromHandle(hWnd);
+            if (target != null && target.IsHandleCreated && !target.IsDisposed)
+            {
+                target.BeginInvoke(new MethodInvoker(() => Deliver(target)));
+            }
+        }
+
+        private void Deliver(Control target)
+        {
+            if (disposed || target.IsDisposed)
+            {
+                return;
+            }
+            try
+            {
+                wndProc.Invoke(target, new object[] { Message.Create(hWnd, message, IntPtr.Zero, IntPtr.Zero) });
+            }
+            catch (TargetInvocationException ex)
+            {
+                Note("window procedure failed: " + ex.InnerException.Message);
+            }
+        }
+
+        private void FrameTick(object sender, EventArgs e)
+        {
+            PollControl();
+            if (disposed)
+            {
+                return;
+            }
+            DateTime now = DateTime.Now;
+            foreach (Request r in periodic.Values.ToList())
+            {
+                if (r.Pending || (r.Period == SIMCONNECT_PERIOD.SECOND && (now - r.Last).TotalSeconds < 1))
+                {
+                    continue;
+                }
+                object[] data = BuildData(r.Did, r.Oid);
+                if (data == null)
+                {
+                    continue;
+                }
+                r.Pending = true;
+                r.Last = now;
+                Enqueue(() =>
+                {
+                    r.Pending = false;
+                    Request current;
+                    if (periodic.TryGetValue(r.Rid, out current) && current == r)
+                    {
+                        OnRecvSimobjectData?.Invoke(this, new SIMCONNECT_RECV_SIMOBJECT_DATA { dwRequestID = r.Rid, dwObjectID = r.Oid, dwDefineID = r.Did, dwData = data });
+                    }
+                });
+            }
+            foreach (ClientRequest r in clientRequests.Values.ToList())
+            {
+                byte[] bytes = ReadClientData(r.Area, r.Did);
+                if (r.Pending || (r.ChangedOnly && r.Last != null && r.Last.SequenceEqual(bytes)))
+                {
+                    continue;
+                }
+                r.Last = bytes;
+                r.Pending = true;
+                object[] data = new object[] { ToStruct(bytes, clientDefineTypes.ContainsKey(r.Did) ? clientDefineTypes[r.Did] : null) };
+                Enqueue(() =>
+                {
+                    r.Pending = false;
+                    ClientRequest current;
+                    if (clientRequests.TryGetValue(r.Rid, out current) && current == r)
+                    {
+                        OnRecvClientData?.Invoke(this, new SIMCONNECT_RECV_CLIENT_DATA { dwRequestID = r.Rid, dwDefineID = r.Did, dwData = data });
+                    }
+                });
+            }
+        }
+
+        /// <summary>Walks a definition over an object's values into the registered struct; null if the object is gone.</summary>
+        private object[] BuildData(uint did, uint oid)
+        {
+            SimObj o;
+            if (!objects.TryGetValue(oid, out o))
+            {
+                return null;
+            }
+            List<Datum> def;
+            defines.TryGetValue(did, out def);
+            MemoryStream ms = new MemoryStream();
+            foreach (Datum d in def ?? new List<Datum>())
+            {
+                Val v;
+                o.Vars.TryGetValue(d.Name, out v);
+                if (d.Name == "IS USER SIM")
+                {
+                    v = new Val { N = oid == UserId ? 1 : 0 };
+                }
+                bool known = v != null;
+                v = v ?? new Val();
+                double n = v.S != null ? ParseNumber(v.S) : Convert(v.N, v.Unit, d.Units);
+                switch (d.Type)
+                {
+                    case SIMCONNECT_DATATYPE.INT32: ms.Write(BitConverter.GetBytes((int)Math.Round(n)), 0, 4); break;
+                    case SIMCONNECT_DATATYPE.INT64: ms.Write(BitConverter.GetBytes((long)Math.Round(n)), 0, 8); break;
+                    case SIMCONNECT_DATATYPE.FLOAT64: ms.Write(BitConverter.GetBytes(n), 0, 8); break;
+                    case SIMCONNECT_DATATYPE.XYZ:
+                        for (int i = 0; i < 3; i++)
+                        {
+                            ms.Write(BitConverter.GetBytes(v.X == null ? 0.0 : v.X[i]), 0, 8);
+                        }
+                        break;
+                    case SIMCONNECT_DATATYPE.STRING64:
+                    case SIMCONNECT_DATATYPE.STRING256:
+                        byte[] s = new byte[Size(d.Type)];
+                        byte[] text = Encoding.Default.GetBytes(v.S ?? (known ? F(v.N) : ""));
+                        Array.Copy(text, s, Math.Min(text.Length, s.Length - 1));
+                        ms.Write(s, 0, s.Length);
+                        break;
+                }
+            }
+            Type t;
+            defineTypes.TryGetValue(did, out t);
+            return new object[] { ToStruct(ms.ToArray(), t) };
+        }
+
+        private static object ToStruct(byte[] bytes, Type t)
+        {
+            if (t == null)
+            {
+                return bytes.Length >= 4 ? BitConverter.ToUInt32(bytes, 0) : 0u;
+            }
+            byte[] buffer = new byte[Math.Max(bytes.Length, Marshal.SizeOf(t))];
+            bytes.CopyTo(buffer, 0);
+            GCHandle pin = GCHandle.Alloc(buffer, GCHandleType.Pinned);
+            try
+            {
+                return Marshal.PtrToStructure(pin.AddrOfPinnedObject(), t);
+            }
+            finally
+            {
+                pin.Free();
+            }
+        }
+
+        private static byte[] StructBytes(object data)
+        {
+            if (data == null)
+            {
+                return new byte[0];
+            }
+            byte[] bytes = new byte[Marshal.SizeOf(data.GetType())];
+            IntPtr p = Marshal.AllocHGlobal(bytes.Length);
+            try
+            {
+                Marshal.StructureToPtr(data, p, false);
+                Marshal.Copy(p, bytes, 0, bytes.Length);
+            }
+            finally
+            {
+                Marshal.FreeHGlobal(p);
+            }
+            return bytes;
+        }
+
+        private static int Size(SIMCONNECT_DATATYPE type)
+        {
+            switch (type)
+            {
+                case SIMCONNECT_DATATYPE.INT32: return 4;
+                case SIMCONNECT_DATATYPE.INT64:
+                case SIMCONNECT_DATATYPE.FLOAT64: return 8;
+                case SIMCONNECT_DATATYPE.STRING64: return 64;
+                case SIMCONNECT_DATATYPE.STRING256: return 256;
+                case SIMCONNECT_DATATYPE.XYZ: return 24;
+                default: return 0;
+            }
+        }
+
+        /// <summary>Converts between degrees and radians (also per second); other units pass unchanged.</summary>
+        private static double Convert(double n, string from, string to)
+        {
+            from = (from ?? "").ToLowerInvariant();
+            to = (to ?? "").ToLowerInvariant();
+            if (from.Contains("degree") && to.Contains("radian"))
+            {
+                return n * Math.PI / 180;
+            }
+            if (from.Contains("radian") && to.Contains("degree"))
+            {
+                return n * 180 / Math.PI;
+            }
+            return n;
+        }
+
+        private static uint Id(Enum id)
+        {
+            return System.Convert.ToUInt32(id);
+        }
+
+        private static uint Obj(uint objectId)
+        {
+            return objectId == SIMCONNECT_OBJECT_ID_USER ? UserId : objectId;
+        }
+
+        private static string Key(string simvar)
+        {
+            return string.Join(" ", (simvar ?? "").ToUpperInvariant().Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries));
+        }
+
+        private static string F(double n)
+        {
+            return n.ToString("0.######", CultureInfo.InvariantCulture);
+        }
+
+        private static double ParseNumber(string s)
+        {
+            double n;
+            return double.TryParse(s, NumberStyles.Float, CultureInfo.InvariantCulture, out n) ? n : 0;
+        }
+
+        private static string Show(Val v)
+        {
+            return v.S != null ? "\"" + v.S + "\"" : v.X != null ? "(" + string.Join(",", v.X.Select(F)) + ")" : F(v.N);
+        }
+
+        private static string ShowBytes(byte[] bytes)
+        {
+            if (bytes.Length % 8 != 0)
+            {
+                return BitConverter.ToString(bytes);
+            }
+            return string.Join(" ", Enumerable.Range(0, bytes.Length / 8).Select(i => F(BitConverter.ToDouble(bytes, i * 8))));
+        }
+
+        private static void SetNumber(SimObj o, string simvar, double n, string unit)
+        {
+            o.Vars[Key(simvar)] = new Val { N = n, Unit = unit };
+        }
+
+        private static void SetString(SimObj o, string simvar, string s)
+        {
+            o.Vars[Key(simvar)] = new Val { S = s ?? "" };
+        }
+
+        private static void SetPosition(SimObj o, SIMCONNECT_DATA_INITPOSITION p)
+        {
+            SetNumber(o, "PLANE LATITUDE", p.Latitude, "degrees");
+            SetNumber(o, "PLANE LONGITUDE", p.Longitude, "degrees");
+            SetNumber(o, "PLANE PITCH DEGREES", p.Pitch, "degrees");
+            SetNumber(o, "PLANE BANK DEGREES", p.Bank, "degrees");
+            SetNumber(o, "PLANE HEADING DEGREES TRUE", p.Heading, "degrees");
+            SetNumber(o, "SIM ON GROUND", p.OnGround, null);
+            SetNumber(o, "AIRSPEED INDICATED", p.Airspeed, "knots");
+            if (p.OnGround != 0)
+            {
+                // On the ground the object stands at the ground elevation the tester gave for the
+                // user's surroundings (GROUND ALTITUDE), else at 0; the stand-in has no terrain.
+                Val ground;
+                objects[UserId].Vars.TryGetValue("GROUND ALTITUDE", out ground);
+                SetNumber(o, "PLANE ALTITUDE", ground == null ? 0 : ground.N, "feet");
+                SetNumber(o, "PLANE ALT ABOVE GROUND", 0, "feet");
+            }
+            else
+            {
+                SetNumber(o, "PLANE ALTITUDE", p.Altitude, "feet");
+            }
+        }
+
+        private static SimObj NewObject(string title, bool aircraft)
+        {
+            uint id;
+            do
+            {
+                id = nextObjectId++;
+            }
+            while (id == 0 || id == UserId || id == 99999 || id == 9999999 || objects.ContainsKey(id));
+            SimObj o = new SimObj { Id = id, Aircraft = aircraft };
+            SetString(o, "TITLE", title);
+            objects[id] = o;
+            return o;
+        }
+
+        private void Created(SimObj o, Enum requestId, string kind)
+        {
+            uint rid = Id(requestId), oid = o.Id;
+            Note("CREATE " + kind + " req=" + rid + " " + Describe(o));
+            Enqueue(() => OnRecvAssignedObjectId?.Invoke(this, new SIMCONNECT_RECV_ASSIGNED_OBJECT_ID { dwRequestID = rid, dwObjectID = oid }));
+            SystemEvent("ObjectAdded", oid, null);
+        }
+
+        private static void RemoveObject(uint objectId)
+        {
+            SimObj o;
+            uint oid = Obj(objectId);
+            if (oid == UserId || !objects.TryGetValue(oid, out o))
+            {
+                Log("REMOVE id=" + objectId + " refused: " + (oid == UserId ? "user aircraft" : "no such object"));
+                return;
+            }
+            objects.Remove(oid);
+            Log("REMOVE " + Describe(o));
+            SystemEvent("ObjectRemoved", oid, null);
+        }
+
+        private static string Describe(SimObj o)
+        {
+            Func<string, string> v = k => o.Vars.ContainsKey(k) ? Show(o.Vars[k]) : "-";
+            return "id=" + o.Id + " title=" + v("TITLE") + " atc=" + v("ATC ID") + " lat=" + v("PLANE LATITUDE") + " lon=" + v("PLANE LONGITUDE")
+                + " alt=" + v("PLANE ALTITUDE") + " hdg=" + v("PLANE HEADING DEGREES TRUE") + " onground=" + v("SIM ON GROUND")
+                + " waypoints=" + (o.Waypoints == null ? 0 : o.Waypoints.Length) + " plan=" + (o.FlightPlan ?? "-");
+        }
+
+        /// <summary>What a simulator event does to the state the stand-in keeps (radio and clock).</summary>
+        private static void ApplySimEvent(string simEvent, uint oid, uint data)
+        {
+            SimObj o;
+            if (!objects.TryGetValue(oid, out o))
+            {
+                return;
+            }
+            Val zulu;
+            o.Vars.TryGetValue("ZULU TIME", out zulu);
+            double seconds = zulu == null ? 0 : zulu.N;
+            switch (simEvent.ToUpperInvariant())
+            {
+                case "COM_RADIO_SET": SetNumber(o, "COM ACTIVE FREQUENCY:1", data & 0xFFFF, null); break;
+                case "ZULU_HOURS_SET": SetNumber(o, "ZULU TIME", data * 3600 + seconds % 3600, null); break;
+                case "ZULU_MINUTES_SET": SetNumber(o, "ZULU TIME", Math.Floor(seconds / 3600) * 3600 + data * 60 + seconds % 60, null); break;
+                case "ZULU_DAY_SET": SetNumber(o, "ZULU DAY OF YEAR", data, null); break;
+                case "ZULU_YEAR_SET": SetNumber(o, "ZULU YEAR", data, null); break;
+            }
+        }
+
+        /// <summary>Sends a system event to every connection that subscribed to it.</summary>
+        private static void SystemEvent(string eventName, uint data, string fileName)
+        {
+            foreach (SimConnect sc in live.ToList())
+            {
+                uint eid;
+                if (!sc.systemEvents.TryGetValue(eventName, out eid))
+                {
+                    continue;
+                }
+                if (eventName.Equals("ObjectAdded", StringComparison.OrdinalIgnoreCase) || eventName.Equals("ObjectRemoved", StringComparison.OrdinalIgnoreCase))
+                {
+                    sc.Enqueue(() => sc.OnRecvEventObjectAddremove?.Invoke(sc, new SIMCONNECT_RECV_EVENT_OBJECT_ADDREMOVE { uEventID = eid, dwData = data }));
+                }
+                else if (fileName != null)
+                {
+                    sc.Enqueue(() => sc.OnRecvEventFilename?.Invoke(sc, new SIMCONNECT_RECV_EVENT_FILENAME { uEventID = eid, dwData = data, szFileName = fileName }));
+                }
+                else
+                {
+                    sc.Enqueue(() => sc.OnRecvEvent?.Invoke(sc, new SIMCONNECT_RECV_EVENT { uEventID = eid, dwData = data }));
+                }
+            }
+        }
+
+        private string AreaName(Enum clientDataId)
+        {
+            string area;
+            return clientDataNames.TryGetValue(Id(clientDataId), out area) ? area : "#" + Id(clientDataId);
+        }
+
+        private static void WriteArea(string area, int offset, byte[] bytes, int start, int count)
+        {
+            byte[] old;
+            clientAreas.TryGetValue(area, out old);
+            if (old == null || old.Length < offset + count)
+            {
+                byte[] grown = new byte[offset + count];
+                if (old != null)
+                {
+                    old.CopyTo(grown, 0);
+                }
+                clientAreas[area] = old = grown;
+            }
+            Array.Copy(bytes, start, old, offset, count);
+        }
+
+        private byte[] ReadClientData(string area, uint did)
+        {
+            byte[] bytes;
+            clientAreas.TryGetValue(area, out bytes);
+            bytes = bytes ?? new byte[0];
+            List<uint[]> def;
+            if (!clientDefines.TryGetValue(did, out def))
+            {
+                return (byte[])bytes.Clone();
+            }
+            MemoryStream ms = new MemoryStream();
+            foreach (uint[] piece in def)
+            {
+                byte[] part = new byte[piece[1]];
+                if (piece[0] < bytes.Length)
+                {
+                    Array.Copy(bytes, piece[0], part, 0, Math.Min(part.Length, bytes.Length - piece[0]));
+                }
+                ms.Write(part, 0, part.Length);
+            }
+            return ms.ToArray();
+        }
+
+        private static double Distance(SimObj a, SimObj b)
+        {
+            Func<SimObj, string, double> get = (o, k) => o.Vars.ContainsKey(k) ? Convert(o.Vars[k].N, o.Vars[k].Unit, "radians") : 0;
+            double lat1 = get(a, "PLANE LATITUDE"), lat2 = get(b, "PLANE LATITUDE");
+            double dLon = get(b, "PLANE LONGITUDE") - get(a, "PLANE LONGITUDE");
+            double h = Math.Pow(Math.Sin((lat2 - lat1) / 2), 2) + Math.Cos(lat1) * Math.Cos(lat2) * Math.Pow(Math.Sin(dLon / 2), 2);
+            return 2 * 6371000 * Math.Asin(Math.Min(1, Math.Sqrt(h)));
+        }
+
+        /// <summary>
+        /// Reads SIMCONNECT_STANDIN_USER over the user aircraft: simvar=value lines (values of
+        /// LATITUDE/LONGITUDE/...DEGREES simvars in degrees), short names latitude, longitude,
+        /// altitude, heading, pitch, bank, onground, title, plus aircraft (the file "AircraftLoaded"
+        /// reports) and sim (the "Sim" state).
+        /// </summary>
+        private static void LoadUserState()
+        {
+            string path = Environment.GetEnvironmentVariable("SIMCONNECT_STANDIN_USER");
+            if (string.IsNullOrEmpty(path) || !File.Exists(path))
+            {
+                Log("USER no state file" + (string.IsNullOrEmpty(path) ? "" : " " + path));
+                return;
+            }
+            Dictionary<string, string> alias = new Dictionary<string, string>
+            {
+                { "LATITUDE", "PLANE LATITUDE" }, { "LONGITUDE", "PLANE LONGITUDE" }, { "ALTITUDE", "PLANE ALTITUDE" },
+                { "HEADING", "PLANE HEADING DEGREES TRUE" }, { "PITCH", "PLANE PITCH DEGREES" }, { "BANK", "PLANE BANK DEGREES" },
+                { "ONGROUND", "SIM ON GROUND" }
+            };
+            SimObj user = objects[UserId];
+            foreach (string raw in File.ReadAllLines(path))
+            {
+                int eq = raw.IndexOf('=');
+                if (raw.TrimStart().StartsWith("#") || eq < 0)
+                {
+                    continue;
+                }
+                string key = Key(raw.Substring(0, eq)), value = raw.Substring(eq + 1).Trim();
+                if (alias.ContainsKey(key))
+                {
+                    key = alias[key];
+                }
+                if (key == "AIRCRAFT")
+                {
+                    userAircraftPath = value;
+                }
+                else if (key == "SIM")
+                {
+                    simState = (uint)ParseNumber(value);
+                }
+                else if (key == "TITLE" || key.StartsWith("ATC ") || key == "CATEGORY" || key.StartsWith("AI TRAFFIC"))
+                {
+                    SetString(user, key, value);
+                }
+                else
+                {
+                    bool angle = key.Contains("LATITUDE") || key.Contains("LONGITUDE") || key.Contains("DEGREES");
+                    SetNumber(user, key, ParseNumber(value), angle ? "degrees" : null);
+                }
+            }
+            Log("USER " + Describe(user) + " aircraft=\"" + userAircraftPath + "\" sim=" + simState);
+        }
+
+        /// <summary>Reads the lines the tester appended to SIMCONNECT_STANDIN_CONTROL since the last look.</summary>
+        private static void PollControl()
+        {
+            if (controlPath == null)
+            {
+                return;
+            }
+            string text;
+            try
+            {
+                FileInfo fi = new FileInfo(controlPath);
+                if (!fi.Exists || fi.Length == controlPos)
+                {
+                    return;
+                }
+                if (fi.Length < controlPos)
+                {
+                    controlPos = 0;
+                }
+                using (FileStream fs = new FileStream(controlPath, FileMode.Open, FileAccess.Read, FileShare.ReadWrite | FileShare.Delete))
+                {
+                    fs.Seek(controlPos, SeekOrigin.Begin);
+                    byte[] bytes = new byte[fs.Length - controlPos];
+                    int n = fs.Read(bytes, 0, bytes.Length);
+                    int end = Array.LastIndexOf(bytes, (byte)'\n', n - 1);
+                    if (end < 0)
+                    {
+                        return;
+                    }
+                    controlPos += end + 1;
+                    text = Encoding.UTF8.GetString(bytes, 0, end + 1);
+                }
+            }
+            catch (IOException)
+            {
+                return;
+            }
+            foreach (string line in text.Split('\n').Select(l => l.Trim()).Where(l => l.Length > 0 && !l.StartsWith("#")))
+            {
+                Command(line);
+            }
+        }
+
+        /// <summary>Carries out one tester command (the README lists them).</summary>
+        private static void Command(string line)
+        {
+            Log("COMMAND " + line);
+            string[] w = line.Split(new[] { ' ', '\t' }, StringSplitOptions.RemoveEmptyEntries);
+            string word = w[0].ToLowerInvariant();
+            string rest = line.Substring(w[0].Length).Trim();
+            uint number;
+            bool isNumber = uint.TryParse(rest, out number);
+            switch (word)
+            {
+                case "quit":
+                    foreach (SimConnect sc in live.ToList())
+                    {
+                        // After Quit the connection is closed, as the simulator is gone.
+                        sc.Enqueue(() =>
+                        {
+                            sc.OnRecvQuit?.Invoke(sc, new SIMCONNECT_RECV());
+                            sc.Dispose();
+                        });
+                    }
+                    return;
+                case "reload":
+                    LoadUserState();
+                    return;
+                case "dump":
+                    foreach (SimObj o in objects.Values.OrderBy(o => o.Id))
+                    {
+                        Log("OBJECT " + Describe(o));
+                    }
+                    return;
+                case "remove":
+                    RemoveObject(number);
+                    return;
+                case "add":
+                    if (w.Length < 6)
+                    {
+                        break;
+                    }
+                    SimObj added = NewObject(string.Join(" ", w.Skip(5)), true);
+                    SetPosition(added, new SIMCONNECT_DATA_INITPOSITION { Latitude = ParseNumber(w[1]), Longitude = ParseNumber(w[2]), Altitude = ParseNumber(w[3]), Heading = ParseNumber(w[4]) });
+                    Log("CREATE SIMULATOR TRAFFIC " + Describe(added));
+                    SystemEvent("ObjectAdded", added.Id, null);
+                    return;
+                case "clientdata":
+                    if (w.Length < 3)
+                    {
+                        break;
+                    }
+                    byte[] bytes = w.Skip(2).SelectMany(v => BitConverter.GetBytes(ParseNumber(v))).ToArray();
+                    WriteArea(w[1], 0, bytes, 0, bytes.Length);
+                    Log("CLIENTDATA " + w[1] + " = " + ShowBytes(bytes));
+                    return;
+                case "menu":
+                    foreach (SimConnect sc in live.ToList())
+                    {
+                        foreach (MenuItem m in sc.menuItems.Where(m => m.Text.Equals(rest, StringComparison.OrdinalIgnoreCase) || (isNumber && m.EventId == number)))
+                        {
+                            SimConnect target = sc;
+                            MenuItem item = m;
+                            sc.Enqueue(() => target.OnRecvEvent?.Invoke(target, new SIMCONNECT_RECV_EVENT { uEventID = item.EventId, dwData = item.Data }));
+                            return;
+                        }
+                    }
+                    break;
+                case "text":
+                    foreach (SimConnect sc in live.ToList().Where(s => s.menuTextEvent.HasValue))
+                    {
+                        if (!isNumber || number < 1 || number > 10)
+                        {
+                            break;
+                        }
+                        uint eid = sc.menuTextEvent.Value;
+                        SimConnect target = sc;
+                        sc.menuTextEvent = null;
+                        sc.Enqueue(() => target.OnRecvEvent?.Invoke(target, new SIMCONNECT_RECV_EVENT { uEventID = eid, dwData = (uint)(SIMCONNECT_TEXT_RESULT.MENU_SELECT_1 + (int)number - 1) }));
+                        return;
+                    }
+                    break;
+                default:
+                    if (live.Any(sc => sc.systemEvents.ContainsKey(w[0])))
+                    {
+                        bool withFile = word == "aircraftloaded" || word == "flightloaded";
+                        if (word == "aircraftloaded" && rest.Length > 0)
+                        {
+                            userAircraftPath = rest;
+                        }
+                        if (word == "simstart" || word == "simstop")
+                        {
+                            simState = word == "simstart" ? 1u : 0u;
+                        }
+                        SystemEvent(w[0], withFile ? 0 : (uint)ParseNumber(rest), withFile ? (rest.Length > 0 || word != "aircraftloaded" ? rest : userAircraftPath) : null);
+                        return;
+                    }
+                    bool mapped = false;
+                    foreach (SimConnect sc in live.ToList())
+                    {
+                        foreach (KeyValuePair<uint, string> ev in sc.eventNames.Where(ev => ev.Value.Equals(w[0], StringComparison.OrdinalIgnoreCase) && sc.eventGroups.ContainsKey(ev.Key)))
+                        {
+                            SimConnect target = sc;
+                            uint eid = ev.Key, gid = sc.eventGroups[ev.Key], data = (uint)(long)ParseNumber(rest);
+                            sc.Enqueue(() => target.OnRecvEvent?.Invoke(target, new SIMCONNECT_RECV_EVENT { uGroupID = gid, uEventID = eid, dwData = data }));
+                            mapped = true;
+                        }
+                    }
+                    if (mapped)
+                    {
+                        ApplySimEvent(w[0], UserId, (uint)(long)ParseNumber(rest));
+                        return;
+                    }
+                    break;
+            }
+            Log("COMMAND not carried out (unknown, not subscribed, or missing arguments): " + line);
+        }
+
+        private static void Log(string line)
+        {
+            if (string.IsNullOrEmpty(logPath))
+            {
+                return;
+            }
+            try
+            {
+                File.AppendAllText(logPath, DateTime.Now.ToString("HH:mm:ss.fff", CultureInfo.InvariantCulture) + " " + line + Environment.NewLine);
+            }
+            catch (IOException)
+            {
+            }
+        }
+
+        private void Note(string line)
+        {
+            Log(name + ": " + line);
+        }
+    }
+}
