@@ -656,8 +656,7 @@ namespace BellaRia
 
         /// <summary>
         /// Stores the data source of the checked radio. FlightAware has no radio of its own and is
-        /// shown under RealTraffic, so it is kept while that radio is checked. Without a data
-        /// source there is no live traffic, so live and hybrid mode are then not offered.
+        /// shown under RealTraffic, so it is kept while that radio is checked.
         /// </summary>
         private void rBOperations_CheckedChanged(object sender, EventArgs e)
         {
@@ -672,18 +671,6 @@ namespace BellaRia
             else if (rbNoDatasource.Checked)
             {
                 profile.Datasource = DATASOURCE.NONE;
-            }
-            if (Definitions.RestrictModesByDatasource)
-            {
-                bool live = profile.Datasource != DATASOURCE.NONE;
-                rbLiveLive.Enabled = live;
-                bLiveSettings.Enabled = live;
-                rbHybridMode.Enabled = live;
-                bHybridSettings.Enabled = live;
-                if (!live && (rbLiveLive.Checked || rbHybridMode.Checked))
-                {
-                    rbSimAi.Checked = true;
-                }
             }
         }
 

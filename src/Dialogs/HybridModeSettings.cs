@@ -23,7 +23,7 @@ namespace BellaRia
 
         private void InitializeComponent()
         {
-            nudApproachThreshold = AddNumeric("Approach threshold (nm)", profile.HybridApproachThreshold, 0, 500, 1);
+            nudApproachThreshold = AddNumeric("Approach threshold (ft)", profile.HybridApproachThreshold, 0, 60000, 0);
             cbDepartureByDist = AddCheckBox("Switch departures by distance (else by altitude)", profile.HybridDepartureSwitchByDist);
             nudDepartureDist = AddNumeric("Departure threshold (nm)", profile.HybridDepartureThresholdDist, 0, 500, 1);
             nudDepartureAlt = AddNumeric("Departure threshold (ft)", profile.HybridDepartureThresholdAlt, 0, 60000, 0);

@@ -132,6 +132,9 @@ namespace Microsoft.FlightSimulator.SimConnect
         }
 
         private const uint UserId = 1;
+        // The program calls in from worker threads too (creates from its background worker), so
+        // every entry point holds this lock; handlers are raised outside it.
+        private static readonly object gate = new object();
         private static readonly Dictionary<uint, SimObj> objects = new Dictionary<uint, SimObj>();
         private static readonly Dictionary<string, byte[]> clientAreas = new Dictionary<string, byte[]>(StringComparer.OrdinalIgnoreCase);
         private static readonly List<SimConnect> live = new List<SimConnect>();
@@ -169,121 +172,147 @@ namespace Microsoft.FlightSimulator.SimConnect
         /// </summary>
         public SimConnect(string szName, IntPtr hWnd, uint userEventWin32, WaitHandle hEventHandle, uint configIndex)
         {
-            if (Environment.GetEnvironmentVariable("SIMCONNECT_STANDIN_NOSIM") == "1")
+            lock (gate)
             {
-                Log(szName + ": refused, no simulator (SIMCONNECT_STANDIN_NOSIM=1)");
-                throw new COMException("No simulator is running (SIMCONNECT_STANDIN_NOSIM=1)", unchecked((int)0x80004005));
+                if (Environment.GetEnvironmentVariable("SIMCONNECT_STANDIN_NOSIM") == "1")
+                {
+                    Log(szName + ": refused, no simulator (SIMCONNECT_STANDIN_NOSIM=1)");
+                    throw new COMException("No simulator is running (SIMCONNECT_STANDIN_NOSIM=1)", unchecked((int)0x80004005));
+                }
+                name = szName;
+                this.hWnd = hWnd;
+                message = (int)userEventWin32;
+                if (!objects.ContainsKey(UserId))
+                {
+                    objects[UserId] = new SimObj { Id = UserId, Aircraft = true };
+                    LoadUserState();
+                }
+                live.Add(this);
+                SIMCONNECT_RECV_OPEN open = new SIMCONNECT_RECV_OPEN();
+                open.szApplicationName = Environment.GetEnvironmentVariable("SIMCONNECT_STANDIN_APPNAME") ?? "SimConnect stand-in";
+                uint build;
+                uint.TryParse(Environment.GetEnvironmentVariable("SIMCONNECT_STANDIN_BUILD"), out build);
+                open.dwApplicationBuildMajor = build;
+                Note("OPEN as \"" + open.szApplicationName + "\" build " + build);
+                Enqueue(() => OnRecvOpen?.Invoke(this, open));
+                frameTimer.Interval = 66;
+                frameTimer.Tick += FrameTick;
+                frameTimer.Start();
             }
-            name = szName;
-            this.hWnd = hWnd;
-            message = (int)userEventWin32;
-            if (!objects.ContainsKey(UserId))
-            {
-                objects[UserId] = new SimObj { Id = UserId, Aircraft = true };
-                LoadUserState();
-            }
-            live.Add(this);
-            SIMCONNECT_RECV_OPEN open = new SIMCONNECT_RECV_OPEN();
-            open.szApplicationName = Environment.GetEnvironmentVariable("SIMCONNECT_STANDIN_APPNAME") ?? "SimConnect stand-in";
-            uint build;
-            uint.TryParse(Environment.GetEnvironmentVariable("SIMCONNECT_STANDIN_BUILD"), out build);
-            open.dwApplicationBuildMajor = build;
-            Note("OPEN as \"" + open.szApplicationName + "\" build " + build);
-            Enqueue(() => OnRecvOpen?.Invoke(this, open));
-            frameTimer.Interval = 66;
-            frameTimer.Tick += FrameTick;
-            frameTimer.Start();
         }
 
         /// <summary>Raises the next queued reply, if any; called when the window gets the message.</summary>
         public void ReceiveMessage()
         {
-            if (disposed || queue.Count == 0)
+            Action next;
+            lock (gate)
             {
-                return;
+                if (disposed || queue.Count == 0)
+                {
+                    return;
+                }
+                next = queue.Dequeue();
             }
-            queue.Dequeue()();
+            next();
         }
 
         /// <summary>Closes the connection; nothing is delivered afterwards.</summary>
         public void Dispose()
         {
-            if (disposed)
+            lock (gate)
             {
-                return;
+                if (disposed)
+                {
+                    return;
+                }
+                disposed = true;
+                frameTimer.Stop();
+                frameTimer.Dispose();
+                queue.Clear();
+                live.Remove(this);
+                Note("CLOSE");
             }
-            disposed = true;
-            frameTimer.Stop();
-            frameTimer.Dispose();
-            queue.Clear();
-            live.Remove(this);
-            Note("CLOSE");
         }
 
         /// <summary>Adds a datum (simulation variable) to a data definition.</summary>
         public void AddToDataDefinition(Enum defineId, string datumName, string unitsName, SIMCONNECT_DATATYPE datumType, float epsilon, uint datumId)
         {
-            uint did = Id(defineId);
-            if (!defines.ContainsKey(did))
+            lock (gate)
             {
-                defines[did] = new List<Datum>();
+                uint did = Id(defineId);
+                if (!defines.ContainsKey(did))
+                {
+                    defines[did] = new List<Datum>();
+                }
+                defines[did].Add(new Datum { Name = Key(datumName), Units = unitsName, Type = datumType });
             }
-            defines[did].Add(new Datum { Name = Key(datumName), Units = unitsName, Type = datumType });
         }
 
         /// <summary>Sets the struct that data of a definition is delivered as.</summary>
         public void RegisterDataDefineStruct<T>(Enum defineId)
         {
-            defineTypes[Id(defineId)] = typeof(T);
+            lock (gate)
+            {
+                defineTypes[Id(defineId)] = typeof(T);
+            }
         }
 
         /// <summary>Sets the struct that data of a definition is delivered as, for one kind of message.</summary>
         public void RegisterStruct<TRecv, T>(Enum id)
         {
-            if (typeof(TRecv) == typeof(SIMCONNECT_RECV_CLIENT_DATA))
+            lock (gate)
             {
-                clientDefineTypes[Id(id)] = typeof(T);
-            }
-            else
-            {
-                defineTypes[Id(id)] = typeof(T);
+                if (typeof(TRecv) == typeof(SIMCONNECT_RECV_CLIENT_DATA))
+                {
+                    clientDefineTypes[Id(id)] = typeof(T);
+                }
+                else
+                {
+                    defineTypes[Id(id)] = typeof(T);
+                }
             }
         }
 
         /// <summary>Requests an object's data once or periodically; NEVER cancels the request id.</summary>
         public void RequestDataOnSimObject(Enum requestId, Enum defineId, uint objectId, SIMCONNECT_PERIOD period, SIMCONNECT_DATA_REQUEST_FLAG flags, uint origin, uint interval, uint limit)
         {
-            uint rid = Id(requestId), did = Id(defineId), oid = Obj(objectId);
-            if (period == SIMCONNECT_PERIOD.NEVER)
+            lock (gate)
             {
-                periodic.Remove(rid);
-            }
-            else if (period == SIMCONNECT_PERIOD.ONCE)
-            {
-                object[] data = BuildData(did, oid);
-                if (data != null)
+                uint rid = Id(requestId), did = Id(defineId), oid = Obj(objectId);
+                if (period == SIMCONNECT_PERIOD.NEVER)
                 {
-                    Enqueue(() => OnRecvSimobjectData?.Invoke(this, new SIMCONNECT_RECV_SIMOBJECT_DATA { dwRequestID = rid, dwObjectID = oid, dwDefineID = did, dwData = data }));
+                    periodic.Remove(rid);
                 }
-            }
-            else
-            {
-                periodic[rid] = new Request { Rid = rid, Did = did, Oid = oid, Period = period, Last = DateTime.MinValue };
+                else if (period == SIMCONNECT_PERIOD.ONCE)
+                {
+                    object[] data = BuildData(did, oid);
+                    if (data != null)
+                    {
+                        Enqueue(() => OnRecvSimobjectData?.Invoke(this, new SIMCONNECT_RECV_SIMOBJECT_DATA { dwRequestID = rid, dwObjectID = oid, dwDefineID = did, dwData = data }));
+                    }
+                }
+                else
+                {
+                    periodic[rid] = new Request { Rid = rid, Did = did, Oid = oid, Period = period, Last = DateTime.MinValue };
+                }
             }
         }
 
         /// <summary>Requests the data of every aircraft within radiusMeters of the user, one message each.</summary>
         public void RequestDataOnSimObjectType(Enum requestId, Enum defineId, uint radiusMeters, SIMCONNECT_SIMOBJECT_TYPE type)
         {
-            uint rid = Id(requestId), did = Id(defineId);
-            SimObj user = objects[UserId];
-            foreach (SimObj o in objects.Values.Where(o => o.Aircraft).OrderBy(o => o.Id).ToList())
+            lock (gate)
             {
-                if (Distance(user, o) <= radiusMeters)
+                uint rid = Id(requestId), did = Id(defineId);
+                SimObj user = objects[UserId];
+                foreach (SimObj o in objects.Values.Where(o => o.Aircraft).OrderBy(o => o.Id).ToList())
                 {
-                    uint oid = o.Id;
-                    object[] data = BuildData(did, oid);
-                    Enqueue(() => OnRecvSimobjectDataBytype?.Invoke(this, new SIMCONNECT_RECV_SIMOBJECT_DATA_BYTYPE { dwRequestID = rid, dwObjectID = oid, dwDefineID = did, dwData = data }));
+                    if (Distance(user, o) <= radiusMeters)
+                    {
+                        uint oid = o.Id;
+                        object[] data = BuildData(did, oid);
+                        Enqueue(() => OnRecvSimobjectDataBytype?.Invoke(this, new SIMCONNECT_RECV_SIMOBJECT_DATA_BYTYPE { dwRequestID = rid, dwObjectID = oid, dwDefineID = did, dwData = data }));
+                    }
                 }
             }
         }
@@ -291,244 +320,304 @@ namespace Microsoft.FlightSimulator.SimConnect
         /// <summary>Writes an object's data (a struct for the definition, or an object[] of waypoints).</summary>
         public void SetDataOnSimObject(Enum defineId, uint objectId, SIMCONNECT_DATA_SET_FLAG flags, object data)
         {
-            uint did = Id(defineId), oid = Obj(objectId);
-            SimObj o;
-            List<Datum> def;
-            if (!objects.TryGetValue(oid, out o) || !defines.TryGetValue(did, out def) || def.Count == 0)
+            lock (gate)
             {
-                Note("SET define " + did + " on unknown object or define, id=" + oid);
-                return;
-            }
-            if (data is object[])
-            {
-                o.Waypoints = (object[])((object[])data).Clone();
-                Note("WAYPOINTS id=" + oid + " count=" + o.Waypoints.Length + " " + string.Join("; ", o.Waypoints.OfType<SIMCONNECT_DATA_WAYPOINT>().Select(w =>
-                    F(w.Latitude) + "," + F(w.Longitude) + " alt " + F(w.Altitude) + " flags " + w.Flags + " kts " + F(w.ktsSpeed))));
-                return;
-            }
-            byte[] bytes = StructBytes(data);
-            int pos = 0;
-            StringBuilder sb = new StringBuilder();
-            foreach (Datum d in def)
-            {
-                int size = Size(d.Type);
-                if (pos + size > bytes.Length)
+                uint did = Id(defineId), oid = Obj(objectId);
+                SimObj o;
+                List<Datum> def;
+                if (!objects.TryGetValue(oid, out o) || !defines.TryGetValue(did, out def) || def.Count == 0)
                 {
-                    break;
+                    Note("SET define " + did + " on unknown object or define, id=" + oid);
+                    return;
                 }
-                Val v = new Val { Unit = d.Units };
-                switch (d.Type)
+                if (data is object[])
                 {
-                    case SIMCONNECT_DATATYPE.INT32: v.N = BitConverter.ToInt32(bytes, pos); break;
-                    case SIMCONNECT_DATATYPE.INT64: v.N = BitConverter.ToInt64(bytes, pos); break;
-                    case SIMCONNECT_DATATYPE.FLOAT64: v.N = BitConverter.ToDouble(bytes, pos); break;
-                    case SIMCONNECT_DATATYPE.XYZ: v.X = new double[] { BitConverter.ToDouble(bytes, pos), BitConverter.ToDouble(bytes, pos + 8), BitConverter.ToDouble(bytes, pos + 16) }; break;
-                    case SIMCONNECT_DATATYPE.STRING64:
-                    case SIMCONNECT_DATATYPE.STRING256: v.S = Encoding.Default.GetString(bytes, pos, size).Split('\0')[0]; break;
-                    default: continue;
+                    o.Waypoints = (object[])((object[])data).Clone();
+                    Note("WAYPOINTS id=" + oid + " count=" + o.Waypoints.Length + " " + string.Join("; ", o.Waypoints.OfType<SIMCONNECT_DATA_WAYPOINT>().Select(w =>
+                        F(w.Latitude) + "," + F(w.Longitude) + " alt " + F(w.Altitude) + " flags " + w.Flags + " kts " + F(w.ktsSpeed))));
+                    return;
                 }
-                pos += size;
-                o.Vars[d.Name] = v;
-                sb.Append(" " + d.Name + "=" + Show(v));
+                byte[] bytes = StructBytes(data);
+                int pos = 0;
+                StringBuilder sb = new StringBuilder();
+                foreach (Datum d in def)
+                {
+                    int size = Size(d.Type);
+                    if (pos + size > bytes.Length)
+                    {
+                        break;
+                    }
+                    Val v = new Val { Unit = d.Units };
+                    switch (d.Type)
+                    {
+                        case SIMCONNECT_DATATYPE.INT32: v.N = BitConverter.ToInt32(bytes, pos); break;
+                        case SIMCONNECT_DATATYPE.INT64: v.N = BitConverter.ToInt64(bytes, pos); break;
+                        case SIMCONNECT_DATATYPE.FLOAT64: v.N = BitConverter.ToDouble(bytes, pos); break;
+                        case SIMCONNECT_DATATYPE.XYZ: v.X = new double[] { BitConverter.ToDouble(bytes, pos), BitConverter.ToDouble(bytes, pos + 8), BitConverter.ToDouble(bytes, pos + 16) }; break;
+                        case SIMCONNECT_DATATYPE.STRING64:
+                        case SIMCONNECT_DATATYPE.STRING256: v.S = Encoding.Default.GetString(bytes, pos, size).Split('\0')[0]; break;
+                        default: continue;
+                    }
+                    pos += size;
+                    o.Vars[d.Name] = v;
+                    sb.Append(" " + d.Name + "=" + Show(v));
+                }
+                Note("SET id=" + oid + " define " + did + ":" + sb);
             }
-            Note("SET id=" + oid + " define " + did + ":" + sb);
         }
 
         /// <summary>Asks for a system state: "AircraftLoaded" (aircraft file) or "Sim" (1 while flying).</summary>
         public void RequestSystemState(Enum requestId, string state)
         {
-            SIMCONNECT_RECV_SYSTEM_STATE reply = new SIMCONNECT_RECV_SYSTEM_STATE { dwRequestID = Id(requestId), szString = "" };
-            if (string.Equals(state, "AircraftLoaded", StringComparison.OrdinalIgnoreCase))
+            lock (gate)
             {
-                reply.szString = userAircraftPath;
+                SIMCONNECT_RECV_SYSTEM_STATE reply = new SIMCONNECT_RECV_SYSTEM_STATE { dwRequestID = Id(requestId), szString = "" };
+                if (string.Equals(state, "AircraftLoaded", StringComparison.OrdinalIgnoreCase))
+                {
+                    reply.szString = userAircraftPath;
+                }
+                else if (string.Equals(state, "Sim", StringComparison.OrdinalIgnoreCase))
+                {
+                    reply.dwInteger = simState;
+                }
+                Enqueue(() => OnRecvSystemState?.Invoke(this, reply));
             }
-            else if (string.Equals(state, "Sim", StringComparison.OrdinalIgnoreCase))
-            {
-                reply.dwInteger = simState;
-            }
-            Enqueue(() => OnRecvSystemState?.Invoke(this, reply));
         }
 
         /// <summary>Subscribes a client event id to a named system event.</summary>
         public void SubscribeToSystemEvent(Enum eventId, string systemEventName)
         {
-            systemEvents[systemEventName] = Id(eventId);
+            lock (gate)
+            {
+                systemEvents[systemEventName] = Id(eventId);
+            }
         }
 
         /// <summary>Maps a client event id to a simulator event name.</summary>
         public void MapClientEventToSimEvent(Enum eventId, string eventName)
         {
-            eventNames[Id(eventId)] = eventName;
+            lock (gate)
+            {
+                eventNames[Id(eventId)] = eventName;
+            }
         }
 
         /// <summary>Adds a client event to a notification group, so this client hears when it fires.</summary>
         public void AddClientEventToNotificationGroup(Enum groupId, Enum eventId, bool maskable)
         {
-            eventGroups[Id(eventId)] = Id(groupId);
+            lock (gate)
+            {
+                eventGroups[Id(eventId)] = Id(groupId);
+            }
         }
 
         /// <summary>Sends a mapped event to an object in the simulator.</summary>
         public void TransmitClientEvent(uint objectId, Enum eventId, uint data, Enum groupId, SIMCONNECT_EVENT_FLAG flags)
         {
-            uint eid = Id(eventId), oid = Obj(objectId);
-            string simEvent;
-            if (!eventNames.TryGetValue(eid, out simEvent))
+            lock (gate)
             {
-                simEvent = "#" + eid;
+                uint eid = Id(eventId), oid = Obj(objectId);
+                string simEvent;
+                if (!eventNames.TryGetValue(eid, out simEvent))
+                {
+                    simEvent = "#" + eid;
+                }
+                Note("EVENT " + simEvent + " id=" + oid + " data=" + data);
+                ApplySimEvent(simEvent, oid, data);
             }
-            Note("EVENT " + simEvent + " id=" + oid + " data=" + data);
-            ApplySimEvent(simEvent, oid, data);
         }
 
         /// <summary>Adds an item to the simulator's add-on menu; data comes back with its selection.</summary>
         public void MenuAddItem(string menuItem, Enum menuEventId, uint data)
         {
-            menuItems.Add(new MenuItem { Text = menuItem, EventId = Id(menuEventId), Data = data });
-            Note("MENU add \"" + menuItem + "\" event " + Id(menuEventId) + " data " + data);
+            lock (gate)
+            {
+                menuItems.Add(new MenuItem { Text = menuItem, EventId = Id(menuEventId), Data = data });
+                Note("MENU add \"" + menuItem + "\" event " + Id(menuEventId) + " data " + data);
+            }
         }
 
         /// <summary>Adds a sub-item under a menu item.</summary>
         public void MenuAddSubItem(Enum menuEventId, string menuItem, Enum subMenuEventId, uint data)
         {
-            menuItems.Add(new MenuItem { Text = menuItem, EventId = Id(subMenuEventId), Data = data });
-            Note("MENU add \"" + menuItem + "\" event " + Id(subMenuEventId) + " data " + data + " under event " + Id(menuEventId));
+            lock (gate)
+            {
+                menuItems.Add(new MenuItem { Text = menuItem, EventId = Id(subMenuEventId), Data = data });
+                Note("MENU add \"" + menuItem + "\" event " + Id(subMenuEventId) + " data " + data + " under event " + Id(menuEventId));
+            }
         }
 
         /// <summary>Shows text or a menu ('\0'-separated title, prompt and entries) in the simulator.</summary>
         public void Text(SIMCONNECT_TEXT_TYPE type, float timeSeconds, Enum eventId, object data)
         {
-            // The text is read from the struct's string field, not marshalled: Mono's marshaller
-            // stops a string at its first '\0', and a menu holds several.
-            FieldInfo field = data == null ? null : data.GetType().GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic).FirstOrDefault(f => f.FieldType == typeof(string));
-            string text = (data as string ?? (field == null ? null : field.GetValue(data) as string) ?? "").TrimEnd('\0').Replace('\0', '|');
-            if (type == SIMCONNECT_TEXT_TYPE.MENU)
+            lock (gate)
             {
-                menuTextEvent = Id(eventId);
+                // The text is read from the struct's string field, not marshalled: Mono's marshaller
+                // stops a string at its first '\0', and a menu holds several.
+                FieldInfo field = data == null ? null : data.GetType().GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic).FirstOrDefault(f => f.FieldType == typeof(string));
+                string text = (data as string ?? (field == null ? null : field.GetValue(data) as string) ?? "").TrimEnd('\0').Replace('\0', '|');
+                if (type == SIMCONNECT_TEXT_TYPE.MENU)
+                {
+                    menuTextEvent = Id(eventId);
+                }
+                Note("TEXT " + type + " " + timeSeconds + "s event " + Id(eventId) + " \"" + text + "\"");
             }
-            Note("TEXT " + type + " " + timeSeconds + "s event " + Id(eventId) + " \"" + text + "\"");
         }
 
         /// <summary>Creates a simulated object (no ATC) and answers with its object id.</summary>
         public void AICreateSimulatedObject(string szContainerTitle, SIMCONNECT_DATA_INITPOSITION initPos, Enum requestId)
         {
-            SimObj o = NewObject(szContainerTitle, false);
-            SetPosition(o, initPos);
-            Created(o, requestId, "SIMOBJECT");
+            lock (gate)
+            {
+                SimObj o = NewObject(szContainerTitle, false);
+                SetPosition(o, initPos);
+                Created(o, requestId, "SIMOBJECT");
+            }
         }
 
         /// <summary>Creates an aircraft outside ATC and answers with its object id.</summary>
         public void AICreateNonATCAircraft(string szContainerTitle, string szTailNumber, SIMCONNECT_DATA_INITPOSITION initPos, Enum requestId)
         {
-            SimObj o = NewObject(szContainerTitle, true);
-            SetString(o, "ATC ID", szTailNumber);
-            SetPosition(o, initPos);
-            Created(o, requestId, "NONATC");
+            lock (gate)
+            {
+                SimObj o = NewObject(szContainerTitle, true);
+                SetString(o, "ATC ID", szTailNumber);
+                SetPosition(o, initPos);
+                Created(o, requestId, "NONATC");
+            }
         }
 
         /// <summary>Creates an aircraft parked at an airport and answers with its object id.</summary>
         public void AICreateParkedATCAircraft(string szContainerTitle, string szTailNumber, string szAirportID, Enum requestId)
         {
-            SimObj o = NewObject(szContainerTitle, true);
-            SetString(o, "ATC ID", szTailNumber);
-            SetString(o, "AI TRAFFIC FROMAIRPORT", szAirportID);
-            SetNumber(o, "SIM ON GROUND", 1, null);
-            Created(o, requestId, "PARKED at " + szAirportID);
+            lock (gate)
+            {
+                SimObj o = NewObject(szContainerTitle, true);
+                SetString(o, "ATC ID", szTailNumber);
+                SetString(o, "AI TRAFFIC FROMAIRPORT", szAirportID);
+                SetNumber(o, "SIM ON GROUND", 1, null);
+                Created(o, requestId, "PARKED at " + szAirportID);
+            }
         }
 
         /// <summary>Creates an aircraft flying a flight plan and answers with its object id.</summary>
         public void AICreateEnrouteATCAircraft(string szContainerTitle, string szTailNumber, int iFlightNumber, string szFlightPlanPath, double dFlightPlanPosition, bool bTouchAndGo, Enum requestId)
         {
-            SimObj o = NewObject(szContainerTitle, true);
-            SetString(o, "ATC ID", szTailNumber);
-            SetString(o, "ATC FLIGHT NUMBER", iFlightNumber.ToString(CultureInfo.InvariantCulture));
-            o.FlightPlan = szFlightPlanPath;
-            Created(o, requestId, "ENROUTE flight " + iFlightNumber + " plan \"" + szFlightPlanPath + "\" at " + F(dFlightPlanPosition) + " touchAndGo " + bTouchAndGo);
+            lock (gate)
+            {
+                SimObj o = NewObject(szContainerTitle, true);
+                SetString(o, "ATC ID", szTailNumber);
+                SetString(o, "ATC FLIGHT NUMBER", iFlightNumber.ToString(CultureInfo.InvariantCulture));
+                o.FlightPlan = szFlightPlanPath;
+                Created(o, requestId, "ENROUTE flight " + iFlightNumber + " plan \"" + szFlightPlanPath + "\" at " + F(dFlightPlanPosition) + " touchAndGo " + bTouchAndGo);
+            }
         }
 
         /// <summary>Gives an AI aircraft a flight plan.</summary>
         public void AISetAircraftFlightPlan(uint objectId, string szFlightPlanPath, Enum requestId)
         {
-            SimObj o;
-            if (objects.TryGetValue(Obj(objectId), out o))
+            lock (gate)
             {
-                o.FlightPlan = szFlightPlanPath;
+                SimObj o;
+                if (objects.TryGetValue(Obj(objectId), out o))
+                {
+                    o.FlightPlan = szFlightPlanPath;
+                }
+                Note("FLIGHTPLAN id=" + objectId + (o == null ? " (unknown object)" : "") + " \"" + szFlightPlanPath + "\"");
             }
-            Note("FLIGHTPLAN id=" + objectId + (o == null ? " (unknown object)" : "") + " \"" + szFlightPlanPath + "\"");
         }
 
         /// <summary>Removes an AI object; subscribers hear ObjectRemoved.</summary>
         public void AIRemoveObject(uint objectId, Enum requestId)
         {
-            RemoveObject(objectId);
+            lock (gate)
+            {
+                RemoveObject(objectId);
+            }
         }
 
         /// <summary>Maps a client data area name to a client data id.</summary>
         public void MapClientDataNameToID(string szClientDataName, Enum clientDataId)
         {
-            clientDataNames[Id(clientDataId)] = szClientDataName;
+            lock (gate)
+            {
+                clientDataNames[Id(clientDataId)] = szClientDataName;
+            }
         }
 
         /// <summary>Adds a piece (offset, size in bytes) to a client data definition.</summary>
         public void AddToClientDataDefinition(Enum defineId, uint dwOffset, uint dwSizeOrType, float fEpsilon, uint datumId)
         {
-            uint did = Id(defineId);
-            if (!clientDefines.ContainsKey(did))
+            lock (gate)
             {
-                clientDefines[did] = new List<uint[]>();
+                uint did = Id(defineId);
+                if (!clientDefines.ContainsKey(did))
+                {
+                    clientDefines[did] = new List<uint[]>();
+                }
+                clientDefines[did].Add(new uint[] { dwOffset, dwSizeOrType });
             }
-            clientDefines[did].Add(new uint[] { dwOffset, dwSizeOrType });
         }
 
         /// <summary>Creates a client data area of the given size (kept if it already exists).</summary>
         public void CreateClientData(Enum clientDataId, uint dwSize, SIMCONNECT_CREATE_CLIENT_DATA_FLAG flags)
         {
-            string area = AreaName(clientDataId);
-            byte[] old;
-            clientAreas.TryGetValue(area, out old);
-            if (old == null || old.Length < dwSize)
+            lock (gate)
             {
-                byte[] bytes = new byte[dwSize];
-                if (old != null)
+                string area = AreaName(clientDataId);
+                byte[] old;
+                clientAreas.TryGetValue(area, out old);
+                if (old == null || old.Length < dwSize)
                 {
-                    old.CopyTo(bytes, 0);
+                    byte[] bytes = new byte[dwSize];
+                    if (old != null)
+                    {
+                        old.CopyTo(bytes, 0);
+                    }
+                    clientAreas[area] = bytes;
                 }
-                clientAreas[area] = bytes;
             }
         }
 
         /// <summary>Requests client data each frame (CHANGED: only when it differs); NEVER cancels.</summary>
         public void RequestClientData(Enum clientDataId, Enum requestId, Enum defineId, SIMCONNECT_CLIENT_DATA_PERIOD period, SIMCONNECT_CLIENT_DATA_REQUEST_FLAG flags, uint origin, uint interval, uint limit)
         {
-            uint rid = Id(requestId);
-            if (period == SIMCONNECT_CLIENT_DATA_PERIOD.NEVER)
+            lock (gate)
             {
-                clientRequests.Remove(rid);
-                return;
+                uint rid = Id(requestId);
+                if (period == SIMCONNECT_CLIENT_DATA_PERIOD.NEVER)
+                {
+                    clientRequests.Remove(rid);
+                    return;
+                }
+                ClientRequest r = new ClientRequest { Rid = rid, Did = Id(defineId), Area = AreaName(clientDataId) };
+                r.ChangedOnly = (flags & SIMCONNECT_CLIENT_DATA_REQUEST_FLAG.CHANGED) != 0;
+                r.Last = r.ChangedOnly ? ReadClientData(r.Area, r.Did) : null;
+                clientRequests[rid] = r;
             }
-            ClientRequest r = new ClientRequest { Rid = rid, Did = Id(defineId), Area = AreaName(clientDataId) };
-            r.ChangedOnly = (flags & SIMCONNECT_CLIENT_DATA_REQUEST_FLAG.CHANGED) != 0;
-            r.Last = r.ChangedOnly ? ReadClientData(r.Area, r.Did) : null;
-            clientRequests[rid] = r;
         }
 
         /// <summary>Writes a struct into a client data area through a client data definition.</summary>
         public void SetClientData(Enum clientDataId, Enum defineId, SIMCONNECT_CLIENT_DATA_SET_FLAG flags, uint dwReserved, object data)
         {
-            string area = AreaName(clientDataId);
-            byte[] bytes = StructBytes(data);
-            List<uint[]> def;
-            if (!clientDefines.TryGetValue(Id(defineId), out def))
+            lock (gate)
             {
-                def = new List<uint[]> { new uint[] { 0, (uint)bytes.Length } };
+                string area = AreaName(clientDataId);
+                byte[] bytes = StructBytes(data);
+                List<uint[]> def;
+                if (!clientDefines.TryGetValue(Id(defineId), out def))
+                {
+                    def = new List<uint[]> { new uint[] { 0, (uint)bytes.Length } };
+                }
+                int pos = 0;
+                foreach (uint[] piece in def)
+                {
+                    int n = (int)Math.Min(piece[1], (uint)(bytes.Length - pos));
+                    WriteArea(area, (int)piece[0], bytes, pos, n);
+                    pos += n;
+                }
+                Note("CLIENTDATA " + area + " = " + ShowBytes(bytes));
             }
-            int pos = 0;
-            foreach (uint[] piece in def)
-            {
-                int n = (int)Math.Min(piece[1], (uint)(bytes.Length - pos));
-                WriteArea(area, (int)piece[0], bytes, pos, n);
-                pos += n;
-            }
-            Note("CLIENTDATA " + area + " = " + ShowBytes(bytes));
         }
 
         private void Enqueue(Action reply)
@@ -537,7 +626,14 @@ namespace Microsoft.FlightSimulator.SimConnect
             Control target = Control.FromHandle(hWnd);
             if (target != null && target.IsHandleCreated && !target.IsDisposed)
             {
-                target.BeginInvoke(new MethodInvoker(() => Deliver(target)));
+                try
+                {
+                    target.BeginInvoke(new MethodInvoker(() => Deliver(target)));
+                }
+                catch (InvalidOperationException)
+                {
+                    // The window is closing; it takes no more messages.
+                }
             }
         }
 
@@ -559,54 +655,65 @@ namespace Microsoft.FlightSimulator.SimConnect
 
         private void FrameTick(object sender, EventArgs e)
         {
-            PollControl();
-            if (disposed)
+            lock (gate)
             {
-                return;
-            }
-            DateTime now = DateTime.Now;
-            foreach (Request r in periodic.Values.ToList())
-            {
-                if (r.Pending || (r.Period == SIMCONNECT_PERIOD.SECOND && (now - r.Last).TotalSeconds < 1))
+                PollControl();
+                if (disposed)
                 {
-                    continue;
+                    return;
                 }
-                object[] data = BuildData(r.Did, r.Oid);
-                if (data == null)
+                DateTime now = DateTime.Now;
+                foreach (Request r in periodic.Values.ToList())
                 {
-                    continue;
-                }
-                r.Pending = true;
-                r.Last = now;
-                Enqueue(() =>
-                {
-                    r.Pending = false;
-                    Request current;
-                    if (periodic.TryGetValue(r.Rid, out current) && current == r)
+                    if (r.Pending || (r.Period == SIMCONNECT_PERIOD.SECOND && (now - r.Last).TotalSeconds < 1))
                     {
-                        OnRecvSimobjectData?.Invoke(this, new SIMCONNECT_RECV_SIMOBJECT_DATA { dwRequestID = r.Rid, dwObjectID = r.Oid, dwDefineID = r.Did, dwData = data });
+                        continue;
                     }
-                });
-            }
-            foreach (ClientRequest r in clientRequests.Values.ToList())
-            {
-                byte[] bytes = ReadClientData(r.Area, r.Did);
-                if (r.Pending || (r.ChangedOnly && r.Last != null && r.Last.SequenceEqual(bytes)))
-                {
-                    continue;
-                }
-                r.Last = bytes;
-                r.Pending = true;
-                object[] data = new object[] { ToStruct(bytes, clientDefineTypes.ContainsKey(r.Did) ? clientDefineTypes[r.Did] : null) };
-                Enqueue(() =>
-                {
-                    r.Pending = false;
-                    ClientRequest current;
-                    if (clientRequests.TryGetValue(r.Rid, out current) && current == r)
+                    object[] data = BuildData(r.Did, r.Oid);
+                    if (data == null)
                     {
-                        OnRecvClientData?.Invoke(this, new SIMCONNECT_RECV_CLIENT_DATA { dwRequestID = r.Rid, dwDefineID = r.Did, dwData = data });
+                        continue;
                     }
-                });
+                    r.Pending = true;
+                    r.Last = now;
+                    Enqueue(() =>
+                    {
+                        Request current;
+                        lock (gate)
+                        {
+                            r.Pending = false;
+                            periodic.TryGetValue(r.Rid, out current);
+                        }
+                        if (current == r)
+                        {
+                            OnRecvSimobjectData?.Invoke(this, new SIMCONNECT_RECV_SIMOBJECT_DATA { dwRequestID = r.Rid, dwObjectID = r.Oid, dwDefineID = r.Did, dwData = data });
+                        }
+                    });
+                }
+                foreach (ClientRequest r in clientRequests.Values.ToList())
+                {
+                    byte[] bytes = ReadClientData(r.Area, r.Did);
+                    if (r.Pending || (r.ChangedOnly && r.Last != null && r.Last.SequenceEqual(bytes)))
+                    {
+                        continue;
+                    }
+                    r.Last = bytes;
+                    r.Pending = true;
+                    object[] data = new object[] { ToStruct(bytes, clientDefineTypes.ContainsKey(r.Did) ? clientDefineTypes[r.Did] : null) };
+                    Enqueue(() =>
+                    {
+                        ClientRequest current;
+                        lock (gate)
+                        {
+                            r.Pending = false;
+                            clientRequests.TryGetValue(r.Rid, out current);
+                        }
+                        if (current == r)
+                        {
+                            OnRecvClientData?.Invoke(this, new SIMCONNECT_RECV_CLIENT_DATA { dwRequestID = r.Rid, dwDefineID = r.Did, dwData = data });
+                        }
+                    });
+                }
             }
         }
 
@@ -945,8 +1052,8 @@ namespace Microsoft.FlightSimulator.SimConnect
         }
 
         /// <summary>
-        /// Reads SIMCONNECT_STANDIN_USER over the user aircraft: simvar=value lines (values of
-        /// LATITUDE/LONGITUDE/...DEGREES simvars in degrees), short names latitude, longitude,
+        /// Reads SIMCONNECT_STANDIN_USER over the user aircraft: simvar=value lines (a number, else
+        /// a string; LATITUDE/LONGITUDE/...DEGREES simvars in degrees), short names latitude, longitude,
         /// altitude, heading, pitch, bank, onground, title, plus aircraft (the file "AircraftLoaded"
         /// reports) and sim (the "Sim" state).
         /// </summary>
@@ -973,6 +1080,7 @@ namespace Microsoft.FlightSimulator.SimConnect
                     continue;
                 }
                 string key = Key(raw.Substring(0, eq)), value = raw.Substring(eq + 1).Trim();
+                double number;
                 if (alias.ContainsKey(key))
                 {
                     key = alias[key];
@@ -985,14 +1093,14 @@ namespace Microsoft.FlightSimulator.SimConnect
                 {
                     simState = (uint)ParseNumber(value);
                 }
-                else if (key == "TITLE" || key.StartsWith("ATC ") || key == "CATEGORY" || key.StartsWith("AI TRAFFIC"))
+                else if (double.TryParse(value, NumberStyles.Float, CultureInfo.InvariantCulture, out number))
                 {
-                    SetString(user, key, value);
+                    bool angle = key.Contains("LATITUDE") || key.Contains("LONGITUDE") || key.Contains("DEGREES");
+                    SetNumber(user, key, number, angle ? "degrees" : null);
                 }
                 else
                 {
-                    bool angle = key.Contains("LATITUDE") || key.Contains("LONGITUDE") || key.Contains("DEGREES");
-                    SetNumber(user, key, ParseNumber(value), angle ? "degrees" : null);
+                    SetString(user, key, value);
                 }
             }
             Log("USER " + Describe(user) + " aircraft=\"" + userAircraftPath + "\" sim=" + simState);
