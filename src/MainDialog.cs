@@ -864,12 +864,13 @@ namespace BellaRia
         }
 
         /// <summary>
-        /// Runs on routeFinderThread; ShowDialog gives the route finder its own message loop.
+        /// Runs on routeFinderThread, which Application.Run gives its own message loop. Unlike
+        /// ShowDialog it does not make the hidden window modal over the main window.
         /// </summary>
         private void ThreadProcRouteFinder()
         {
             RouteFinderWindow = new OnlineClient.RouteFinderSC();
-            RouteFinderWindow.ShowDialog();
+            Application.Run(RouteFinderWindow);
         }
 
         /// <summary>
