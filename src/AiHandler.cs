@@ -348,12 +348,12 @@ namespace BellaRia
                                 newAc.trafficState = TRAFFICSTATE.PARKED;
                                 newAc.parkTimestamp = DateTime.Now;
                                 newAc.landOnIcao = ainfo_2.icao;
+                                MainDialog.Instance.createSimObjectFIFO.Enqueue(newAc);
                                 simconnect.AICreateParkedATCAircraft(newAc.title, newAc.callsign, ainfo_2.icao, MainDialog.DATA_REQUESTS.CREATE_SIMAI_AIRCRAFT);
                                 if (Definitions.logCreates)
                                 {
                                     profile.logIt("CreatePlaneParked: " + newAc.icao24 + " " + newAc.callsign + " " + newAc.fromICAO.Substring(0, 4) + " " + newAc.toICAO.Substring(0, 4));
                                 }
-                                MainDialog.Instance.createSimObjectFIFO.Enqueue(newAc);
                                 if (Definitions.logCreates) profile.logIt("SimAiParked enqueue: " + newAc.callsign);
                                 return true;
                             }
@@ -1660,6 +1660,77 @@ namespace BellaRia
             }
         }
 
+
+        /// <summary>
+        /// Hybrid mode, from the per-second poll of an airborne aircraft: a SimAI departure that
+        /// passes HybridDepartureThresholdDist nm from its departure airport (or
+        /// HybridDepartureThresholdAlt ft when HybridDepartureSwitchByDist is off) is replaced by
+        /// a live aircraft at its position (SwitchToLiveAi binds it); a live aircraft descending
+        /// below HybridApproachThreshold ft gets a plan from its position to its destination and is
+        /// replaced by a SimAI aircraft (SwitchToSimAi binds it). The mode changes when the request
+        /// is sent, so the check does not fire again while it is pending.
+        /// </summary>
+        public void CheckHybridSwitch(AiAircraft ac)
+        {
+            if (profile.mode != OPERATION_MODE.HYBRID || ac.currentLoc == null || ac.currentLoc.OnGround == 1 ||
+                ac.objectId == 0 || ac.objectId == Definitions.createId || ac.trafficState == TRAFFICSTATE.PARKED)
+            {
+                return;
+            }
+            if (ac.mode == OPERATION_MODE.SIMAI && !ac.switchedToLive && ac.aifp != null)
+            {
+                double depDist = GeoCalc.distanceFeet(ac.currentLoc, new GeoLocation(ac.aifp.dplat, ac.aifp.dplon));
+                // Only a departure, still nearer its departure than its destination.
+                if (depDist > GeoCalc.distanceFeet(ac.currentLoc, new GeoLocation(ac.aifp.aplat, ac.aifp.aplon)) ||
+                    (profile.HybridDepartureSwitchByDist ? depDist < profile.HybridDepartureThresholdDist * Definitions.NmInFeet
+                    : ac.currentLoc.Altitude < profile.HybridDepartureThresholdAlt))
+                {
+                    return;
+                }
+                ac.mode = OPERATION_MODE.LIVE;
+                ac.switchedToLive = true;
+                ac.trafficState = TRAFFICSTATE.ENROUTE;
+                // The real-world points gathered while SimAI flew it lie behind; the latest stays.
+                if (ac.realWorldRoute.Count > 1)
+                {
+                    ac.realWorldRoute.RemoveRange(0, ac.realWorldRoute.Count - 1);
+                }
+                ac.startLocation = new SIMCONNECT_DATA_INITPOSITION();
+                ac.startLocation.Latitude = ac.currentLoc.Latitude;
+                ac.startLocation.Longitude = ac.currentLoc.Longitude;
+                ac.startLocation.Altitude = Math.Round(ac.currentLoc.Altitude, 0);
+                ac.startLocation.Heading = ac.currentLoc.Heading;
+                ac.startLocation.Airspeed = Convert.ToUInt32(ac.currentLoc.AirSpeed);
+                if (Definitions.logCreates) profile.logIt("Hybrid switch to live: " + ac.callsign);
+                MainDialog.Instance.createSimObjectFIFO.Enqueue(ac);
+                simconnect.AICreateNonATCAircraft(ac.title, ac.callsign, ac.startLocation, MainDialog.DATA_REQUESTS.SWITCH_TO_LIVE_AIRCRAFT);
+            }
+            else if (ac.mode == OPERATION_MODE.LIVE && ac.currentLoc.Altitude < profile.HybridApproachThreshold &&
+                ac.currentLoc.VerticalSpeed < -500 && ac.trafficState != TRAFFICSTATE.TOUCHDOWN_PREPARED && ac.trafficState != TRAFFICSTATE.TOUCHDOWN_SET)
+            {
+                // UpdateFlightPlan leaves the plan alone when it finds no airports.
+                AiFlightPlan livePlan = ac.aifp;
+                ac.aifp = null;
+                UpdateFlightPlan(ac, false);
+                if (ac.aifp == null)
+                {
+                    ac.aifp = livePlan;
+                    return;
+                }
+                ac.aifp.writeIFRPlanToFile();
+                int ftype;
+                if (!int.TryParse(ac.flightnumber, out ftype))
+                {
+                    ftype = 1;
+                }
+                ac.mode = OPERATION_MODE.SIMAI;
+                ac.trafficState = TRAFFICSTATE.SIMAI_ENROUTE;
+                if (Definitions.logCreates) profile.logIt("Hybrid switch to SimAi: " + ac.callsign + " " + ac.aifp.icaoDep + " - " + ac.aifp.icaoArr);
+                MainDialog.Instance.createSimObjectFIFO.Enqueue(ac);
+                simconnect.AICreateEnrouteATCAircraft(ac.title, ac.callsign, ftype, ac.aifp.flightPlanFile, ac.aifp.fpPos, false,
+                    MainDialog.DATA_REQUESTS.SWITCH_TO_SIMAI_AIRCRAFT);
+            }
+        }
 
         /// <summary>
         /// Writes callsign, airline name and flight number to the object for ATC display. Needs a

@@ -178,6 +178,13 @@ namespace BellaRia
                 }
             }
 
+            // Only Prepar3D offers camera observers (runway cameras); the saved ones are created again.
+            bRunwayCameras.Visible = actualSim != SIMULATOR.FSX && actualSim != SIMULATOR.FSX_SE;
+            if (bRunwayCameras.Visible)
+            {
+                CreateSavedObservers();
+            }
+
             // check if Camera.cfg is set up for Mod and hide the option if so, it is a trick so the Manual Spotting option persists during the session
             bEnableAiView.Visible = !IsCamerasCfgAdjusted();
             // When the camera config has not been adjusted, the button is shown and AI view starts
@@ -513,17 +520,23 @@ namespace BellaRia
                 case (uint)EVENTS.COM_RADIO:
                     {
                         ComsMenuClicked((SIMCONNECT_TEXT_RESULT)recEvent.dwData);
+                        // "Next" shows the following page
+                        if (reopenMenu)
+                        {
+                            reopenMenu = false;
+                            FrequencySelectionMenu();
+                        }
                     }
                     break;
 
-                case (uint)EVENTS.COMS_MENU:
+                case (uint)MENU_EVENTS.SHOW_FREQUENCIES:
                     {
                         InitFrequenciesList();
                         FrequencySelectionMenu();
                     }
                     break;
 
-                case (uint)EVENTS.DISPLAY_INFO:
+                case (uint)MENU_EVENTS.SHOW_FLIGHT_INFO:
                     {
                         // Shows nothing when the last selected id no longer matches a tracked AI
                         // aircraft.
@@ -578,7 +591,7 @@ namespace BellaRia
                     allFrequencies.Add(comRadio);
                 }
             }
-            // Resets paging, so every COMS_MENU event begins the list again from the first
+            // Resets paging, so every menu pick begins the list again from the first
             // frequency within 10 units of the user position.
             lastMenuEntry = 0;
         }
@@ -630,7 +643,8 @@ namespace BellaRia
             // The text ends with an extra '\0' after the last entry's own terminator, giving a
             // double null that marks the end of the list of null-separated strings.
             menuText.text = menuText.text + '\0';
-            simconnect.Text(SIMCONNECT_TEXT_TYPE.MENU, 0, EVENTS.COMS_MENU, menuText);
+            // the pick comes back as COM_RADIO
+            simconnect.Text(SIMCONNECT_TEXT_TYPE.MENU, 0, EVENTS.COM_RADIO, menuText);
         }
 
         private void ComsMenuClicked(SIMCONNECT_TEXT_RESULT result)
@@ -741,6 +755,10 @@ namespace BellaRia
                     oneSecStruct = (acPositionStruct)data.dwData[0];
                     OneSecondLoop();
                 }
+                else if (rid == (uint)DATA_REQUESTS.REQUEST_TIME)
+                {
+                    simTime = (timeStruct)data.dwData[0];
+                }
                 else if (rid == (uint)DATA_REQUESTS.REQUEST_AC_DATA)
                 {
                     ReadUserAircraft((acStruct)data.dwData[0]);
@@ -793,6 +811,7 @@ namespace BellaRia
             {
                 _userPosition.Enqueue(userPosition.clone());
             }
+            WeatherTimeLoop();
             if (aiHandler == null)
             {
                 return;
@@ -833,6 +852,7 @@ namespace BellaRia
             labelTotalFlights.Text = aiHandler.ActiveAircraft.ToString();
             labelAllFlights.Text = numAircraft.ToString();
             lbMyFlightData.Text = capturedAircraft == null ? "" : capturedAircraft.callsign + " " + (capturedAircraft.airline != null ? capturedAircraft.airline.Name : "") + " " + capturedAircraft.fromICAO + "-" + capturedAircraft.toICAO;
+            GeLiveLoop();
         }
 
         /// <summary>

@@ -346,8 +346,7 @@ namespace BellaRia
                             double distTotoal = GeoCalc.distanceFeet(last2, points[i]);
 							double degBearing = GeoCalc.degreeBearing(last2, points[i]);
 							// Example: a 650 ft leg with FillInDistance 65 gives 10, so up to 9
-							// fill lamps are added. The step itself is a fixed 65 ft converted to
-							// NM and does not follow FillInDistance.
+							// fill lamps are added, each FillInDistance (converted to NM) apart.
 							int fillInLamps = Convert.ToInt32(distTotoal / profile.FillInDistance);
 							GeoLocation fill = last2.clone();
 
@@ -357,7 +356,7 @@ namespace BellaRia
 								// FillInDistance, so no fill lamp lands on or past the next point.
 								if (GeoCalc.distanceFeet(fill, points[i]) >= profile.FillInDistance)
 								{
-									fill = GeoCalc.FindPointAtDistanceFrom(fill, degBearing, 65D / Definitions.NmInFeet);
+									fill = GeoCalc.FindPointAtDistanceFrom(fill, degBearing, profile.FillInDistance / Definitions.NmInFeet);
 									this.lampLocs.Add(fill.clone());
                                 }
 							}
@@ -432,7 +431,7 @@ namespace BellaRia
 					{
 						if (GeoCalc.distanceFeet(fill, loc.ConnectedNode.Point) >= profile.FillInDistance)
 						{
-							fill = GeoCalc.FindPointAtDistanceFrom(fill, degBearing, 65D / Definitions.NmInFeet);
+							fill = GeoCalc.FindPointAtDistanceFrom(fill, degBearing, profile.FillInDistance / Definitions.NmInFeet);
 							retVal.Add(fill.clone());
 						}
 					}
@@ -531,8 +530,15 @@ namespace BellaRia
             }
         }
 
+        /// <summary>
+        /// The selected camera takes the main view, and it follows the AI aircraft the view is
+        /// switched to (SwitchToAiView).
+        /// </summary>
         private void Dlg_OnObsSelected(Observer _args)
         {
+            this.trackingObserver = _args;
+            if (this.simconnect != null)
+                this.simconnect.ChangeView(_args.szName);
         }
 
         private void Dlg_OnResetObsTracking()
@@ -547,10 +553,14 @@ namespace BellaRia
 
         private void Dlg_OnObsPositionChange(Observer _args)
         {
+            if (this.simconnect != null)
+                this.simconnect.ObserverSetPosition(_args.szName, this.ObserverPosition(_args));
         }
 
         private void Dlg_OnObsFovChange(Observer _args)
         {
+            if (this.simconnect != null)
+                this.simconnect.ObserverSetFieldOfView(_args.szName, (float)_args.foV, (float)(_args.foV * _args.vAspect / _args.hAspect));
         }
 
         /// <summary>
@@ -579,22 +589,58 @@ namespace BellaRia
                
         }
 
+        /// <summary>
+        /// Creates the observer in the simulator, lists it in observers and aims it at its target.
+        /// </summary>
         private void CreateObserver(Observer obs)
         {
 			if (this.simconnect == null)
 				return;
+			this.SimConnectCreateObserver(obs);
+			if (!this.observers.Contains(obs))
+				this.observers.Add(obs);
+			this.SetObserverTrack(obs);
         }
 
 
+        /// <summary>
+        /// Puts the ground asset camera on the object attached to the followed AI aircraft (its
+        /// tug), looking at the aircraft.
+        /// </summary>
         private void CreateGroundAssetObserver()
         {
 			if (this.simconnect == null)
 				return;
+			if (this.followedAi == null || this.followedAi.attachedObjectId == 0)
+				return;
+			if (this.groundAssetObserver == null)
+			{
+				this.groundAssetObserver = new Observer(Definitions.GROUND_ASSET_OBSERVER, this.userPosition.clone());
+				this.SimConnectCreateObserver(this.groundAssetObserver);
+			}
+			this.groundAssetObserver.attachedToId = this.followedAi.attachedObjectId;
+			this.groundAssetObserver.targetId = this.followedAi.objectId;
+			// 3 m above the object's centre
+			this.simconnect.ObserverAttachToEntityOn(this.groundAssetObserver.szName, this.groundAssetObserver.attachedToId, new SIMCONNECT_DATA_XYZ() { x = 0, y = 3, z = 0 });
+			this.SetObserverTrack(this.groundAssetObserver);
 		}
 
 
         private void SimConnectCreateObserver(Observer obs)
         {
+			SIMCONNECT_DATA_OBSERVER data = new SIMCONNECT_DATA_OBSERVER();
+			data.Position = this.ObserverPosition(obs);
+			data.Rotation = new SIMCONNECT_DATA_PBH() { Pitch = 0, Bank = 0, Heading = (float)obs.ownLoc.Heading };
+			data.Regime = (uint)SIMCONNECT_OBSERVER_REGIME.TELLURIAN;
+			data.RotateOnTarget = true;
+			data.FocusFixed = false;
+			data.FocalLength = 50;
+			data.FieldOfViewH = (float)obs.foV;
+			data.FieldOfViewV = (float)(obs.foV * obs.vAspect / obs.hAspect);
+			// the dialog's steps: 10 ft, 1 degree
+			data.LinearStep = (float)(10 * Definitions.FeetInMeters);
+			data.AngularStep = 1;
+			this.simconnect.CreateObserver(obs.szName, data);
         }
 
 
@@ -602,6 +648,7 @@ namespace BellaRia
         {
 			if (this.simconnect == null)
 				return;
+			this.simconnect.ObserverTrackEntityOn(obs.szName, obs.targetId);
         }
 
 
@@ -653,10 +700,22 @@ namespace BellaRia
         }
 
 
+        /// <summary>
+        /// Places the tracker 200 ft ahead of the user aircraft; its id arrives as
+        /// ATTACH_TRACKER_OBJECT, and the observers aimed at the user then aim at it.
+        /// </summary>
         public void AttachObserverTracker()
         {
 			if (simconnect == null)
 				return;
+			GeoLocation ahead = GeoCalc.FindPointAtDistanceFrom(userPosition, userPosition.Heading, 200D / Definitions.NmInFeet);
+			SIMCONNECT_DATA_INITPOSITION position = new SIMCONNECT_DATA_INITPOSITION();
+			position.Latitude = ahead.Latitude;
+			position.Longitude = ahead.Longitude;
+			position.Altitude = 20000.0D;
+			position.Heading = userPosition.Heading;
+			position.OnGround = 1;
+			simconnect.AICreateSimulatedObject(profile.TaxilightModel, position, DATA_REQUESTS.ATTACH_TRACKER_OBJECT);
         }
 
 
@@ -745,7 +804,7 @@ namespace BellaRia
 
 		/// <summary>
 		/// Gives the opposite runway end: the number plus 18, wrapped past 36, with L and R
-		/// swapped. Example: 09L becomes 27R. A leading zero is lost, so 27 becomes 9, not 09.
+		/// swapped. Example: 09L becomes 27R, and 27 becomes 09.
 		/// Labels without leading digits are returned unchanged.
 		/// </summary>
 		private string ReverseRunwayLabel(string rwid)
@@ -769,7 +828,7 @@ namespace BellaRia
 				else if (addShort.Equals("R"))
 					addShort = "L";
 			}
-			return num + addShort;
+			return num.ToString("00") + addShort;
 		}
 
 

@@ -254,11 +254,13 @@ namespace BellaRia
             this.buttonAcDb.Size = new System.Drawing.Size(95, 35);
             this.buttonAcDb.Text = "Model DB";
             this.buttonAcDb.UseVisualStyleBackColor = true;
+            this.buttonAcDb.Click += new System.EventHandler(this.buttonAcDb_Click);
             this.bGeLiveView.Location = new System.Drawing.Point(110, 20);
             this.bGeLiveView.Name = "bGeLiveView";
             this.bGeLiveView.Size = new System.Drawing.Size(95, 35);
             this.bGeLiveView.Text = "GE live view";
             this.bGeLiveView.UseVisualStyleBackColor = true;
+            this.bGeLiveView.Click += new System.EventHandler(this.bGeLiveView_Click);
             this.bTaxiGuide.Location = new System.Drawing.Point(210, 20);
             this.bTaxiGuide.Name = "bTaxiGuide";
             this.bTaxiGuide.Size = new System.Drawing.Size(95, 35);
@@ -282,6 +284,7 @@ namespace BellaRia
             this.pictureBoxModelDB.Size = new System.Drawing.Size(80, 40);
             this.pictureBoxModelDB.SizeMode = System.Windows.Forms.PictureBoxSizeMode.Zoom;
             this.pictureBoxModelDB.TabStop = false;
+            this.pictureBoxModelDB.Click += new System.EventHandler(this.buttonAcDb_Click);
             this.pictureBox2.Location = new System.Drawing.Point(595, 18);
             this.pictureBox2.Name = "pictureBox2";
             this.pictureBox2.Size = new System.Drawing.Size(40, 40);
@@ -558,11 +561,13 @@ namespace BellaRia
             this.bMetar.Size = new System.Drawing.Size(75, 25);
             this.bMetar.Text = "METAR";
             this.bMetar.UseVisualStyleBackColor = true;
+            this.bMetar.Click += new System.EventHandler(this.bMetar_Click);
             this.bSetWeather.Location = new System.Drawing.Point(90, 18);
             this.bSetWeather.Name = "bSetWeather";
             this.bSetWeather.Size = new System.Drawing.Size(85, 25);
             this.bSetWeather.Text = "Set weather";
             this.bSetWeather.UseVisualStyleBackColor = true;
+            this.bSetWeather.Click += new System.EventHandler(this.bSetWeather_Click);
             this.cbAutoWeather.AutoSize = true;
             this.cbAutoWeather.Location = new System.Drawing.Point(185, 22);
             this.cbAutoWeather.Name = "cbAutoWeather";
@@ -584,6 +589,7 @@ namespace BellaRia
             this.bSetTime.Size = new System.Drawing.Size(75, 25);
             this.bSetTime.Text = "Set time";
             this.bSetTime.UseVisualStyleBackColor = true;
+            this.bSetTime.Click += new System.EventHandler(this.bSetTime_Click);
             this.cbAutoTime.AutoSize = true;
             this.cbAutoTime.Location = new System.Drawing.Point(90, 88);
             this.cbAutoTime.Name = "cbAutoTime";

@@ -1050,6 +1050,8 @@ namespace BellaRia
             this.bMetar.Enabled = bDisconnect;
             this.bGeLiveView.Enabled = bDisconnect;
             this.bTaxiGuide.Enabled = bDisconnect;
+            // Hidden in the constructor, the taxi guide is offered while connected.
+            this.bTaxiGuide.Visible = bDisconnect;
             this.bRunwayCameras.Enabled = bDisconnect;
         }
 
@@ -1101,6 +1103,7 @@ namespace BellaRia
                 // per-second packets apart.
                 simconnect.RequestDataOnSimObject(DATA_REQUESTS.USER_DATA_LOOP, DEFINITIONS.AC_POSITIONSTRUCT, SimConnect.SIMCONNECT_OBJECT_ID_USER, SIMCONNECT_PERIOD.VISUAL_FRAME, SIMCONNECT_DATA_REQUEST_FLAG.DEFAULT, 0, 0, 0);
                 simconnect.RequestDataOnSimObject(DATA_REQUESTS.ONE_SECOND_LOOP, DEFINITIONS.AC_POSITIONSTRUCT, SimConnect.SIMCONNECT_OBJECT_ID_USER, SIMCONNECT_PERIOD.SECOND, SIMCONNECT_DATA_REQUEST_FLAG.DEFAULT, 0, 0, 0);
+                simconnect.RequestDataOnSimObject(DATA_REQUESTS.REQUEST_TIME, DEFINITIONS.TIMEDATA, SimConnect.SIMCONNECT_OBJECT_ID_USER, SIMCONNECT_PERIOD.SECOND, SIMCONNECT_DATA_REQUEST_FLAG.DEFAULT, 0, 0, 0);
                 // With the CHANGED flag, a packet arrives only on frames where the client data
                 // area differs from the last one sent.
                 simconnect.RequestClientData(CLIENT_DATA_ID.KEY_EVENTS, DATA_REQUESTS.REQUEST_CLIENT_KEY_EVENTS, DEFINITIONS.CLIENT_KEY_EVENTS, SIMCONNECT_CLIENT_DATA_PERIOD.VISUAL_FRAME, SIMCONNECT_CLIENT_DATA_REQUEST_FLAG.CHANGED, 0, 0, 0);

@@ -253,7 +253,10 @@ namespace BellaRia
             }
         }
 
-        private void AddLiveriesToTreeList(string filter)
+        /// <summary>
+        /// Shows the scanned liveries that match the filter in the tree view.
+        /// </summary>
+        public void AddLiveriesToTreeList(string filter)
         {
             treeView1.Nodes.Clear();
             foreach (Livery l in this.liveryData)

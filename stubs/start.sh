@@ -50,5 +50,5 @@ for name, suffix in urls.items():
 ET.ElementTree(root).write(path, encoding="utf-8", xml_declaration=True)
 PY
 
-cd "$ROOT/src/bin/Debug/net48"
+cd "${BELLARIA_BIN:-$ROOT/src/bin/Debug/net48}"
 if [ -n "$DISPLAY" ]; then mono BellaRia.exe; else xvfb-run -a -s "-screen 0 1400x1000x24" mono BellaRia.exe; fi

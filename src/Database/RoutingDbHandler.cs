@@ -70,41 +70,37 @@ namespace BellaRia
         }
 
         /// <summary>
-        /// The waypoint nearest to pos within the distanceMiles (nm) box, as a location named by
-        /// its ident; null when there is none.
-        /// </summary>
-        public GeoLocation GetClosestWaypoint(GeoLocation pos, double distanceMiles)
-        {
-            GeoLocation closest = null;
-            double closestDist = 0;
-            foreach (GeoLocation wp in GetWaypointsInBox(pos, pos, distanceMiles))
-            {
-                double dist = GeoCalc.distanceFeet(pos, wp);
-                if (closest == null || dist < closestDist)
-                {
-                    closest = wp;
-                    closestDist = dist;
-                }
-            }
-            return closest;
-        }
-
-        /// <summary>
         /// The shortest route along the airways of routeType (VICTOR also takes segments of both
         /// kinds, likewise JET; ALL takes every segment) from the airway fix nearest to from to the
         /// one nearest to to, as locations named by their idents, in flying order. Only airways
         /// inside the box around both positions (widened by a quarter of their distance, at least
         /// 100 nm) are used. Empty when no airway fix is near either end, both are the same fix,
         /// or no route connects them.
+        /// The route finder asks from its own thread, so a database file is read through a
+        /// connection of its own while the UI thread keeps the shared one; an in-memory database
+        /// can only be read through the shared connection.
         /// </summary>
         public List<GeoLocation> GetAirwayRoute(GeoLocation from, GeoLocation to, ROUTING_TYPE routeType)
+        {
+            if (string.IsNullOrEmpty(m_dbConnection.FileName))
+            {
+                return GetAirwayRoute(m_dbConnection, from, to, routeType);
+            }
+            using (SQLiteConnection connection = new SQLiteConnection(m_dbConnection.ConnectionString))
+            {
+                connection.Open();
+                return GetAirwayRoute(connection, from, to, routeType);
+            }
+        }
+
+        private List<GeoLocation> GetAirwayRoute(SQLiteConnection connection, GeoLocation from, GeoLocation to, ROUTING_TYPE routeType)
         {
             List<GeoLocation> route = new List<GeoLocation>();
             double margin = Math.Max(100.0, GeoCalc.distanceFeet(from, to) / Definitions.NmInFeet / 4);
 
             // waypoints in the box by ident
             Dictionary<string, List<int>> byIdent = new Dictionary<string, List<int>>();
-            List<GeoLocation> wps = GetWaypointsInBox(from, to, margin);
+            List<GeoLocation> wps = GetWaypointsInBox(connection, from, to, margin);
             for (int i = 0; i < wps.Count; i++)
             {
                 if (!byIdent.ContainsKey(wps[i].Description))
@@ -121,7 +117,7 @@ namespace BellaRia
                 next.Add(new List<int>());
             }
             string sql = "SELECT fromident, toident FROM airway WHERE (type = @type or type = 3 or @type = 3) and fromident in (SELECT ident FROM waypoint WHERE " + boxCondition + ")";
-            using (SQLiteCommand cmd = new SQLiteCommand(sql, m_dbConnection))
+            using (SQLiteCommand cmd = new SQLiteCommand(sql, connection))
             {
                 cmd.Parameters.AddWithValue("@type", (int)routeType);
                 AddBoxParameters(cmd, from, to, margin);
@@ -224,11 +220,11 @@ namespace BellaRia
         /// The waypoints in the box that reaches distanceMiles (nm) beyond both positions, named
         /// by their idents.
         /// </summary>
-        private List<GeoLocation> GetWaypointsInBox(GeoLocation a, GeoLocation b, double distanceMiles)
+        private List<GeoLocation> GetWaypointsInBox(SQLiteConnection connection, GeoLocation a, GeoLocation b, double distanceMiles)
         {
             List<GeoLocation> wps = new List<GeoLocation>();
             string sql = "SELECT ident, latitude, longitude FROM waypoint WHERE " + boxCondition;
-            using (SQLiteCommand cmd = new SQLiteCommand(sql, m_dbConnection))
+            using (SQLiteCommand cmd = new SQLiteCommand(sql, connection))
             {
                 AddBoxParameters(cmd, a, b, distanceMiles);
                 using (SQLiteDataReader reader = cmd.ExecuteReader())

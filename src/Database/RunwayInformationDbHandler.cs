@@ -478,6 +478,7 @@ namespace BellaRia.Database
                 data.name = getStringField(dbfound, "comname");
                 entry.Add(data);
             }
+            dbfound.Close();
 
             return entry;
         }
@@ -532,6 +533,7 @@ namespace BellaRia.Database
                     closest.longitude = getDoubleField(dbfound, "longitude");
                 }
             }
+            dbfound.Close();
 
             return closest;
         }
@@ -606,6 +608,7 @@ namespace BellaRia.Database
                     closest.longitude = getDoubleField(dbfound, "longitude");
                 }
             }
+            dbfound.Close();
 
             return closest;
         }
@@ -661,6 +664,7 @@ namespace BellaRia.Database
                 entry.longitude = getDoubleField(dbfound, "longitude");
                 closest.Add(entry);
             }
+            dbfound.Close();
             // rnd.Next takes an exclusive upper bound, so every index from 0 to Count-1 can be
             // picked.
             if (closest.Count > 0)
@@ -723,6 +727,7 @@ namespace BellaRia.Database
                 entry.altitude = getDoubleField(dbfound, "altitude");
                 closest.Add(entry);
             }
+            dbfound.Close();
             if (closest.Count > 0)
                 return closest[rnd.Next(0, closest.Count)];
             else
@@ -785,6 +790,7 @@ namespace BellaRia.Database
                 entry.heading = getDoubleField(dbfound, "heading");
                 closest.Add(entry);
             }
+            dbfound.Close();
             if (closest.Count > 0)
                 return closest[rnd.Next(0, closest.Count)];
             else
@@ -830,6 +836,7 @@ namespace BellaRia.Database
                 dataSort.distance = GeoCalc.distanceFeet(refpos, pos);
                 all.Add(dataSort);
             }
+            dbfound.Close();
             // The ordering comes from DistSort's own comparison, which is assumed to sort by
             // distance.
             all.Sort();

@@ -88,11 +88,12 @@ namespace BellaRia.OnlineClient
 
         /// <summary>
         /// Replaces the plan's waypoints by the airway route from its departure to its arrival;
-        /// the plan stays as it is when the database holds no such route.
+        /// the plan stays as it is when the database holds no such route, and when it was already
+        /// placed (fpPos set, as hybrid plans are), since fpPos indexes its own waypoints.
         /// </summary>
         public void RouteAlongAirways(AiAircraft aircraft)
         {
-            if (aircraft.aifp == null || profile.routeDB == null)
+            if (aircraft.aifp == null || aircraft.aifp.fpPos >= 0 || profile.routeDB == null)
             {
                 return;
             }

@@ -17,7 +17,7 @@ namespace BellaRia.RunwayCam
         public double hAspect = 16;
         /// <summary>Vertical part of the aspect ratio.</summary>
         public double vAspect = 9;
-        /// <summary>Object the camera tracks; 0 for none.</summary>
+        /// <summary>Object the camera tracks; 0 (SIMCONNECT_OBJECT_ID_USER) is the user aircraft.</summary>
         public uint targetId;
         /// <summary>Object the camera is attached to; 0 for none.</summary>
         public uint attachedToId;

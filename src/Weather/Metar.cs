@@ -6,7 +6,7 @@ namespace BellaRia
 {
     /// <summary>
     /// One METAR report, parsed from its text. Fields the report does not give stay null; the
-    /// raw text is kept for the simulator's weather observation.
+    /// raw text from the station on is kept for the simulator's weather observation.
     /// </summary>
     public class Metar
     {
@@ -82,7 +82,7 @@ namespace BellaRia
                 return null;
             }
             Metar m = new Metar();
-            m.raw = string.Join(" ", tokens);
+            m.raw = string.Join(" ", tokens, i, tokens.Length - i);
             m.station = tokens[i++];
             for (; i < tokens.Length; i++)
             {

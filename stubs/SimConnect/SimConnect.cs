@@ -125,6 +125,19 @@ namespace Microsoft.FlightSimulator.SimConnect
             public bool Pending;
         }
 
+        /// <summary>An observer (camera) a client created: where it stands and what it looks at.</summary>
+        private class Camera
+        {
+            public string Name;
+            public SIMCONNECT_DATA_LATLONALT Position;
+            public SIMCONNECT_DATA_PBH Rotation;
+            public bool RotateOnTarget;
+            public float FovH, FovV;
+            public uint TrackedId = SIMCONNECT_UNUSED;
+            public uint AttachedId = SIMCONNECT_UNUSED;
+            public SIMCONNECT_DATA_XYZ Offset;
+        }
+
         private class MenuItem
         {
             public string Text;
@@ -141,6 +154,10 @@ namespace Microsoft.FlightSimulator.SimConnect
         private static uint nextObjectId = 2;
         private static string userAircraftPath = "";
         private static uint simState;
+        private static readonly Dictionary<string, Camera> cameras = new Dictionary<string, Camera>();
+        private static string currentView = "";
+        private static string weatherMode = "global";
+        private static readonly Dictionary<string, string> observations = new Dictionary<string, string>();
         private static readonly string logPath = Environment.GetEnvironmentVariable("SIMCONNECT_STANDIN_LOG");
         private static readonly string controlPath = Environment.GetEnvironmentVariable("SIMCONNECT_STANDIN_CONTROL");
         private static long controlPos = (controlPath != null && File.Exists(controlPath)) ? new FileInfo(controlPath).Length : 0;
@@ -461,6 +478,112 @@ namespace Microsoft.FlightSimulator.SimConnect
                     menuTextEvent = Id(eventId);
                 }
                 Note("TEXT " + type + " " + timeSeconds + "s event " + Id(eventId) + " \"" + text + "\"");
+            }
+        }
+
+        /// <summary>Puts the simulator's weather into custom mode, where the observations clients set hold.</summary>
+        public void WeatherSetModeCustom()
+        {
+            lock (gate)
+            {
+                weatherMode = "custom";
+                Note("WEATHER mode " + weatherMode);
+            }
+        }
+
+        /// <summary>Sets the weather of the METAR's station (GLOB: everywhere) from the report, reached over Seconds.</summary>
+        public void WeatherSetObservation(uint Seconds, string szMETAR)
+        {
+            lock (gate)
+            {
+                string metar = (szMETAR ?? "").Trim();
+                string station = metar.Split(' ')[0];
+                observations[station] = metar;
+                Note("WEATHER observation " + station + " over " + Seconds + "s (" + weatherMode + " mode, " + observations.Count + " stations set) \"" + metar + "\"");
+            }
+        }
+
+        /// <summary>Creates an observer (camera) named szName; a name that exists is refused.</summary>
+        public void CreateObserver(string szName, SIMCONNECT_DATA_OBSERVER ObserverData)
+        {
+            lock (gate)
+            {
+                if (cameras.ContainsKey(szName ?? ""))
+                {
+                    Note("OBSERVER CREATE \"" + szName + "\" refused: name exists");
+                    return;
+                }
+                Camera c = new Camera { Name = szName, Position = ObserverData.Position, Rotation = ObserverData.Rotation, RotateOnTarget = ObserverData.RotateOnTarget, FovH = ObserverData.FieldOfViewH, FovV = ObserverData.FieldOfViewV };
+                cameras[szName] = c;
+                Note("OBSERVER CREATE " + Describe(c));
+            }
+        }
+
+        /// <summary>Moves an observer to a world position.</summary>
+        public void ObserverSetPosition(string szName, SIMCONNECT_DATA_LATLONALT Position)
+        {
+            lock (gate)
+            {
+                Camera c = FindCamera(szName, "SETPOSITION");
+                if (c != null)
+                {
+                    c.Position = Position;
+                    Note("OBSERVER SETPOSITION " + Describe(c));
+                }
+            }
+        }
+
+        /// <summary>Sets an observer's horizontal and vertical field of view in degrees.</summary>
+        public void ObserverSetFieldOfView(string szName, float fHorizontal, float fVertical)
+        {
+            lock (gate)
+            {
+                Camera c = FindCamera(szName, "SETFIELDOFVIEW");
+                if (c != null)
+                {
+                    c.FovH = fHorizontal;
+                    c.FovV = fVertical;
+                    Note("OBSERVER SETFIELDOFVIEW " + Describe(c));
+                }
+            }
+        }
+
+        /// <summary>Makes an observer follow an object with its view.</summary>
+        public void ObserverTrackEntityOn(string szName, uint dwObjectID)
+        {
+            lock (gate)
+            {
+                Camera c = FindCamera(szName, "TRACK");
+                if (c != null)
+                {
+                    c.TrackedId = Obj(dwObjectID);
+                    Note("OBSERVER TRACK " + Describe(c) + (objects.ContainsKey(c.TrackedId) ? "" : " (unknown object)"));
+                }
+            }
+        }
+
+        /// <summary>Fixes an observer to an object, offset in metres from its centre.</summary>
+        public void ObserverAttachToEntityOn(string szName, uint dwObjectID, SIMCONNECT_DATA_XYZ Offset)
+        {
+            lock (gate)
+            {
+                Camera c = FindCamera(szName, "ATTACH");
+                if (c != null)
+                {
+                    c.AttachedId = Obj(dwObjectID);
+                    c.Offset = Offset;
+                    Note("OBSERVER ATTACH " + Describe(c) + (objects.ContainsKey(c.AttachedId) ? "" : " (unknown object)"));
+                }
+            }
+        }
+
+        /// <summary>Shows the named camera or observer in the main view.</summary>
+        public void ChangeView(string szName)
+        {
+            lock (gate)
+            {
+                currentView = szName;
+                Note("VIEW \"" + szName + "\"" + (cameras.ContainsKey(szName ?? "") ? "" : " (no such observer)"));
             }
         }
 
@@ -943,6 +1066,33 @@ namespace Microsoft.FlightSimulator.SimConnect
             SystemEvent("ObjectRemoved", oid, null);
         }
 
+        private Camera FindCamera(string szName, string call)
+        {
+            Camera c;
+            if (!cameras.TryGetValue(szName ?? "", out c))
+            {
+                Note("OBSERVER " + call + " \"" + szName + "\" refused: no such observer");
+            }
+            return c;
+        }
+
+        /// <summary>An observer's state; its heading is towards the tracked object when it turns on target.</summary>
+        private static string Describe(Camera c)
+        {
+            SimObj t;
+            double heading = c.Rotation.Heading;
+            if (c.RotateOnTarget && objects.TryGetValue(c.TrackedId, out t) && t.Vars.ContainsKey("PLANE LATITUDE") && t.Vars.ContainsKey("PLANE LONGITUDE"))
+            {
+                double p1 = c.Position.Latitude * Math.PI / 180, p2 = Convert(t.Vars["PLANE LATITUDE"].N, t.Vars["PLANE LATITUDE"].Unit, "radians");
+                double dl = Convert(t.Vars["PLANE LONGITUDE"].N, t.Vars["PLANE LONGITUDE"].Unit, "radians") - c.Position.Longitude * Math.PI / 180;
+                heading = (Math.Atan2(Math.Sin(dl) * Math.Cos(p2), Math.Cos(p1) * Math.Sin(p2) - Math.Sin(p1) * Math.Cos(p2) * Math.Cos(dl)) * 180 / Math.PI + 360) % 360;
+            }
+            return "\"" + c.Name + "\" lat=" + F(c.Position.Latitude) + " lon=" + F(c.Position.Longitude) + " alt=" + F(c.Position.Altitude) + "m hdg=" + F(heading)
+                + " fov=" + F(c.FovH) + "x" + F(c.FovV) + " track=" + (c.TrackedId == SIMCONNECT_UNUSED ? "-" : c.TrackedId.ToString())
+                + " attached=" + (c.AttachedId == SIMCONNECT_UNUSED ? "-" : c.AttachedId + " offset " + F(c.Offset.x) + "," + F(c.Offset.y) + "," + F(c.Offset.z))
+                + (c.Name == currentView ? " (in view)" : "");
+        }
+
         private static string Describe(SimObj o)
         {
             Func<string, string> v = k => o.Vars.ContainsKey(k) ? Show(o.Vars[k]) : "-";
@@ -1178,6 +1328,10 @@ namespace Microsoft.FlightSimulator.SimConnect
                     foreach (SimObj o in objects.Values.OrderBy(o => o.Id))
                     {
                         Log("OBJECT " + Describe(o));
+                    }
+                    foreach (Camera c in cameras.Values)
+                    {
+                        Log("OBSERVER " + Describe(c));
                     }
                     return;
                 case "remove":

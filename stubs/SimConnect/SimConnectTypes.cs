@@ -165,6 +165,64 @@ namespace Microsoft.FlightSimulator.SimConnect
         public double z;
     }
 
+    /// <summary>A world position: latitude and longitude in degrees, altitude in metres.</summary>
+    [StructLayout(LayoutKind.Sequential)]
+    public struct SIMCONNECT_DATA_LATLONALT
+    {
+        /// <summary>Latitude in degrees.</summary>
+        public double Latitude;
+        /// <summary>Longitude in degrees.</summary>
+        public double Longitude;
+        /// <summary>Altitude in metres.</summary>
+        public double Altitude;
+    }
+
+    /// <summary>Pitch, bank and heading in degrees.</summary>
+    [StructLayout(LayoutKind.Sequential)]
+    public struct SIMCONNECT_DATA_PBH
+    {
+        /// <summary>Pitch.</summary>
+        public float Pitch;
+        /// <summary>Bank.</summary>
+        public float Bank;
+        /// <summary>Heading.</summary>
+        public float Heading;
+    }
+
+    /// <summary>How an observer (camera) moves and turns.</summary>
+    public enum SIMCONNECT_OBSERVER_REGIME
+    {
+        TELLURIAN,
+        TERRESTRIAL,
+        GHOST
+    }
+
+    /// <summary>A new observer (camera): where it stands, where it looks and its lens.</summary>
+    [StructLayout(LayoutKind.Sequential)]
+    public struct SIMCONNECT_DATA_OBSERVER
+    {
+        /// <summary>Position.</summary>
+        public SIMCONNECT_DATA_LATLONALT Position;
+        /// <summary>Rotation in degrees.</summary>
+        public SIMCONNECT_DATA_PBH Rotation;
+        /// <summary>A SIMCONNECT_OBSERVER_REGIME value.</summary>
+        public uint Regime;
+        /// <summary>True turns the observer towards the target it tracks.</summary>
+        public bool RotateOnTarget;
+        /// <summary>True keeps the focus fixed.</summary>
+        public bool FocusFixed;
+        /// <summary>Focal length.</summary>
+        public float FocalLength;
+        /// <summary>Horizontal field of view in degrees.</summary>
+        public float FieldOfViewH;
+        /// <summary>Vertical field of view in degrees.</summary>
+        public float FieldOfViewV;
+        /// <summary>Step of one move in metres.</summary>
+        public float LinearStep;
+        /// <summary>Step of one turn in degrees.</summary>
+        public float AngularStep;
+    }
+
     /// <summary>One airport of an airport list.</summary>
     public struct SIMCONNECT_DATA_FACILITY_AIRPORT
     {

@@ -1,0 +1,121 @@
+using System;
+using System.IO;
+using System.Net;
+using System.Net.Sockets;
+using System.Reflection;
+using System.Text;
+using System.Windows.Forms;
+using BellaRia.ConfigFiles;
+using BellaRia.TaxiGuide;
+using Microsoft.FlightSimulator.SimConnect;
+using Xunit;
+
+namespace BellaRia.Tests
+{
+    [Collection("Profile")]
+    public class TaxiGuideTests
+    {
+        private readonly ProfileFixture fx;
+
+        public TaxiGuideTests(ProfileFixture fx)
+        {
+            this.fx = fx;
+        }
+
+        /// <summary>
+        /// Sends a key code as the gauge does and waits, pumping the dialog's timers, for the
+        /// list string the taxi guide answers.
+        /// </summary>
+        private static string Key(NetworkStream gauge, string code)
+        {
+            byte[] bytes = Encoding.UTF8.GetBytes(code);
+            gauge.Write(bytes, 0, bytes.Length);
+            DateTime until = DateTime.Now.AddSeconds(10);
+            byte[] buffer = new byte[4096];
+            while (DateTime.Now < until)
+            {
+                Application.DoEvents();
+                if (gauge.DataAvailable)
+                {
+                    return Encoding.UTF8.GetString(buffer, 0, gauge.Read(buffer, 0, buffer.Length));
+                }
+                System.Threading.Thread.Sleep(10);
+            }
+            return null;
+        }
+
+        [Fact]
+        public void GaugeKeysAddAndUndoTaxiwaysAndGetTheListsBack()
+        {
+            TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
+            probe.Start();
+            fx.Profile.GaugeServerPort = ((IPEndPoint)probe.LocalEndpoint).Port;
+            probe.Stop();
+            // the main window as connected: ShowTaxiRoute places the lights in the simulator
+            MainDialog main = MainDialog.Instance;
+            typeof(MainDialog).GetField("simconnect", BindingFlags.Instance | BindingFlags.NonPublic)
+                .SetValue(main, new SimConnect("BellaRia", main.Handle, 0x0402, null, 0));
+
+            // on runway 09 of the test airport
+            InputDialog dlg = new InputDialog(new GeoLocation(50.0, 8.01), ProfileFixture.Icao, false);
+            dlg.Show();
+            try
+            {
+                using (TcpClient client = new TcpClient())
+                {
+                    client.Connect(IPAddress.Loopback, fx.Profile.GaugeServerPort);
+                    NetworkStream gauge = client.GetStream();
+
+                    string start = Key(gauge, "GAUGE:0:0");
+                    Assert.StartsWith("A", start);
+                    Assert.DoesNotContain(start.Split(';'), entry => entry.StartsWith("T"));
+
+                    string first = start.Split(';')[0].Substring(1);
+                    string added = Key(gauge, "GAUGE:100:0");
+                    Assert.EndsWith(";T" + first + ";", added);
+
+                    Assert.Equal(start, Key(gauge, "GAUGE:110:0"));
+                }
+            }
+            finally
+            {
+                dlg.Close();
+            }
+        }
+
+        [Fact]
+        public void PanelCfgGaugeAddedThenRemovedGivesTheOriginalSections()
+        {
+            string file = Path.Combine(fx.Dir, "panel-" + Guid.NewGuid().ToString("N") + ".cfg");
+            File.WriteAllText(file, "[Window Titles]\nWindow00=Main Panel\nWindow01=GPS\n\n[Window00]\nsize_mm=1024\nident=MAIN_PANEL\ngauge00=SimIcons1024!Kneeboard Icon, 10,10\n\n"
+                + "[Window01]\nsize_mm=300,200\ngauge00=fs9gps!gps_500, 0,0,300,200\n\n[Default View]\nX=0\nY=0\n\n[VCockpit01]\nfile=c172_vc.bmp\n");
+            PanelCfg original = Read(file);
+            PanelCfg panel = Read(file);
+
+            panel.AddGauges();
+            string withGauge = Write(panel);
+            Assert.Contains("Window02=Melbetra TaxiGuide", withGauge);
+            Assert.Contains("[Window02]", withGauge);
+            Assert.Contains("gauge00=LLTX_TaxiGuide32!LLTX_TaxiGuide,0,0", withGauge);
+
+            panel.RemoveGauges();
+            Assert.Equal(Write(original), Write(panel));
+        }
+
+        private static PanelCfg Read(string file)
+        {
+            PanelCfg cfg = new PanelCfg(new FileInfo(file));
+            cfg.ReadData(new StreamReader(file)).Close();
+            return cfg;
+        }
+
+        private static string Write(PanelCfg cfg)
+        {
+            MemoryStream ms = new MemoryStream();
+            StreamWriter sw = new StreamWriter(ms);
+            cfg.WriteData(sw);
+            sw.Flush();
+            return Encoding.UTF8.GetString(ms.ToArray());
+        }
+    }
+}
