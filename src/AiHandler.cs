@@ -1290,13 +1290,14 @@ namespace BellaRia
                     if (count == waypoints.Length) break;
                     waypoints[count++] = wp1;
                 }
-                // try to enforce master battery on
+                // Battery, strobes, beacon and nav lights are set on (the *_SET events with 1),
+                // so repeated sends keep them on.
                 object[] waypointParameters1 = new object[waypoints.Length];
                 waypoints.CopyTo(waypointParameters1, 0);
-                simconnect.TransmitClientEvent(aircraft.objectId, MainDialog.EVENTS.TOGGLE_MASTER_BATTERY_ALTERNATOR, 1, MainDialog.NOTIFICATION_GROUPS.GROUP_SYSTEMS, SIMCONNECT_EVENT_FLAG.GROUPID_IS_PRIORITY);
-                simconnect.TransmitClientEvent(aircraft.objectId, MainDialog.EVENTS.STROBE_TOGGLE, 1, MainDialog.NOTIFICATION_GROUPS.GROUP_SYSTEMS, SIMCONNECT_EVENT_FLAG.GROUPID_IS_PRIORITY);
-                simconnect.TransmitClientEvent(aircraft.objectId, MainDialog.EVENTS.BEACON_TOGGLE, 1, MainDialog.NOTIFICATION_GROUPS.GROUP_SYSTEMS, SIMCONNECT_EVENT_FLAG.GROUPID_IS_PRIORITY);
-                simconnect.TransmitClientEvent(aircraft.objectId, MainDialog.EVENTS.NAV_TOGGLE, 1, MainDialog.NOTIFICATION_GROUPS.GROUP_SYSTEMS, SIMCONNECT_EVENT_FLAG.GROUPID_IS_PRIORITY);
+                simconnect.TransmitClientEvent(aircraft.objectId, MainDialog.EVENTS.MASTER_BATTERY_SET, 1, MainDialog.NOTIFICATION_GROUPS.GROUP_SYSTEMS, SIMCONNECT_EVENT_FLAG.GROUPID_IS_PRIORITY);
+                simconnect.TransmitClientEvent(aircraft.objectId, MainDialog.EVENTS.STROBES_SET, 1, MainDialog.NOTIFICATION_GROUPS.GROUP_SYSTEMS, SIMCONNECT_EVENT_FLAG.GROUPID_IS_PRIORITY);
+                simconnect.TransmitClientEvent(aircraft.objectId, MainDialog.EVENTS.BEACON_LIGHTS_SET, 1, MainDialog.NOTIFICATION_GROUPS.GROUP_SYSTEMS, SIMCONNECT_EVENT_FLAG.GROUPID_IS_PRIORITY);
+                simconnect.TransmitClientEvent(aircraft.objectId, MainDialog.EVENTS.NAV_LIGHTS_SET, 1, MainDialog.NOTIFICATION_GROUPS.GROUP_SYSTEMS, SIMCONNECT_EVENT_FLAG.GROUPID_IS_PRIORITY);
                 simconnect.TransmitClientEvent(aircraft.objectId, MainDialog.EVENTS.ENGINE_START, 1, MainDialog.NOTIFICATION_GROUPS.GROUP_SYSTEMS, SIMCONNECT_EVENT_FLAG.GROUPID_IS_PRIORITY);
                 simconnect.TransmitClientEvent(aircraft.objectId, MainDialog.EVENTS.GEAR_UP, 1, MainDialog.NOTIFICATION_GROUPS.GROUP_SYSTEMS, SIMCONNECT_EVENT_FLAG.GROUPID_IS_PRIORITY);
                 simconnect.SetDataOnSimObject(MainDialog.DEFINITIONS.AIWAYPOINTS, aircraft.objectId, SIMCONNECT_DATA_SET_FLAG.DEFAULT, waypointParameters1);
@@ -1359,11 +1360,12 @@ namespace BellaRia
                 }
                 object[] waypointParameters1 = new object[waypoints.Length];
                 waypoints.CopyTo(waypointParameters1, 0);
-                // try to enforce battery
-                simconnect.TransmitClientEvent(aircraft.objectId, MainDialog.EVENTS.TOGGLE_MASTER_BATTERY_ALTERNATOR, 1, MainDialog.NOTIFICATION_GROUPS.GROUP_SYSTEMS, SIMCONNECT_EVENT_FLAG.GROUPID_IS_PRIORITY);
-                simconnect.TransmitClientEvent(aircraft.objectId, MainDialog.EVENTS.STROBE_TOGGLE, 1, MainDialog.NOTIFICATION_GROUPS.GROUP_SYSTEMS, SIMCONNECT_EVENT_FLAG.GROUPID_IS_PRIORITY);
-                simconnect.TransmitClientEvent(aircraft.objectId, MainDialog.EVENTS.BEACON_TOGGLE, 1, MainDialog.NOTIFICATION_GROUPS.GROUP_SYSTEMS, SIMCONNECT_EVENT_FLAG.GROUPID_IS_PRIORITY);
-                simconnect.TransmitClientEvent(aircraft.objectId, MainDialog.EVENTS.NAV_TOGGLE, 1, MainDialog.NOTIFICATION_GROUPS.GROUP_SYSTEMS, SIMCONNECT_EVENT_FLAG.GROUPID_IS_PRIORITY);
+                // Battery, strobes, beacon and nav lights are set on (the *_SET events with 1),
+                // so repeated sends keep them on.
+                simconnect.TransmitClientEvent(aircraft.objectId, MainDialog.EVENTS.MASTER_BATTERY_SET, 1, MainDialog.NOTIFICATION_GROUPS.GROUP_SYSTEMS, SIMCONNECT_EVENT_FLAG.GROUPID_IS_PRIORITY);
+                simconnect.TransmitClientEvent(aircraft.objectId, MainDialog.EVENTS.STROBES_SET, 1, MainDialog.NOTIFICATION_GROUPS.GROUP_SYSTEMS, SIMCONNECT_EVENT_FLAG.GROUPID_IS_PRIORITY);
+                simconnect.TransmitClientEvent(aircraft.objectId, MainDialog.EVENTS.BEACON_LIGHTS_SET, 1, MainDialog.NOTIFICATION_GROUPS.GROUP_SYSTEMS, SIMCONNECT_EVENT_FLAG.GROUPID_IS_PRIORITY);
+                simconnect.TransmitClientEvent(aircraft.objectId, MainDialog.EVENTS.NAV_LIGHTS_SET, 1, MainDialog.NOTIFICATION_GROUPS.GROUP_SYSTEMS, SIMCONNECT_EVENT_FLAG.GROUPID_IS_PRIORITY);
                 simconnect.TransmitClientEvent(aircraft.objectId, MainDialog.EVENTS.ENGINE_START, 1, MainDialog.NOTIFICATION_GROUPS.GROUP_SYSTEMS, SIMCONNECT_EVENT_FLAG.GROUPID_IS_PRIORITY);
                 simconnect.TransmitClientEvent(aircraft.objectId, MainDialog.EVENTS.FLAPS_DOWN, 1, MainDialog.NOTIFICATION_GROUPS.GROUP_SYSTEMS, SIMCONNECT_EVENT_FLAG.GROUPID_IS_PRIORITY);
                 simconnect.SetDataOnSimObject(MainDialog.DEFINITIONS.AIWAYPOINTS, aircraft.objectId, SIMCONNECT_DATA_SET_FLAG.DEFAULT, waypointParameters1);

@@ -825,7 +825,15 @@ namespace BellaRia
                 while (_aircraftList.TryDequeue(out ola))
                 {
                     count++;
-                    UpdateFromFeed(ola);
+                    // one flight that fails must not cost the rest of the batch
+                    try
+                    {
+                        UpdateFromFeed(ola);
+                    }
+                    catch (Exception ex)
+                    {
+                        profile.logIt("UpdateFromFeed " + ola.icao24 + ": " + ex.Message);
+                    }
                 }
                 numAircraft = count;
                 RemoveObsolete();

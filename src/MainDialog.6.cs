@@ -215,15 +215,8 @@ namespace BellaRia
 			if(rbHybridMode.Checked)
 			{
 				profile.mode = OPERATION_MODE.HYBRID;
-                if (buttonDisconnect.Enabled)
-                {
-                    // emulate a disconnect /connect
-                    buttonDisconnect_Click(null, null);
-                    // Blocks the UI thread for five seconds between the disconnect and the
-                    // reconnect.
-                    System.Threading.Thread.Sleep(5000);
-                    buttonConnect_Click(null, null);
-                }
+                // emulate a disconnect /connect, the connect 5 s later
+                ReconnectForMode();
             }
         }
 

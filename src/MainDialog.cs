@@ -693,15 +693,26 @@ namespace BellaRia
         }
 
         /// <summary>
-        /// A new mode takes effect on a new connection. If the first attempt comes too early for
-        /// the simulator, the connection timer tries again every 5 s.
+        /// A new mode takes effect on a new connection: disconnect now, connect again 5 s later
+        /// on a one-shot timer, so the UI thread keeps running meanwhile. A connect made by hand
+        /// within the 5 s stands.
         /// </summary>
         private void ReconnectForMode()
         {
             if (buttonDisconnect.Enabled)
             {
                 buttonDisconnect_Click(null, null);
-                buttonConnect_Click(null, null);
+                System.Windows.Forms.Timer reconnectTimer = new System.Windows.Forms.Timer();
+                reconnectTimer.Interval = 5000;
+                reconnectTimer.Tick += delegate
+                {
+                    reconnectTimer.Dispose();
+                    if (buttonConnect.Enabled)
+                    {
+                        buttonConnect_Click(null, null);
+                    }
+                };
+                reconnectTimer.Start();
             }
         }
 
@@ -1132,8 +1143,8 @@ namespace BellaRia
                     // Set before the thread starts, so the first WaitOne on this AutoResetEvent
                     // returns at once.
                     _signal.Set();
-                    // ShowDialog blocks this thread until the client window closes, so the client
-                    // form runs its own message loop away from the UI thread.
+                    // Application.Run blocks this thread until the client window closes, so the
+                    // client form runs its own message loop away from the UI thread.
                     onlineClientThread = new Thread(ThreadProcOpenSky);
                     onlineClientThread.Start();
                 }
@@ -1181,27 +1192,28 @@ namespace BellaRia
 
         /// <summary>
         /// Runs on onlineClientThread. myOnlineClient is assigned here but read by
-        /// buttonDisconnect_Click.
+        /// buttonDisconnect_Click. Application.Run gives the client window this thread's message
+        /// loop without making it modal, which under Mono would disable the main window.
         /// </summary>
         private void ThreadProcFlightAware()
         {
             myOnlineClient = new FlightAwareClient();
             myOnlineClient.ShutDownClient += new EventHandler(MyOnlineClient_ShutDownClient);
-            myOnlineClient.ShowDialog();
+            Application.Run(myOnlineClient);
         }
 
         private void ThreadProcRealTraffic()
         {
             myOnlineClient = new RealTrafficClient();
             myOnlineClient.ShutDownClient += new EventHandler(MyOnlineClient_ShutDownClient);
-            myOnlineClient.ShowDialog();
+            Application.Run(myOnlineClient);
         }
 
         private void ThreadProcOpenSky()
         {
             myOnlineClient = new OpenSkyClient();
             myOnlineClient.ShutDownClient += new EventHandler(MyOnlineClient_ShutDownClient);
-            myOnlineClient.ShowDialog();
+            Application.Run(myOnlineClient);
         }
 
         /// <summary>

@@ -17,6 +17,7 @@ namespace BellaRia.Tests
         {
             Metar m = Metar.Parse("METAR EDDF 131250Z 25012G25KT 9999 FEW030 08/M03 Q1008 NOSIG", reference);
             Assert.Equal("EDDF", m.station);
+            Assert.Equal("EDDF 131250Z 25012G25KT 9999 FEW030 08/M03 Q1008 NOSIG", m.raw);
             Assert.Equal(new DateTime(2026, 3, 13, 12, 50, 0, DateTimeKind.Utc), m.time);
             Assert.Equal(250, m.windDirection);
             Assert.Equal(12, m.windSpeed);
