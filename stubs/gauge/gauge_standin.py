@@ -11,7 +11,8 @@
 #     "T<name>;..." route).
 #
 # Usage: gauge_standin.py OUTDIR [SCRIPT]   commands from SCRIPT, else typed on stdin, one a line:
-#   open          key 98: the program opens the taxi guide (minimized); then connect
+#   open          key 98 (only while the guide is closed): the program opens the taxi guide
+#                 (minimized); then connect
 #   connect [p]   connect to port p, else to the port the program published
 #   list          key 0: ask for the lists
 #   add N         add the N-th available taxiway (keys 100..109 with an offset)
@@ -102,6 +103,11 @@ class Gauge:
 
     def open_guide(self):
         before = self.gauge_data()
+        if before is not None and before[2] == 1:
+            # like the gauge: with the guide open it shows the lists instead of sending key 98
+            print("taxi guide already open")
+            self.connect(before[0])
+            return
         self.key_event(98)
         for _ in range(100):
             data = self.gauge_data()
@@ -146,7 +152,7 @@ class Gauge:
 
 def main():
     if len(sys.argv) < 2:
-        print(__doc__ or "usage: gauge_standin.py OUTDIR [SCRIPT]")
+        print("usage: gauge_standin.py OUTDIR [SCRIPT]")
         sys.exit(2)
     gauge = Gauge(sys.argv[1])
     source = open(sys.argv[2]) if len(sys.argv) > 2 else sys.stdin
