@@ -365,9 +365,9 @@ namespace BellaRia
                 {
                     if (createOnGround)
                     {
-                        // nextWaypoint still holds the previous report. If the new position
-                        // matches it exactly, the aircraft has not moved and is treated as parked
-                        // at its current spot.
+                        // nextWaypoint holds the previous ground report (kept below). If the new
+                        // position matches it exactly, the aircraft has not moved and is treated
+                        // as parked at its current spot.
                         if (nextWaypoint.Latitude == NextWaypoint.Latitude && nextWaypoint.Longitude == NextWaypoint.Longitude)
                         {
                             // aircraft parked on ground
@@ -389,6 +389,8 @@ namespace BellaRia
                     {
                         createOnGround = true;
                     }
+                    nextWaypoint.Latitude = NextWaypoint.Latitude;
+                    nextWaypoint.Longitude = NextWaypoint.Longitude;
                     return false;
                 }
                 if (ola.position.Altitude > 15000)

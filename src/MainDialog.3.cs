@@ -253,6 +253,15 @@ namespace BellaRia
                 simconnect.AddClientEventToNotificationGroup(NOTIFICATION_GROUPS.GROUP_SYSTEMS, EVENTS.NAV_TOGGLE, false);
                 simconnect.MapClientEventToSimEvent(EVENTS.TAXI_TOGGLE, "TOGGLE_TAXI_LIGHTS");
                 simconnect.AddClientEventToNotificationGroup(NOTIFICATION_GROUPS.GROUP_SYSTEMS, EVENTS.TAXI_TOGGLE, false);
+                // AI aircraft get battery and lights set on, not toggled.
+                simconnect.MapClientEventToSimEvent(EVENTS.MASTER_BATTERY_SET, "MASTER_BATTERY_SET");
+                simconnect.AddClientEventToNotificationGroup(NOTIFICATION_GROUPS.GROUP_SYSTEMS, EVENTS.MASTER_BATTERY_SET, false);
+                simconnect.MapClientEventToSimEvent(EVENTS.STROBES_SET, "STROBES_SET");
+                simconnect.AddClientEventToNotificationGroup(NOTIFICATION_GROUPS.GROUP_SYSTEMS, EVENTS.STROBES_SET, false);
+                simconnect.MapClientEventToSimEvent(EVENTS.BEACON_LIGHTS_SET, "BEACON_LIGHTS_SET");
+                simconnect.AddClientEventToNotificationGroup(NOTIFICATION_GROUPS.GROUP_SYSTEMS, EVENTS.BEACON_LIGHTS_SET, false);
+                simconnect.MapClientEventToSimEvent(EVENTS.NAV_LIGHTS_SET, "NAV_LIGHTS_SET");
+                simconnect.AddClientEventToNotificationGroup(NOTIFICATION_GROUPS.GROUP_SYSTEMS, EVENTS.NAV_LIGHTS_SET, false);
 
                 // rudder
                 simconnect.MapClientEventToSimEvent(EVENTS.AXIS_RUDDER_SET, "RUDDER_SET");

@@ -878,7 +878,10 @@ namespace BellaRia
             AiAircraft ac = aiHandler.getAiAircraft(ola.icao24);
             if (ac != null)
             {
-                ac.RefreshData(ola);
+                if (ac.RefreshData(ola) == 1 && ac.mode == OPERATION_MODE.SIMAI)
+                {
+                    aiHandler.UpdateFlightPlan(ac, true);
+                }
                 ac.AddWaypoint(ola, FeedAirportMap(ac, ola));
                 return;
             }
@@ -948,6 +951,7 @@ namespace BellaRia
                 }
             }
             ac.addToView(dataGridView1, userPosition, loc, 'L');
+            aiHandler.CheckHybridSwitch(ac);
         }
 
         /// <summary>

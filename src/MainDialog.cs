@@ -1250,7 +1250,12 @@ namespace BellaRia
             this.simConnectionTimer.Stop();
             geLiveActive = false;
             profile.ResetVirtualHelipads();
-            // Dropped so the next connect builds a new handler on the new SimConnect object.
+            // Stopped, so its route timer no longer takes results, and dropped, so the next connect
+            // builds a new handler on the new SimConnect object.
+            if (aiHandler != null)
+            {
+                aiHandler._StopMe = true;
+            }
             aiHandler = null;
             setButtons(true, false, false, false, false, false);
         }

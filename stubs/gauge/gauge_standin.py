@@ -1,6 +1,6 @@
 #!/usr/bin/env python3
-# Stand-in for the in-sim taxi guide gauge (the 2D panel window "Melbetra TaxiGuide", gauge
-# LLTX_TaxiGuide32!LLTX_TaxiGuide), which runs inside the simulator and can't run here. Like the
+# Stand-in for the in-sim taxi guide gauge (the 2D panel window that PanelCfg.AddGauges adds to
+# the user aircraft's panel.cfg), which runs inside the simulator and can't run here. Like the
 # gauge it
 #   - writes its key events into the client data area "LLTXKeyEvents" (through the SimConnect
 #     stand-in: it appends "clientdata LLTXKeyEvents <code>" to OUTDIR/control.txt);

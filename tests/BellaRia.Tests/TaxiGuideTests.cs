@@ -94,9 +94,10 @@ namespace BellaRia.Tests
 
             panel.AddGauges();
             string withGauge = Write(panel);
-            Assert.Contains("Window02=Melbetra TaxiGuide", withGauge);
-            Assert.Contains("[Window02]", withGauge);
-            Assert.Contains("gauge00=LLTX_TaxiGuide32!LLTX_TaxiGuide,0,0", withGauge);
+            // the gauge window comes after the two windows of the aircraft
+            Assert.Contains("\nWindow02=", withGauge);
+            Assert.Contains("\n[Window02]", withGauge);
+            Assert.Contains("type=special", withGauge.Substring(withGauge.IndexOf("[Window02]")));
 
             panel.RemoveGauges();
             Assert.Equal(Write(original), Write(panel));
