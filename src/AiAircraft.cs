@@ -1462,6 +1462,14 @@ namespace BellaRia
             {
                 return;
             }
+            // The effect objects leave the simulator; 99999 only blocks attachment.
+            foreach (uint effectId in this.engineEffects)
+            {
+                if (effectId != 99999)
+                {
+                    simconnect.AIRemoveObject(effectId, MainDialog.DATA_REQUESTS.REQUEST_GENERIC_REMOVE);
+                }
+            }
             // Clearing the list re-enables AttachEngineEffects on its next call.
             this.engineEffects.Clear();
         }

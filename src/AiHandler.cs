@@ -179,8 +179,8 @@ namespace BellaRia
                 profile.logIt("live 1 <" + newAc.title + "> <" + newAc.callsign + ">" + newAc.startLocation.Latitude + " " + newAc.startLocation.Longitude + " " + newAc.startLocation.Altitude + " " + newAc.startLocation.Airspeed + " " + newAc.startLocation.Heading);
             }
             MainDialog.Instance.AddToCreateLog("live <" + newAc.title + "> <" + newAc.callsign + "> <" + newAc.startLocation.Latitude + " " + newAc.startLocation.Longitude + " " + newAc.startLocation.Altitude + " " + newAc.startLocation.Airspeed + " " + newAc.startLocation.Heading + ">");
-            simconnect.AICreateNonATCAircraft(newAc.title, newAc.callsign, newAc.startLocation, MainDialog.DATA_REQUESTS.CREATE_LIVE_AIRCRAFT);
             MainDialog.Instance.createSimObjectFIFO.Enqueue(newAc);
+            simconnect.AICreateNonATCAircraft(newAc.title, newAc.callsign, newAc.startLocation, MainDialog.DATA_REQUESTS.CREATE_LIVE_AIRCRAFT);
             if (Definitions.logCreates) profile.logIt("Live enqueue: " + newAc.callsign);
 
             return true;
@@ -1423,9 +1423,9 @@ namespace BellaRia
                         // created; otherwise only the plan is replaced.
                         if (aircraft.objectId == 0 || aircraft.objectId == Definitions.createId)
                         {
+                            MainDialog.Instance.createSimObjectFIFO.Enqueue(aircraft);
                             this.simconnect.AICreateEnrouteATCAircraft(aircraft.title, aircraft.callsign, ftype, aircraft.aifp.flightPlanFile,
                             aircraft.aifp.fpPos, false, MainDialog.DATA_REQUESTS.CREATE_SIMAI_AIRCRAFT);
-                            MainDialog.Instance.createSimObjectFIFO.Enqueue(aircraft);
                             if (Definitions.logCreates) profile.logIt("SimAi enroute enqueue: " + aircraft.callsign);
                             aircraft.trafficState = TRAFFICSTATE.SIMAI_ENROUTE;
                             // waypoints are calculated against the directfrom/to iaps
@@ -1504,8 +1504,8 @@ namespace BellaRia
                         newAc.startLocation.Altitude + " " + newAc.startLocation.Airspeed + " " + newAc.startLocation.Heading);
                 }
                 MainDialog.Instance.AddToCreateLog("live 2 <" + newAc.title + "> <" + newAc.callsign + "> <" + newAc.startLocation.Latitude + " " + newAc.startLocation.Longitude + " " + newAc.startLocation.Altitude + " " + newAc.startLocation.Airspeed + " " + newAc.startLocation.Heading + ">");
-                simconnect.AICreateNonATCAircraft(newAc.title, newAc.callsign, newAc.startLocation, MainDialog.DATA_REQUESTS.CREATE_LIVE_AIRCRAFT);
                 MainDialog.Instance.createSimObjectFIFO.Enqueue(newAc);
+                simconnect.AICreateNonATCAircraft(newAc.title, newAc.callsign, newAc.startLocation, MainDialog.DATA_REQUESTS.CREATE_LIVE_AIRCRAFT);
                 if (Definitions.logCreates) profile.logIt("recreate enqueue: " + newAc.callsign);
             }
             if (profile.mode == OPERATION_MODE.SIMAI)

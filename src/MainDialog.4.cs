@@ -319,9 +319,11 @@ namespace BellaRia
             switch ((EVENTS)recEvent.uEventID)
             {
                 case EVENTS.AIRCRAFT_LOADED:
-                    aircraftInitialized = false;
+                    // The same aircraft loaded again stays initialized; a new one is not until
+                    // its data is back.
                     if (airFile == null)
                     {
+                        aircraftInitialized = false;
                         dsConnectionTimer.Stop();
                         dsConnectionTimer.Enabled = false;
 
@@ -331,6 +333,7 @@ namespace BellaRia
                     else if (!airFile.Equals(recEvent.szFileName))
                     {
                         // there seems to be a new aircraft config, load it
+                        aircraftInitialized = false;
                         selectedAircraftCfg = null;
                         airFile = recEvent.szFileName;
                         simconnect.RequestDataOnSimObject(DATA_REQUESTS.REQUEST_AC_DATA, DEFINITIONS.AC_DATA, SimConnect.SIMCONNECT_OBJECT_ID_USER, SIMCONNECT_PERIOD.ONCE, SIMCONNECT_DATA_REQUEST_FLAG.DEFAULT, 0, 0, 0);
@@ -755,6 +758,10 @@ namespace BellaRia
                     oneSecStruct = (acPositionStruct)data.dwData[0];
                     OneSecondLoop();
                 }
+                else if (rid == (uint)DATA_REQUESTS.CHANGE_VIEW_LOOP)
+                {
+                    ChangeViewLoop();
+                }
                 else if (rid == (uint)DATA_REQUESTS.REQUEST_TIME)
                 {
                     simTime = (timeStruct)data.dwData[0];
@@ -816,6 +823,7 @@ namespace BellaRia
             {
                 return;
             }
+            AiViewLoop();
             // The client fills _aircraftList with a whole batch before it sets the signal.
             if (_signal.WaitOne(0))
             {

@@ -620,7 +620,7 @@ namespace BellaRia
         }
         /// <summary>
         /// Each tick sends one pan step to the user view in the direction chosen by
-        /// panViewDirection. Values outside 0..3 send nothing.
+        /// panViewDirection (0 left, 1 right, 2 up, 3 down). Values outside 0..3 send nothing.
         /// </summary>
         void panTimer_Tick(object sender, EventArgs e)
         {
@@ -637,12 +637,12 @@ namespace BellaRia
                     simconnect.TransmitClientEvent(SimConnect.SIMCONNECT_OBJECT_ID_USER, EVENTS.PAN_RIGHT, 1, NOTIFICATION_GROUPS.GROUP_VIEW, (SIMCONNECT_EVENT_FLAG)0);
                     break;
                 case 2:
-                    // fly left
-                    simconnect.TransmitClientEvent(SimConnect.SIMCONNECT_OBJECT_ID_USER, EVENTS.PAN_LEFT, 1, NOTIFICATION_GROUPS.GROUP_VIEW, (SIMCONNECT_EVENT_FLAG)0);
+                    // fly up
+                    simconnect.TransmitClientEvent(SimConnect.SIMCONNECT_OBJECT_ID_USER, EVENTS.PAN_UP, 1, NOTIFICATION_GROUPS.GROUP_VIEW, (SIMCONNECT_EVENT_FLAG)0);
                     break;
                 case 3:
-                    // fly right
-                    simconnect.TransmitClientEvent(SimConnect.SIMCONNECT_OBJECT_ID_USER, EVENTS.PAN_RIGHT, 1, NOTIFICATION_GROUPS.GROUP_VIEW, (SIMCONNECT_EVENT_FLAG)0);
+                    // fly down
+                    simconnect.TransmitClientEvent(SimConnect.SIMCONNECT_OBJECT_ID_USER, EVENTS.PAN_DOWN, 1, NOTIFICATION_GROUPS.GROUP_VIEW, (SIMCONNECT_EVENT_FLAG)0);
                     break;
             }
         }

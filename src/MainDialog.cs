@@ -454,9 +454,11 @@ namespace BellaRia
         /// </summary>
         private void RefreshTimer_Tick(object sender, EventArgs e)
         {
-            if (deletedAi.Count > 0)
+            // The captured flight ("This is my flight") stays in deletedAi until it is revived.
+            string oldest = deletedAi.Find(n => capturedAircraft == null || !n.Equals(capturedAircraft.icao24));
+            if (oldest != null)
             {
-                deletedAi.RemoveAt(0);
+                deletedAi.Remove(oldest);
             }
         }
 
@@ -949,21 +951,6 @@ namespace BellaRia
             return false;
         }
 
-        /// <summary>
-        /// Patches the simulator's cameras.cfg for the AI view (issue "AI view").
-        /// </summary>
-        private void AdjustCamerasCfg()
-        {
-            throw new NotImplementedException();
-        }
-
-        /// <summary>
-        /// Fetches the flight's data again (issue "Live traffic").
-        /// </summary>
-        private void RefreshAircraft(uint objectId)
-        {
-            throw new NotImplementedException();
-        }
         /// <summary>
         /// Adds the fee of one FlightAware query to the session's cost shown in labelCost.
         /// </summary>

@@ -177,6 +177,14 @@ namespace BellaRia
                     profile.GetModelFromDatabase(ac);
                 }
 
+                // A model the user chose for this transponder code (Change model) wins.
+                Icao24Assignment fixedModel = profile.GetModelForIcao24(ac.icao24);
+                if (fixedModel != null)
+                {
+                    ac.title = fixedModel.title;
+                    ac.modelNotFound = false;
+                }
+
                 // A model that cannot be found, or a dispatch that fails, puts the icao24 in
                 // removedAi.
                 if (ac.modelNotFound)
@@ -526,6 +534,7 @@ namespace BellaRia
                         listboxContextMenu.Items.Add("Adjust exhaust effects");
                     }
 
+                    listboxContextMenu.Items.Add("Systems");
                     listboxContextMenu.Items.Add("Delete");
                     listboxContextMenu.Items.Add("This is my flight");
 
@@ -626,9 +635,9 @@ namespace BellaRia
                 if (selectedAc != null)
                 {
                     // The icao24 goes in deletedAi so that feed updates do not recreate an
-                    // aircraft the user deleted.
-                    aiHandler.removeAI(menuSelectedId, 7);
-                    selectedAc.removeFromView(dataGridView1);
+                    // aircraft the user deleted. RemoveAiAircraft also takes its attachments,
+                    // effects, gates and grid row.
+                    RemoveAiAircraft(menuSelectedId, false, 7);
                     deletedAi.Add(selectedAc.icao24);
                 }
             }
@@ -669,11 +678,14 @@ namespace BellaRia
                         // GroundSpeed is in knots, so for example 240 kt divided by 3600 and
                         // multiplied by 4 gives about 0.27 nm. Zoom level 11 is fixed in the URL.
                         GeoLocation frLock = GeoCalc.FindPointAtDistanceFrom(selectedAc.realWorldLoc, selectedAc.realWorldLoc.Heading, ((4.0 * selectedAc.currentLoc.GroundSpeed) / 60) / 60);
-                        Process.Start("https://www.flightradar24.com/" + Math.Round(frLock.Latitude, 2).ToString("F2", Definitions.Instance.culture) + "," + Math.Round(frLock.Longitude, 2).ToString("F2", Definitions.Instance.culture) + "/" + "11");
+                        string frUrl = "https://www.flightradar24.com/" + Math.Round(frLock.Latitude, 2).ToString("F2", Definitions.Instance.culture) + "," + Math.Round(frLock.Longitude, 2).ToString("F2", Definitions.Instance.culture) + "/" + "11";
+                        profile.logIt("FlightRadar24 " + selectedAc.callsign + ": " + frUrl);
+                        Process.Start(frUrl);
                     }
                 }
-                catch
+                catch (Exception ex)
                 {
+                    profile.logIt("FlightRadar24: " + ex.Message);
                     MessageBox.Show("Unable to open default browser!");
                 }
             }
@@ -691,8 +703,12 @@ namespace BellaRia
 
                 AiAircraft selectedAc = aiHandler.getAiAircraft(menuSelectedId);
 
-                // Nothing is checked for null here. Helicopters are viewed through their chaser
-                // object.
+                // The aircraft may have gone since the menu opened. Helicopters are viewed
+                // through their chaser object.
+                if (selectedAc == null)
+                {
+                    return;
+                }
                 if (selectedAc.isHelicopter)
                 {
                     SwitchToAiView(selectedAc.chaserObjectId);
@@ -764,14 +780,28 @@ namespace BellaRia
 
         private void AtspselDlg_FormClosed(object sender, FormClosedEventArgs e)
         {
+            // Cancel starts nothing.
+            if (((Form)sender).DialogResult != DialogResult.OK)
+            {
+                return;
+            }
             lastAiSwitch = DateTime.Now;
 
             autoSpottingOn = true;
-            // The first pan direction is one of four, chosen at random.
+            // The first pan direction is one of four, chosen at random. panTimer drifts the view
+            // that way until auto-spotting stops.
             panViewDirection = rnd.Next(4);
+            panTimer.Start();
 
             AiAircraft selectedAc = aiHandler.getAiAircraft(menuSelectedId);
 
+            // The aircraft may have gone while the dialog was open; auto-spotting then picks
+            // the next one at once.
+            if (selectedAc == null)
+            {
+                lastAiSwitch = DateTime.Now.AddMinutes(-20);
+                return;
+            }
             if (selectedAc.isHelicopter)
             {
                 SwitchToAiView(selectedAc.chaserObjectId);
@@ -801,13 +831,14 @@ namespace BellaRia
             }
 
             lastSelectedId = objectId;
-            followedAi = aiHandler.getAiAircraft(followedId);
+            // a helicopter is viewed through its chaser object
+            followedAi = GetViewedAircraft(followedId);
             if (followedAi != null)
             {
                 int i;
                 for (i = 0; i < dataGridView1.Rows.Count; i++)
                 {
-                    if (dataGridView1.Rows[i].Cells[0].Value.ToString().Equals(objectId.ToString()))
+                    if (dataGridView1.Rows[i].Cells[0].Value.ToString().Equals(followedAi.objectId.ToString()))
                     {
                         dataGridView1.Rows[i].Selected = true;
                         dataGridView1.CurrentCell = dataGridView1.Rows[i].Cells[1];
@@ -834,45 +865,18 @@ namespace BellaRia
 
                     // View categories that come before "Airtraffic" and are not hidden are
                     // counted. The same number of VIEW_MODE presses after a cockpit view is
-                    // expected to reach that category.
-                    int num_active_cats = 0;
-                    bool airview_cycleHidden = false;
-                    bool airview_found = false;
-                    foreach (ConfigFiles.Category c in categories)
+                    // expected to reach that category. If the airview category is missing or
+                    // hidden, it cannot be accessed, and the view category is not switched.
+                    int num_active_cats = AirtrafficViewSteps(categories);
+                    for (int x = 0; x < num_active_cats; x++)
                     {
-                        if (c.catName.Equals("Airtraffic"))
-                        {
-                            airview_cycleHidden = c.cycleHidden;
-                            airview_found = true;
-                            break;
-                        }
-                        else
-                        {
-                            if (!c.cycleHidden)
-                            {
-                                num_active_cats++;
-                            }
-                        }
-                    }
-
-                    // if the airview category is hidden, it cannot be accessed. In that case., we do not switch the view category.
-                    if (!airview_cycleHidden)
-                    {
-                        // only if the airview category was found, cycle the categories
-                        if (airview_found) 
-                        {
-                            for (int x = 0; x < num_active_cats; x++)
-                            {
-                                simconnect.TransmitClientEvent(SimConnect.SIMCONNECT_OBJECT_ID_USER, EVENTS.VIEW_MODE, 0, NOTIFICATION_GROUPS.GROUP_VIEW, SIMCONNECT_EVENT_FLAG.DEFAULT);
-                            }
-                        } 
+                        simconnect.TransmitClientEvent(SimConnect.SIMCONNECT_OBJECT_ID_USER, EVENTS.VIEW_MODE, 0, NOTIFICATION_GROUPS.GROUP_VIEW, SIMCONNECT_EVENT_FLAG.DEFAULT);
                     }
 
                     int subViewCycles = newAiView;
-                    // Index 0 counts as no previous view, so the step count starts again from the
-                    // first sub view. The number of steps can be negative, and then PREV_SUB_VIEW
-                    // is sent instead.
-                    if (oldAiView > 0)
+                    // Without a previous view (-1) the step count starts from the first sub view.
+                    // The number of steps can be negative, and then PREV_SUB_VIEW is sent instead.
+                    if (oldAiView >= 0)
                     {
                         subViewCycles = newAiView - oldAiView;
                     }
@@ -893,6 +897,7 @@ namespace BellaRia
                     }
 
                     viewProcess = 0;
+                    viewFrames = 0;
                     if (autoSpottingOn)
                     {
 

@@ -125,6 +125,7 @@ namespace BellaRia
             if (finder != null && finder.liveryData != null)
             {
                 finder.AddLiveriesToTreeList(tbFilter.Text);
+                tvLiveries.ExpandAll();
             }
         }
 

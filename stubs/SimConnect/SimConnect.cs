@@ -1343,6 +1343,7 @@ namespace Microsoft.FlightSimulator.SimConnect
                         break;
                     }
                     SimObj added = NewObject(string.Join(" ", w.Skip(5)), true);
+                    SetString(added, "CATEGORY", "Airplane");
                     SetPosition(added, new SIMCONNECT_DATA_INITPOSITION { Latitude = ParseNumber(w[1]), Longitude = ParseNumber(w[2]), Altitude = ParseNumber(w[3]), Heading = ParseNumber(w[4]) });
                     Log("CREATE SIMULATOR TRAFFIC " + Describe(added));
                     SystemEvent("ObjectAdded", added.Id, null);

@@ -110,8 +110,10 @@ aircraft Rotorcraft Stub_R22 helicopter "Stub R22 Police|POL|D-HPOL"
 
 # the user aircraft (Stub_C172): 2D panel and its own cameras.cfg
 USER="$SIM/SimObjects/Airplanes/Stub_C172"
-mkdir -p "$USER/panel"
-cat > "$USER/panel/panel.cfg" <<'CFG'
+# Windows names are case-insensitive: the program asks for both "panel" and "Panel".
+mkdir -p "$USER/Panel"
+ln -sfn Panel "$USER/panel"
+cat > "$USER/Panel/panel.cfg" <<'CFG'
 [Window Titles]
 Window00=Main Panel
 Window01=GPS

@@ -47,14 +47,14 @@ namespace BellaRia.Tests
         [Fact]
         public void GaugeKeysAddAndUndoTaxiwaysAndGetTheListsBack()
         {
+            // the main window as connected: ShowTaxiRoute places the lights in the simulator
+            MainDialog main = MainDialog.Instance;
+            typeof(MainDialog).GetField("simconnect", BindingFlags.Instance | BindingFlags.NonPublic)
+                .SetValue(main, new SimConnect("BellaRia", main.Handle, 838, null, 0));
             TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
             probe.Start();
             fx.Profile.GaugeServerPort = ((IPEndPoint)probe.LocalEndpoint).Port;
             probe.Stop();
-            // the main window as connected: ShowTaxiRoute places the lights in the simulator
-            MainDialog main = MainDialog.Instance;
-            typeof(MainDialog).GetField("simconnect", BindingFlags.Instance | BindingFlags.NonPublic)
-                .SetValue(main, new SimConnect("BellaRia", main.Handle, 0x0402, null, 0));
 
             // on runway 09 of the test airport
             InputDialog dlg = new InputDialog(new GeoLocation(50.0, 8.01), ProfileFixture.Icao, false);
