@@ -112,6 +112,7 @@ aircraft Rotorcraft Stub_R22 helicopter "Stub R22 Police|POL|D-HPOL"
 USER="$SIM/SimObjects/Airplanes/Stub_C172"
 # Windows names are case-insensitive: the program asks for both "panel" and "Panel".
 mkdir -p "$USER/Panel"
+[ -L "$USER/panel" ] || rm -rf "$USER/panel"
 ln -sfn Panel "$USER/panel"
 cat > "$USER/Panel/panel.cfg" <<'CFG'
 [Window Titles]
