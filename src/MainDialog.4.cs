@@ -774,6 +774,10 @@ namespace BellaRia
                 {
                     CheckAddedObject(data.dwObjectID, (checkObjectStruct)data.dwData[0]);
                 }
+                else if (createdObjectRequests.Contains(rid))
+                {
+                    CreatedObjectData(data);
+                }
                 else if (data.dwDefineID == (uint)DEFINITIONS.AI_DATASTRUCT &&
                     ((rid >= (uint)DATA_REQUESTS.NATIVE_AI_DATA_BASE && rid <= (uint)DATA_REQUESTS.NATIVE_AI_DATA_END) ||
                      (rid >= (uint)DATA_REQUESTS.OFFLINE_AI_DATA_BASE && rid <= (uint)DATA_REQUESTS.OFFLINE_AI_DATA_END) ||
@@ -846,6 +850,7 @@ namespace BellaRia
                 numAircraft = count;
                 RemoveObsolete();
             }
+            OfflineTrafficLoop();
             if (!backgroundWorkerRunning && NumReady() > 0 && myOnlineClient != null)
             {
                 foreach (AiAircraft ac in createAiBuffer.Values)

@@ -209,6 +209,8 @@ namespace BellaRia
                     if (p.Occupied && p.Static && rnd.Next(100) <= (profile.OfflineTrafficPercentMil * profile.OfflineTrafficPercent / 100.0))
                     {
                         AiAircraft changeAi = aiHandler.getAiAircraft(p.OccupiedById);
+                        // an aircraft already gone leaves the static stand as it is
+                        if (changeAi == null) { continue; }
                         offliner = new OfflineModel();
                         offliner.title = changeAi.title;
                         offliner.icaoCode = changeAi.displayedType;
@@ -318,6 +320,8 @@ namespace BellaRia
                     if (p.Occupied && p.Static && rnd.Next(100) <= (profile.OfflineTrafficPercentGA *profile.OfflineTrafficPercent / 100.0))
                     {
                         AiAircraft changeAi = aiHandler.getAiAircraft(p.OccupiedById);
+                        // an aircraft already gone leaves the static stand as it is
+                        if (changeAi == null) { continue; }
                         offliner = new OfflineModel();
                         offliner.title = changeAi.title;
                         offliner.icaoCode = changeAi.displayedType;
@@ -522,8 +526,14 @@ namespace BellaRia
                     foreach (AiAircraft ac in aiHandler.staticAircraft)
                     {
                         simconnect.AIRemoveObject(ac.objectId, DATA_REQUESTS.REQUEST_GENERIC_REMOVE);
-                        ac.arrivalGate.Occupied = false;
+                        staticAIObjectIds.Remove(ac.objectId);
+                        if (ac.arrivalGate != null)
+                        {
+                            ac.arrivalGate.Occupied = false;
+                            ac.arrivalGate.Static = false;
+                        }
                     }
+                    aiHandler.staticAircraft.Clear();
                 }
             }
         }

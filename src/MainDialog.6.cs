@@ -464,15 +464,15 @@ namespace BellaRia
 
 		/// <summary>
 		/// Draws random four-digit flight numbers until the prefix plus number matches no offline
-		/// traffic callsign. If all 10000 are taken, this loops forever. A null prefix concatenates
-		/// as empty.
+		/// traffic callsign. After 10000 draws the last one is kept even if taken. A null prefix
+		/// concatenates as empty.
 		/// </summary>
 		private void SetOfflineCallsign(string prefix, AiAircraft farAi)
 		{
 			bool unused = false;
 			string csign = prefix == null ? "" : prefix;
 			int fltnr = rnd.Next(10000);
-			while (!unused)
+			for (int tries = 0; !unused && tries < 10000; tries++)
 			{
 				fltnr = rnd.Next(10000);
 				csign = prefix + Definitions.make4Digits(fltnr);
@@ -658,10 +658,20 @@ namespace BellaRia
         }
 
 
+        /// <summary>
+        /// Puts the rotor object on a helicopter standing on its pad, shifted and pitched by the
+        /// model's rotor shifts; its id arrives as ATTACH_AI_OBJECT (attachedObjectId).
+        /// </summary>
         void AttachRotor(AiAircraft helo)
         {
 			if (this.simconnect == null)
 				return;
+			Node pad = helo.departureGate ?? helo.arrivalGate;
+			GeoLocation loc = new GeoLocation(helo.startLocation.Latitude, helo.startLocation.Longitude, pad == null ? 0 : pad.Point.Altitude);
+			this.AttachToAiFiFo.Add(helo);
+			this.simconnect.AICreateSimulatedObject(RotorModel,
+				AddRotorDlg.RotorPosition(loc, helo.startLocation.Heading, helo.shiftX, helo.shiftY, helo.shiftZ, helo.shiftPitch),
+				DATA_REQUESTS.ATTACH_AI_OBJECT);
 	    }
 
 
@@ -683,13 +693,39 @@ namespace BellaRia
 				airliner.attachedObjectId= 0;
 				return;
             }
+			// the tug stands at the nose, facing the aircraft; its id arrives as ATTACH_AI_OBJECT
+			GeoLocation loc = airliner.currentLoc ?? airliner.departureGate.Point;
+			double heading = airliner.currentLoc != null ? airliner.currentLoc.Heading : airliner.departureGate.Point.Heading;
+			GeoLocation nose = GeoCalc.FindPointAtDistanceFrom(loc, heading, TugDistanceFeet / Definitions.NmInFeet);
+			SIMCONNECT_DATA_INITPOSITION pos = new SIMCONNECT_DATA_INITPOSITION();
+			pos.Latitude = nose.Latitude;
+			pos.Longitude = nose.Longitude;
+			pos.Altitude = 20000;
+			pos.Heading = (heading + 180) % 360;
+			pos.OnGround = 1;
+			this.AttachToAiFiFo.Add(airliner);
+			this.simconnect.AICreateSimulatedObject(current.tugmodel, pos, DATA_REQUESTS.ATTACH_AI_OBJECT);
         }
 
 
+        /// <summary>
+        /// Keeps the tug at the nose of the aircraft as it turns during the pushback.
+        /// </summary>
         void TurnTug(AiAircraft airliner)
         {
 			if (airliner == null ||  this.simconnect == null)
 				return;
+			if (airliner.attachedObjectId == 0 || airliner.currentLoc == null)
+				return;
+			double heading = airliner.currentLoc.Heading;
+			GeoLocation nose = GeoCalc.FindPointAtDistanceFrom(airliner.currentLoc, heading, TugDistanceFeet / Definitions.NmInFeet);
+			repositionStruct repos = new repositionStruct();
+			repos.latitude = nose.Latitude;
+			repos.longitude = nose.Longitude;
+			repos.altitude = airliner.currentLoc.Altitude;
+			repos.heading = GeoCalc.DegreesToRadians((heading + 180) % 360);
+			repos.onGround = 1;
+			this.simconnect.SetDataOnSimObject(DEFINITIONS.REPOSITION_STRUCT, airliner.attachedObjectId, SIMCONNECT_DATA_SET_FLAG.DEFAULT, repos);
         }
 
 
@@ -716,6 +752,10 @@ namespace BellaRia
         {
             if (aircraft.attachedObjectId == 0)
                 return;
+			// the tug leaves with the end of the pushback
+			if (this.simconnect != null)
+				this.simconnect.AIRemoveObject(aircraft.attachedObjectId, DATA_REQUESTS.REQUEST_GENERIC_REMOVE);
+			aircraft.attachedObjectId = 0;
         }
 
 

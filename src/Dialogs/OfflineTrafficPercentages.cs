@@ -1,4 +1,7 @@
+using System;
+using System.Drawing;
 using System.Windows.Forms;
+using BellaRia.OfflineTraffic;
 
 namespace BellaRia
 {
@@ -11,6 +14,8 @@ namespace BellaRia
         internal NumericUpDown nudGA;
         internal NumericUpDown nudMil;
         internal NumericUpDown nudHelo;
+        internal ComboBox cbHeloModel;
+        internal Button bRotor;
 
         /// <summary>
         /// Builds the dialog from the current profile.
@@ -27,7 +32,44 @@ namespace BellaRia
             nudHelo = AddNumeric("Helicopters (%)", profile.OfflineTrafficPercentHelo, 0, 100, 0);
             // The helicopter models' rotor editor (OfflineTraffic.AddRotorDlg) gets its button
             // here, below the helicopter share.
+            AddLabel("Rotor of the helicopter model");
+            int top = ReserveSpace(56) + 22;
+            cbHeloModel = new ComboBox();
+            cbHeloModel.DropDownStyle = ComboBoxStyle.DropDownList;
+            cbHeloModel.Location = new Point(12, top);
+            cbHeloModel.Width = 250;
+            foreach (OfflineModel m in profile.offlineDB.helicopters)
+            {
+                cbHeloModel.Items.Add(m.title);
+            }
+            if (cbHeloModel.Items.Count > 0)
+            {
+                cbHeloModel.SelectedIndex = 0;
+            }
+            bRotor = new Button();
+            bRotor.Text = "Rotor...";
+            bRotor.Location = new Point(270, top - 1);
+            bRotor.Click += new EventHandler(bRotor_Click);
+            this.Controls.Add(cbHeloModel);
+            this.Controls.Add(bRotor);
             FinishLayout("Offline traffic");
+        }
+
+        /// <summary>
+        /// Opens the rotor editor for the chosen helicopter model; it shows the model in front of
+        /// the user aircraft and writes the rotor shifts to the model on Apply.
+        /// </summary>
+        private void bRotor_Click(object sender, EventArgs e)
+        {
+            if (cbHeloModel.SelectedIndex < 0)
+            {
+                return;
+            }
+            using (AddRotorDlg dlg = new AddRotorDlg(profile.offlineDB.helicopters[cbHeloModel.SelectedIndex]))
+            {
+                dlg.StartPosition = FormStartPosition.CenterParent;
+                dlg.ShowDialog(this);
+            }
         }
 
         /// <summary>

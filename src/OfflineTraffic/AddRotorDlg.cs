@@ -23,7 +23,8 @@ namespace BellaRia.OfflineTraffic
 
     enum DEFINITIONS
     {
-      USER_POSITION
+      USER_POSITION,
+      ROTOR_POSITION
     };
 
     enum EVENTS
@@ -39,7 +40,7 @@ namespace BellaRia.OfflineTraffic
     }
 
     /// <summary>
-    /// Pack = 1 with sequential layout keeps the five doubles back to back, matching the FLOAT64
+    /// Pack = 1 with sequential layout keeps the six doubles back to back, matching the FLOAT64
     /// fields of the USER_POSITION definition.
     /// </summary>
     [StructLayout(LayoutKind.Sequential, CharSet = CharSet.Ansi, Pack = 1)]
@@ -50,6 +51,21 @@ namespace BellaRia.OfflineTraffic
       public double altAgl;
       public double heading;
       public double staticCgToGround;
+      public double altitude;
+    };
+
+    /// <summary>
+    /// Position and attitude of the rotor object, set through ROTOR_POSITION.
+    /// </summary>
+    [StructLayout(LayoutKind.Sequential, CharSet = CharSet.Ansi, Pack = 1)]
+    public struct rotorStruct
+    {
+      public double latitude;
+      public double longitude;
+      public double altitude;
+      public double pitch;
+      public double bank;
+      public double heading;
     };
 
     SimConnect simconnect = null;
@@ -59,6 +75,8 @@ namespace BellaRia.OfflineTraffic
     private UInt32 toEditObjectId;
     private UInt32 rotorObjectId;
     private double objectHeading;
+    /// <summary>Position of the edited object, with the ground altitude in feet.</summary>
+    private GeoLocation objectLoc;
 
     public AddRotorDlg (OfflineModel aic)
     {
@@ -167,7 +185,23 @@ namespace BellaRia.OfflineTraffic
             "PLANE HEADING DEGREES TRUE", "radians", SIMCONNECT_DATATYPE.FLOAT64, 0.0f, SimConnect.SIMCONNECT_UNUSED);
         simconnect.AddToDataDefinition(DEFINITIONS.USER_POSITION,
             "STATIC CG TO GROUND", "Feet", SIMCONNECT_DATATYPE.FLOAT64, 0.0f, SimConnect.SIMCONNECT_UNUSED);
+        simconnect.AddToDataDefinition(DEFINITIONS.USER_POSITION,
+            "PLANE ALTITUDE", "feet", SIMCONNECT_DATATYPE.FLOAT64, 0.0f, SimConnect.SIMCONNECT_UNUSED);
         simconnect.RegisterDataDefineStruct<positionStruct>(DEFINITIONS.USER_POSITION);
+
+        // rotor position
+        simconnect.AddToDataDefinition(DEFINITIONS.ROTOR_POSITION,
+            "PLANE LATITUDE", "degrees", SIMCONNECT_DATATYPE.FLOAT64, 0.0f, SimConnect.SIMCONNECT_UNUSED);
+        simconnect.AddToDataDefinition(DEFINITIONS.ROTOR_POSITION,
+            "PLANE LONGITUDE", "degrees", SIMCONNECT_DATATYPE.FLOAT64, 0.0f, SimConnect.SIMCONNECT_UNUSED);
+        simconnect.AddToDataDefinition(DEFINITIONS.ROTOR_POSITION,
+            "PLANE ALTITUDE", "feet", SIMCONNECT_DATATYPE.FLOAT64, 0.0f, SimConnect.SIMCONNECT_UNUSED);
+        simconnect.AddToDataDefinition(DEFINITIONS.ROTOR_POSITION,
+            "PLANE PITCH DEGREES", "degrees", SIMCONNECT_DATATYPE.FLOAT64, 0.0f, SimConnect.SIMCONNECT_UNUSED);
+        simconnect.AddToDataDefinition(DEFINITIONS.ROTOR_POSITION,
+            "PLANE BANK DEGREES", "degrees", SIMCONNECT_DATATYPE.FLOAT64, 0.0f, SimConnect.SIMCONNECT_UNUSED);
+        simconnect.AddToDataDefinition(DEFINITIONS.ROTOR_POSITION,
+            "PLANE HEADING DEGREES TRUE", "degrees", SIMCONNECT_DATATYPE.FLOAT64, 0.0f, SimConnect.SIMCONNECT_UNUSED);
         simconnect.OnRecvSimobjectData += new SimConnect.RecvSimobjectDataEventHandler(simconnect_OnRecvSimobjectData);
       }
       catch { }
@@ -194,6 +228,13 @@ namespace BellaRia.OfflineTraffic
 
       case DATA_REQUESTS.CREATE_ROTOR:
           rotorObjectId = data.dwObjectID;
+          // the rotor stays where it is put, only RepositionRotor moves it
+          simconnect.TransmitClientEvent(data.dwObjectID, EVENTS.FREEZE_LATITUDE_LONGITUDE_TOGGLE, 1,
+                            NOTIFICATION_GROUPS.GROUP_FREEZE, SIMCONNECT_EVENT_FLAG.GROUPID_IS_PRIORITY);
+          simconnect.TransmitClientEvent(data.dwObjectID, EVENTS.FREEZE_ALTITUDE_TOGGLE, 1,
+                            NOTIFICATION_GROUPS.GROUP_FREEZE, SIMCONNECT_EVENT_FLAG.GROUPID_IS_PRIORITY);
+          simconnect.TransmitClientEvent(data.dwObjectID, EVENTS.FREEZE_ATTITUDE_TOGGLE, 1,
+                            NOTIFICATION_GROUPS.GROUP_FREEZE, SIMCONNECT_EVENT_FLAG.GROUPID_IS_PRIORITY);
           break;
       }
     }
@@ -225,6 +266,9 @@ namespace BellaRia.OfflineTraffic
         position.Heading = objectHeading;
         position.OnGround = 1;
         position.Airspeed = 0;
+        // the object stands on the ground below the user's position
+        objectLoc = new GeoLocation(pointFront.Latitude, pointFront.Longitude, pointAcft.altitude - pointAcft.altAgl);
+        simconnect.AICreateSimulatedObject(toEdit.title, position, DATA_REQUESTS.CREATE_SIMOBJECT);
         break;
       }
     }
@@ -265,6 +309,8 @@ namespace BellaRia.OfflineTraffic
     {
       if (simconnect == null)
         return;
+      simconnect.AICreateSimulatedObject(MainDialog.RotorModel, RotorPosition(objectLoc, objectHeading,
+        (double)nudLR.Value, (double)nudUD.Value, (double)nudFB.Value, (double)nudPitch.Value), DATA_REQUESTS.CREATE_ROTOR);
     }
 
     private void RepositionRotor()
@@ -272,6 +318,38 @@ namespace BellaRia.OfflineTraffic
       // An ID of 0 means the object has not been assigned yet, so nothing can be moved.
       if (toEditObjectId == 0 || rotorObjectId == 0) 
         return;
+      SIMCONNECT_DATA_INITPOSITION pos = RotorPosition(objectLoc, objectHeading,
+        (double)nudLR.Value, (double)nudUD.Value, (double)nudFB.Value, (double)nudPitch.Value);
+      rotorStruct rotor = new rotorStruct();
+      rotor.latitude = pos.Latitude;
+      rotor.longitude = pos.Longitude;
+      rotor.altitude = pos.Altitude;
+      rotor.pitch = pos.Pitch;
+      rotor.bank = pos.Bank;
+      rotor.heading = pos.Heading;
+      simconnect.SetDataOnSimObject(DEFINITIONS.ROTOR_POSITION, rotorObjectId, SIMCONNECT_DATA_SET_FLAG.DEFAULT, rotor);
+    }
+
+    /// <summary>
+    /// Where the rotor of a helicopter goes: shiftZ feet forward and shiftX feet to the right of
+    /// the helicopter at objectLoc (its ground altitude in feet) with the given heading, shiftY
+    /// feet above the ground, pitched by shiftPitch degrees.
+    /// </summary>
+    internal static SIMCONNECT_DATA_INITPOSITION RotorPosition(GeoLocation objectLoc, double heading,
+      double shiftX, double shiftY, double shiftZ, double shiftPitch)
+    {
+      GeoLocation p = GeoCalc.FindPointAtDistanceFrom(objectLoc, heading, shiftZ / Definitions.NmInFeet);
+      p = GeoCalc.FindPointAtDistanceFrom(p, (heading + 90) % 360, shiftX / Definitions.NmInFeet);
+      SIMCONNECT_DATA_INITPOSITION pos = new SIMCONNECT_DATA_INITPOSITION();
+      pos.Latitude = p.Latitude;
+      pos.Longitude = p.Longitude;
+      pos.Altitude = objectLoc.Altitude + shiftY;
+      pos.Heading = heading;
+      pos.Pitch = shiftPitch;
+      pos.Bank = 0;
+      pos.OnGround = 0;
+      pos.Airspeed = 0;
+      return pos;
     }
       
     #endregion methods

@@ -1,0 +1,127 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+using BellaRia.Database;
+using Microsoft.FlightSimulator.SimConnect;
+using Xunit;
+
+namespace BellaRia.Tests
+{
+    /// <summary>
+    /// Offline and static traffic at the airport TEST: where a static airliner parks, and the
+    /// plan of an offline GA departure.
+    /// </summary>
+    [Collection("Profile")]
+    public class OfflineTrafficTests
+    {
+        private readonly ProfileFixture fx;
+
+        public OfflineTrafficTests(ProfileFixture fx)
+        {
+            this.fx = fx;
+        }
+
+        private static AiModel Model(string title, string airline, double wingSpanFeet)
+        {
+            return new AiModel("Stub", title, airline, "", "", wingSpanFeet) { airlineMapping = airline, typeMappings = new List<string> { "B738" } };
+        }
+
+        private static Node Place(MainDialog dialog, Map map, params AiModel[] models)
+        {
+            return (Node)typeof(MainDialog).GetMethod("PlaceStaticAirliner", BindingFlags.Instance | BindingFlags.NonPublic)
+                .Invoke(dialog, new object[] { map, models.ToList() });
+        }
+
+        [Fact]
+        public void StaticAirlinerParksAtAGateListingItsAirlineThatFitsItsSpan()
+        {
+            MainDialog dialog = MainDialog.Instance;
+            SimConnect sc = new SimConnect("BellaRia", IntPtr.Zero, 0, null, 0);
+            FieldInfo scField = typeof(MainDialog).GetField("simconnect", BindingFlags.Instance | BindingFlags.NonPublic);
+            bool byCodes = fx.Profile.StaticByGateCodes;
+            try
+            {
+                scField.SetValue(dialog, sc);
+                dialog.userPosition = new GeoLocation(50.05, 8.1);
+                Map map = new MapFactory().GenerateMapForIcao(ProfileFixture.Icao, dialog.userPosition, true);
+                Node gateA = map.Gates.Single(g => g.StrId == "GATE_A");
+                Node cargo = map.Gates.Single(g => g.StrId == "RAMP_CARGO");
+
+                // the airline comes from the gate's codes: the Lufthansa model, at the DLH gate
+                fx.Profile.StaticByGateCodes = true;
+                Assert.Same(gateA, Place(dialog, map, Model("Stub B738 British Airways", "BAW", 112), Model("Stub B738 Lufthansa", "DLH", 112)));
+                Assert.True(gateA.Occupied && gateA.Static);
+                AiAircraft parked = dialog.createSimObjectFIFO.Last();
+                Assert.Equal("Stub B738 Lufthansa", parked.title);
+                Assert.Same(gateA, parked.arrivalGate);
+                Assert.Equal(TRAFFICSTATE.PARKED, parked.trafficState);
+                gateA.Occupied = false;
+
+                // 55 m span: too wide for the 40 m DLH gate, so the 60 m cargo stand
+                fx.Profile.StaticByGateCodes = false;
+                Assert.Same(cargo, Place(dialog, map, Model("Stub B744 Lufthansa", "DLH", 180)));
+                cargo.Occupied = false;
+
+                // wider than every stand: nothing is created
+                int queued = dialog.createSimObjectFIFO.Count;
+                Assert.Null(Place(dialog, map, Model("Stub A380 Lufthansa", "DLH", 262)));
+                Assert.Equal(queued, dialog.createSimObjectFIFO.Count);
+                Assert.False(gateA.Occupied || cargo.Occupied);
+            }
+            finally
+            {
+                fx.Profile.StaticByGateCodes = byCodes;
+                AiAircraft ac;
+                while (dialog.createSimObjectFIFO.TryDequeue(out ac))
+                {
+                }
+                scField.SetValue(dialog, null);
+                sc.Dispose();
+            }
+        }
+
+        [Fact]
+        public void OfflineGaDepartureTaxisFromItsStandToTheRunwayIntoTheWindAndFliesToAGaField()
+        {
+            fx.Profile.rwDB.AddAirport(new AirportInformation { icao = "TGAF", latitude = 53.3, longitude = 8.0, altitude = 50, rwlength = 2500, numpark = 4, civillian = true });
+            SimConnect sc = new SimConnect("BellaRia", IntPtr.Zero, 0, null, 0);
+            try
+            {
+                AiHandler handler = new AiHandler(sc);
+                handler._StopMe = true;
+                Map map = handler.GetAirportMap(ProfileFixture.Icao, new GeoLocation(50.001, 8.015));
+                Node stand = map.Gates.Single(g => g.StrId == "RAMP_CARGO");
+                AiAircraft ac = new AiAircraft("LLTG1234", "LLTX_GA1", 0, "Cessna Skyhawk 172SP", map.Location);
+                ac.fromICAO = ProfileFixture.Icao;
+                ac.departureGate = stand;
+                ac.departureSloped = true;
+                ac.trafficState = TRAFFICSTATE.OUTBOUND;
+
+                handler.DispatchOfflineTrafficOutbound(ac, 270);
+
+                Assert.Equal(TRAFFICSTATE.ENROUTE, ac.trafficState);
+                Assert.Equal("TGAF", ac.toICAO);
+                List<GeoLocation> wps = ac.aifp.waypoints;
+                // taxi route from the stand, on the ground at 5 kt
+                Assert.True(GeoCalc.distanceFeet(wps[0], stand.Point) < 1);
+                // the runway end facing the wind (27, at 8.03), the roll and the climb-out
+                int rwEnd = wps.FindIndex(w => Math.Abs(w.Longitude - 8.03) < 1e-9 && Math.Abs(w.Latitude - 50.0) < 1e-9 && w.Altitude == 0);
+                Assert.True(rwEnd > 1);
+                Assert.All(wps.Take(rwEnd - 1), w => Assert.Equal(5, w.AirSpeed));
+                Assert.Equal(25, wps[rwEnd + 1].AirSpeed);
+                Assert.True(wps[rwEnd + 1].Longitude < 8.03);
+                Assert.Equal(150, wps[rwEnd + 2].AirSpeed);
+                Assert.Equal(ac.aifp.cruiseAlt, wps[rwEnd + 2].Altitude);
+                // en route: 15 nm out, then 40 nm before the destination
+                Assert.Equal(rwEnd + 5, wps.Count);
+                Assert.Equal(40, GeoCalc.distanceFeet(wps.Last(), new GeoLocation(53.3, 8.0)) / Definitions.NmInFeet, 0);
+            }
+            finally
+            {
+                fx.Profile.rwDB.DeleteAirport("TGAF");
+                sc.Dispose();
+            }
+        }
+    }
+}
