@@ -706,15 +706,17 @@ namespace BellaRia
                 buttonDisconnect_Click(null, null);
                 System.Windows.Forms.Timer reconnectTimer = new System.Windows.Forms.Timer();
                 reconnectTimer.Interval = 5000;
-                reconnectTimer.Tick += delegate
-                {
-                    reconnectTimer.Dispose();
-                    if (buttonConnect.Enabled)
-                    {
-                        buttonConnect_Click(null, null);
-                    }
-                };
+                reconnectTimer.Tick += new EventHandler(reconnectTimer_Tick);
                 reconnectTimer.Start();
+            }
+        }
+
+        private void reconnectTimer_Tick(object sender, EventArgs e)
+        {
+            ((System.Windows.Forms.Timer)sender).Dispose();
+            if (buttonConnect.Enabled)
+            {
+                buttonConnect_Click(null, null);
             }
         }
 
@@ -1137,10 +1139,11 @@ namespace BellaRia
                 }
                 else if (profile.Datasource == DATASOURCE.REALTRAFFIC)
                 {
+                    // Shown first: it clears _closeWaitDlg, which the client sets on its first data.
+                    ShowWaitWindow();
                     _signal.Set();
                     onlineClientThread = new Thread(ThreadProcRealTraffic);
                     onlineClientThread.Start();
-                    ShowWaitWindow();
                 }
                 else if (profile.Datasource == DATASOURCE.FLIGHTAWARE)
                 {

@@ -203,15 +203,13 @@ namespace BellaRia
 
                 myBackWorkers.Remove(((sender as BackgroundWorker)));
                 lbnumbw.Text = myBackWorkers.Count.ToString();
-
-                // backgroundWorkerRunning is cleared only on success. After a failed or empty
-                // result it stays as it was.
-                backgroundWorkerRunning = false;
             }
             else
             {
                 myBackWorkers.Remove(((sender as BackgroundWorker)));
             }
+            // Cleared after a failed or empty result too, so the next flight gets its worker.
+            backgroundWorkerRunning = false;
         }
 
         public void PrepareForUpdate()

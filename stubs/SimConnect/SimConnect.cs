@@ -16,8 +16,10 @@ using System.Linq;
 using System.Reflection;
 using System.Runtime.InteropServices;
 using System.Text;
+using System.Text.RegularExpressions;
 using System.Threading;
 using System.Windows.Forms;
+using System.Xml;
 
 namespace Microsoft.FlightSimulator.SimConnect
 {
@@ -98,6 +100,8 @@ namespace Microsoft.FlightSimulator.SimConnect
             public bool Aircraft;
             public Dictionary<string, Val> Vars = new Dictionary<string, Val>();
             public object[] Waypoints;
+            /// <summary>Index in Waypoints of the one the object flies to.</summary>
+            public int Next;
             public string FlightPlan;
         }
 
@@ -154,6 +158,7 @@ namespace Microsoft.FlightSimulator.SimConnect
         private static uint nextObjectId = 2;
         private static string userAircraftPath = "";
         private static uint simState;
+        private static DateTime lastMove;
         private static readonly Dictionary<string, Camera> cameras = new Dictionary<string, Camera>();
         private static string currentView = "";
         private static string weatherMode = "global";
@@ -350,6 +355,7 @@ namespace Microsoft.FlightSimulator.SimConnect
                 if (data is object[])
                 {
                     o.Waypoints = (object[])((object[])data).Clone();
+                    o.Next = 0;
                     Note("WAYPOINTS id=" + oid + " count=" + o.Waypoints.Length + " " + string.Join("; ", o.Waypoints.OfType<SIMCONNECT_DATA_WAYPOINT>().Select(w =>
                         F(w.Latitude) + "," + F(w.Longitude) + " alt " + F(w.Altitude) + " flags " + w.Flags + " kts " + F(w.ktsSpeed))));
                     return;
@@ -632,6 +638,7 @@ namespace Microsoft.FlightSimulator.SimConnect
                 SetString(o, "ATC ID", szTailNumber);
                 SetString(o, "ATC FLIGHT NUMBER", iFlightNumber.ToString(CultureInfo.InvariantCulture));
                 o.FlightPlan = szFlightPlanPath;
+                FollowPlan(o, Math.Max(0, dFlightPlanPosition));
                 Created(o, requestId, "ENROUTE flight " + iFlightNumber + " plan \"" + szFlightPlanPath + "\" at " + F(dFlightPlanPosition) + " touchAndGo " + bTouchAndGo);
             }
         }
@@ -645,6 +652,7 @@ namespace Microsoft.FlightSimulator.SimConnect
                 if (objects.TryGetValue(Obj(objectId), out o))
                 {
                     o.FlightPlan = szFlightPlanPath;
+                    FollowPlan(o, -1);
                 }
                 Note("FLIGHTPLAN id=" + objectId + (o == null ? " (unknown object)" : "") + " \"" + szFlightPlanPath + "\"");
             }
@@ -785,6 +793,7 @@ namespace Microsoft.FlightSimulator.SimConnect
                 {
                     return;
                 }
+                MoveObjects();
                 DateTime now = DateTime.Now;
                 foreach (Request r in periodic.Values.ToList())
                 {
@@ -1190,6 +1199,120 @@ namespace Microsoft.FlightSimulator.SimConnect
                 ms.Write(part, 0, part.Length);
             }
             return ms.ToArray();
+        }
+
+        /// <summary>
+        /// Moves each object with waypoints toward the next one, as the simulator's AI does: at the
+        /// waypoint's speed (else its current one), climbing or descending evenly over the leg, on to
+        /// the next within 10 m; after the last it stops there. Time is the wall clock between frames.
+        /// </summary>
+        private static void MoveObjects()
+        {
+            DateTime now = DateTime.Now;
+            double seconds = lastMove == DateTime.MinValue ? 0 : Math.Min(1, (now - lastMove).TotalSeconds);
+            lastMove = now;
+            double ground = Get(objects[UserId], "GROUND ALTITUDE", "feet");
+            foreach (SimObj o in objects.Values.Where(o => o.Waypoints != null && o.Next < o.Waypoints.Length && o.Vars.ContainsKey("PLANE LATITUDE")))
+            {
+                if (!(o.Waypoints[o.Next] is SIMCONNECT_DATA_WAYPOINT))
+                {
+                    o.Next++;
+                    continue;
+                }
+                SIMCONNECT_DATA_WAYPOINT w = (SIMCONNECT_DATA_WAYPOINT)o.Waypoints[o.Next];
+                double lat = Get(o, "PLANE LATITUDE", "degrees"), lon = Get(o, "PLANE LONGITUDE", "degrees"), alt = Get(o, "PLANE ALTITUDE", "feet");
+                double targetAlt = w.Altitude + ((w.Flags & (uint)SIMCONNECT_WAYPOINT_FLAGS.ALTITUDE_IS_AGL) != 0 ? ground : 0);
+                double kts = (w.Flags & (uint)SIMCONNECT_WAYPOINT_FLAGS.SPEED_REQUESTED) != 0 && w.ktsSpeed > 0 ? w.ktsSpeed : Get(o, "GROUND VELOCITY", "knots");
+                kts = kts > 0 ? kts : Get(o, "AIRSPEED INDICATED", "knots");
+                double bearing, dist = Leg(lat, lon, w.Latitude, w.Longitude, out bearing), step = kts * 1852 / 3600 * seconds;
+                double f = dist <= Math.Max(step, 10) ? 1 : step / dist;
+                double dLon = (w.Longitude - lon + 540) % 360 - 180;
+                SetNumber(o, "PLANE LATITUDE", lat + (w.Latitude - lat) * f, "degrees");
+                SetNumber(o, "PLANE LONGITUDE", (lon + dLon * f + 540) % 360 - 180, "degrees");
+                SetNumber(o, "PLANE ALTITUDE", alt + (targetAlt - alt) * f, "feet");
+                SetNumber(o, "PLANE ALT ABOVE GROUND", alt + (targetAlt - alt) * f - ground, "feet");
+                SetNumber(o, "VERTICAL SPEED", seconds > 0 ? (targetAlt - alt) * f / seconds : 0, "feet per second");
+                SetNumber(o, "SIM ON GROUND", (w.Flags & (uint)SIMCONNECT_WAYPOINT_FLAGS.ON_GROUND) != 0 && alt + (targetAlt - alt) * f - ground < 1 ? 1 : 0, null);
+                if (dist > 1)
+                {
+                    SetNumber(o, "PLANE HEADING DEGREES TRUE", bearing, "degrees");
+                }
+                if (f == 1 && ++o.Next == o.Waypoints.Length)
+                {
+                    kts = 0;
+                    Log("WAYPOINTS id=" + o.Id + " reached its last waypoint, stopped: " + Describe(o));
+                }
+                foreach (string simvar in new[] { "GROUND VELOCITY", "AIRSPEED TRUE", "AIRSPEED INDICATED" })
+                {
+                    SetNumber(o, simvar, kts, "knots");
+                }
+                SetNumber(o, "VELOCITY BODY Z", kts * 1852 / 0.3048 / 3600, "feet per second");
+            }
+        }
+
+        /// <summary>
+        /// Turns an object's flight plan (the simulator .pln file FlightPlan + ".pln") into waypoints
+        /// flown at a plain cruise speed of 250 kts, airports on the ground. A position of 0 or more
+        /// (leg index plus the fraction along the leg) places the object there; below 0 it stays
+        /// where it is, or stands at the departure if it has no position yet.
+        /// </summary>
+        private static void FollowPlan(SimObj o, double position)
+        {
+            List<SIMCONNECT_DATA_WAYPOINT> plan = new List<SIMCONNECT_DATA_WAYPOINT>();
+            try
+            {
+                XmlDocument doc = new XmlDocument();
+                doc.Load(o.FlightPlan + ".pln");
+                foreach (XmlElement e in doc.GetElementsByTagName("ATCWaypoint"))
+                {
+                    string lla = e["WorldPosition"] == null ? "" : e["WorldPosition"].InnerText;
+                    double[] ll = Regex.Matches(lla, "([NSEW])(\\d+)°\\s*(\\d+)'\\s*([\\d.,]+)\"").Cast<Match>().Select(m => ("SW".Contains(m.Groups[1].Value) ? -1 : 1)
+                        * (ParseNumber(m.Groups[2].Value) + ParseNumber(m.Groups[3].Value) / 60 + ParseNumber(m.Groups[4].Value.Replace(',', '.')) / 3600)).ToArray();
+                    bool airport = e["ATCWaypointType"] != null && e["ATCWaypointType"].InnerText == "Airport";
+                    if (ll.Length == 2)
+                    {
+                        plan.Add(new SIMCONNECT_DATA_WAYPOINT { Latitude = ll[0], Longitude = ll[1], Altitude = ParseNumber(lla.Substring(lla.LastIndexOf(',') + 1)), ktsSpeed = 250,
+                            Flags = (uint)(SIMCONNECT_WAYPOINT_FLAGS.SPEED_REQUESTED | (airport ? SIMCONNECT_WAYPOINT_FLAGS.ON_GROUND | SIMCONNECT_WAYPOINT_FLAGS.ALTITUDE_IS_AGL : 0)) });
+                    }
+                }
+            }
+            catch (Exception ex) when (ex is IOException || ex is XmlException || ex is UnauthorizedAccessException)
+            {
+                Log("FLIGHTPLAN id=" + o.Id + " \"" + o.FlightPlan + ".pln\" not read: " + ex.Message);
+            }
+            if (plan.Count == 0)
+            {
+                return;
+            }
+            int i = (int)Math.Min(Math.Max(Math.Floor(position), 0), plan.Count - 1);
+            if (position >= 0 || !o.Vars.ContainsKey("PLANE LATITUDE"))
+            {
+                SIMCONNECT_DATA_WAYPOINT a = plan[i], b = plan[Math.Min(i + 1, plan.Count - 1)];
+                double f = Math.Min(1, Math.Max(0, position - i)), heading;
+                Leg(a.Latitude, a.Longitude, b.Latitude, b.Longitude, out heading);
+                bool onGround = f == 0 && (a.Flags & (uint)SIMCONNECT_WAYPOINT_FLAGS.ON_GROUND) != 0;
+                SetPosition(o, new SIMCONNECT_DATA_INITPOSITION { Latitude = a.Latitude + (b.Latitude - a.Latitude) * f, Longitude = a.Longitude + (b.Longitude - a.Longitude) * f,
+                    Altitude = a.Altitude + (b.Altitude - a.Altitude) * f, Heading = heading, OnGround = onGround ? 1u : 0u, Airspeed = onGround ? 0u : 250u });
+            }
+            o.Waypoints = plan.Skip(i + 1).Cast<object>().ToArray();
+            o.Next = 0;
+            Log("FLIGHTPLAN id=" + o.Id + " flies " + o.Waypoints.Length + " of " + plan.Count + " plan points from " + Describe(o));
+        }
+
+        /// <summary>Great-circle distance in metres from one point to another, and the bearing to it.</summary>
+        private static double Leg(double lat1, double lon1, double lat2, double lon2, out double bearing)
+        {
+            double p1 = lat1 * Math.PI / 180, p2 = lat2 * Math.PI / 180, dl = (lon2 - lon1) * Math.PI / 180;
+            bearing = (Math.Atan2(Math.Sin(dl) * Math.Cos(p2), Math.Cos(p1) * Math.Sin(p2) - Math.Sin(p1) * Math.Cos(p2) * Math.Cos(dl)) * 180 / Math.PI + 360) % 360;
+            double h = Math.Pow(Math.Sin((p2 - p1) / 2), 2) + Math.Cos(p1) * Math.Cos(p2) * Math.Pow(Math.Sin(dl / 2), 2);
+            return 2 * 6371000 * Math.Asin(Math.Min(1, Math.Sqrt(h)));
+        }
+
+        /// <summary>A number an object holds, in the given units (0 if it holds none).</summary>
+        private static double Get(SimObj o, string simvar, string unit)
+        {
+            Val v;
+            return o.Vars.TryGetValue(simvar, out v) ? Convert(v.S != null ? ParseNumber(v.S) : v.N, v.Unit, unit) : 0;
         }
 
         private static double Distance(SimObj a, SimObj b)
