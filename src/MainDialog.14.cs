@@ -284,13 +284,15 @@ namespace BellaRia
         /// <summary>
         /// Sets off the offline aircraft that wait: parked outbound ones after OfflineDepartSeconds
         /// (each second with a chance of one in ten), inbound ones that are not created yet with
-        /// the same chance. Far away offline aircraft are removed.
+        /// the same chance. Departed offline aircraft out of range are removed.
         /// </summary>
         private void DispatchWaitingOffline()
         {
             foreach (AiAircraft ac in aiHandler.offlineTraffic.ToList())
             {
-                if (ac.objectId != 0 && ac.currentLoc != null && GeoCalc.distanceFeet(userPosition, ac.currentLoc) / Definitions.NmInFeet > profile.RadarRange)
+                // departed aircraft leave the traffic once they are out of range
+                if (ac.objectId != 0 && ac.departureGate != null && ac.trafficState == TRAFFICSTATE.ENROUTE && ac.currentLoc != null
+                    && GeoCalc.distanceFeet(userPosition, ac.currentLoc) / Definitions.NmInFeet > profile.RadarRange)
                 {
                     RemoveAiAircraft(ac.objectId, false, 40);
                     continue;

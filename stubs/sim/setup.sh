@@ -31,7 +31,8 @@ User Objects=Airplane, Helicopter
 SimObjectPaths.0=SimObjects\Airplanes
 SimObjectPaths.1=SimObjects\Rotorcraft
 CFG
-cat > "$APPDATA/cameras.cfg" <<'CFG'
+# kept once laid: the program patches it (Enable AI view)
+[ -f "$APPDATA/cameras.cfg" ] || cat > "$APPDATA/cameras.cfg" <<'CFG'
 [CameraDefinition.001]
 Title = Cockpit
 Guid = {B1386D92-4782-4682-A137-738E25D1BAB5}

@@ -1,0 +1,142 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Threading;
+using System.Windows.Forms;
+using Xunit;
+
+namespace BellaRia.Tests
+{
+    /// <summary>
+    /// The main window's connect sequence against the SimConnect stand-in, and the pairing of
+    /// create replies with the aircraft queued for them.
+    /// </summary>
+    [Collection("Profile")]
+    public class ConnectTests
+    {
+        public const string UserTitle = "Stand-in Cub Paint1";
+        private readonly ProfileFixture fx;
+
+        public ConnectTests(ProfileFixture fx)
+        {
+            this.fx = fx;
+        }
+
+        /// <summary>
+        /// Gives the stand-in simulator its user aircraft (title, position, and the aircraft file
+        /// beside its aircraft.cfg). The stand-in reads it at the first connection of the process,
+        /// so the Profile fixture calls this before any test connects.
+        /// </summary>
+        public static void StandInUser(string dir)
+        {
+            if (Environment.GetEnvironmentVariable("SIMCONNECT_STANDIN_USER") != null)
+            {
+                return;
+            }
+            string aircraft = Path.Combine(dir, "SimObjects", "Airplanes", "Cub");
+            Directory.CreateDirectory(aircraft);
+            File.WriteAllText(Path.Combine(aircraft, "aircraft.cfg"), "[fltsim.0]\ntitle=" + UserTitle + "\nsim=Cub\n\n[General]\natc_type=PIPER\n");
+            string state = Path.Combine(dir, "standin-user.txt");
+            File.WriteAllText(state, "title=" + UserTitle + "\naircraft=" + Path.Combine(aircraft, "Cub.air")
+                + "\nlatitude=50.0\nlongitude=8.01\naltitude=1200\nheading=90\nonground=1\n");
+            Environment.SetEnvironmentVariable("SIMCONNECT_STANDIN_USER", state);
+        }
+
+        private static T Field<T>(MainDialog main, string name)
+        {
+            return (T)typeof(MainDialog).GetField(name, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(main);
+        }
+
+        /// <summary>Runs the window's message loop until done or the deadline.</summary>
+        private static bool Pump(Func<bool> done)
+        {
+            DateTime until = DateTime.Now.AddSeconds(15);
+            while (!done() && DateTime.Now < until)
+            {
+                Application.DoEvents();
+                Thread.Sleep(10);
+            }
+            return done();
+        }
+
+        /// <summary>Connects as the Connect button does, with the simulator's cameras.cfg in a temporary config folder.</summary>
+        private MainDialog Connect(string config)
+        {
+            StandInUser(fx.Dir);
+            // the stand-in opens as FSX: cameras.cfg under Microsoft/FSX of the roaming folder
+            Directory.CreateDirectory(Path.Combine(config, "Microsoft", "FSX"));
+            File.WriteAllText(Path.Combine(config, "Microsoft", "FSX", "cameras.cfg"), "[CameraDefinition.001]\r\nTitle = Cockpit\r\nCategory = Cockpit\r\n\r\n"
+                + "[CameraDefinition.002]\r\nTitle = Tower\r\nCategory = Tower\r\nCycleHidden = Yes\r\n");
+            Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", config);
+            MainDialog main = MainDialog.Instance;
+            main.buttonConnect_Click(null, null);
+            return main;
+        }
+
+        [Fact]
+        public void ConnectReadsTheUserAircraftAndCamerasThenDisconnectTearsDown()
+        {
+            string xdg = Environment.GetEnvironmentVariable("XDG_CONFIG_HOME");
+            MainDialog main = Connect(Path.Combine(fx.Dir, "config-" + Guid.NewGuid().ToString("N")));
+            try
+            {
+                Assert.True(Pump(() => Field<bool>(main, "aircraftInitialized")));
+                Assert.True(main.SimConnectActive);
+                Assert.Equal(UserTitle, main.aircraftName.title);
+                Assert.Equal(Path.Combine(fx.Dir, "SimObjects", "Airplanes", "Cub", "aircraft.cfg"), main.selectedAircraftCfg.fileName);
+                Assert.Equal(new[] { "Cockpit", "Tower" }, main.categories.Select(c => c.catName).ToArray());
+                Assert.True(main.categories[1].cycleHidden);
+                // the per-frame and per-second loops carry the user position
+                Assert.True(Pump(() => main.userPosition != null && Math.Abs(main.userPosition.Longitude - 8.01) < 1e-6));
+                Assert.Equal(50.0, main.userPosition.Latitude, 6);
+                Assert.False(Field<Button>(main, "buttonConnect").Enabled);
+            }
+            finally
+            {
+                main.buttonDisconnect_Click(null, null);
+                Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", xdg);
+            }
+            Assert.False(main.SimConnectActive);
+            Assert.Null(Field<object>(main, "aiHandler"));
+            Assert.True(Field<Button>(main, "buttonConnect").Enabled);
+            Assert.False(Field<Button>(main, "buttonDisconnect").Enabled);
+        }
+
+        [Fact]
+        public void CreateRepliesReachTheAircraftQueuedForTheirRequest()
+        {
+            string xdg = Environment.GetEnvironmentVariable("XDG_CONFIG_HOME");
+            OPERATION_MODE mode = fx.Profile.mode;
+            MainDialog main = Connect(Path.Combine(fx.Dir, "config-" + Guid.NewGuid().ToString("N")));
+            try
+            {
+                Assert.True(Pump(() => Field<bool>(main, "aircraftInitialized")));
+                fx.Profile.mode = OPERATION_MODE.LIVE;
+                AiHandler handler = Field<AiHandler>(main, "aiHandler");
+                // a parked object, then a live aircraft aloft: two create requests, one queue
+                AiAircraft parked = new AiAircraft("PARK1", "p00001", 0, "Stand-in Parked", new GeoLocation(50.003, 8.015) { Heading = 180 });
+                parked.trafficState = TRAFFICSTATE.PARKED;
+                AiAircraft live = new AiAircraft("LIVE1", "l00001", 0, "Stand-in Live", new GeoLocation(50.2, 8.3, 5000) { Heading = 90, AirSpeed = 250 });
+                live.trafficState = TRAFFICSTATE.PUSHBACK_START;
+                Assert.True(handler.dispatchAiAircraft(parked));
+                Assert.True(handler.dispatchAiAircraft(live));
+
+                Assert.True(Pump(() => live.currentLoc != null && handler.staticAircraft.Contains(parked)));
+                Assert.Empty(main.createSimObjectFIFO);
+                Assert.NotEqual(0u, parked.objectId);
+                Assert.NotEqual(parked.objectId, live.objectId);
+                Assert.Same(live, handler.getAiAircraft(live.objectId));
+                // the live aircraft's id is the object created at its own position
+                Assert.Equal(50.2, live.currentLoc.Latitude, 4);
+                Assert.Equal(8.3, live.currentLoc.Longitude, 4);
+            }
+            finally
+            {
+                fx.Profile.mode = mode;
+                main.buttonDisconnect_Click(null, null);
+                Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", xdg);
+            }
+        }
+    }
+}
