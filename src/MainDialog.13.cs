@@ -134,11 +134,19 @@ namespace BellaRia
         }
 
         /// <summary>
-        /// Per second: auto-spotting moves the view to another aircraft once AutoSpotMinutes have
-        /// passed, and autotune sets COM1 to the followed aircraft's airport.
+        /// Per second: the viewable aircraft are collected, auto-spotting moves the view to
+        /// another aircraft once AutoSpotMinutes have passed, and autotune sets COM1 to the
+        /// followed aircraft's airport.
         /// </summary>
         private void AiViewLoop()
         {
+            // The simulator's aircraft, which the views step through, are collected again every
+            // MainRefreshClock seconds (the request answers once).
+            if ((DateTime.Now - triggerDataCollection).TotalSeconds >= profile.MainRefreshClock)
+            {
+                triggerDataCollection = DateTime.Now;
+                simconnect.RequestDataOnSimObjectType(DATA_REQUESTS.REQUEST_ALL_AI_DATA, DEFINITIONS.AI_DATASTRUCT, Convert.ToUInt32(148159), SIMCONNECT_SIMOBJECT_TYPE.AIRCRAFT);
+            }
             if (autoSpottingOn && (DateTime.Now - lastAiSwitch).TotalMinutes >= profile.AutoSpotMinutes)
             {
                 lastAiSwitch = DateTime.Now;

@@ -951,6 +951,9 @@ namespace BellaRia
             loc.OnGround = (uint)v.isOnGround;
             ac.currentLoc = loc;
             ac.aiTrafficState = v.trafficState;
+            // the engines the exhaust effects are placed behind
+            ac.engineType = v.engineType;
+            ac.numberOfEngines = v.numberOfEngs;
             if (ac.mode == OPERATION_MODE.LIVE && ac.newData && ac.trafficState != TRAFFICSTATE.PARKED)
             {
                 ac.newData = false;

@@ -95,9 +95,9 @@ namespace BellaRia
         }
 
         /// <summary>
-        /// Completes the details of one flight before its model is chosen (run on a background
-        /// worker). The base fills a missing type from the transponder database; clients that
-        /// offer a flight query override it.
+        /// Completes the details of one flight and chooses its model (run on a background
+        /// worker). The base fills a missing type from the transponder database and matches the
+        /// model; clients that offer a flight query override it and call the base last.
         /// </summary>
         public virtual void GetFlightData(AiAircraft ac)
         {
@@ -111,6 +111,13 @@ namespace BellaRia
                 {
                     profile.logIt("GetFlightData " + ac.icao24 + ": " + ex.Message);
                 }
+            }
+            // With a type known the model is matched here, by type and airline; a flight left
+            // without a title is matched by its airline alone when the worker completes.
+            if (!string.IsNullOrEmpty(ac.displayedType) && ac.title == null)
+            {
+                ac.airline = profile.GetAirlineForFlight(ac.callsign);
+                profile.GetModelFromDatabase(ac);
             }
         }
 

@@ -3,8 +3,8 @@
 
 It is not a simulator file from any product: the records are built here from the documented FSX
 BGL record layout (file header, section list, subsection list, airport record with runway,
-COM, name, taxiway point/parking/path/name and helipad records, and a waypoint section with an
-airway). Usage: make_bgl.py OUTPUT.bgl
+COM, name, taxiway point/parking/path/name and helipad records, two smaller airports, and a
+waypoint section with an airway). Usage: make_bgl.py OUTPUT.bgl
 """
 import struct
 import sys
@@ -41,11 +41,11 @@ def rec(rtype, body):
     return struct.pack('<HI', rtype, 6 + len(body)) + body
 
 
-def runway():
-    body = struct.pack('<HBBBB', 4, 9, 0, 27, 0)          # surface asphalt, 09 / 27, no designators
+def runway(lat=APT_LAT, lon=APT_LON, alt_m=APT_ALT_M, number=9, length_m=2500.0):
+    body = struct.pack('<HBBBB', 4, number, 0, number + 18, 0)   # surface asphalt, e.g. 09 / 27, no designators
     body += struct.pack('<II', 0, 0)                      # no ILS
-    body += struct.pack('<iii', lon_dw(APT_LON), lat_dw(APT_LAT), int(APT_ALT_M * 1000))
-    body += struct.pack('<ffff', 2500.0, 45.0, 90.0, 300.0)   # length, width m, true heading, pattern alt
+    body += struct.pack('<iii', lon_dw(lon), lat_dw(lat), int(alt_m * 1000))
+    body += struct.pack('<ffff', length_m, 45.0, number * 10.0, 300.0)   # length, width m, true heading, pattern alt
     body += struct.pack('<HBB', 0, 0, 0)
     # primary offset threshold: surface, length 100 m, width 45 m
     body += rec(0x05, struct.pack('<Hff', 4, 100.0, 45.0))
@@ -81,16 +81,16 @@ PATHS = [
 ]
 
 
-def taxi_points():
-    body = struct.pack('<H', len(POINTS))
-    for t, lat, lon in POINTS:
+def taxi_points(points=POINTS):
+    body = struct.pack('<H', len(points))
+    for t, lat, lon in points:
         body += struct.pack('<BBHii', t, 0, 0, lon_dw(lon), lat_dw(lat))
     return rec(0x1a, body)
 
 
-def parkings():
-    body = struct.pack('<H', len(PARKINGS))
-    for name, number, ptype, lat, lon, hdg, radius, codes in PARKINGS:
+def parkings(spots=PARKINGS):
+    body = struct.pack('<H', len(spots))
+    for name, number, ptype, lat, lon, hdg, radius, codes in spots:
         flags = name | (ptype << 8) | (number << 12) | (len(codes) << 24)
         body += struct.pack('<Iffffffii', flags, radius, hdg, 10.0, 15.0, 20.0, 25.0, lon_dw(lon), lat_dw(lat))
         for c in codes:
@@ -98,16 +98,16 @@ def parkings():
     return rec(0x3d, body)
 
 
-def taxi_paths():
-    body = struct.pack('<H', len(PATHS))
-    for start, end, ptype, num in PATHS:
+def taxi_paths(paths=PATHS):
+    body = struct.pack('<H', len(paths))
+    for start, end, ptype, num in paths:
         body += struct.pack('<HHBBBBfII', start, end, ptype | 0x60, num, 1, 4, 20.0, 0, 0)
     return rec(0x1c, body)
 
 
-def taxi_names():
-    body = struct.pack('<H', len(NAMES))
-    for n in NAMES:
+def taxi_names(names=NAMES):
+    body = struct.pack('<H', len(names))
+    for n in names:
         body += n.encode('ascii').ljust(8, b'\0')
     return rec(0x1d, body)
 
@@ -126,8 +126,36 @@ def airport():
     return struct.pack('<HI', 0x3c, 6 + len(body) + len(subs)) + body + subs
 
 
-# waypoints: ident, type (1 named), lat, lon; airway UN850 (jet) ALFAX - BRAVX - ZULUX
-WAYPOINTS = [("ALFAX", 50.30, 8.20), ("BRAVX", 50.10, 8.70), ("ZULUX", 49.80, 9.00)]
+# smaller airports at either end of UN850, so that SimAI flights have an origin and a destination:
+# (icao, name, lat, lon, elevation m, runway number, runway length m, tower MHz)
+SMALL_AIRPORTS = [
+    ("XNOR", "BellaRia Stand-in North", 50.90, 7.40, 90.0, 14, 3000.0, 119.2),
+    ("XSUD", "BellaRia Stand-in South", 49.20, 9.80, 220.0, 5, 3000.0, 120.6),
+]
+
+
+def small_airport(icao, name, lat, lon, alt_m, number, length_m, tower):
+    """A runway, a tower, and an apron north of the runway's midpoint with three gates and a GA spot."""
+    points = [(1, lat, lon), (2, lat + 0.0006, lon), (1, lat + 0.0018, lon - 0.002), (1, lat + 0.0018, lon + 0.002)]
+    spots = [
+        (12, 1, 9, lat + 0.0030, lon - 0.002, 180.0, 20.0, ["DLH"]),
+        (12, 2, 9, lat + 0.0030, lon, 180.0, 20.0, []),
+        (12, 3, 8, lat + 0.0030, lon + 0.002, 180.0, 15.0, []),
+        (1, 1, 2, lat + 0.0025, lon + 0.003, 180.0, 8.0, []),
+    ]
+    paths = [(0, 1, 1, 1), (1, 2, 1, 1), (1, 3, 1, 1), (2, 0, 3, 1), (2, 1, 3, 1), (3, 2, 3, 1), (3, 3, 3, 1)]
+    subs = runway(lat, lon, alt_m, number, length_m) + com(6, tower, icao + " TOWER") \
+        + rec(0x19, name.encode('ascii') + b"\0") + taxi_points(points) + parkings(spots) + taxi_paths(paths) + taxi_names(["", "A"])
+    body = struct.pack('<BBBBBB', 1, 1, 0, 0, 0, 0)
+    body += struct.pack('<iii', lon_dw(lon), lat_dw(lat), int(alt_m * 1000))
+    body += struct.pack('<iii', lon_dw(lon), lat_dw(lat + 0.003), int((alt_m + 30) * 1000))
+    body += struct.pack('<fIIIBBH', 1.5, ident(icao) << 5, ident(REGION) << 5, 0, 0, 0, 0)
+    return struct.pack('<HI', 0x3c, 6 + len(body) + len(subs)) + body + subs
+
+
+# waypoints: ident, type (1 named), lat, lon; airway UN850 (jet) DELTX - ALFAX - BRAVX - ZULUX - ECHOX
+WAYPOINTS = [("DELTX", 50.65, 7.75), ("ALFAX", 50.30, 8.20), ("BRAVX", 50.10, 8.70), ("ZULUX", 49.80, 9.00),
+             ("ECHOX", 49.45, 9.45)]
 
 
 def route_wp(name):
@@ -148,7 +176,8 @@ def waypoints():
 
 
 def main(path):
-    apt = airport()
+    apts = [airport()] + [small_airport(*a) for a in SMALL_AIRPORTS]
+    apt = b''.join(apts)
     wps = waypoints()
     wp_data = b''.join(wps)
     header_size, section_size, subsection_size = 56, 20, 16
@@ -159,7 +188,7 @@ def main(path):
     out = struct.pack('<IIIIII', 0x19920201, header_size, 0, 0, 0x08051803, 2) + b'\0' * 32
     out += struct.pack('<IIIII', 0x03, 1, 1, sub_apt, subsection_size)
     out += struct.pack('<IIIII', 0x22, 1, 1, sub_wp, subsection_size)
-    out += struct.pack('<IIII', 0, 1, apt_off, len(apt))
+    out += struct.pack('<IIII', 0, len(apts), apt_off, len(apt))
     out += struct.pack('<IIII', 0, len(wps), wp_off, len(wp_data))
     out += apt + wp_data
     with open(path, 'wb') as f:

@@ -3,7 +3,8 @@
 # It is not a simulator: it lays out the folders, cfg files, SimObjects and the registry value
 # that SceneryFinder and SimObjectFinder look for, and a small airport BGL made by make_bgl.py
 # from the documented FSX BGL record layout (airport XBRA at 50.0 N 8.5 E: runway 09/27, gates,
-# taxiways, a helipad, TOWER/GROUND frequencies; waypoints ALFAX-BRAVX-ZULUX on airway UN850).
+# taxiways, a helipad, TOWER/GROUND frequencies; two smaller airports XNOR 50.9 N 7.4 E and
+# XSUD 49.2 N 9.8 E; waypoints DELTX-ALFAX-BRAVX-ZULUX-ECHOX on airway UN850 between them).
 #
 # Usage: stubs/sim/setup.sh [OUTDIR]     (default /tmp/bellaria-sim)
 # then:  . OUTDIR/env.sh                 (sets XDG_CONFIG_HOME, MONO_REGISTRY_PATH, MONO_IOMAP)

@@ -28,7 +28,7 @@ namespace BellaRia.Tests
         /// beside its aircraft.cfg). The stand-in reads it at the first connection of the process,
         /// so the Profile fixture calls this before any test connects.
         /// </summary>
-        public static void StandInUser(string dir)
+        internal static void StandInUser(string dir)
         {
             if (Environment.GetEnvironmentVariable("SIMCONNECT_STANDIN_USER") != null)
             {
@@ -45,7 +45,7 @@ namespace BellaRia.Tests
 
         private static T Field<T>(MainDialog main, string name)
         {
-            return (T)typeof(MainDialog).GetField(name, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(main);
+            return (T)typeof(MainDialog).GetField(name, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic).GetValue(main);
         }
 
         /// <summary>Runs the window's message loop until done or the deadline.</summary>
@@ -83,7 +83,8 @@ namespace BellaRia.Tests
             {
                 Assert.True(Pump(() => Field<bool>(main, "aircraftInitialized")));
                 Assert.True(main.SimConnectActive);
-                Assert.Equal(UserTitle, main.aircraftName.title);
+                MainDialog.acStruct user = main.aircraftName;
+                Assert.Equal(UserTitle, user.title);
                 Assert.Equal(Path.Combine(fx.Dir, "SimObjects", "Airplanes", "Cub", "aircraft.cfg"), main.selectedAircraftCfg.fileName);
                 Assert.Equal(new[] { "Cockpit", "Tower" }, main.categories.Select(c => c.catName).ToArray());
                 Assert.True(main.categories[1].cycleHidden);

@@ -20,6 +20,7 @@ namespace BellaRia.Tests
         {
             Dir = Path.Combine(Path.GetTempPath(), "bellaria-tests-" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(Dir);
+            ConnectTests.StandInUser(Dir);
             Profile = Definitions.Instance;
             Profile.configPath = Dir;
             Profile.configFile = Path.Combine(Dir, "profile.xml");
