@@ -152,8 +152,9 @@ namespace BellaRia
             }
 
             // Without a taxi route the spawn point is the first real-world route point, so the
-            // first waypoint sent later does not lie behind the aircraft.
-            if (newAc.realWorldRoute != null && newAc.realWorldRoute.Count > 0 && (newAc.taxiRoute == null || newAc.taxiRoute.Count == 0))
+            // first waypoint sent later does not lie behind the aircraft. A direct takeoff starts
+            // on its runway (startLoc); its first route point is the climb-out target.
+            if (newAc.realWorldRoute != null && newAc.realWorldRoute.Count > 0 && (newAc.taxiRoute == null || newAc.taxiRoute.Count == 0) && newAc.trafficState != TRAFFICSTATE.TAKEOFF_ROLL)
             {
                 newAc.startLocation.Altitude = Math.Round(newAc.realWorldRoute[0].Altitude, 0);
                 newAc.startLocation.Latitude = newAc.realWorldRoute[0].Latitude;

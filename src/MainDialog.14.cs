@@ -92,8 +92,11 @@ namespace BellaRia
                     pads.Add(vh.Node);
                     if (vh.Node.showsPadObject && !vh.padObjectCreated)
                     {
-                        // the pad object's id comes with CREATE_HELIPAD_OBJECT_DATA, in this order
+                        // the pad object's id comes with CREATE_HELIPAD_OBJECT_DATA, in this order;
+                        // a pad from an earlier connection is created again
                         vh.padObjectCreated = true;
+                        vh.objectId = 0;
+                        activePadObjects.Remove(vh);
                         activePadObjects.Add(vh);
                         SIMCONNECT_DATA_INITPOSITION pos = new SIMCONNECT_DATA_INITPOSITION();
                         pos.Latitude = vh.latitude;
@@ -379,22 +382,29 @@ namespace BellaRia
         /// <summary>
         /// Arriving aircraft (offline ones en route to their gate, live ones taxiing in) that stand
         /// still on the ground near their arrival gate are removed and created again parked there.
+        /// Where no airport is found for the gate (a virtual pad) the aircraft stays as it is.
         /// </summary>
         private void ParkArrivedAircraft()
         {
             foreach (AiAircraft ac in aiHandler.offlineTraffic.Concat(aiHandler.liveAI).ToList())
             {
-                bool arriving = (ac.trafficState == TRAFFICSTATE.ENROUTE && aiHandler.offlineTraffic.Contains(ac)) || ac.trafficState == TRAFFICSTATE.TAXI_IN;
-                if (!arriving || ac.objectId == 0 || ac.arrivalGate == null || ac.currentLoc == null
+                // an offline arrival that stopped anywhere on its field counts, a live one only
+                // close to its gate (it may just hold on the taxiway)
+                bool offline = ac.trafficState == TRAFFICSTATE.ENROUTE && aiHandler.offlineTraffic.Contains(ac);
+                if ((!offline && ac.trafficState != TRAFFICSTATE.TAXI_IN) || ac.objectId == 0 || ac.arrivalGate == null || ac.currentLoc == null
                     || ac.currentLoc.OnGround != 1 || ac.currentLoc.GroundSpeed > 1
-                    || GeoCalc.distanceFeet(ac.currentLoc, ac.arrivalGate.Point) > 1000)
+                    || GeoCalc.distanceFeet(ac.currentLoc, ac.arrivalGate.Point) > (offline ? Definitions.NmInFeet : 1000))
                 {
                     continue;
                 }
-                Node gate = ac.arrivalGate;
-                aiHandler.removeAI(ac.objectId, 14);
-                gate.Occupied = true;
+                // the moving object goes once the parked one is requested
+                uint moving = ac.objectId;
                 parkAircraft(ac);
+                if (ac.trafficState == TRAFFICSTATE.PARKED)
+                {
+                    ac.removeFromView(dataGridView1);
+                    aiHandler.removeAI(moving, 14);
+                }
             }
         }
 

@@ -634,6 +634,13 @@ namespace BellaRia
         /// </summary>
         void panTimer_Tick(object sender, EventArgs e)
         {
+            // After a disconnect there is no view to pan, and auto-spotting ends.
+            if (simconnect == null)
+            {
+                autoSpottingOn = false;
+                panTimer.Stop();
+                return;
+            }
             switch (panViewDirection)
             {
                 default:

@@ -101,7 +101,7 @@ namespace BellaRia
         public double hybridDepartureThresholdAlt = 10000;
 
         // AI view
-        public bool showAiTraffic = true;
+        public bool showAiTraffic = false;
         public uint showAiTrafficPercentage = 100;
         public double showAiTrafficThresholdAlt = 10000;
 
