@@ -2307,13 +2307,10 @@ namespace BellaRia
             {
                 latstr = "S";
             }
-            double tlat = Math.Abs(latitudeFar);
-            double tlatd = Math.Floor(tlat);
-            latstr = latstr + Math.Abs(Convert.ToInt32(tlatd)) + "° ";
-            double tlatm = Math.Floor((tlat - tlatd) * 60);
-            latstr = latstr + Math.Abs(Convert.ToInt32(tlatm)) + "' ";
-            double tlats = (tlat - tlatd - tlatm / 60) * 3600;
-            latstr = latstr + Math.Round(tlats, 2).ToString("F2", Instance.culture) + "\"";
+            // Counted in whole hundredths of a second, so a value such as 50.9 gives 54' 0.00"
+            // and not 53' 60.00".
+            long tlat = (long)Math.Round(Math.Abs(latitudeFar) * 360000);
+            latstr = latstr + (tlat / 360000) + "° " + (tlat % 360000 / 6000) + "' " + (tlat % 6000 / 100.0).ToString("F2", Instance.culture) + "\"";
             return latstr;
         }
 
@@ -2332,13 +2329,10 @@ namespace BellaRia
             {
                 longstr = "E";
             }
-            double tlon = Math.Abs(longitudeFar);
-            double tlond = Math.Floor(tlon);
-            longstr = longstr + Math.Abs(Convert.ToInt32(tlond)) + "° ";
-            double tlonm = Math.Floor((tlon - tlond) * 60);
-            longstr = longstr + Math.Abs(Convert.ToInt32(tlonm)) + "' ";
-            double tlons = (tlon - tlond - tlonm / 60) * 3600;
-            longstr = longstr + Math.Round(tlons, 2).ToString("F2", Instance.culture) + "\"";
+            // Counted in whole hundredths of a second, so a value such as 50.9 gives 54' 0.00"
+            // and not 53' 60.00".
+            long tlon = (long)Math.Round(Math.Abs(longitudeFar) * 360000);
+            longstr = longstr + (tlon / 360000) + "° " + (tlon % 360000 / 6000) + "' " + (tlon % 6000 / 100.0).ToString("F2", Instance.culture) + "\"";
             return longstr;
         }
 

@@ -18,7 +18,7 @@ namespace BellaRia
         /// <summary>Airports and virtual pads within this many nm of the user get traffic.</summary>
         private const double OfflineRangeNm = 20;
         /// <summary>Seconds between two fills of the nearby airports.</summary>
-        private const int OfflineFillSeconds = 15;
+        private const int OfflineFillSeconds = 30;
         /// <summary>Seconds a parked offline aircraft waits at least before it departs.</summary>
         private const int OfflineDepartSeconds = 60;
         /// <summary>Model of the rotor object put on helicopters whose model has no turning rotor.</summary>

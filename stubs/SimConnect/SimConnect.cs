@@ -1263,6 +1263,9 @@ namespace Microsoft.FlightSimulator.SimConnect
             {
                 XmlDocument doc = new XmlDocument();
                 doc.Load(o.FlightPlan + ".pln");
+                // fixes written without an altitude are flown at the plan's cruise altitude
+                XmlNodeList cruise = doc.GetElementsByTagName("CruisingAlt");
+                double cruiseAlt = cruise.Count > 0 ? ParseNumber(cruise[0].InnerText) : 0;
                 foreach (XmlElement e in doc.GetElementsByTagName("ATCWaypoint"))
                 {
                     string lla = e["WorldPosition"] == null ? "" : e["WorldPosition"].InnerText;
@@ -1271,7 +1274,8 @@ namespace Microsoft.FlightSimulator.SimConnect
                     bool airport = e["ATCWaypointType"] != null && e["ATCWaypointType"].InnerText == "Airport";
                     if (ll.Length == 2)
                     {
-                        plan.Add(new SIMCONNECT_DATA_WAYPOINT { Latitude = ll[0], Longitude = ll[1], Altitude = ParseNumber(lla.Substring(lla.LastIndexOf(',') + 1)), ktsSpeed = 250,
+                        double alt = ParseNumber(lla.Substring(lla.LastIndexOf(',') + 1));
+                        plan.Add(new SIMCONNECT_DATA_WAYPOINT { Latitude = ll[0], Longitude = ll[1], Altitude = alt == 0 && !airport ? cruiseAlt : alt, ktsSpeed = 250,
                             Flags = (uint)(SIMCONNECT_WAYPOINT_FLAGS.SPEED_REQUESTED | (airport ? SIMCONNECT_WAYPOINT_FLAGS.ON_GROUND | SIMCONNECT_WAYPOINT_FLAGS.ALTITUDE_IS_AGL : 0)) });
                     }
                 }
