@@ -8,6 +8,9 @@
 //   SIMCONNECT_STANDIN_USER=path      key=value lines: the user aircraft state
 //   SIMCONNECT_STANDIN_CONTROL=path   text file the tester appends commands to
 //   SIMCONNECT_STANDIN_LOG=path       readable log of what reached the simulator
+//   SIMCONNECT_STANDIN_SIMOBJECTS=dir the simulator's SimObjects folder: a created object whose title
+//                                     is a [fltsim.N] title of an aircraft.cfg there gets that
+//                                     file's engine simvars
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -165,6 +168,9 @@ namespace Microsoft.FlightSimulator.SimConnect
         private static readonly Dictionary<string, string> observations = new Dictionary<string, string>();
         private static readonly string logPath = Environment.GetEnvironmentVariable("SIMCONNECT_STANDIN_LOG");
         private static readonly string controlPath = Environment.GetEnvironmentVariable("SIMCONNECT_STANDIN_CONTROL");
+        private static readonly string simObjectsPath = Environment.GetEnvironmentVariable("SIMCONNECT_STANDIN_SIMOBJECTS");
+        /// <summary>aircraft.cfg path by [fltsim.N] title, read from simObjectsPath on first use.</summary>
+        private static Dictionary<string, string> cfgByTitle;
         private static long controlPos = (controlPath != null && File.Exists(controlPath)) ? new FileInfo(controlPath).Length : 0;
         private static readonly MethodInfo wndProc = typeof(Control).GetMethod("WndProc",
             BindingFlags.Instance | BindingFlags.NonPublic, null, new Type[] { typeof(Message).MakeByRefType() }, null);
@@ -1049,8 +1055,66 @@ namespace Microsoft.FlightSimulator.SimConnect
             while (id == 0 || id == UserId || id == 99999 || id == 9999999 || objects.ContainsKey(id));
             SimObj o = new SimObj { Id = id, Aircraft = aircraft };
             SetString(o, "TITLE", title);
+            SetEngines(o, title);
             objects[id] = o;
             return o;
+        }
+
+        /// <summary>
+        /// The engine simvars a simulator takes from the aircraft.cfg of the object's title:
+        /// ENGINE TYPE from [GeneralEngineData] engine_type, and from its Engine.N = z, x, y lines
+        /// (feet: forward, right, up) NUMBER OF ENGINES and STRUCT ENGINE POSITION:N+1 as x, y, z.
+        /// </summary>
+        private static void SetEngines(SimObj o, string title)
+        {
+            if (cfgByTitle == null)
+            {
+                cfgByTitle = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
+                if (!string.IsNullOrEmpty(simObjectsPath) && Directory.Exists(simObjectsPath))
+                {
+                    foreach (string cfg in Directory.GetFiles(simObjectsPath, "aircraft.cfg", SearchOption.AllDirectories))
+                    {
+                        foreach (Match m in Regex.Matches(File.ReadAllText(cfg), @"^\s*title\s*=\s*(.*?)\s*$", RegexOptions.Multiline | RegexOptions.IgnoreCase))
+                        {
+                            cfgByTitle[m.Groups[1].Value] = cfg;
+                        }
+                    }
+                }
+            }
+            string path;
+            if (title == null || !cfgByTitle.TryGetValue(title.Trim(), out path))
+            {
+                return;
+            }
+            string section = "";
+            int engines = 0;
+            foreach (string raw in File.ReadAllLines(path))
+            {
+                string line = raw.Split(';')[0].Trim();
+                int eq = line.IndexOf('=');
+                if (line.StartsWith("["))
+                {
+                    section = line.Trim('[', ']', ' ').ToLowerInvariant();
+                }
+                else if (eq > 0 && section == "generalenginedata")
+                {
+                    string key = line.Substring(0, eq).Trim().ToLowerInvariant();
+                    double[] zxy = line.Substring(eq + 1).Split(',').Select(ParseNumber).ToArray();
+                    int n;
+                    if (key == "engine_type")
+                    {
+                        SetNumber(o, "ENGINE TYPE", zxy[0], null);
+                    }
+                    else if (key.StartsWith("engine.") && int.TryParse(key.Substring(7), out n) && zxy.Length == 3)
+                    {
+                        o.Vars[Key("STRUCT ENGINE POSITION:" + (n + 1))] = new Val { X = new[] { zxy[1], zxy[2], zxy[0] }, Unit = "feet" };
+                        engines++;
+                    }
+                }
+            }
+            SetNumber(o, "NUMBER OF ENGINES", engines, null);
+            Log("ENGINES id=" + o.Id + " from \"" + path + "\": type=" + F(Get(o, "ENGINE TYPE", null)) + " engines=" + engines + " positions(x,y,z ft)="
+                + string.Join(" ", o.Vars.Where(v => v.Key.StartsWith("STRUCT ENGINE POSITION:")).Select(v => Show(v.Value))));
         }
 
         private void Created(SimObj o, Enum requestId, string kind)

@@ -107,6 +107,8 @@ aircraft() { # category folder, aircraft folder, category, then "title|texture|a
     printf '[General]\natc_type=BELLARIA\natc_model=STUB\nperformance=\ncategory=%s\n' "$cat" >> "$dir/aircraft.cfg"
 }
 aircraft Airplanes Stub_B738 airplane "Stub B738 Lufthansa|DLH|D-ABCD" "Stub B738 British Airways|BAW|G-ABCD"
+# its two jet engines: Engine.N = forward, right, up of the engine in feet
+printf '\n[GeneralEngineData]\nengine_type=1\nEngine.0=5.0, -16.0, -4.5\nEngine.1=5.0, 16.0, -4.5\n' >> "$SIM/SimObjects/Airplanes/Stub_B738/aircraft.cfg"
 aircraft Airplanes Stub_C172 airplane "Stub C172 User||N172SP"
 aircraft Rotorcraft Stub_R22 helicopter "Stub R22 Police|POL|D-HPOL"
 

@@ -60,7 +60,7 @@ namespace BellaRia.Tests
         public void PlanFileHoldsDepartureWaypointsAndDestination()
         {
             AiFlightPlan plan = new AiFlightPlan("EDDF", 50.0375, 8.570556, "EDDM", 48.353889, 11.786111, 24000);
-            GeoLocation wp = new GeoLocation(49.5, 10.0, 24000);
+            GeoLocation wp = new GeoLocation(50.9, 9.2, 24000);
             wp.Description = "TOSTU";
             plan.waypoints.Add(wp);
             plan.waypoints.Add(new GeoLocation(-0.5, -0.25, 23000));
@@ -79,7 +79,7 @@ namespace BellaRia.Tests
                 XElement[] wps = fp.Elements("ATCWaypoint").ToArray();
                 Assert.Equal(new[] { "EDDF", "TOSTU", "WP2", "EDDM" }, wps.Select(w => (string)w.Attribute("id")).ToArray());
                 Assert.Equal(new[] { "Airport", "User", "User", "Airport" }, wps.Select(w => (string)w.Element("ATCWaypointType")).ToArray());
-                Assert.Equal("N49° 30' 0.00\",E10° 0' 0.00\",+024000.00", (string)wps[1].Element("WorldPosition"));
+                Assert.Equal("N50° 54' 0.00\",E9° 12' 0.00\",+024000.00", (string)wps[1].Element("WorldPosition"));
                 Assert.Equal("S0° 30' 0.00\",W0° 15' 0.00\",+023000.00", (string)wps[2].Element("WorldPosition"));
                 Assert.Equal("EDDM", (string)wps[3].Element("ICAO").Element("ICAOIdent"));
 
