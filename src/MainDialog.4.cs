@@ -774,6 +774,10 @@ namespace BellaRia
                 {
                     CheckAddedObject(data.dwObjectID, (checkObjectStruct)data.dwData[0]);
                 }
+                else if (rid == (uint)DATA_REQUESTS.GET_ENGINE_POS)
+                {
+                    PlaceEngineEffect(data.dwObjectID, (enginePositionStruct)data.dwData[0]);
+                }
                 else if (createdObjectRequests.Contains(rid))
                 {
                     CreatedObjectData(data);
@@ -954,6 +958,10 @@ namespace BellaRia
             // the engines the exhaust effects are placed behind
             ac.engineType = v.engineType;
             ac.numberOfEngines = v.numberOfEngs;
+            if (profile.ShowEngineExhaust)
+            {
+                ac.AttachEngineEffects(simconnect);
+            }
             if (ac.mode == OPERATION_MODE.LIVE && ac.newData && ac.trafficState != TRAFFICSTATE.PARKED)
             {
                 ac.newData = false;

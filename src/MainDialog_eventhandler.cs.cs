@@ -527,7 +527,9 @@ namespace BellaRia
                         listboxContextMenu.Items.Add("Refresh data");
                     }
 
-                    if (profile.ShowEngineExhaust && followedAi != null && menuPreSelectedId == followedAi.objectId)
+                    // Adjustments are kept by the model's folder, so only a model of the database can be adjusted.
+                    if (profile.ShowEngineExhaust && followedAi != null && menuPreSelectedId == followedAi.objectId
+                        && profile.GetModelFromDatabase(followedAi.title) != null)
                     {
                         listboxContextMenu.Items.Add("Adjust exhaust effects");
                     }

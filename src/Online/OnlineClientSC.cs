@@ -10,8 +10,8 @@ using System.Windows.Forms;
 namespace BellaRia
 {
     /// <summary>
-    /// Base of the live traffic clients. MainDialog shows it with ShowDialog on its own thread
-    /// (onlineClientThread); while the window is open a background loop takes the user position
+    /// Base of the live traffic clients. MainDialog runs it with Application.Run on its own thread
+    /// (onlineClientThread); while the form is open a background loop takes the user position
     /// from MainDialog._userPosition, fetches the traffic within profile.RadarRange from the
     /// service, puts the flights into MainDialog._aircraftList and sets MainDialog._signal.
     /// RequestStop ends the loop and closes the window; Close may be called from any thread.
@@ -44,8 +44,8 @@ namespace BellaRia
         private GeoLocation lastUserPosition = null;
 
         /// <summary>
-        /// The window carries no controls and stays off screen; it only gives the client its
-        /// own message loop.
+        /// The form carries no controls and its window is never shown; it only gives the client
+        /// its own message loop.
         /// </summary>
         public OnlineClientSC()
         {
@@ -55,7 +55,7 @@ namespace BellaRia
             this.StartPosition = FormStartPosition.Manual;
             this.Location = new Point(-32000, -32000);
             this.Size = new Size(1, 1);
-            this.Shown += new EventHandler(OnlineClientSC_Shown);
+            this.HandleCreated += new EventHandler(OnlineClientSC_HandleCreated);
         }
 
         /// <summary>
@@ -136,11 +136,25 @@ namespace BellaRia
         {
         }
 
-        private void OnlineClientSC_Shown(object sender, EventArgs e)
+        /// <summary>
+        /// Application.Run asks to show the form: only its handle is made, for Invoke and Close,
+        /// and the window is never mapped, so no paint runs on this thread (Mono's X11 driver
+        /// breaks when several threads paint).
+        /// </summary>
+        protected override void SetVisibleCore(bool value)
+        {
+            if (!IsHandleCreated)
+            {
+                CreateHandle();
+            }
+            base.SetVisibleCore(false);
+        }
+
+        private void OnlineClientSC_HandleCreated(object sender, EventArgs e)
         {
             if (_shouldStop)
             {
-                base.Close();
+                BeginInvoke(new MethodInvoker(base.Close));
                 return;
             }
             loopThread = new Thread(ClientLoop);

@@ -6,7 +6,7 @@ using System.Windows.Forms;
 namespace BellaRia.OnlineClient
 {
     /// <summary>
-    /// The route finder. MainDialog shows it with ShowDialog on routeFinderThread; while open it
+    /// The route finder. MainDialog runs it with Application.Run on routeFinderThread; while open it
     /// takes the aircraft of MainDialog._RouteRequestQueue, lays their flight plan along the
     /// airways stored by the scenery scan when profile.RouteType is not DIRECT (and the source is
     /// not OpenSky), else keeps the plan they bring, and puts them on MainDialog._RouteResultQueue
@@ -29,8 +29,8 @@ namespace BellaRia.OnlineClient
         private Timer routeTimer = new Timer();
 
         /// <summary>
-        /// The window carries no controls and stays off screen; it only gives the route finder
-        /// its own message loop.
+        /// The form carries no controls and its window is never shown; it only gives the route
+        /// finder its own message loop.
         /// </summary>
         public RouteFinderSC()
         {
@@ -42,11 +42,25 @@ namespace BellaRia.OnlineClient
             this.Size = new Size(1, 1);
             routeTimer.Interval = 100;
             routeTimer.Tick += new EventHandler(RouteTimer_Tick);
-            this.Shown += new EventHandler(RouteFinderSC_Shown);
+            this.HandleCreated += new EventHandler(RouteFinderSC_HandleCreated);
             this.FormClosed += new FormClosedEventHandler(RouteFinderSC_FormClosed);
         }
 
-        private void RouteFinderSC_Shown(object sender, EventArgs e)
+        /// <summary>
+        /// Application.Run asks to show the form: only its handle is made, for the timer and
+        /// Close, and the window is never mapped, so no paint runs on this thread (Mono's X11
+        /// driver breaks when several threads paint).
+        /// </summary>
+        protected override void SetVisibleCore(bool value)
+        {
+            if (!IsHandleCreated)
+            {
+                CreateHandle();
+            }
+            base.SetVisibleCore(false);
+        }
+
+        private void RouteFinderSC_HandleCreated(object sender, EventArgs e)
         {
             routeTimer.Start();
         }

@@ -193,14 +193,8 @@ namespace BellaRia.UserAdjustment
                 case DATA_REQUESTS.GET_ENGINE_POS:
 
                     enginePositionStruct rd = (enginePositionStruct)data.dwData[0];
-                    SIMCONNECT_DATA_XYZ enginePosM;
-                    enginePosM.x = rd.enginePos.x * Definitions.FeetInMeters;
-                    enginePosM.y = rd.enginePos.y * Definitions.FeetInMeters;
-                    // Feet are converted to metres with Definitions.FeetInMeters, then z is moved
-                    // back by one more metre. For example, a z of -10 feet with the usual 0.3048
-                    // factor gives -3.048 - 1.0 = -4.048.
-                    enginePosM.z = rd.enginePos.z * Definitions.FeetInMeters - 1.0;
-                    PlaceEngineEffect(enginePosM);
+                    simconnect.AICreateSimulatedObject(EffectTitle, EffectPosition(toMerge.currentLoc, rd.enginePos, toEdit),
+                        DATA_REQUESTS.CREATE_ENGINE_EFFECT);
                     break;
             }
         }
@@ -266,27 +260,36 @@ namespace BellaRia.UserAdjustment
         }
 
         /// <summary>
-        /// Creates an effect object at the exhaust: the aircraft's position moved by the exhaust
-        /// offset plus the edited shift, both in metres (x to the right, y up, z forward).
+        /// Where the effect object behind one engine goes: the engine position (feet from the
+        /// aircraft, x to the right, y up, z forward) in metres plus the adjustment's shift in
+        /// metres (none without one), laid out from the aircraft's position and heading.
         /// </summary>
-        private void PlaceEngineEffect(SIMCONNECT_DATA_XYZ exhaustM)
+        public static SIMCONNECT_DATA_INITPOSITION EffectPosition(GeoLocation acLoc, SIMCONNECT_DATA_XYZ enginePos, EngineEffectAdjustment shift)
         {
-            GeoLocation acLoc = toMerge.currentLoc;
-            double forwardNm = (exhaustM.z + toEdit.shiftZ) / Definitions.FeetInMeters / Definitions.NmInFeet;
-            double rightNm = (exhaustM.x + toEdit.shiftX) / Definitions.FeetInMeters / Definitions.NmInFeet;
+            shift = shift ?? new EngineEffectAdjustment();
+            SIMCONNECT_DATA_XYZ enginePosM;
+            enginePosM.x = enginePos.x * Definitions.FeetInMeters;
+            enginePosM.y = enginePos.y * Definitions.FeetInMeters;
+            // Feet are converted to metres with Definitions.FeetInMeters, then z is moved
+            // back by one more metre. For example, a z of -10 feet with the usual 0.3048
+            // factor gives -3.048 - 1.0 = -4.048.
+            enginePosM.z = enginePos.z * Definitions.FeetInMeters - 1.0;
+
+            double forwardNm = (enginePosM.z + shift.shiftZ) / Definitions.FeetInMeters / Definitions.NmInFeet;
+            double rightNm = (enginePosM.x + shift.shiftX) / Definitions.FeetInMeters / Definitions.NmInFeet;
             GeoLocation p = GeoCalc.FindPointAtDistanceFrom(acLoc, acLoc.Heading, forwardNm);
             p = GeoCalc.FindPointAtDistanceFrom(p, acLoc.Heading + 90, rightNm);
 
             SIMCONNECT_DATA_INITPOSITION pos;
             pos.Latitude = p.Latitude;
             pos.Longitude = p.Longitude;
-            pos.Altitude = acLoc.Altitude + (exhaustM.y + toEdit.shiftY) / Definitions.FeetInMeters;
+            pos.Altitude = acLoc.Altitude + (enginePosM.y + shift.shiftY) / Definitions.FeetInMeters;
             pos.Pitch = 0;
             pos.Bank = 0;
             pos.Heading = acLoc.Heading;
             pos.OnGround = 0;
             pos.Airspeed = 0;
-            simconnect.AICreateSimulatedObject(EffectTitle, pos, DATA_REQUESTS.CREATE_ENGINE_EFFECT);
+            return pos;
         }
 
         private void RemoveEngineEffects()
