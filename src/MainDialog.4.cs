@@ -1022,6 +1022,7 @@ namespace BellaRia
             {
                 profile.logIt("aircraft files of " + airFile + ": " + ex.Message);
             }
+            profile.logIt("user aircraft <" + v.title + "> " + airFile + ", " + categories.Count + " view categories in " + camerasCfgFileName);
             aircraftInitialized = true;
         }
 

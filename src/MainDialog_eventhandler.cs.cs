@@ -936,6 +936,8 @@ namespace BellaRia
         public void RemoveAllObjects()
         {
             aiHandler.RemoveAllAi();
+            // their rows go with them: the removal events find no aircraft any more
+            dataGridView1.Rows.Clear();
         }
     }
 }

@@ -44,6 +44,30 @@ namespace BellaRia.Tests
             return null;
         }
 
+        /// <summary>
+        /// Connects as the gauge once the server, started on its own thread after the dialog
+        /// loads, listens.
+        /// </summary>
+        private static TcpClient ConnectGauge(int port)
+        {
+            DateTime until = DateTime.Now.AddSeconds(10);
+            while (true)
+            {
+                Application.DoEvents();
+                TcpClient client = new TcpClient();
+                try
+                {
+                    client.Connect(IPAddress.Loopback, port);
+                    return client;
+                }
+                catch (SocketException) when (DateTime.Now < until)
+                {
+                    client.Close();
+                    System.Threading.Thread.Sleep(50);
+                }
+            }
+        }
+
         [Fact]
         public void GaugeKeysAddAndUndoTaxiwaysAndGetTheListsBack()
         {
@@ -61,9 +85,8 @@ namespace BellaRia.Tests
             dlg.Show();
             try
             {
-                using (TcpClient client = new TcpClient())
+                using (TcpClient client = ConnectGauge(fx.Profile.GaugeServerPort))
                 {
-                    client.Connect(IPAddress.Loopback, fx.Profile.GaugeServerPort);
                     NetworkStream gauge = client.GetStream();
 
                     string start = Key(gauge, "GAUGE:0:0");
