@@ -835,6 +835,8 @@ namespace BellaRia
             // The client fills _aircraftList with a whole batch before it sets the signal.
             if (_signal.WaitOne(0))
             {
+                // the airports the simulator holds around the user, for IsAirportInCache
+                simconnect.RequestFacilitiesList(SIMCONNECT_FACILITY_LIST_TYPE.AIRPORT, DATA_REQUESTS.REQUEST_AIRPORT_LIST);
                 PrepareForUpdate();
                 int count = 0;
                 OnlineAircraft ola;

@@ -25,6 +25,7 @@ heading=90
 onground=1
 title=Stub C172 User
 aircraft=$OUT/FSX-SE/SimObjects/Airplanes/Stub_C172/aircraft.cfg
+airports=XBRA
 USER
 [ -f "$OUT/traffic.json" ] || echo "[]" > "$OUT/traffic.json"
 [ -f "$OUT/metar.txt" ] || : > "$OUT/metar.txt"

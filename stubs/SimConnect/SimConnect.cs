@@ -413,6 +413,23 @@ namespace Microsoft.FlightSimulator.SimConnect
             }
         }
 
+        /// <summary>
+        /// Answers with the airports of the simulator's reality bubble, which the tester names in
+        /// the user file (airports=ICAO,ICAO,...); none when it names none.
+        /// </summary>
+        public void RequestFacilitiesList(SIMCONNECT_FACILITY_LIST_TYPE type, Enum requestId)
+        {
+            lock (gate)
+            {
+                Val v;
+                string list = objects[UserId].Vars.TryGetValue("AIRPORTS", out v) && v.S != null ? v.S : "";
+                object[] airports = list.Split(',').Select(i => i.Trim()).Where(i => i.Length > 0)
+                    .Select(i => (object)new SIMCONNECT_DATA_FACILITY_AIRPORT { Icao = i }).ToArray();
+                SIMCONNECT_RECV_AIRPORT_LIST reply = new SIMCONNECT_RECV_AIRPORT_LIST { dwArraySize = (uint)airports.Length, rgData = airports };
+                Enqueue(() => OnRecvAirportList?.Invoke(this, reply));
+            }
+        }
+
         /// <summary>Subscribes a client event id to a named system event.</summary>
         public void SubscribeToSystemEvent(Enum eventId, string systemEventName)
         {

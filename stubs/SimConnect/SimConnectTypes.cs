@@ -54,6 +54,12 @@ namespace Microsoft.FlightSimulator.SimConnect
         AIRCRAFT
     }
 
+    /// <summary>Kind of facility list asked for.</summary>
+    public enum SIMCONNECT_FACILITY_LIST_TYPE
+    {
+        AIRPORT
+    }
+
     /// <summary>How a Text call is shown.</summary>
     public enum SIMCONNECT_TEXT_TYPE
     {
