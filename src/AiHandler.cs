@@ -739,8 +739,9 @@ namespace BellaRia
                         {
                             // The other flight model is steered by this client: CreateTimestamp
                             // starts its timing and data comes every visual frame from the helo
-                            // request range.
+                            // request range (FlyFsxHelo), frozen like the inbound ones.
                             aiac.CreateTimestamp = DateTime.Now;
+                            aiac.prepareFreeze = true;
                             freeID = GetFreeFsxHeloDataRequestOffset();
                             if (freeID != -1)
                             {
@@ -3018,6 +3019,112 @@ namespace BellaRia
                 }
             }
             return -1;
+        }
+
+        /// <summary>Climb and descent rate, in feet per minute, of a helicopter flown by this client at a hover point.</summary>
+        public const double HeloHoverFeetPerMinute = 500;
+
+        /// <summary>
+        /// One frame of a helicopter this client flies itself (data on the FSX_HELO range): it is
+        /// frozen first when prepareFreeze is set, then put where its plan has it after the seconds
+        /// since CreateTimestamp (REPOSITION_STRUCT; the plan's heights are above the ground under
+        /// it). At the end of the plan it stands on the destination pad and is released; the
+        /// parking of arrived offline aircraft takes it from there.
+        /// </summary>
+        public void FlyFsxHelo(AiAircraft ac)
+        {
+            if (ac == null || ac.aifp == null || ac.currentLoc == null)
+            {
+                return;
+            }
+            if (ac.prepareFreeze)
+            {
+                ac.prepareFreeze = false;
+                MainDialog.Instance.Freeze(ac);
+                ac.isFrozen = true;
+            }
+            if (!ac.isFrozen)
+            {
+                return;
+            }
+            bool arrived;
+            GeoLocation pos = HeloPositionAt(HeloPath(ac), (DateTime.Now - ac.CreateTimestamp).TotalSeconds, out arrived);
+            MainDialog.repositionStruct repos = new MainDialog.repositionStruct();
+            repos.latitude = pos.Latitude;
+            repos.longitude = pos.Longitude;
+            repos.altitude = ac.currentLoc.Altitude - ac.currentLoc.AltAGL + pos.Altitude;
+            repos.heading = GeoCalc.DegreesToRadians(pos.Heading);
+            repos.onGround = pos.Altitude <= 0 ? 1 : 0;
+            simconnect.SetDataOnSimObject(MainDialog.DEFINITIONS.REPOSITION_STRUCT, ac.objectId, SIMCONNECT_DATA_SET_FLAG.DEFAULT, repos);
+            if (arrived)
+            {
+                MainDialog.Instance.UnFreeze(ac);
+                ac.isFrozen = false;
+                if (Definitions.logCreates) { profile.logIt(ac.callsign + " helo arrived at " + ac.toICAO); }
+            }
+        }
+
+        /// <summary>
+        /// The points a helicopter flown by this client passes: its pad on the ground (outbound),
+        /// the plan's waypoints and the destination pad on the ground, as the waypoint list of
+        /// ChangeFlightplanIntoWpListAGL ends.
+        /// </summary>
+        private static List<GeoLocation> HeloPath(AiAircraft ac)
+        {
+            List<GeoLocation> path = new List<GeoLocation>();
+            if (ac.departureGate != null)
+            {
+                GeoLocation pad = ac.departureGate.Point.clone();
+                pad.Altitude = 0;
+                pad.AirSpeed = 0;
+                path.Add(pad);
+            }
+            path.AddRange(ac.aifp.waypoints);
+            if (ac.helipadLoc != null)
+            {
+                GeoLocation pad = ac.helipadLoc.clone();
+                pad.Altitude = 0;
+                pad.AirSpeed = 0;
+                path.Add(pad);
+            }
+            return path;
+        }
+
+        /// <summary>
+        /// Where a helicopter stands the given seconds after it set off along path. Each leg is
+        /// flown at its end point's speed (or its start's when that is 0); a leg to a point of
+        /// speed 0 is a hover point, climbed or descended to at HeloHoverFeetPerMinute. Height
+        /// changes evenly over a leg. After the last point arrived is set and the last point
+        /// returned.
+        /// </summary>
+        public static GeoLocation HeloPositionAt(List<GeoLocation> path, double seconds, out bool arrived)
+        {
+            arrived = false;
+            for (int i = 1; i < path.Count; i++)
+            {
+                GeoLocation from = path[i - 1];
+                GeoLocation to = path[i];
+                double feet = GeoCalc.distanceFeet(from, to);
+                double kts = to.AirSpeed > 0 ? to.AirSpeed : from.AirSpeed;
+                double legSeconds = kts > 0 ? feet / Definitions.NmInFeet / kts * 3600 : 0;
+                if (to.AirSpeed <= 0)
+                {
+                    legSeconds = Math.Max(legSeconds, Math.Abs(to.Altitude - from.Altitude) / HeloHoverFeetPerMinute * 60);
+                }
+                if (seconds < legSeconds)
+                {
+                    double f = seconds / legSeconds;
+                    double heading = GeoCalc.degreeBearing(from, to);
+                    GeoLocation pos = GeoCalc.FindPointAtDistanceFrom(from, heading, f * feet / Definitions.NmInFeet);
+                    pos.Altitude = from.Altitude + (to.Altitude - from.Altitude) * f;
+                    pos.Heading = feet > 1 ? heading : from.Heading;
+                    pos.AirSpeed = kts;
+                    return pos;
+                }
+                seconds -= legSeconds;
+            }
+            arrived = true;
+            return path[path.Count - 1].clone();
         }
 
         public string CutToLength(string source, int len)

@@ -337,8 +337,9 @@ namespace BellaRia
         }
 
         /// <summary>
-        /// The outbound plan of a parked offline aircraft. A helicopter flown by this client gets
-        /// its plan as a waypoint list. Without a destination it stays parked and tries again.
+        /// The outbound plan of a parked offline aircraft. A helicopter gets its plan as a waypoint
+        /// list, unless this client flies it itself (melbetraFDE, AiHandler.FlyFsxHelo). Without a
+        /// destination it stays parked and tries again.
         /// </summary>
         private void DepartOffline(AiAircraft ac)
         {
@@ -355,7 +356,7 @@ namespace BellaRia
             }
             if (ac.trafficState == TRAFFICSTATE.OUTBOUND)
             {
-                if (ac.helipadLoc != null)
+                if (ac.helipadLoc != null && !ac.melbetraFDE)
                 {
                     aiHandler.ChangeFlightplanIntoWpListAGL(ac);
                 }
@@ -446,6 +447,20 @@ namespace BellaRia
             {
                 ac.parkTimestamp = DateTime.Now;
                 PlaceOnStand(ac, ac.departureGate);
+            }
+            else if (ac.melbetraFDE)
+            {
+                // en route, flown by this client from now on like the outbound ones: per frame
+                // from the helo request range (AiHandler.FlyFsxHelo)
+                ac.CreateTimestamp = DateTime.Now;
+                int offset = aiHandler.GetFreeFsxHeloDataRequestOffset();
+                if (offset != -1)
+                {
+                    ac.baseDataRequest = DATA_REQUESTS.FSX_HELO_DATA_BASE;
+                    ac.dataRequestOffset = offset;
+                    ac.boundDefinition = DEFINITIONS.AI_DATASTRUCT;
+                    simconnect.RequestDataOnSimObject(ac.boundDataRequest(), DEFINITIONS.AI_DATASTRUCT, id, SIMCONNECT_PERIOD.VISUAL_FRAME, SIMCONNECT_DATA_REQUEST_FLAG.DEFAULT, 0, 0, 0);
+                }
             }
             else
             {

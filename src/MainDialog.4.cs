@@ -788,6 +788,11 @@ namespace BellaRia
                      (rid >= (uint)DATA_REQUESTS.FSX_HELO_DATA_BASE && rid <= (uint)DATA_REQUESTS.FSX_HELO_DATA_END)))
                 {
                     UpdateAiAircraft(data.dwObjectID, (aiDataStruct)data.dwData[0]);
+                    // the helicopters this client flies itself move on with each frame
+                    if (rid >= (uint)DATA_REQUESTS.FSX_HELO_DATA_BASE && rid <= (uint)DATA_REQUESTS.FSX_HELO_DATA_END && aiHandler != null)
+                    {
+                        aiHandler.FlyFsxHelo(aiHandler.getAiAircraft(data.dwObjectID));
+                    }
                 }
             }
             catch (Exception ex)

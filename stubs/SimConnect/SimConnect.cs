@@ -390,6 +390,11 @@ namespace Microsoft.FlightSimulator.SimConnect
                     pos += size;
                     o.Vars[d.Name] = v;
                     sb.Append(" " + d.Name + "=" + Show(v));
+                    if (d.Name == "PLANE ALTITUDE")
+                    {
+                        // the height above the ground follows (no terrain: the user's GROUND ALTITUDE)
+                        SetNumber(o, "PLANE ALT ABOVE GROUND", Get(o, "PLANE ALTITUDE", "feet") - Get(objects[UserId], "GROUND ALTITUDE", "feet"), "feet");
+                    }
                 }
                 Note("SET id=" + oid + " define " + did + ":" + sb);
             }
