@@ -2721,6 +2721,7 @@ namespace BellaRia
                     }                    
                 }
                 ac.ClearAttachments(simconnect);
+                ac.RemoveEngineEffects(simconnect);
                 simconnect.AIRemoveObject(ac.objectId, MainDialog.DATA_REQUESTS.REQUEST_GENERIC_REMOVE);
             }
             offlineTraffic.Clear();
