@@ -3049,13 +3049,14 @@ namespace BellaRia
                 return;
             }
             bool arrived;
-            GeoLocation pos = HeloPositionAt(HeloPath(ac), (DateTime.Now - ac.CreateTimestamp).TotalSeconds, out arrived);
+            double ground = ac.currentLoc.Altitude - ac.currentLoc.AltAGL;
+            GeoLocation pos = HeloPositionAt(HeloPath(ac, ground), (DateTime.Now - ac.CreateTimestamp).TotalSeconds, out arrived);
             MainDialog.repositionStruct repos = new MainDialog.repositionStruct();
             repos.latitude = pos.Latitude;
             repos.longitude = pos.Longitude;
-            repos.altitude = ac.currentLoc.Altitude - ac.currentLoc.AltAGL + pos.Altitude;
+            repos.altitude = ground + pos.Altitude;
             repos.heading = GeoCalc.DegreesToRadians(pos.Heading);
-            repos.onGround = pos.Altitude <= 0 ? 1 : 0;
+            repos.onGround = arrived ? 1 : 0;
             simconnect.SetDataOnSimObject(MainDialog.DEFINITIONS.REPOSITION_STRUCT, ac.objectId, SIMCONNECT_DATA_SET_FLAG.DEFAULT, repos);
             if (arrived)
             {
@@ -3066,25 +3067,31 @@ namespace BellaRia
         }
 
         /// <summary>
-        /// The points a helicopter flown by this client passes: its pad on the ground (outbound),
-        /// the plan's waypoints and the destination pad on the ground, as the waypoint list of
-        /// ChangeFlightplanIntoWpListAGL ends.
+        /// The points a helicopter flown by this client passes: its pad (outbound), the plan's
+        /// waypoints and the destination pad, as the waypoint list of ChangeFlightplanIntoWpListAGL
+        /// ends. The pads stand at their own height (ft MSL) over the ground given, e.g. a rig's
+        /// deck over the sea; a destination without a pad node lies on the ground.
         /// </summary>
-        private static List<GeoLocation> HeloPath(AiAircraft ac)
+        private static List<GeoLocation> HeloPath(AiAircraft ac, double ground)
         {
             List<GeoLocation> path = new List<GeoLocation>();
             if (ac.departureGate != null)
             {
                 GeoLocation pad = ac.departureGate.Point.clone();
-                pad.Altitude = 0;
+                pad.Altitude = Math.Max(0, ac.departureGate.Point.Altitude - ground);
                 pad.AirSpeed = 0;
                 path.Add(pad);
             }
             path.AddRange(ac.aifp.waypoints);
             if (ac.helipadLoc != null)
             {
+                // the plan's own last point on the pad (at 0) stands for the pad
+                if (GeoCalc.distanceFeet(path[path.Count - 1], ac.helipadLoc) < 1)
+                {
+                    path.RemoveAt(path.Count - 1);
+                }
                 GeoLocation pad = ac.helipadLoc.clone();
-                pad.Altitude = 0;
+                pad.Altitude = ac.arrivalGate == null ? 0 : Math.Max(0, ac.arrivalGate.Point.Altitude - ground);
                 pad.AirSpeed = 0;
                 path.Add(pad);
             }

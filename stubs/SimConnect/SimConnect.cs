@@ -1064,6 +1064,7 @@ namespace Microsoft.FlightSimulator.SimConnect
             else
             {
                 SetNumber(o, "PLANE ALTITUDE", p.Altitude, "feet");
+                SetNumber(o, "PLANE ALT ABOVE GROUND", p.Altitude - Get(objects[UserId], "GROUND ALTITUDE", "feet"), "feet");
             }
         }
 
