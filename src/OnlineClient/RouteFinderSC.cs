@@ -49,13 +49,15 @@ namespace BellaRia.OnlineClient
         /// <summary>
         /// Application.Run asks to show the form: only its handle is made, for the timer and
         /// Close, and the window is never mapped, so no paint runs on this thread (Mono's X11
-        /// driver breaks when several threads paint).
+        /// driver breaks when several threads paint). Mono's loop runs a thread's timers only
+        /// once its form is loaded, which OnCreateControl does without showing the window.
         /// </summary>
         protected override void SetVisibleCore(bool value)
         {
             if (!IsHandleCreated)
             {
                 CreateHandle();
+                OnCreateControl();
             }
             base.SetVisibleCore(false);
         }

@@ -48,14 +48,25 @@ namespace BellaRia.Tests
             return (T)typeof(MainDialog).GetField(name, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic).GetValue(main);
         }
 
-        /// <summary>Runs the window's message loop until done or the deadline.</summary>
+        /// <summary>
+        /// Runs a message loop until done or the deadline, as the program's own loop runs: not
+        /// DoEvents, under which Mono fires the timers of every thread's loop.
+        /// </summary>
         private static bool Pump(Func<bool> done)
         {
             DateTime until = DateTime.Now.AddSeconds(15);
-            while (!done() && DateTime.Now < until)
+            using (ApplicationContext loop = new ApplicationContext())
+            using (System.Windows.Forms.Timer check = new System.Windows.Forms.Timer { Interval = 10 })
             {
-                Application.DoEvents();
-                Thread.Sleep(10);
+                check.Tick += (s, e) =>
+                {
+                    if (done() || DateTime.Now > until)
+                    {
+                        loop.ExitThread();
+                    }
+                };
+                check.Start();
+                Application.Run(loop);
             }
             return done();
         }
@@ -104,17 +115,34 @@ namespace BellaRia.Tests
             Assert.False(Field<Button>(main, "buttonDisconnect").Enabled);
         }
 
-        [Fact]
-        public void CreateRepliesReachTheAircraftQueuedForTheirRequest()
+        /// <summary>
+        /// Connects, runs the test in the given mode with the connection's AiHandler, then puts the
+        /// mode back and disconnects.
+        /// </summary>
+        private void WhileConnected(OPERATION_MODE mode, Action<MainDialog, AiHandler> test)
         {
             string xdg = Environment.GetEnvironmentVariable("XDG_CONFIG_HOME");
-            OPERATION_MODE mode = fx.Profile.mode;
+            OPERATION_MODE before = fx.Profile.mode;
             MainDialog main = Connect(Path.Combine(fx.Dir, "config-" + Guid.NewGuid().ToString("N")));
             try
             {
                 Assert.True(Pump(() => Field<bool>(main, "aircraftInitialized")));
-                fx.Profile.mode = OPERATION_MODE.LIVE;
-                AiHandler handler = Field<AiHandler>(main, "aiHandler");
+                fx.Profile.mode = mode;
+                test(main, Field<AiHandler>(main, "aiHandler"));
+            }
+            finally
+            {
+                fx.Profile.mode = before;
+                main.buttonDisconnect_Click(null, null);
+                Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", xdg);
+            }
+        }
+
+        [Fact]
+        public void CreateRepliesReachTheAircraftQueuedForTheirRequest()
+        {
+            WhileConnected(OPERATION_MODE.LIVE, (main, handler) =>
+            {
                 // a parked object, then a live aircraft aloft: two create requests, one queue
                 AiAircraft parked = new AiAircraft("PARK1", "p00001", 0, "Stand-in Parked", new GeoLocation(50.003, 8.015) { Heading = 180 });
                 parked.trafficState = TRAFFICSTATE.PARKED;
@@ -131,13 +159,28 @@ namespace BellaRia.Tests
                 // the live aircraft's id is the object created at its own position
                 Assert.Equal(50.2, live.currentLoc.Latitude, 4);
                 Assert.Equal(8.3, live.currentLoc.Longitude, 4);
-            }
-            finally
+            });
+        }
+
+        [Fact]
+        public void SimAiFlightIsCreatedEnrouteWithThePlanTheRouteFinderServes()
+        {
+            WhileConnected(OPERATION_MODE.SIMAI, (main, handler) =>
             {
-                fx.Profile.mode = mode;
-                main.buttonDisconnect_Click(null, null);
-                Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", xdg);
-            }
+                AiAircraft ac = new AiAircraft("DLH456", "3c6445", 0, "Stand-in Enroute", new GeoLocation(51.5, 8.0, 24000) { Heading = 0, AirSpeed = 420, GroundSpeed = 420 });
+                ac.fromICAO = ProfileFixture.Icao;
+                ac.toICAO = "TGAF";
+                ac.flightnumber = "456";
+                Assert.True(handler.dispatchAiAircraft(ac));
+
+                // the route finder thread hands the request back, then the plan is flown enroute
+                Assert.True(Pump(() => ac.objectId != 0 && ac.objectId != Definitions.createId));
+                Assert.Equal(TRAFFICSTATE.SIMAI_ENROUTE, ac.trafficState);
+                Assert.Same(ac, handler.getAiAircraft(ac.objectId));
+                string plan = File.ReadAllText(ac.aifp.flightPlanFile + ".pln");
+                Assert.Contains("<DepartureID>TEST</DepartureID>", plan);
+                Assert.Contains("<DestinationID>TGAF</DestinationID>", plan);
+            });
         }
     }
 }

@@ -84,7 +84,6 @@ namespace BellaRia.Tests
         [Fact]
         public void OfflineGaDepartureTaxisFromItsStandToTheRunwayIntoTheWindAndFliesToAGaField()
         {
-            fx.Profile.rwDB.AddAirport(new AirportInformation { icao = "TGAF", latitude = 53.3, longitude = 8.0, altitude = 50, rwlength = 2500, numpark = 4, civillian = true });
             SimConnect sc = new SimConnect("BellaRia", IntPtr.Zero, 0, null, 0);
             try
             {
@@ -119,7 +118,6 @@ namespace BellaRia.Tests
             }
             finally
             {
-                fx.Profile.rwDB.DeleteAirport("TGAF");
                 sc.Dispose();
             }
         }

@@ -8,7 +8,8 @@ namespace BellaRia.Tests
     /// <summary>
     /// Points the Definitions singleton at a temporary folder and a temporary airport database
     /// holding the small airport TEST (runway 09/27, taxiways A and B, a closed shortcut, two
-    /// stands, one lone taxi point), so no test writes into the user's profile or database.
+    /// stands, one lone taxi point) and the GA field TGAF, so no test writes into the user's
+    /// profile or database.
     /// </summary>
     public class ProfileFixture : IDisposable
     {
@@ -48,6 +49,8 @@ namespace BellaRia.Tests
             }
             db.AddGateinformation(new GateInformation { icao = Icao, index = 0, description = "GATE_A", latitude = 50.003, longitude = 8.015, heading = 180, radius = 20, airlineCodes = "DLH" });
             db.AddGateinformation(new GateInformation { icao = Icao, index = 1, description = "RAMP_CARGO", latitude = 50.003, longitude = 8.01, heading = 180, radius = 30, airlineCodes = "" });
+            // a GA field 200 nm north, the destination of flights that leave TEST
+            db.AddAirport(new AirportInformation { icao = "TGAF", latitude = 53.3, longitude = 8.0, altitude = 50, rwlength = 2500, numpark = 4, civillian = true });
         }
 
         public void Dispose()
