@@ -32,7 +32,7 @@ USER
 : >> "$OUT/control.txt"
 export SIMCONNECT_STANDIN_BUILD="${SIMCONNECT_STANDIN_BUILD:-62615}"
 export SIMCONNECT_STANDIN_USER="$OUT/user.txt" SIMCONNECT_STANDIN_CONTROL="$OUT/control.txt" SIMCONNECT_STANDIN_LOG="$OUT/sim.log"
-export SIMCONNECT_STANDIN_SIMOBJECTS="$OUT/FSX-SE/SimObjects"
+export SIMCONNECT_STANDIN_SIMOBJECTS="$OUT/FSX-SE/SimObjects" SIMCONNECT_STANDIN_GROUND="$OUT/ground.txt"
 
 python3 "$ROOT/stubs/servers/standin_servers.py" --port "$PORT" --traffic "$OUT/traffic.json" --metar "$OUT/metar.txt" > "$OUT/servers.log" 2>&1 &
 SERVERS=$!

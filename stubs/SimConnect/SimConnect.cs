@@ -11,6 +11,10 @@
 //   SIMCONNECT_STANDIN_SIMOBJECTS=dir the simulator's SimObjects folder: a created object whose title
 //                                     is a [fltsim.N] title of an aircraft.cfg there gets that
 //                                     file's engine simvars
+//   SIMCONNECT_STANDIN_GROUND=path    the ground layout of the installation's airports, a line each:
+//                                     PARKING ICAO latitude longitude heading radius(m),
+//                                     POINT ICAO index latitude longitude (taxi points),
+//                                     PATH ICAO from to type (taxi paths; type 2 runway)
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -169,6 +173,7 @@ namespace Microsoft.FlightSimulator.SimConnect
         private static readonly string logPath = Environment.GetEnvironmentVariable("SIMCONNECT_STANDIN_LOG");
         private static readonly string controlPath = Environment.GetEnvironmentVariable("SIMCONNECT_STANDIN_CONTROL");
         private static readonly string simObjectsPath = Environment.GetEnvironmentVariable("SIMCONNECT_STANDIN_SIMOBJECTS");
+        private static readonly string groundPath = Environment.GetEnvironmentVariable("SIMCONNECT_STANDIN_GROUND");
         /// <summary>aircraft.cfg path by [fltsim.N] title, read from simObjectsPath on first use.</summary>
         private static Dictionary<string, string> cfgByTitle;
         private static long controlPos = (controlPath != null && File.Exists(controlPath)) ? new FileInfo(controlPath).Length : 0;
@@ -214,6 +219,15 @@ namespace Microsoft.FlightSimulator.SimConnect
                 {
                     objects[UserId] = new SimObj { Id = UserId, Aircraft = true };
                     LoadUserState();
+                    // the simulator's clock starts at this machine's UTC where the user file names no time
+                    DateTime utc = DateTime.UtcNow;
+                    foreach (KeyValuePair<string, double> zulu in new Dictionary<string, double> { { "ZULU TIME", utc.TimeOfDay.TotalSeconds }, { "ZULU DAY OF YEAR", utc.DayOfYear }, { "ZULU YEAR", utc.Year } })
+                    {
+                        if (!objects[UserId].Vars.ContainsKey(zulu.Key))
+                        {
+                            SetNumber(objects[UserId], zulu.Key, zulu.Value, null);
+                        }
+                    }
                 }
                 live.Add(this);
                 SIMCONNECT_RECV_OPEN open = new SIMCONNECT_RECV_OPEN();
@@ -644,15 +658,23 @@ namespace Microsoft.FlightSimulator.SimConnect
             }
         }
 
-        /// <summary>Creates an aircraft parked at an airport and answers with its object id.</summary>
+        /// <summary>
+        /// Creates an aircraft parked at an airport, on its first free parking spot (none when the
+        /// airport has no free one), and answers with its object id.
+        /// </summary>
         public void AICreateParkedATCAircraft(string szContainerTitle, string szTailNumber, string szAirportID, Enum requestId)
         {
             lock (gate)
             {
+                double[] spot = FreeParking(szAirportID);
                 SimObj o = NewObject(szContainerTitle, true);
                 SetString(o, "ATC ID", szTailNumber);
                 SetString(o, "AI TRAFFIC FROMAIRPORT", szAirportID);
                 SetNumber(o, "SIM ON GROUND", 1, null);
+                if (spot != null)
+                {
+                    SetPosition(o, new SIMCONNECT_DATA_INITPOSITION { Latitude = spot[0], Longitude = spot[1], Heading = spot[2], OnGround = 1 });
+                }
                 Created(o, requestId, "PARKED at " + szAirportID);
             }
         }
@@ -1068,6 +1090,110 @@ namespace Microsoft.FlightSimulator.SimConnect
             }
         }
 
+        /// <summary>The lines of one kind (PARKING, POINT, PATH) for an airport in SIMCONNECT_STANDIN_GROUND, as numbers.</summary>
+        private static List<double[]> GroundLines(string kind, string icao)
+        {
+            List<double[]> lines = new List<double[]>();
+            if (!string.IsNullOrEmpty(groundPath) && File.Exists(groundPath))
+            {
+                foreach (string line in File.ReadAllLines(groundPath))
+                {
+                    string[] f = line.Split(new[] { ' ', '\t' }, StringSplitOptions.RemoveEmptyEntries);
+                    if (f.Length > 2 && f[0] == kind && f[1].Equals(icao, StringComparison.OrdinalIgnoreCase))
+                    {
+                        lines.Add(f.Skip(2).Select(ParseNumber).ToArray());
+                    }
+                }
+            }
+            return lines;
+        }
+
+        /// <summary>
+        /// The first parking spot of the airport that no object stands on (none within its radius):
+        /// latitude, longitude, heading and radius.
+        /// </summary>
+        private static double[] FreeParking(string icao)
+        {
+            double bearing;
+            return GroundLines("PARKING", icao).FirstOrDefault(spot => !objects.Values.Any(o => o.Vars.ContainsKey("PLANE LATITUDE")
+                && Leg(spot[0], spot[1], Get(o, "PLANE LATITUDE", "degrees"), Get(o, "PLANE LONGITUDE", "degrees"), out bearing) < spot[3]));
+        }
+
+        /// <summary>
+        /// The way ATC leads an aircraft standing at its departure airport to take-off: from the
+        /// taxi point nearest to it along the shortest taxi paths to the runway end whose take-off
+        /// heading is nearest the bearing to the plan's next point, then down the runway. Where the
+        /// airport has no runway path the aircraft takes off from the taxi point nearest the
+        /// airport; where it has no taxi points the route is empty.
+        /// </summary>
+        private static List<SIMCONNECT_DATA_WAYPOINT> TaxiOut(SimObj o, string icao, SIMCONNECT_DATA_WAYPOINT airport, SIMCONNECT_DATA_WAYPOINT next)
+        {
+            List<SIMCONNECT_DATA_WAYPOINT> route = new List<SIMCONNECT_DATA_WAYPOINT>();
+            Dictionary<int, double[]> points = GroundLines("POINT", icao).ToDictionary(p => (int)p[0], p => new[] { p[1], p[2] });
+            List<double[]> paths = GroundLines("PATH", icao).Where(p => points.ContainsKey((int)p[0]) && points.ContainsKey((int)p[1])).ToList();
+            if (points.Count == 0)
+            {
+                return route;
+            }
+            double b;
+            Func<int, double, double, double> from = (k, lat, lon) => Leg(points[k][0], points[k][1], lat, lon, out b);
+            // shortest taxi distances from the point nearest the aircraft
+            int start = points.Keys.OrderBy(k => from(k, Get(o, "PLANE LATITUDE", "degrees"), Get(o, "PLANE LONGITUDE", "degrees"))).First();
+            Dictionary<int, double> cost = points.Keys.ToDictionary(k => k, k => k == start ? 0 : double.MaxValue);
+            Dictionary<int, int> previous = new Dictionary<int, int>();
+            List<int> open = points.Keys.ToList();
+            while (open.Count > 0)
+            {
+                int u = open.OrderBy(k => cost[k]).First();
+                open.Remove(u);
+                foreach (double[] p in paths.Where(p => cost[u] < double.MaxValue && ((int)p[0] == u || (int)p[1] == u)))
+                {
+                    int v = (int)p[0] == u ? (int)p[1] : (int)p[0];
+                    double d = cost[u] + from(u, points[v][0], points[v][1]);
+                    if (d < cost[v])
+                    {
+                        cost[v] = d;
+                        previous[v] = u;
+                    }
+                }
+            }
+            // runway ends: the points a single runway path reaches; each takes off towards the runway point farthest from it
+            List<int> runway = paths.Where(p => p[2] == 2).SelectMany(p => new[] { (int)p[0], (int)p[1] }).ToList();
+            List<int> ends = runway.Where(k => runway.Count(r => r == k) == 1 && cost[k] < double.MaxValue).ToList();
+            Func<int, int> far = k => runway.Count == 0 ? k : runway.OrderBy(r => -from(k, points[r][0], points[r][1])).First();
+            Func<int, double> offHeading = k =>
+            {
+                double toRunway, toNext;
+                Leg(points[k][0], points[k][1], points[far(k)][0], points[far(k)][1], out toRunway);
+                Leg(points[k][0], points[k][1], next.Latitude, next.Longitude, out toNext);
+                return Math.Abs((toRunway - toNext + 540) % 360 - 180);
+            };
+            int end = ends.Count > 0 ? ends.OrderBy(offHeading).First()
+                : points.Keys.Where(k => cost[k] < double.MaxValue).OrderBy(k => from(k, airport.Latitude, airport.Longitude)).First();
+            for (int k = end; ; k = previous[k])
+            {
+                route.Insert(0, new SIMCONNECT_DATA_WAYPOINT { Latitude = points[k][0], Longitude = points[k][1], ktsSpeed = 15,
+                    Flags = (uint)(SIMCONNECT_WAYPOINT_FLAGS.SPEED_REQUESTED | SIMCONNECT_WAYPOINT_FLAGS.ON_GROUND | SIMCONNECT_WAYPOINT_FLAGS.ALTITUDE_IS_AGL) });
+                if (k == start)
+                {
+                    break;
+                }
+            }
+            if (far(end) != end)
+            {
+                // the take-off roll, lifting off at the runway's far end
+                route.Add(new SIMCONNECT_DATA_WAYPOINT { Latitude = points[far(end)][0], Longitude = points[far(end)][1], Altitude = 200, ktsSpeed = 140,
+                    Flags = (uint)(SIMCONNECT_WAYPOINT_FLAGS.SPEED_REQUESTED | SIMCONNECT_WAYPOINT_FLAGS.ALTITUDE_IS_AGL) });
+            }
+            return route;
+        }
+
+        /// <summary>The [fltsim.N] titles of an aircraft.cfg, in file order.</summary>
+        private static IEnumerable<string> Titles(string cfg)
+        {
+            return Regex.Matches(File.ReadAllText(cfg), @"^\s*title\s*=\s*(.*?)\s*$", RegexOptions.Multiline | RegexOptions.IgnoreCase).Cast<Match>().Select(m => m.Groups[1].Value);
+        }
+
         private static SimObj NewObject(string title, bool aircraft)
         {
             uint id;
@@ -1097,9 +1223,9 @@ namespace Microsoft.FlightSimulator.SimConnect
                 {
                     foreach (string cfg in Directory.GetFiles(simObjectsPath, "aircraft.cfg", SearchOption.AllDirectories))
                     {
-                        foreach (Match m in Regex.Matches(File.ReadAllText(cfg), @"^\s*title\s*=\s*(.*?)\s*$", RegexOptions.Multiline | RegexOptions.IgnoreCase))
+                        foreach (string cfgTitle in Titles(cfg))
                         {
-                            cfgByTitle[m.Groups[1].Value] = cfg;
+                            cfgByTitle[cfgTitle] = cfg;
                         }
                     }
                 }
@@ -1195,6 +1321,23 @@ namespace Microsoft.FlightSimulator.SimConnect
             return "id=" + o.Id + " title=" + v("TITLE") + " atc=" + v("ATC ID") + " lat=" + v("PLANE LATITUDE") + " lon=" + v("PLANE LONGITUDE")
                 + " alt=" + v("PLANE ALTITUDE") + " hdg=" + v("PLANE HEADING DEGREES TRUE") + " onground=" + v("SIM ON GROUND")
                 + " waypoints=" + (o.Waypoints == null ? 0 : o.Waypoints.Length) + " plan=" + (o.FlightPlan ?? "-");
+        }
+
+        /// <summary>The simulator's clock runs on with the wall clock, past midnight into the next day and year.</summary>
+        private static void RunClock(SimObj user, double elapsed)
+        {
+            double time = Get(user, "ZULU TIME", null) + elapsed, day = Get(user, "ZULU DAY OF YEAR", null), year = Get(user, "ZULU YEAR", null);
+            for (; time >= 86400; time -= 86400)
+            {
+                if (++day > (DateTime.IsLeapYear((int)year) ? 366 : 365))
+                {
+                    day = 1;
+                    year++;
+                }
+            }
+            SetNumber(user, "ZULU TIME", time, null);
+            SetNumber(user, "ZULU DAY OF YEAR", day, null);
+            SetNumber(user, "ZULU YEAR", year, null);
         }
 
         /// <summary>What a simulator event does to the state the stand-in keeps (radio and clock).</summary>
@@ -1296,8 +1439,9 @@ namespace Microsoft.FlightSimulator.SimConnect
         private static void MoveObjects()
         {
             DateTime now = DateTime.Now;
-            double seconds = lastMove == DateTime.MinValue ? 0 : Math.Min(1, (now - lastMove).TotalSeconds);
+            double elapsed = lastMove == DateTime.MinValue ? 0 : (now - lastMove).TotalSeconds, seconds = Math.Min(1, elapsed);
             lastMove = now;
+            RunClock(objects[UserId], elapsed);
             double ground = Get(objects[UserId], "GROUND ALTITUDE", "feet");
             foreach (SimObj o in objects.Values.Where(o => o.Waypoints != null && o.Next < o.Waypoints.Length && o.Vars.ContainsKey("PLANE LATITUDE")))
             {
@@ -1346,10 +1490,12 @@ namespace Microsoft.FlightSimulator.SimConnect
         private static void FollowPlan(SimObj o, double position)
         {
             List<SIMCONNECT_DATA_WAYPOINT> plan = new List<SIMCONNECT_DATA_WAYPOINT>();
+            string departure = "";
             try
             {
                 XmlDocument doc = new XmlDocument();
                 doc.Load(o.FlightPlan + ".pln");
+                departure = doc.GetElementsByTagName("DepartureID").Count > 0 ? doc.GetElementsByTagName("DepartureID")[0].InnerText : "";
                 // fixes written without an altitude are flown at the plan's cruise altitude
                 XmlNodeList cruise = doc.GetElementsByTagName("CruisingAlt");
                 double cruiseAlt = cruise.Count > 0 ? ParseNumber(cruise[0].InnerText) : 0;
@@ -1385,9 +1531,13 @@ namespace Microsoft.FlightSimulator.SimConnect
                 SetPosition(o, new SIMCONNECT_DATA_INITPOSITION { Latitude = a.Latitude + (b.Latitude - a.Latitude) * f, Longitude = a.Longitude + (b.Longitude - a.Longitude) * f,
                     Altitude = a.Altitude + (b.Altitude - a.Altitude) * f, Heading = heading, OnGround = onGround ? 1u : 0u, Airspeed = onGround ? 0u : 250u });
             }
-            o.Waypoints = plan.Skip(i + 1).Cast<object>().ToArray();
+            // standing at the departure: ATC leads it along the taxiways to the runway first
+            List<SIMCONNECT_DATA_WAYPOINT> taxi = i == 0 && plan.Count > 1 && Get(o, "SIM ON GROUND", null) == 1
+                ? TaxiOut(o, departure, plan[0], plan[1]) : new List<SIMCONNECT_DATA_WAYPOINT>();
+            o.Waypoints = taxi.Concat(plan.Skip(i + 1)).Cast<object>().ToArray();
             o.Next = 0;
-            Log("FLIGHTPLAN id=" + o.Id + " flies " + o.Waypoints.Length + " of " + plan.Count + " plan points from " + Describe(o));
+            Log("FLIGHTPLAN id=" + o.Id + (taxi.Count == 0 ? "" : " taxis " + string.Join(" ", taxi.Select(w => F(w.Latitude) + "," + F(w.Longitude))) + " then")
+                + " flies " + (plan.Count - i - 1) + " of " + plan.Count + " plan points from " + Describe(o));
         }
 
         /// <summary>Great-circle distance in metres from one point to another, and the bearing to it.</summary>
@@ -1604,6 +1754,13 @@ namespace Microsoft.FlightSimulator.SimConnect
                         if (word == "aircraftloaded" && rest.Length > 0)
                         {
                             userAircraftPath = rest;
+                            // the loaded aircraft's own title: the first [fltsim.N] of the aircraft.cfg beside the file
+                            string cfg = Path.Combine(Path.GetDirectoryName(rest), "aircraft.cfg");
+                            string title = File.Exists(cfg) ? Titles(cfg).FirstOrDefault() : null;
+                            if (title != null)
+                            {
+                                SetString(objects[UserId], "TITLE", title);
+                            }
                         }
                         if (word == "simstart" || word == "simstop")
                         {

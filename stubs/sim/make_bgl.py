@@ -4,7 +4,8 @@
 It is not a simulator file from any product: the records are built here from the documented FSX
 BGL record layout (file header, section list, subsection list, airport record with runway,
 COM, name, taxiway point/parking/path/name and helipad records, two smaller airports, and a
-waypoint section with an airway). Usage: make_bgl.py OUTPUT.bgl
+waypoint section with an airway). Usage: make_bgl.py OUTPUT.bgl [GROUND.txt]; GROUND.txt gets the
+airports' parking spots, taxi points and taxi paths for the SimConnect stand-in (SIMCONNECT_STANDIN_GROUND).
 """
 import struct
 import sys
@@ -134,16 +135,26 @@ SMALL_AIRPORTS = [
 ]
 
 
-def small_airport(icao, name, lat, lon, alt_m, number, length_m, tower):
-    """A runway, a tower, and an apron north of the runway's midpoint with three gates and a GA spot."""
-    points = [(1, lat, lon), (2, lat + 0.0006, lon), (1, lat + 0.0018, lon - 0.002), (1, lat + 0.0018, lon + 0.002)]
-    spots = [
+def small_spots(lat, lon):
+    """Three gates and a GA spot on the apron north of the runway's midpoint."""
+    return [
         (12, 1, 9, lat + 0.0030, lon - 0.002, 180.0, 20.0, ["DLH"]),
         (12, 2, 9, lat + 0.0030, lon, 180.0, 20.0, []),
         (12, 3, 8, lat + 0.0030, lon + 0.002, 180.0, 15.0, []),
         (1, 1, 2, lat + 0.0025, lon + 0.003, 180.0, 8.0, []),
     ]
-    paths = [(0, 1, 1, 1), (1, 2, 1, 1), (1, 3, 1, 1), (2, 0, 3, 1), (2, 1, 3, 1), (3, 2, 3, 1), (3, 3, 3, 1)]
+
+
+def small_points(lat, lon):
+    return [(1, lat, lon), (2, lat + 0.0006, lon), (1, lat + 0.0018, lon - 0.002), (1, lat + 0.0018, lon + 0.002)]
+
+
+SMALL_PATHS = [(0, 1, 1, 1), (1, 2, 1, 1), (1, 3, 1, 1), (2, 0, 3, 1), (2, 1, 3, 1), (3, 2, 3, 1), (3, 3, 3, 1)]
+
+
+def small_airport(icao, name, lat, lon, alt_m, number, length_m, tower):
+    """A runway, a tower, and an apron north of the runway's midpoint with three gates and a GA spot."""
+    points, spots, paths = small_points(lat, lon), small_spots(lat, lon), SMALL_PATHS
     subs = runway(lat, lon, alt_m, number, length_m) + com(6, tower, icao + " TOWER") \
         + rec(0x19, name.encode('ascii') + b"\0") + taxi_points(points) + parkings(spots) + taxi_paths(paths) + taxi_names(["", "A"])
     body = struct.pack('<BBBBBB', 1, 1, 0, 0, 0, 0)
@@ -175,6 +186,22 @@ def waypoints():
     return recs
 
 
+def ground_file(path):
+    """The airports' ground layout, a line each: parking spots, taxi points and taxi paths (parking paths left out)."""
+    layouts = [(ICAO, PARKINGS, POINTS, PATHS)] + [(a[0], small_spots(a[2], a[3]), small_points(a[2], a[3]), SMALL_PATHS) for a in SMALL_AIRPORTS]
+    with open(path, 'w') as f:
+        f.write("# stand-in scenery ground layout: PARKING ICAO lat lon heading radius(m) / POINT ICAO index lat lon"
+                " / PATH ICAO from to type(1 taxi, 2 runway)\n")
+        for icao, spots, points, paths in layouts:
+            for _, _, _, lat, lon, hdg, radius, _ in spots:
+                f.write("PARKING %s %.6f %.6f %.1f %.1f\n" % (icao, lat, lon, hdg, radius))
+            for i, (_, lat, lon) in enumerate(points):
+                f.write("POINT %s %d %.6f %.6f\n" % (icao, i, lat, lon))
+            for start, end, ptype, _ in paths:
+                if ptype != 3:
+                    f.write("PATH %s %d %d %d\n" % (icao, start, end, ptype))
+
+
 def main(path):
     apts = [airport()] + [small_airport(*a) for a in SMALL_AIRPORTS]
     apt = b''.join(apts)
@@ -197,3 +224,5 @@ def main(path):
 
 if __name__ == '__main__':
     main(sys.argv[1])
+    if len(sys.argv) > 2:
+        ground_file(sys.argv[2])

@@ -4,7 +4,8 @@
 # that SceneryFinder and SimObjectFinder look for, and a small airport BGL made by make_bgl.py
 # from the documented FSX BGL record layout (airport XBRA at 50.0 N 8.5 E: runway 09/27, gates,
 # taxiways, a helipad, TOWER/GROUND frequencies; two smaller airports XNOR 50.9 N 7.4 E and
-# XSUD 49.2 N 9.8 E; waypoints DELTX-ALFAX-BRAVX-ZULUX-ECHOX on airway UN850 between them).
+# XSUD 49.2 N 9.8 E; waypoints DELTX-ALFAX-BRAVX-ZULUX-ECHOX on airway UN850 between them), and
+# OUTDIR/ground.txt, the same airports' parking spots and taxiways for the SimConnect stand-in.
 #
 # Usage: stubs/sim/setup.sh [OUTDIR]     (default /tmp/bellaria-sim)
 # then:  . OUTDIR/env.sh                 (sets XDG_CONFIG_HOME, MONO_REGISTRY_PATH, MONO_IOMAP)
@@ -90,7 +91,7 @@ Layer=1
 Active=TRUE
 Required=FALSE
 CFG
-python3 "$HERE/make_bgl.py" "$SIM/Scenery/STUB/scenery/XBRA_APT.bgl"
+python3 "$HERE/make_bgl.py" "$SIM/Scenery/STUB/scenery/XBRA_APT.bgl" "$OUT/ground.txt"
 
 # SimObjects: aircraft with [fltsim.N] liveries and texture folders
 aircraft() { # category folder, aircraft folder, category, then "title|texture|atc_id" per livery
