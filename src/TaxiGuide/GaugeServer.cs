@@ -39,6 +39,20 @@ namespace BellaRia.TaxiGuide
             _stopnow = false;
         }
 
+        /// <summary>
+        /// InputDialog shows the server on its listener thread: only its handle is made, and the
+        /// window is never mapped, since Mono's X11 driver crashes when a second thread maps and
+        /// focuses a window while the main window paints.
+        /// </summary>
+        protected override void SetVisibleCore(bool value)
+        {
+            if (!IsHandleCreated)
+            {
+                CreateHandle();
+            }
+            base.SetVisibleCore(false);
+        }
+
         public void StopAndClose()
         {
             allDone.Set();
