@@ -23,29 +23,6 @@ namespace BellaRia
         private double autotunedFrequency = 0;
 
         /// <summary>
-        /// The number of VIEW_MODE presses that lead from the cockpit view to the "Airtraffic"
-        /// category: the categories before it that view cycling reaches. -1 when the category is
-        /// missing or hidden from cycling, and the view category is then left alone.
-        /// </summary>
-        internal static int AirtrafficViewSteps(List<ConfigFiles.Category> categories)
-        {
-            int steps = 0;
-            foreach (ConfigFiles.Category c in categories)
-            {
-                // compared like CamerasCfg.GetCategory, which IsCamerasCfgAdjusted uses
-                if (c.catName.Equals("Airtraffic", StringComparison.OrdinalIgnoreCase))
-                {
-                    return c.cycleHidden ? -1 : steps;
-                }
-                if (!c.cycleHidden)
-                {
-                    steps++;
-                }
-            }
-            return -1;
-        }
-
-        /// <summary>
         /// The aircraft shown by a viewed object: the aircraft itself, or the helicopter whose
         /// chaser object it is.
         /// </summary>

@@ -49,7 +49,7 @@ namespace BellaRia
             CLIENT_KEY_EVENTS
         };
         /// <summary>
-        /// Client event IDs run from 0 to 69 in declaration order; inserting a member shifts every
+        /// Client event IDs run from 0 to 73 in declaration order; inserting a member shifts every
         /// ID after it.
         /// </summary>
         public enum EVENTS
@@ -208,7 +208,7 @@ namespace BellaRia
         };
 
         /// <summary>
-        /// Explicit values keep these clear of the 0 to 69 range used by EVENTS.
+        /// Explicit values keep these clear of the 0 to 73 range used by EVENTS.
         /// </summary>
         public enum MENU_EVENTS
         {

@@ -454,11 +454,9 @@ namespace BellaRia
         /// </summary>
         private void RefreshTimer_Tick(object sender, EventArgs e)
         {
-            // The captured flight ("This is my flight") stays in deletedAi until it is revived.
-            string oldest = deletedAi.Find(n => capturedAircraft == null || !n.Equals(capturedAircraft.icao24));
-            if (oldest != null)
+            if (deletedAi.Count > 0)
             {
-                deletedAi.Remove(oldest);
+                deletedAi.RemoveAt(0);
             }
         }
 

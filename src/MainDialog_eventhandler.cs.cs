@@ -865,12 +865,38 @@ namespace BellaRia
 
                     // View categories that come before "Airtraffic" and are not hidden are
                     // counted. The same number of VIEW_MODE presses after a cockpit view is
-                    // expected to reach that category. If the airview category is missing or
-                    // hidden, it cannot be accessed, and the view category is not switched.
-                    int num_active_cats = AirtrafficViewSteps(categories);
-                    for (int x = 0; x < num_active_cats; x++)
+                    // expected to reach that category.
+                    int num_active_cats = 0;
+                    bool airview_cycleHidden = false;
+                    bool airview_found = false;
+                    foreach (ConfigFiles.Category c in categories)
                     {
-                        simconnect.TransmitClientEvent(SimConnect.SIMCONNECT_OBJECT_ID_USER, EVENTS.VIEW_MODE, 0, NOTIFICATION_GROUPS.GROUP_VIEW, SIMCONNECT_EVENT_FLAG.DEFAULT);
+                        if (c.catName.Equals("Airtraffic"))
+                        {
+                            airview_cycleHidden = c.cycleHidden;
+                            airview_found = true;
+                            break;
+                        }
+                        else
+                        {
+                            if (!c.cycleHidden)
+                            {
+                                num_active_cats++;
+                            }
+                        }
+                    }
+
+                    // if the airview category is hidden, it cannot be accessed. In that case., we do not switch the view category.
+                    if (!airview_cycleHidden)
+                    {
+                        // only if the airview category was found, cycle the categories
+                        if (airview_found) 
+                        {
+                            for (int x = 0; x < num_active_cats; x++)
+                            {
+                                simconnect.TransmitClientEvent(SimConnect.SIMCONNECT_OBJECT_ID_USER, EVENTS.VIEW_MODE, 0, NOTIFICATION_GROUPS.GROUP_VIEW, SIMCONNECT_EVENT_FLAG.DEFAULT);
+                            }
+                        } 
                     }
 
                     int subViewCycles = newAiView;

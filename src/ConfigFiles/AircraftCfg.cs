@@ -26,20 +26,5 @@ namespace BellaRia.ConfigFiles
                 sections = CfgSection.ReadSections(reader);
             }
         }
-
-        /// <summary>
-        /// The first section whose header is "[name]" (case-insensitive), or null.
-        /// </summary>
-        public CfgSection GetSection(string name)
-        {
-            foreach (CfgSection section in sections)
-            {
-                if (section.Title != null && section.Title.Trim().ToLower().Equals("[" + name.ToLower() + "]"))
-                {
-                    return section;
-                }
-            }
-            return null;
-        }
     }
 }

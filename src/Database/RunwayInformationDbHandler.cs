@@ -383,19 +383,12 @@ namespace BellaRia.Database
         }
 
         /// <summary>
-        /// The airport row is removed together with its runways, gates, helipads, taxiways and
-        /// radios, so a replacing airport does not mix with the old rows.
+        /// Only the airport row is removed. Runways, gates, helipads, taxiways and radios for that
+        /// icao stay in their tables.
         /// </summary>
         public void DeleteAirport(string icao)
         {
             new SQLiteCommand("delete from airport where icao = '" + escStr(icao).ToUpper() + "'", m_dbConnection).ExecuteNonQuery();
-            foreach (string table in new string[] { "runway", "gate", "helipad", "taxiwaypoint", "taxiwayLink", "comradios" })
-            {
-                SQLiteCommand cmd = new SQLiteCommand("delete from " + table + " where icao = @icao", m_dbConnection);
-                // the stored form: cut at a NUL and upper-cased, quotes not doubled
-                cmd.Parameters.AddWithValue("@icao", escStr(icao).Replace("''", "'").ToUpper());
-                cmd.ExecuteNonQuery();
-            }
         }
 
         /// <summary>

@@ -79,13 +79,13 @@ namespace BellaRia
         public static List<OnlineAircraft> ParseSearch(string json)
         {
             List<OnlineAircraft> result = new List<OnlineAircraft>();
-            Dictionary<string, object> root = JsonReader.Parse(json) as Dictionary<string, object>;
+            Dictionary<string, object> root = ParseJson(json) as Dictionary<string, object>;
             object flights;
-            if (root == null || !root.TryGetValue("flights", out flights) || !(flights is List<object>))
+            if (root == null || !root.TryGetValue("flights", out flights) || !(flights is object[]))
             {
                 return result;
             }
-            foreach (object entry in (List<object>)flights)
+            foreach (object entry in (object[])flights)
             {
                 Dictionary<string, object> f = entry as Dictionary<string, object>;
                 if (f == null)
@@ -94,11 +94,11 @@ namespace BellaRia
                 }
                 OnlineAircraft ola = new OnlineAircraft()
                 {
-                    icao24 = JsonReader.GetString(f, "fa_flight_id"),
-                    callsign = JsonReader.GetString(f, "ident_icao") ?? JsonReader.GetString(f, "ident"),
-                    type = JsonReader.GetString(f, "aircraft_type"),
-                    tailnumber = JsonReader.GetString(f, "registration"),
-                    flightnumber = JsonReader.GetString(f, "flight_number"),
+                    icao24 = GetString(f, "fa_flight_id"),
+                    callsign = GetString(f, "ident_icao") ?? GetString(f, "ident"),
+                    type = GetString(f, "aircraft_type"),
+                    tailnumber = GetString(f, "registration"),
+                    flightnumber = GetString(f, "flight_number"),
                     from = AirportCode(f, "origin"),
                     to = AirportCode(f, "destination")
                 };
@@ -106,12 +106,12 @@ namespace BellaRia
                 Dictionary<string, object> last = f.TryGetValue("last_position", out lp) ? lp as Dictionary<string, object> : null;
                 if (last != null && last.ContainsKey("latitude") && last.ContainsKey("longitude"))
                 {
-                    double alt = JsonReader.GetDouble(last, "altitude", 0) * 100;
-                    double speed = JsonReader.GetDouble(last, "groundspeed", 0);
-                    ola.position = new GeoLocation(JsonReader.GetDouble(last, "latitude", 0), JsonReader.GetDouble(last, "longitude", 0))
+                    double alt = GetDouble(last, "altitude", 0) * 100;
+                    double speed = GetDouble(last, "groundspeed", 0);
+                    ola.position = new GeoLocation(GetDouble(last, "latitude", 0), GetDouble(last, "longitude", 0))
                     {
                         Altitude = Math.Max(0, alt),
-                        Heading = JsonReader.GetDouble(last, "heading", 0),
+                        Heading = GetDouble(last, "heading", 0),
                         GroundSpeed = speed,
                         AirSpeed = speed,
                         OnGround = alt <= 0 ? 1u : 0u
@@ -134,7 +134,7 @@ namespace BellaRia
             {
                 return null;
             }
-            return JsonReader.GetString(airport, "code_icao") ?? JsonReader.GetString(airport, "code");
+            return GetString(airport, "code_icao") ?? GetString(airport, "code");
         }
 
         private string Get(string url)

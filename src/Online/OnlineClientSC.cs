@@ -1,10 +1,12 @@
 using System;
 using System.Collections.Generic;
 using System.Drawing;
+using System.Globalization;
 using System.IO;
 using System.Net;
 using System.Text;
 using System.Threading;
+using System.Web.Script.Serialization;
 using System.Windows.Forms;
 
 namespace BellaRia
@@ -119,6 +121,58 @@ namespace BellaRia
                 ac.airline = profile.GetAirlineForFlight(ac.callsign);
                 profile.GetModelFromDatabase(ac);
             }
+        }
+
+        /// <summary>
+        /// A service's JSON answer, read by the framework's reader: objects become
+        /// Dictionary&lt;string, object&gt;, arrays object[], numbers int, long or decimal.
+        /// </summary>
+        protected static object ParseJson(string json)
+        {
+            return new JavaScriptSerializer() { MaxJsonLength = int.MaxValue }.DeserializeObject(json);
+        }
+
+        /// <summary>
+        /// A JSON value as a number: numbers, numeric text and booleans; defaultValue otherwise.
+        /// </summary>
+        protected static double AsDouble(object value, double defaultValue)
+        {
+            double result;
+            if (value is bool)
+            {
+                return (bool)value ? 1 : 0;
+            }
+            if (value is string)
+            {
+                return double.TryParse((string)value, NumberStyles.Float, CultureInfo.InvariantCulture, out result) ? result : defaultValue;
+            }
+            return value is IConvertible ? Convert.ToDouble(value, CultureInfo.InvariantCulture) : defaultValue;
+        }
+
+        /// <summary>
+        /// A JSON value as text, numbers in invariant form; null stays null.
+        /// </summary>
+        protected static string AsString(object value)
+        {
+            return value == null ? null : Convert.ToString(value, CultureInfo.InvariantCulture);
+        }
+
+        /// <summary>
+        /// A member of a JSON object as text; null when it is missing or null.
+        /// </summary>
+        protected static string GetString(Dictionary<string, object> obj, string name)
+        {
+            object value;
+            return obj != null && obj.TryGetValue(name, out value) ? AsString(value) : null;
+        }
+
+        /// <summary>
+        /// A member of a JSON object as a number; defaultValue when it is missing.
+        /// </summary>
+        protected static double GetDouble(Dictionary<string, object> obj, string name, double defaultValue)
+        {
+            object value;
+            return obj != null && obj.TryGetValue(name, out value) ? AsDouble(value, defaultValue) : defaultValue;
         }
 
         /// <summary>

@@ -62,37 +62,37 @@ namespace BellaRia
         public static List<OnlineAircraft> ParseStates(string json)
         {
             List<OnlineAircraft> result = new List<OnlineAircraft>();
-            Dictionary<string, object> root = JsonReader.Parse(json) as Dictionary<string, object>;
+            Dictionary<string, object> root = ParseJson(json) as Dictionary<string, object>;
             object states;
-            if (root == null || !root.TryGetValue("states", out states) || !(states is List<object>))
+            if (root == null || !root.TryGetValue("states", out states) || !(states is object[]))
             {
                 return result;
             }
-            foreach (object entry in (List<object>)states)
+            foreach (object entry in (object[])states)
             {
-                List<object> s = entry as List<object>;
-                if (s == null || s.Count < 12 || s[0] == null || s[5] == null || s[6] == null)
+                object[] s = entry as object[];
+                if (s == null || s.Length < 12 || s[0] == null || s[5] == null || s[6] == null)
                 {
                     continue;
                 }
                 bool onGround = s[8] is bool && (bool)s[8];
-                double altMeters = JsonReader.AsDouble(s[7], double.NaN);
-                if (double.IsNaN(altMeters) && s.Count > 13)
+                double altMeters = AsDouble(s[7], double.NaN);
+                if (double.IsNaN(altMeters) && s.Length > 13)
                 {
-                    altMeters = JsonReader.AsDouble(s[13], 0);
+                    altMeters = AsDouble(s[13], 0);
                 }
-                double speed = JsonReader.AsDouble(s[9], 0) * KnotsPerMeterPerSecond;
-                GeoLocation pos = new GeoLocation(JsonReader.AsDouble(s[6], 0), JsonReader.AsDouble(s[5], 0))
+                double speed = AsDouble(s[9], 0) * KnotsPerMeterPerSecond;
+                GeoLocation pos = new GeoLocation(AsDouble(s[6], 0), AsDouble(s[5], 0))
                 {
                     Altitude = onGround ? 0 : Math.Max(0, (double.IsNaN(altMeters) ? 0 : altMeters) * FeetPerMeter),
-                    Heading = JsonReader.AsDouble(s[10], 0),
+                    Heading = AsDouble(s[10], 0),
                     GroundSpeed = speed,
                     AirSpeed = speed,
-                    VerticalSpeed = JsonReader.AsDouble(s[11], 0) * FpmPerMeterPerSecond,
+                    VerticalSpeed = AsDouble(s[11], 0) * FpmPerMeterPerSecond,
                     OnGround = onGround ? 1u : 0u
                 };
-                string icao24 = JsonReader.AsString(s[0]);
-                string callsign = JsonReader.AsString(s[1]);
+                string icao24 = AsString(s[0]);
+                string callsign = AsString(s[1]);
                 callsign = string.IsNullOrEmpty(callsign) || callsign.Trim().Length == 0 ? icao24.ToUpper() : callsign.Trim();
                 result.Add(new OnlineAircraft()
                 {
@@ -110,18 +110,18 @@ namespace BellaRia
         /// </summary>
         public static string[] ParseRoute(string json)
         {
-            Dictionary<string, object> root = JsonReader.Parse(json) as Dictionary<string, object>;
+            Dictionary<string, object> root = ParseJson(json) as Dictionary<string, object>;
             object route;
             if (root == null || !root.TryGetValue("route", out route))
             {
                 return null;
             }
-            List<object> airports = route as List<object>;
-            if (airports == null || airports.Count < 2)
+            object[] airports = route as object[];
+            if (airports == null || airports.Length < 2)
             {
                 return null;
             }
-            return new string[] { JsonReader.AsString(airports[0]), JsonReader.AsString(airports[airports.Count - 1]) };
+            return new string[] { AsString(airports[0]), AsString(airports[airports.Length - 1]) };
         }
     }
 }

@@ -53,7 +53,7 @@ namespace BellaRia
         public static List<OnlineAircraft> ParseTraffic(string json)
         {
             List<OnlineAircraft> result = new List<OnlineAircraft>();
-            Dictionary<string, object> root = JsonReader.Parse(json) as Dictionary<string, object>;
+            Dictionary<string, object> root = ParseJson(json) as Dictionary<string, object>;
             object data;
             if (root == null || !root.TryGetValue("data", out data) || !(data is Dictionary<string, object>))
             {
@@ -61,23 +61,23 @@ namespace BellaRia
             }
             foreach (KeyValuePair<string, object> entry in (Dictionary<string, object>)data)
             {
-                List<object> f = entry.Value as List<object>;
-                if (f == null || f.Count < 16 || f[1] == null || f[2] == null)
+                object[] f = entry.Value as object[];
+                if (f == null || f.Length < 16 || f[1] == null || f[2] == null)
                 {
                     continue;
                 }
-                bool onGround = JsonReader.AsDouble(f[14], 0) != 0;
-                double speed = JsonReader.AsDouble(f[5], 0);
-                GeoLocation pos = new GeoLocation(JsonReader.AsDouble(f[1], 0), JsonReader.AsDouble(f[2], 0))
+                bool onGround = AsDouble(f[14], 0) != 0;
+                double speed = AsDouble(f[5], 0);
+                GeoLocation pos = new GeoLocation(AsDouble(f[1], 0), AsDouble(f[2], 0))
                 {
-                    Altitude = onGround ? 0 : Math.Max(0, JsonReader.AsDouble(f[4], 0)),
-                    Heading = JsonReader.AsDouble(f[3], 0),
+                    Altitude = onGround ? 0 : Math.Max(0, AsDouble(f[4], 0)),
+                    Heading = AsDouble(f[3], 0),
                     GroundSpeed = speed,
                     AirSpeed = speed,
-                    VerticalSpeed = JsonReader.AsDouble(f[15], 0),
+                    VerticalSpeed = AsDouble(f[15], 0),
                     OnGround = onGround ? 1u : 0u
                 };
-                string id = JsonReader.AsString(f[0]) ?? entry.Key;
+                string id = AsString(f[0]) ?? entry.Key;
                 string tail = Empty(f[9]);
                 string callsign = Empty(f[13]) ?? tail ?? id;
                 result.Add(new OnlineAircraft()
@@ -88,7 +88,7 @@ namespace BellaRia
                     tailnumber = tail,
                     from = Empty(f[11]),
                     to = Empty(f[12]),
-                    flightnumber = f.Count > 16 ? Empty(f[16]) : null,
+                    flightnumber = f.Length > 16 ? Empty(f[16]) : null,
                     position = pos
                 });
             }
@@ -97,7 +97,7 @@ namespace BellaRia
 
         private static string Empty(object value)
         {
-            string s = JsonReader.AsString(value);
+            string s = AsString(value);
             return string.IsNullOrEmpty(s) || s.Trim().Length == 0 ? null : s.Trim();
         }
     }

@@ -155,9 +155,8 @@ namespace BellaRia.TaxiGuide
 
                     // A complete key code consists of three colon-separated parts.  
                     content = state.sb.ToString();
-                    string[] parts = content.Split(':');
-                    int nCodes = parts.Length;
-                    if (nCodes == 3 && parts[2].Length > 0)
+                    int nCodes = content.Split(':').Length;
+                    if (nCodes == 3)
                     {
                         RemoteKeyCode code = new RemoteKeyCode(content);
                         inputDlg._KeyEvents.Enqueue(code);
@@ -173,16 +172,6 @@ namespace BellaRia.TaxiGuide
                             state.sb = new StringBuilder();
                             responseHandler.BeginReceive(state.buffer, 0, StateObject.BufferSize, 0, new AsyncCallback(ReadCallback), state);
                         }
-                    }
-                    else
-                    {
-                        // A key code split across packets: keep what came and read the rest. Text
-                        // with more than three parts cannot be split into codes and is dropped.
-                        if (nCodes > 3)
-                        {
-                            state.sb = new StringBuilder();
-                        }
-                        responseHandler.BeginReceive(state.buffer, 0, StateObject.BufferSize, 0, new AsyncCallback(ReadCallback), state);
                     }
                 }
             }

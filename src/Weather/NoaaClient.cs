@@ -60,16 +60,6 @@ namespace BellaRia
         }
 
         /// <summary>
-        /// The report of one station, null when there is none.
-        /// </summary>
-        public Metar GetMetar(string station)
-        {
-            Dictionary<string, Metar> metars = GetMetars(new string[] { station });
-            Metar metar;
-            return metars.TryGetValue((station ?? "").Trim().ToUpperInvariant(), out metar) ? metar : null;
-        }
-
-        /// <summary>
         /// Reads a text answer, one report a line (lines that are no report, like date lines, are
         /// skipped); the first report of a station counts.
         /// </summary>

@@ -7,8 +7,8 @@
 #   - reads the client data area "LLTXGaugeData" (socket port, lamp type, dialog open) that the
 #     program writes (from the SimConnect stand-in's log, OUTDIR/sim.log);
 #   - connects to the program's gauge server on that port and sends key codes
-#     "prefix:action:index", printing every list the program answers ("A<name>;..." available,
-#     "T<name>;..." route).
+#     "prefix:action:index", one at a time: like a key press on the gauge, the next one waits
+#     until the lists the program answers ("A<name>;..." available, "T<name>;..." route) show.
 #
 # Usage: gauge_standin.py OUTDIR [SCRIPT]   commands from SCRIPT, else typed on stdin, one a line:
 #   open          key 98 (only while the guide is closed): the program opens the taxi guide
@@ -36,6 +36,7 @@ class Gauge:
         self.control = os.path.join(outdir, "control.txt")
         self.log = os.path.join(outdir, "sim.log")
         self.sock = None
+        self.answered = threading.Event()
 
     def gauge_data(self):
         """Last (port, lamp type, dialog open) written to LLTXGaugeData, or None."""
@@ -92,14 +93,19 @@ class Gauge:
             route = [e[1:] for e in entries if e.startswith("T")]
             print("received %r\n  available: %s\n  route:     %s" % (text, ", ".join(available), ", ".join(route)))
             sys.stdout.flush()
+            self.answered.set()
         print("gauge server closed the connection")
 
     def send(self, text):
         if self.sock is None:
             print("not connected")
             return
+        self.answered.clear()
         self.sock.sendall(text.encode("utf-8"))
         print("sent %s" % text)
+        sys.stdout.flush()
+        if not self.answered.wait(3):
+            print("no answer")
 
     def open_guide(self):
         before = self.gauge_data()

@@ -1,67 +1,104 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
+using System.Linq;
+using System.Windows.Forms;
 using BellaRia.ConfigFiles;
 using Xunit;
 
 namespace BellaRia.Tests
 {
     /// <summary>
-    /// The AI view: how many VIEW_MODE presses reach the "Airtraffic" cameras of a cameras.cfg,
-    /// and the patch "Enable AI view" makes to the simulator's cameras.cfg.
+    /// The AI view: "Enable AI view" makes the "Airtraffic" cameras of the simulator's
+    /// cameras.cfg reachable, and Follow AI presses VIEW_MODE until that category shows.
     /// </summary>
-    public class CameraViewTests : IDisposable
+    [Collection("Profile")]
+    public class CameraViewTests
     {
-        private readonly string file = Path.Combine(Path.GetTempPath(), "bellaria-cameras-" + Guid.NewGuid().ToString("N") + ".cfg");
+        private readonly ProfileFixture fx;
 
-        public void Dispose()
+        public CameraViewTests(ProfileFixture fx)
         {
-            File.Delete(file);
-        }
-
-        private static string Camera(int number, string category, bool hidden)
-        {
-            return "[CameraDefinition." + number.ToString("000") + "]\r\nTitle = " + category + " view\r\nOrigin = Center\r\nCategory = " + category + "\r\n"
-                + (hidden ? "CycleHidden = Yes\r\n" : "") + "\r\n";
+            this.fx = fx;
         }
 
         [Fact]
-        public void ViewStepsCountCyclingCategoriesBeforeAirtraffic()
+        public void EnableAiViewMakesTheHiddenAirtrafficCategoryReachableOnce()
         {
-            File.WriteAllText(file, Camera(1, "Cockpit", false) + Camera(2, "Outside", true) + Camera(3, "Tower", false) + Camera(4, "Airtraffic", false));
-            Assert.Equal(2, MainDialog.AirtrafficViewSteps(new CamerasCfg(file).categories));
+            string xdg = Environment.GetEnvironmentVariable("XDG_CONFIG_HOME");
+            string config = Path.Combine(fx.Dir, "config-" + Guid.NewGuid().ToString("N"));
+            string file = Path.Combine(config, "Microsoft", "FSX-SE", "cameras.cfg");
+            Directory.CreateDirectory(Path.GetDirectoryName(file));
+            File.WriteAllText(file, "[CameraDefinition.001]\r\nTitle = Cockpit\r\nCategory = Cockpit\r\n\r\n"
+                + "[CameraDefinition.002]\r\nTitle = Air Traffic\r\nCategory = Airtraffic\r\nCycleHidden = Yes\r\n");
+            MainDialog main = MainDialog.Instance;
+            SIMULATOR sim = main.actualSim;
+            Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", config);
+            main.actualSim = SIMULATOR.FSX_SE;
+            try
+            {
+                Assert.False((bool)ComMenuTests.Call(main, "IsCamerasCfgAdjusted"));
+                // the message asking to restart the simulator is answered as soon as it shows
+                using (Timer answer = new Timer { Interval = 20 })
+                {
+                    answer.Tick += (s, e) => Application.OpenForms.Cast<Form>().Where(f => f.Modal).ToList().ForEach(f => f.Close());
+                    answer.Start();
+                    ComMenuTests.Call(main, "bEnableAiView_Click", null, EventArgs.Empty);
+                }
+                Assert.True((bool)ComMenuTests.Call(main, "IsCamerasCfgAdjusted"));
+                Assert.False(new CamerasCfg(file).categories.Single(c => c.catName == "Airtraffic").cycleHidden);
 
-            File.WriteAllText(file, Camera(1, "Cockpit", false) + Camera(2, "Airtraffic", true));
-            Assert.Equal(-1, MainDialog.AirtrafficViewSteps(new CamerasCfg(file).categories));
-
-            File.WriteAllText(file, Camera(1, "Cockpit", false) + Camera(2, "Outside", false));
-            Assert.Equal(-1, MainDialog.AirtrafficViewSteps(new CamerasCfg(file).categories));
+                string once = File.ReadAllText(file);
+                ComMenuTests.Call(main, "AdjustCamerasCfg");
+                Assert.Equal(once, File.ReadAllText(file));
+            }
+            finally
+            {
+                main.actualSim = sim;
+                Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", xdg);
+            }
         }
 
         [Fact]
-        public void PatchAddsTheAirtrafficCameraOnce()
+        public void FollowAiStepsThroughTheCyclingCategoriesBeforeAirtraffic()
         {
-            File.WriteAllText(file, Camera(1, "Cockpit", false) + Camera(2, "Outside", false));
-
-            Assert.True(MainDialog.PatchCamerasCfg(file));
-            CamerasCfg patched = new CamerasCfg(file);
-            Assert.Equal(3, patched.cameraDefinitions.Count);
-            Assert.Equal("[CameraDefinition.003]", patched.cameraDefinitions[2].Title.Trim());
-            Assert.Equal(2, MainDialog.AirtrafficViewSteps(patched.categories));
-
-            string text = File.ReadAllText(file);
-            Assert.False(MainDialog.PatchCamerasCfg(file));
-            Assert.Equal(text, File.ReadAllText(file));
+            int refresh = fx.Profile.MainRefreshClock;
+            try
+            {
+                FollowAi();
+            }
+            finally
+            {
+                fx.Profile.MainRefreshClock = refresh;
+            }
         }
 
-        [Fact]
-        public void PatchShowsAHiddenAirtrafficCategory()
+        private void FollowAi()
         {
-            File.WriteAllText(file, Camera(1, "Cockpit", false) + Camera(2, "Airtraffic", true));
+            ConnectTests.WhileConnected(fx, OPERATION_MODE.LIVE, (main, handler) =>
+            {
+                // the simulator's aircraft are collected for the views each second
+                fx.Profile.MainRefreshClock = 1;
+                AiAircraft live = new AiAircraft("LIVE2", "l00002", 0, "Stand-in Live", new GeoLocation(50.2, 8.3, 5000) { Heading = 90, AirSpeed = 250 });
+                live.trafficState = TRAFFICSTATE.PUSHBACK_START;
+                Assert.True(handler.dispatchAiAircraft(live));
+                Assert.True(ConnectTests.Pump(() => ConnectTests.Field<List<uint>>(main, "viewableAIObjectIds").Contains(live.objectId)));
+                string log = Environment.GetEnvironmentVariable("SIMCONNECT_STANDIN_LOG");
+                Func<int> viewModes = () => File.ReadAllLines(log).Count(l => l.Contains(" EVENT VIEW_MODE "));
 
-            Assert.True(MainDialog.PatchCamerasCfg(file));
-            CamerasCfg patched = new CamerasCfg(file);
-            Assert.Equal(2, patched.cameraDefinitions.Count);
-            Assert.Equal(1, MainDialog.AirtrafficViewSteps(patched.categories));
+                // Outside is hidden from cycling: Cockpit and Tower lie before Airtraffic
+                main.categories = new List<Category> { new Category("Cockpit", false), new Category("Outside", true), new Category("Tower", false), new Category("Airtraffic", false) };
+                int before = viewModes();
+                ComMenuTests.Call(main, "SwitchToAiView", live.objectId);
+                Assert.Same(live, ConnectTests.Field<AiAircraft>(main, "followedAi"));
+                Assert.Equal(2, viewModes() - before);
+
+                // a hidden Airtraffic category cannot be reached, so the category stays
+                main.categories[3].cycleHidden = true;
+                before = viewModes();
+                ComMenuTests.Call(main, "SwitchToAiView", live.objectId);
+                Assert.Equal(0, viewModes() - before);
+            });
         }
     }
 }

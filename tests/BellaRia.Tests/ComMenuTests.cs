@@ -20,7 +20,7 @@ namespace BellaRia.Tests
             this.fixture = fixture;
         }
 
-        private static object Call(MainDialog dialog, string method, params object[] args)
+        internal static object Call(MainDialog dialog, string method, params object[] args)
         {
             return typeof(MainDialog).GetMethod(method, BindingFlags.Instance | BindingFlags.NonPublic).Invoke(dialog, args);
         }
@@ -52,9 +52,11 @@ namespace BellaRia.Tests
             }
             MainDialog dialog = MainDialog.Instance;
             SimConnect sc = new SimConnect("BellaRia", IntPtr.Zero, 0, null, 0);
+            FieldInfo scField = typeof(MainDialog).GetField("simconnect", BindingFlags.Instance | BindingFlags.NonPublic);
+            object before = scField.GetValue(dialog);
             try
             {
-                typeof(MainDialog).GetField("simconnect", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(dialog, sc);
+                scField.SetValue(dialog, sc);
                 dialog.userPosition = new GeoLocation(50.001, 8.015);
 
                 Receive(dialog, sc, (uint)MainDialog.MENU_EVENTS.SHOW_FREQUENCIES, 201);
@@ -73,6 +75,7 @@ namespace BellaRia.Tests
             }
             finally
             {
+                scField.SetValue(dialog, before);
                 sc.Dispose();
             }
         }

@@ -25,8 +25,8 @@ namespace BellaRia.Tests
 
         /// <summary>
         /// Gives the stand-in simulator its user aircraft (title, position, and the aircraft file
-        /// beside its aircraft.cfg). The stand-in reads it at the first connection of the process,
-        /// so the Profile fixture calls this before any test connects.
+        /// beside its aircraft.cfg) and its log of what reached it. The stand-in reads them at the
+        /// first connection of the process, so the Profile fixture calls this before any test connects.
         /// </summary>
         internal static void StandInUser(string dir)
         {
@@ -41,9 +41,10 @@ namespace BellaRia.Tests
             File.WriteAllText(state, "title=" + UserTitle + "\naircraft=" + Path.Combine(aircraft, "Cub.air")
                 + "\nlatitude=50.0\nlongitude=8.01\naltitude=1200\nheading=90\nonground=1\n");
             Environment.SetEnvironmentVariable("SIMCONNECT_STANDIN_USER", state);
+            Environment.SetEnvironmentVariable("SIMCONNECT_STANDIN_LOG", Path.Combine(dir, "standin.log"));
         }
 
-        private static T Field<T>(MainDialog main, string name)
+        internal static T Field<T>(MainDialog main, string name)
         {
             return (T)typeof(MainDialog).GetField(name, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic).GetValue(main);
         }
@@ -52,7 +53,7 @@ namespace BellaRia.Tests
         /// Runs a message loop until done or the deadline, as the program's own loop runs: not
         /// DoEvents, under which Mono fires the timers of every thread's loop.
         /// </summary>
-        private static bool Pump(Func<bool> done)
+        internal static bool Pump(Func<bool> done)
         {
             DateTime until = DateTime.Now.AddSeconds(15);
             using (ApplicationContext loop = new ApplicationContext())
@@ -72,9 +73,8 @@ namespace BellaRia.Tests
         }
 
         /// <summary>Connects as the Connect button does, with the simulator's cameras.cfg in a temporary config folder.</summary>
-        private MainDialog Connect(string config)
+        private static MainDialog Connect(string config)
         {
-            StandInUser(fx.Dir);
             // the stand-in opens as FSX: cameras.cfg under Microsoft/FSX of the roaming folder
             Directory.CreateDirectory(Path.Combine(config, "Microsoft", "FSX"));
             File.WriteAllText(Path.Combine(config, "Microsoft", "FSX", "cameras.cfg"), "[CameraDefinition.001]\r\nTitle = Cockpit\r\nCategory = Cockpit\r\n\r\n"
@@ -119,7 +119,7 @@ namespace BellaRia.Tests
         /// Connects, runs the test in the given mode with the connection's AiHandler, then puts the
         /// mode back and disconnects.
         /// </summary>
-        private void WhileConnected(OPERATION_MODE mode, Action<MainDialog, AiHandler> test)
+        internal static void WhileConnected(ProfileFixture fx, OPERATION_MODE mode, Action<MainDialog, AiHandler> test)
         {
             string xdg = Environment.GetEnvironmentVariable("XDG_CONFIG_HOME");
             OPERATION_MODE before = fx.Profile.mode;
@@ -141,7 +141,7 @@ namespace BellaRia.Tests
         [Fact]
         public void CreateRepliesReachTheAircraftQueuedForTheirRequest()
         {
-            WhileConnected(OPERATION_MODE.LIVE, (main, handler) =>
+            WhileConnected(fx, OPERATION_MODE.LIVE, (main, handler) =>
             {
                 // a parked object, then a live aircraft aloft: two create requests, one queue
                 AiAircraft parked = new AiAircraft("PARK1", "p00001", 0, "Stand-in Parked", new GeoLocation(50.003, 8.015) { Heading = 180 });
@@ -165,7 +165,7 @@ namespace BellaRia.Tests
         [Fact]
         public void SimAiFlightIsCreatedEnrouteWithThePlanTheRouteFinderServes()
         {
-            WhileConnected(OPERATION_MODE.SIMAI, (main, handler) =>
+            WhileConnected(fx, OPERATION_MODE.SIMAI, (main, handler) =>
             {
                 AiAircraft ac = new AiAircraft("DLH456", "3c6445", 0, "Stand-in Enroute", new GeoLocation(51.5, 8.0, 24000) { Heading = 0, AirSpeed = 420, GroundSpeed = 420 });
                 ac.fromICAO = ProfileFixture.Icao;

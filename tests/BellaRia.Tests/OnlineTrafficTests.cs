@@ -1,3 +1,4 @@
+using System;
 using System.Linq;
 using Xunit;
 
@@ -88,16 +89,28 @@ namespace BellaRia.Tests
     /// AddWaypoint's state decisions for live traffic.
     /// </summary>
     [Collection("Profile")]
-    public class AddWaypointTests
+    public class AddWaypointTests : IDisposable
     {
         private readonly Definitions profile;
+        private readonly OPERATION_MODE mode;
+        private readonly bool taxiOut, takeOff;
 
         public AddWaypointTests(ProfileFixture fx)
         {
             profile = fx.Profile;
+            mode = profile.mode;
+            taxiOut = profile.LiveTaxiOut;
+            takeOff = profile.LiveTakeOff;
             profile.mode = OPERATION_MODE.LIVE;
             profile.LiveTaxiOut = true;
             profile.LiveTakeOff = true;
+        }
+
+        public void Dispose()
+        {
+            profile.mode = mode;
+            profile.LiveTaxiOut = taxiOut;
+            profile.LiveTakeOff = takeOff;
         }
 
         private static OnlineAircraft Report(double lat, double lon, double alt, double speed, double vs)

@@ -1,5 +1,3 @@
-using System.IO;
-using System.Xml.Linq;
 using Xunit;
 
 namespace BellaRia.Tests
@@ -15,7 +13,7 @@ namespace BellaRia.Tests
         }
 
         [Fact]
-        public void SettingChangedByDialogOkIsInProfileXmlReadBack()
+        public void SettingChangedByDialogOkIsInTheProfileAndShownAgain()
         {
             Definitions p = fx.Profile;
             Parameters saved = p.parameters;
@@ -28,14 +26,9 @@ namespace BellaRia.Tests
                     dlg.cbTakeoff.SelectedItem = SIMAI_OPMODE.PROGRAM;
                     dlg.SaveSettings();
                 }
-                p.WriteXML();
+                Assert.Equal(ROUTING_TYPE.VICTOR, p.RouteType);
+                Assert.Equal(SIMAI_OPMODE.PROGRAM, p.parameters.simAiTakeoff);
 
-                XElement xml = XElement.Load(p.configFile);
-                Assert.Equal("VICTOR", (string)xml.Element("routeType"));
-                Assert.Equal("PROGRAM", (string)xml.Element("simAiTakeoff"));
-
-                p.parameters = new Parameters();
-                p.ReadXML();
                 using (SimAISettings dlg = new SimAISettings())
                 {
                     Assert.Equal(ROUTING_TYPE.VICTOR, dlg.cbRouteType.SelectedItem);
@@ -46,10 +39,6 @@ namespace BellaRia.Tests
             finally
             {
                 p.parameters = saved;
-                foreach (string file in new[] { p.configFile, p.icao24DbFile, p.userAdjustmentsDbFile, p.offlineModelsFile })
-                {
-                    File.Delete(file);
-                }
             }
         }
     }

@@ -73,8 +73,10 @@ namespace BellaRia.Tests
         {
             // the main window as connected: ShowTaxiRoute places the lights in the simulator
             MainDialog main = MainDialog.Instance;
-            typeof(MainDialog).GetField("simconnect", BindingFlags.Instance | BindingFlags.NonPublic)
-                .SetValue(main, new SimConnect("BellaRia", main.Handle, 838, null, 0));
+            FieldInfo scField = typeof(MainDialog).GetField("simconnect", BindingFlags.Instance | BindingFlags.NonPublic);
+            object before = scField.GetValue(main);
+            SimConnect sc = new SimConnect("BellaRia", main.Handle, 838, null, 0);
+            scField.SetValue(main, sc);
             TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
             probe.Start();
             fx.Profile.GaugeServerPort = ((IPEndPoint)probe.LocalEndpoint).Port;
@@ -103,6 +105,8 @@ namespace BellaRia.Tests
             finally
             {
                 dlg.Close();
+                scField.SetValue(main, before);
+                sc.Dispose();
             }
         }
 
