@@ -186,13 +186,10 @@ namespace BellaRia
             }
 
             // check if Camera.cfg is set up for Mod and hide the option if so, it is a trick so the Manual Spotting option persists during the session
-            bEnableAiView.Visible = !IsCamerasCfgAdjusted();
-            // When the camera config has not been adjusted, the button is shown and AI view starts
-            // disabled until the user turns it on.
-            if (bEnableAiView.Visible)
-            {
-                disableAiView = true;
-            }
+            // While the camera config is not adjusted, the button is shown and the AI view is off;
+            // a connect that finds it adjusted turns the AI view on.
+            disableAiView = !IsCamerasCfgAdjusted();
+            bEnableAiView.Visible = disableAiView;
 
             dsConnectionTimer.Enabled = true;
             dsConnectionTimer.Start();

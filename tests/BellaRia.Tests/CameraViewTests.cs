@@ -23,21 +23,15 @@ namespace BellaRia.Tests
         }
 
         [Fact]
-        public void EnableAiViewMakesTheHiddenAirtrafficCategoryReachableOnce()
+        public void EnableAiViewMakesTheAirtrafficCategoryReachableOnceAndTheNextConnectOffersTheAiView()
         {
-            string xdg = Environment.GetEnvironmentVariable("XDG_CONFIG_HOME");
-            string config = Path.Combine(fx.Dir, "config-" + Guid.NewGuid().ToString("N"));
-            string file = Path.Combine(config, "Microsoft", "FSX-SE", "cameras.cfg");
-            Directory.CreateDirectory(Path.GetDirectoryName(file));
-            File.WriteAllText(file, "[CameraDefinition.001]\r\nTitle = Cockpit\r\nCategory = Cockpit\r\n\r\n"
-                + "[CameraDefinition.002]\r\nTitle = Air Traffic\r\nCategory = Airtraffic\r\nCycleHidden = Yes\r\n");
-            MainDialog main = MainDialog.Instance;
-            SIMULATOR sim = main.actualSim;
-            Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", config);
-            main.actualSim = SIMULATOR.FSX_SE;
-            try
+            ConnectTests.WhileConnected(fx, OPERATION_MODE.LIVE, (main, handler) =>
             {
+                // the simulator's cameras.cfg has no Airtraffic category: the AI view is off
                 Assert.False((bool)ComMenuTests.Call(main, "IsCamerasCfgAdjusted"));
+                Assert.True(ConnectTests.Field<bool>(main, "disableAiView"));
+                string file = (string)ComMenuTests.Call(main, "SimCamerasCfgPath");
+
                 // the message asking to restart the simulator is answered as soon as it shows
                 using (Timer answer = new Timer { Interval = 20 })
                 {
@@ -45,18 +39,16 @@ namespace BellaRia.Tests
                     answer.Start();
                     ComMenuTests.Call(main, "bEnableAiView_Click", null, EventArgs.Empty);
                 }
+                Assert.False(main.SimConnectActive);
                 Assert.True((bool)ComMenuTests.Call(main, "IsCamerasCfgAdjusted"));
-                Assert.False(new CamerasCfg(file).categories.Single(c => c.catName == "Airtraffic").cycleHidden);
-
+                Assert.Equal(new[] { "Cockpit", "Tower", "Airtraffic" }, new CamerasCfg(file).categories.Select(c => c.catName).ToArray());
                 string once = File.ReadAllText(file);
                 ComMenuTests.Call(main, "AdjustCamerasCfg");
                 Assert.Equal(once, File.ReadAllText(file));
-            }
-            finally
-            {
-                main.actualSim = sim;
-                Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", xdg);
-            }
+
+                main.buttonConnect_Click(null, null);
+                Assert.True(ConnectTests.Pump(() => !ConnectTests.Field<bool>(main, "disableAiView")));
+            });
         }
 
         [Fact]
