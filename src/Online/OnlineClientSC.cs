@@ -18,7 +18,7 @@ namespace BellaRia
     /// service, puts the flights into MainDialog._aircraftList and sets MainDialog._signal.
     /// RequestStop ends the loop and closes the window; Close may be called from any thread.
     /// </summary>
-    public class OnlineClientSC : Form
+    public class OnlineClientSC : UnmappedForm
     {
         /// <summary>
         /// Raised (on the main window's thread) when the service refuses the client for good,
@@ -188,20 +188,6 @@ namespace BellaRia
         /// </summary>
         protected virtual void OnDataReceived(int count)
         {
-        }
-
-        /// <summary>
-        /// Application.Run asks to show the form: only its handle is made, for Invoke and Close,
-        /// and the window is never mapped, so no paint runs on this thread (Mono's X11 driver
-        /// breaks when several threads paint).
-        /// </summary>
-        protected override void SetVisibleCore(bool value)
-        {
-            if (!IsHandleCreated)
-            {
-                CreateHandle();
-            }
-            base.SetVisibleCore(false);
         }
 
         private void OnlineClientSC_HandleCreated(object sender, EventArgs e)

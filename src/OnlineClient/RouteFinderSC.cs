@@ -12,7 +12,7 @@ namespace BellaRia.OnlineClient
     /// not OpenSky), else keeps the plan they bring, and puts them on MainDialog._RouteResultQueue
     /// for AiHandler.RouteFinderTimer_Tick. Setting _StopMe closes it and ends the thread.
     /// </summary>
-    public class RouteFinderSC : Form
+    public class RouteFinderSC : UnmappedForm
     {
         /// <summary>
         /// Set by MainDialog when the main window closes.
@@ -44,22 +44,6 @@ namespace BellaRia.OnlineClient
             routeTimer.Tick += new EventHandler(RouteTimer_Tick);
             this.HandleCreated += new EventHandler(RouteFinderSC_HandleCreated);
             this.FormClosed += new FormClosedEventHandler(RouteFinderSC_FormClosed);
-        }
-
-        /// <summary>
-        /// Application.Run asks to show the form: only its handle is made, for the timer and
-        /// Close, and the window is never mapped, so no paint runs on this thread (Mono's X11
-        /// driver breaks when several threads paint). Mono's loop runs a thread's timers only
-        /// once its form is loaded, which OnCreateControl does without showing the window.
-        /// </summary>
-        protected override void SetVisibleCore(bool value)
-        {
-            if (!IsHandleCreated)
-            {
-                CreateHandle();
-                OnCreateControl();
-            }
-            base.SetVisibleCore(false);
         }
 
         private void RouteFinderSC_HandleCreated(object sender, EventArgs e)

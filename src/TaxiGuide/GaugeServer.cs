@@ -11,7 +11,7 @@ using System.Windows.Forms;
 
 namespace BellaRia.TaxiGuide
 {
-    public class GaugeServer : Form
+    public class GaugeServer : UnmappedForm
     {
         private Socket listener;
         private Socket responseHandler;
@@ -37,20 +37,6 @@ namespace BellaRia.TaxiGuide
         private void GaugeServer_Load(object sender, EventArgs e)
         {
             _stopnow = false;
-        }
-
-        /// <summary>
-        /// InputDialog shows the server on its listener thread: only its handle is made, and the
-        /// window is never mapped, since Mono's X11 driver crashes when a second thread maps and
-        /// focuses a window while the main window paints.
-        /// </summary>
-        protected override void SetVisibleCore(bool value)
-        {
-            if (!IsHandleCreated)
-            {
-                CreateHandle();
-            }
-            base.SetVisibleCore(false);
         }
 
         public void StopAndClose()
