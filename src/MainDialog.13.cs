@@ -201,7 +201,8 @@ namespace BellaRia
         /// <summary>
         /// Tunes COM1 to the frequency the aircraft talks to: ground while it moves on the ground,
         /// tower on the runway, of its departure airport before take-off and of its arrival airport
-        /// after landing. In the air the radio is left as it is.
+        /// after landing; a parked aircraft, of the airport it was parked at. In the air the radio
+        /// is left as it is.
         /// </summary>
         private void AutotuneRadios(AiAircraft ac)
         {
@@ -214,7 +215,7 @@ namespace BellaRia
                 case TRAFFICSTATE.TAXI_LIVE:
                 case TRAFFICSTATE.HOLD_FOR_AI:
                 case TRAFFICSTATE.HOLD_FOR_USER:
-                    icao = ac.fromICAO;
+                    icao = ac.trafficState == TRAFFICSTATE.PARKED && ac.landOnIcao != null ? ac.landOnIcao : ac.fromICAO;
                     types = new int[] { 5, 6, 4, 3 };   // GROUND, TOWER, CTAF, UNICOM
                     break;
                 case TRAFFICSTATE.TAKEOFF:

@@ -4,6 +4,7 @@ using System.IO;
 using System.Linq;
 using System.Windows.Forms;
 using BellaRia.ConfigFiles;
+using BellaRia.Database;
 using Xunit;
 
 namespace BellaRia.Tests
@@ -63,6 +64,51 @@ namespace BellaRia.Tests
             {
                 fx.Profile.MainRefreshClock = refresh;
             }
+        }
+
+        [Fact]
+        public void AutotuneTunesAParkedArrivalToTheAirportItIsParkedAt()
+        {
+            // TARR, 15 nm north of the user and out of the COM menu's reach, has a ground radio and
+            // a parking spot in the simulator; the flight left TGAF, which has a tower
+            fx.Profile.rwDB.AddAirport(new AirportInformation { icao = "TARR", latitude = 50.25, longitude = 8.0, altitude = 300, rwlength = 6000, civillian = true });
+            fx.Profile.rwDB.AddComRadio(new ComRadioInformation { icao = "TARR", frequency = 121.8, type = 5, name = "GND" });
+            fx.Profile.rwDB.AddComRadio(new ComRadioInformation { icao = "TGAF", frequency = 120.6, type = 6, name = "TWR" });
+            int refresh = fx.Profile.MainRefreshClock;
+            ConnectTests.WhileConnected(fx, OPERATION_MODE.SIMAI, (main, handler) =>
+            {
+                Action<string> click = text => ComMenuTests.Call(main, "listboxContextMenu_Click", null, new ToolStripItemClickedEventArgs(new ToolStripMenuItem(text)));
+                try
+                {
+                    fx.Profile.MainRefreshClock = 1;
+                    // 5 nm short of its destination, which lies within 30 nm of the user: parked there
+                    Assert.True(ConnectTests.Pump(() => main.userPosition.Latitude != 0));
+                    AiAircraft ac = new AiAircraft("DLH123", "3c6444", 0, "Stand-in Arrival", new GeoLocation(50.17, 8.0, 6000) { Heading = 0, AirSpeed = 220, GroundSpeed = 220 });
+                    ac.fromICAO = "TGAF";
+                    ac.toICAO = "TARR";
+                    Assert.True(handler.dispatchAiAircraft(ac));
+                    Assert.Equal(TRAFFICSTATE.PARKED, ac.trafficState);
+                    Assert.True(ConnectTests.Pump(() => ConnectTests.Field<List<uint>>(main, "viewableAIObjectIds").Contains(ac.objectId)));
+                    string log = Environment.GetEnvironmentVariable("SIMCONNECT_STANDIN_LOG");
+                    int before = File.ReadAllLines(log).Length;
+                    Func<uint, bool> tuned = bcd => File.ReadAllLines(log).Skip(before).Any(l => l.Contains(" EVENT COM_RADIO_SET id=1 data=" + bcd));
+
+                    ComMenuTests.Call(main, "SwitchToAiView", ac.objectId);
+                    click("Autotune radios");
+                    Assert.True(ConnectTests.Pump(() => tuned(0x12180)));
+                    Assert.False(tuned(0x12060));
+
+                    // parked where no arrival is known: its departure
+                    ac.landOnIcao = null;
+                    Assert.True(ConnectTests.Pump(() => tuned(0x12060)));
+                }
+                finally
+                {
+                    click("Stop autotune");
+                    fx.Profile.MainRefreshClock = refresh;
+                    fx.Profile.rwDB.DeleteAirport("TARR");
+                }
+            });
         }
 
         private void FollowAi()

@@ -25,8 +25,9 @@ namespace BellaRia.Tests
 
         /// <summary>
         /// Gives the stand-in simulator its user aircraft (title, position, and the aircraft file
-        /// beside its aircraft.cfg) and its log of what reached it. The stand-in reads them at the
-        /// first connection of the process, so the Profile fixture calls this before any test connects.
+        /// beside its aircraft.cfg), its log of what reached it and its ground layout. The stand-in
+        /// reads them at the first connection of the process, so the Profile fixture calls this
+        /// before any test connects.
         /// </summary>
         internal static void StandInUser(string dir)
         {
@@ -42,6 +43,9 @@ namespace BellaRia.Tests
                 + "\nlatitude=50.0\nlongitude=8.01\naltitude=1200\nheading=90\nonground=1\n");
             Environment.SetEnvironmentVariable("SIMCONNECT_STANDIN_USER", state);
             Environment.SetEnvironmentVariable("SIMCONNECT_STANDIN_LOG", Path.Combine(dir, "standin.log"));
+            // the parking spot of the arrival airport that the autotune test adds
+            File.WriteAllText(Path.Combine(dir, "standin-ground.txt"), "PARKING TARR 50.251 8.0 180 30\n");
+            Environment.SetEnvironmentVariable("SIMCONNECT_STANDIN_GROUND", Path.Combine(dir, "standin-ground.txt"));
         }
 
         internal static T Field<T>(MainDialog main, string name)
