@@ -59,7 +59,7 @@ namespace BellaRia
                 maxLayer = -1;
 
                 // scenery.cfg is opened without an existence check; if it is missing the exception
-                // skips all add-on files too.
+                // skips all add-on files too and goes to the caller.
                 filename = Path.Combine(ProgramDataFolder, "scenery.cfg");
                 AddOnConfig config = new AddOnConfig(filename, GetEncoding(filename));
                 using (StreamReader reader = new StreamReader(config.filename, config.fileEncoding, true))
@@ -274,8 +274,8 @@ namespace BellaRia
                     {
                         filename = Path.Combine(package.Path, "add-on.xml");
                         // Each package is scanned for add-on.xml; a bad or unreadable file is
-                        // skipped by the empty catch, possibly after some of its components were
-                        // already added.
+                        // logged and skipped, possibly after some of its components were already
+                        // added.
                         if (File.Exists(filename))
                         {
                             try
@@ -325,7 +325,10 @@ namespace BellaRia
                                     }
                                 }
                             }
-                            catch { }
+                            catch (Exception e)
+                            {
+                                Definitions.Instance.logIt("Skipped " + filename + ": " + e.Message);
+                            }
                         }
                     }
                     configindex++;
@@ -335,7 +338,12 @@ namespace BellaRia
                 sections.Sort(); // sorting by layer impl in SceneryElement
                 sections.Reverse(); // sorting descending
             }
-            catch { }
+            catch (Exception e)
+            {
+                // the caller must not take a partly read library for the whole one
+                Definitions.Instance.logIt("Reading the scenery configuration failed at " + filename + ": " + e.Message);
+                throw;
+            }
         }
 
 
@@ -386,11 +394,15 @@ namespace BellaRia
 
                 // Reads the install path from the 32-bit registry view, where the key is looked
                 // up.
-                RegistryKey FSXSimDirectory = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, RegistryView.Registry32);
-                FSXSimDirectory = FSXSimDirectory.OpenSubKey(@"SOFTWARE\DovetailGames\FSX");
+                RegistryKey baseKey = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, RegistryView.Registry32);
+                RegistryKey FSXSimDirectory = baseKey.OpenSubKey(@"SOFTWARE\DovetailGames\FSX");
                 object PathToFSXDir = null;
                 if (FSXSimDirectory != null)
+                {
                     PathToFSXDir = FSXSimDirectory.GetValue("install_path");
+                    FSXSimDirectory.Close();
+                }
+                baseKey.Close();
 
                 if (PathToFSXDir != null && Directory.Exists(PathToFSXDir.ToString()))
                 {
@@ -407,11 +419,15 @@ namespace BellaRia
                 KeyFSX_SE_Path_file = Path.Combine(KeyFSX_SE_Path_dir, "FSX.cfg");
                 if (File.Exists(KeyFSX_SE_Path_file))
                 {
-                    RegistryKey FSXSimDirectory = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, RegistryView.Registry32);
-                    FSXSimDirectory = FSXSimDirectory.OpenSubKey(@"SOFTWARE\Microsoft\Microsoft Games\Flight Simulator\10.0");
+                    RegistryKey baseKey = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, RegistryView.Registry32);
+                    RegistryKey FSXSimDirectory = baseKey.OpenSubKey(@"SOFTWARE\Microsoft\Microsoft Games\Flight Simulator\10.0");
                     object PathToFSXDir = null;
                     if (FSXSimDirectory != null)
+                    {
                         PathToFSXDir = FSXSimDirectory.GetValue("SetupPath");
+                        FSXSimDirectory.Close();
+                    }
+                    baseKey.Close();
 
                     if (PathToFSXDir != null && Directory.Exists(PathToFSXDir.ToString()))
                         mySim = new Simulator(SIMULATOR.FSX, PathToFSXDir.ToString(), KeyFSX_SE_Path_file);
