@@ -311,11 +311,15 @@ namespace BellaRia
             string KeyFSX_SE_Path_file = Path.Combine(KeyFSX_SE_Path_dir, "FSX_SE.cfg");
             if (File.Exists(KeyFSX_SE_Path_file))
             {
-                RegistryKey FSXSimDirectory = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, RegistryView.Registry32);
-                FSXSimDirectory = FSXSimDirectory.OpenSubKey(@"SOFTWARE\DovetailGames\FSX");
+                RegistryKey baseKey = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, RegistryView.Registry32);
+                RegistryKey FSXSimDirectory = baseKey.OpenSubKey(@"SOFTWARE\DovetailGames\FSX");
                 object PathToFSXDir = null;
                 if (FSXSimDirectory != null)
+                {
                     PathToFSXDir = FSXSimDirectory.GetValue("install_path");
+                    FSXSimDirectory.Close();
+                }
+                baseKey.Close();
 
                 if (PathToFSXDir != null && Directory.Exists(PathToFSXDir.ToString()))
                 {
@@ -329,11 +333,15 @@ namespace BellaRia
                 KeyFSX_SE_Path_file = Path.Combine(KeyFSX_SE_Path_dir, "FSX.cfg");
                 if (File.Exists(KeyFSX_SE_Path_file))
                 {
-                    RegistryKey FSXSimDirectory = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, RegistryView.Registry32);
-                    FSXSimDirectory = FSXSimDirectory.OpenSubKey(@"SOFTWARE\Microsoft\Microsoft Games\Flight Simulator\10.0");
+                    RegistryKey baseKey = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, RegistryView.Registry32);
+                    RegistryKey FSXSimDirectory = baseKey.OpenSubKey(@"SOFTWARE\Microsoft\Microsoft Games\Flight Simulator\10.0");
                     object PathToFSXDir = null;
                     if (FSXSimDirectory != null)
+                    {
                         PathToFSXDir = FSXSimDirectory.GetValue("SetupPath");
+                        FSXSimDirectory.Close();
+                    }
+                    baseKey.Close();
 
                     if (PathToFSXDir != null && Directory.Exists(PathToFSXDir.ToString()))
                         mySim = new Simulator(SIMULATOR.FSX, PathToFSXDir.ToString(), KeyFSX_SE_Path_file);
