@@ -40,7 +40,9 @@ namespace BellaRia {
 
             ms.Position = 0;
             var zs = new GZipStream(ms, CompressionMode.Decompress);
-            zs.Read(buffer, 0, buffer.Length);
+            // a single Read may return fewer bytes than asked, so read until the buffer is full
+            int read = 0, n;
+            while (read < buffer.Length && (n = zs.Read(buffer, read, buffer.Length - read)) > 0) read += n;
             return buffer;
         }
     }
