@@ -20,10 +20,10 @@ namespace BellaRia
             if (line == null || !line.Trim().StartsWith("//") && line.StartsWith("[")) return false;
 
             // Keys are matched by prefix without case, so "PathX=..." also sets Path; a line
-            // without "=" throws IndexOutOfRangeException.
-            if (line.ToLower().StartsWith("Path".ToLower())) Path = line.Split('=')[1].Trim();
+            // without "=" throws IndexOutOfRangeException. A path or title keeps any later "=".
+            if (line.ToLower().StartsWith("Path".ToLower())) Path = line.Split(new[] { '=' }, 2)[1].Trim();
             if (line.ToLower().StartsWith("Active".ToLower())) Active = line.Split('=')[1].Trim();
-            if (line.ToLower().StartsWith("Title".ToLower())) Title = line.Split('=')[1].Trim();
+            if (line.ToLower().StartsWith("Title".ToLower())) Title = line.Split(new[] { '=' }, 2)[1].Trim();
             if (line.ToLower().StartsWith("Type".ToLower())) Type = line.Split('=')[1].Trim();
 
             return true;

@@ -61,13 +61,12 @@ namespace BellaRia
             body.Add(line);
 
             // Key matching is a case-insensitive prefix test, so "Title" also matches "TitleX"; a
-            // line without "=" throws IndexOutOfRangeException.
-            if (line.ToLower().StartsWith("Title".ToLower())) Title = line.Split('=')[1].Trim();
-            if (line.ToLower().StartsWith("Local".ToLower())) Local = line.Split('=')[1].Trim();
+            // line without "=" throws IndexOutOfRangeException. A title or path keeps any later "=".
+            if (line.ToLower().StartsWith("Title".ToLower())) Title = line.Split(new[] { '=' }, 2)[1].Trim();
+            if (line.ToLower().StartsWith("Local".ToLower())) Local = line.Split(new[] { '=' }, 2)[1].Trim();
             // Remote is used only while no Local has been read; a later Local line overwrites it.
-            if (line.ToLower().StartsWith("Remote".ToLower()) && Local == null) Local = line.Split('=')[1].Trim();
-            // Texture_ID is taken only while Local is still null.
-            if (line.ToLower().StartsWith("Texture_ID".ToLower()) && Local == null) Texture_ID = line.Split('=')[1].Trim();
+            if (line.ToLower().StartsWith("Remote".ToLower()) && Local == null) Local = line.Split(new[] { '=' }, 2)[1].Trim();
+            if (line.ToLower().StartsWith("Texture_ID".ToLower())) Texture_ID = line.Split('=')[1].Trim();
             if (line.ToLower().StartsWith("Active".ToLower()))
             {
                 string val = line.Split('=')[1].Trim();
