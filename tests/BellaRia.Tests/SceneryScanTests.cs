@@ -44,9 +44,10 @@ namespace BellaRia.Tests
         /// <summary>
         /// An airport at lat/lon: runway 09/27 (2500 m, offset threshold), tower and ground COM,
         /// name, 8 taxi points (3, 4 hold short), 3 parkings with airline codes, taxi paths (runway,
-        /// named taxiways, parking), taxiway names and a helipad.
+        /// named taxiways, parking), taxiway names and a helipad. Record type 0xab has a 60-byte header;
+        /// pad puts a 2-byte pad subsection after the runway.
         /// </summary>
-        private static byte[] Airport(string icao, double lat, double lon)
+        private static byte[] Airport(string icao, double lat, double lon, int recType = 0x3c, int altitudeMm = 100000, bool pad = false)
         {
             byte[] runway = Rec(0x04, Bytes(w =>
             {
@@ -92,15 +93,16 @@ namespace BellaRia.Tests
             }));
             byte[] names = Rec(0x1d, Bytes(w => { w.Write((ushort)4); foreach (string n in new[] { "", "A", "B", "T" }) w.Write(Text(n, 8)); }));
             byte[] helipad = Rec(0x26, Bytes(w => { w.Write((ushort)4); w.Write(0); w.Write(Lon(lon + 0.005)); w.Write(Lat(lat - 0.001)); w.Write(100000); w.Write(20f); w.Write(20f); w.Write(45f); }));
-            byte[] subs = new[] { runway, com(6, 118.5, icao + " TOWER"), com(5, 121.8, icao + " GROUND"), Rec(0x19, Text("Stand-in Field", 15)), points, parkings, pathRec, names, helipad }.SelectMany(b => b).ToArray();
+            byte[] subs = new[] { runway, pad ? new byte[2] : new byte[0], com(6, 118.5, icao + " TOWER"), com(5, 121.8, icao + " GROUND"), Rec(0x19, Text("Stand-in Field", 15)), points, parkings, pathRec, names, helipad }.SelectMany(b => b).ToArray();
             byte[] header = Bytes(w =>
             {
                 w.Write(new byte[] { 1, 2, 0, 0, 0, 1 });
-                w.Write(Lon(lon)); w.Write(Lat(lat)); w.Write(100000);
-                w.Write(Lon(lon + 0.001)); w.Write(Lat(lat + 0.0035)); w.Write(130000);
+                w.Write(Lon(lon)); w.Write(Lat(lat)); w.Write(altitudeMm);
+                w.Write(Lon(lon + 0.001)); w.Write(Lat(lat + 0.0035)); w.Write(altitudeMm + 30000);
                 w.Write(1.5f); w.Write(Ident(icao) << 5); w.Write(Ident("ED") << 5); w.Write(0); w.Write(0);
+                if (recType == 0xab) w.Write(0);
             });
-            return Bytes(w => { w.Write((ushort)0x3c); w.Write(6 + header.Length + subs.Length); w.Write(header); w.Write(subs); });
+            return Bytes(w => { w.Write((ushort)recType); w.Write(6 + header.Length + subs.Length); w.Write(header); w.Write(subs); });
         }
 
         /// <summary>Waypoint with airway UN850 (jet) to next and from previous, null at the ends.</summary>
@@ -176,6 +178,44 @@ namespace BellaRia.Tests
             Assert.Equal("ED UN850 2 ZULUX ALFAX", wps[1].region + " " + route.routeIdent + " " + route.routeType + " " + route.nextIdent + " " + route.previousIdent);
             Assert.Equal(50.1, wps[1].latitude, 5);
             Assert.Equal("", wps[2].routes.Single().nextIdent);
+        }
+
+        [Fact]
+        public void HeaderReadsA60ByteAirportHeaderAPadAndAnElevationBelowSeaLevel()
+        {
+            string file = Path.Combine(fx.Dir, "hdr-" + Guid.NewGuid().ToString("N") + ".bgl");
+            WriteBgl(file, Airport("XLOW", 52.3, 4.8, 0xab, -3000, true));
+            Header header;
+            using (FileStream fs = new FileStream(file, FileMode.Open, FileAccess.Read))
+            {
+                header = new Header(fs);
+            }
+            AirportSubSection ap = (AirportSubSection)header.sections[0].subSections.Single();
+            Assert.Equal(-9.84, ap.altitude, 2);
+            Assert.Equal(88.58, ap.towerAltitude, 2);
+            // the subsections behind the pad are read in line, and none past the record's end
+            Assert.Equal(new[] { "6 XLOW TOWER", "5 XLOW GROUND" }, ap.comFreqs.Select(c => c.type + " " + c.name).ToArray());
+            Assert.Equal("Stand-in Field", ap.nameRec.name);
+            Assert.Equal(3, ap.GetNumberOfParkings());
+            Assert.Single(ap.helipads);
+            Assert.Empty(ap.wayPoints);
+            Assert.Equal(3, header.sections[1].subSections.Count);
+        }
+
+        [Fact]
+        public void ReadingTheSceneryConfigurationReportsAMissingSceneryCfg()
+        {
+            // a roaming folder without FSX:SE; no FSX scenery.cfg lies in ProgramData here
+            string old = Environment.GetEnvironmentVariable("XDG_CONFIG_HOME");
+            Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", Path.Combine(fx.Dir, "cfg-" + Guid.NewGuid().ToString("N")));
+            try
+            {
+                Assert.ThrowsAny<IOException>(() => new SceneryFinder().ReadSceneryCfgs());
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", old);
+            }
         }
 
         [Fact]
