@@ -341,8 +341,7 @@ namespace BellaRia
             catch (Exception e)
             {
                 // the caller must not take a partly read library for the whole one
-                Definitions.Instance.logIt("Reading the scenery configuration failed at " + filename + ": " + e.Message);
-                throw;
+                throw new IOException("Reading " + filename + " failed: " + e.Message, e);
             }
         }
 
