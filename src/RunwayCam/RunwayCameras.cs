@@ -91,7 +91,8 @@ namespace BellaRia.RunwayCam
         }
         private void bCreateObs_Click(object sender, EventArgs e)
         {
-            if (currentRunways != null && cbRunways.SelectedItem != null)
+            // An unknown code leaves currentAirport null while the last airport's runways stay listed.
+            if (currentAirport != null && currentRunways != null && cbRunways.SelectedItem != null)
             {
                 //filter the points
                 List<GeoLocation> filteredPoints = new List<GeoLocation>();

@@ -42,5 +42,21 @@ namespace BellaRia.Tests
             Assert.Equal(GeoCalc.distanceFeet(left, thr09), GeoCalc.distanceFeet(left, thr27), 0);
             Assert.True(left.Latitude < 50.0 && right.Latitude > 50.0);
         }
+
+        [Fact]
+        public void CreateAfterTheCodeWasEditedToAnUnknownOneMakesNoObservers()
+        {
+            List<Observer> created = null;
+            using (RunwayCameras dlg = new RunwayCameras(new List<Observer>()))
+            {
+                dlg.OnCreateObservers += list => created = list;
+                TextBox tbIcao = (TextBox)typeof(RunwayCameras).GetField("tbIcao", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(dlg);
+                tbIcao.Text = ProfileFixture.Icao;
+                tbIcao.Text = "TESX";
+                typeof(RunwayCameras).GetMethod("bCreateObs_Click", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(dlg, new object[] { null, EventArgs.Empty });
+            }
+
+            Assert.Null(created);
+        }
     }
 }
