@@ -131,8 +131,11 @@ namespace BellaRia.ConfigFiles
             writer.WriteLine("// original file has been renamed to <panel.cfg_orig>");
             writer.WriteLine();
             // Window Titles and all window sections are written before the other sections,
-            // whatever their order in the source file.
-            twoDPanels.WriteData(writer);
+            // whatever their order in the source file; a panel without them has 3D sections only.
+            if (twoDPanels != null)
+            {
+                twoDPanels.WriteData(writer);
+            }
             foreach (CfgSection section in otherSections)
             {
                 section.WriteData(writer);

@@ -130,6 +130,18 @@ namespace BellaRia.Tests
             Assert.Equal(Write(original), Write(panel));
         }
 
+        [Fact]
+        public void PanelCfgWithoutWindowTitlesIsWrittenWithItsSections()
+        {
+            string file = Path.Combine(fx.Dir, "panel-" + Guid.NewGuid().ToString("N") + ".cfg");
+            File.WriteAllText(file, "[Default View]\nX=0\nY=0\n\n[VCockpit01]\nfile=c172_vc.bmp\n");
+
+            string written = Write(Read(file));
+            Assert.Contains("[Default View]", written);
+            Assert.Contains("file=c172_vc.bmp", written);
+            Assert.DoesNotContain("[Window", written);
+        }
+
         private static PanelCfg Read(string file)
         {
             PanelCfg cfg = new PanelCfg(new FileInfo(file));
