@@ -140,6 +140,9 @@ namespace BellaRia.TaxiGuide
                         }
                         
                         File.Copy(origName, panelfi.FullName, true);
+                        // The list and a later write follow the restored file, not the edited one.
+                        panelcfg = new PanelCfg(panelfi);
+                        panelcfg.ReadData(new StreamReader(panelfi.FullName, Encoding.Default)).Close();
                         MessageBox.Show("Original panel.cfg restored");
                         // Reload aircraft
                         MainDialog.Instance.ReloadAircraft();

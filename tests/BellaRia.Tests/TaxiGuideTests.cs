@@ -9,6 +9,7 @@ using BellaRia.ConfigFiles;
 using BellaRia.TaxiGuide;
 using Microsoft.FlightSimulator.SimConnect;
 using Xunit;
+using Timer = System.Windows.Forms.Timer;
 
 namespace BellaRia.Tests
 {
@@ -140,6 +141,63 @@ namespace BellaRia.Tests
             Assert.Contains("[Default View]", written);
             Assert.Contains("file=c172_vc.bmp", written);
             Assert.DoesNotContain("[Window", written);
+        }
+
+        [Fact]
+        public void GaugeInstallerRestoreShowsAndWritesTheRestoredPanel()
+        {
+            string aircraft = Path.Combine(fx.Dir, "aircraft-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(Path.Combine(aircraft, "Panel"));
+            File.WriteAllText(Path.Combine(aircraft, "aircraft.cfg"), "[fltsim.0]\ntitle=Test\n");
+            string panel = Path.Combine(aircraft, "Panel", "panel.cfg");
+            File.WriteAllText(panel, "[Window Titles]\nWindow00=Main Panel\n\n[Window00]\nsize_mm=1024\n\n[VCockpit01]\nfile=c172_vc.bmp\n");
+            MainDialog main = MainDialog.Instance;
+            FieldInfo scField = typeof(MainDialog).GetField("simconnect", BindingFlags.Instance | BindingFlags.NonPublic);
+            object before = scField.GetValue(main);
+            string airFileBefore = main.airFile;
+            SimConnect sc = new SimConnect("BellaRia", main.Handle, 838, null, 0);
+            scField.SetValue(main, sc);
+            main.airFile = Path.Combine(aircraft, "aircraft.cfg");
+            // answers the installer's message boxes
+            Timer okay = new Timer { Interval = 50 };
+            okay.Tick += (sender, e) =>
+            {
+                foreach (Form box in new System.Collections.ArrayList(Application.OpenForms))
+                {
+                    if (box.GetType().Name == "MessageBoxForm")
+                    {
+                        box.Close();
+                    }
+                }
+            };
+            okay.Start();
+            try
+            {
+                using (GaugeInstaller dlg = new GaugeInstaller())
+                {
+                    ListBox gauges = (ListBox)typeof(GaugeInstaller).GetField("lbGauges", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(dlg);
+                    Click(dlg, "bAddSatloc_Click");
+                    Click(dlg, "bWriteCfg_Click");
+                    Assert.Contains("Melbetra TaxiGuide", File.ReadAllText(panel));
+
+                    Click(dlg, "buttonRestorePanel_Click");
+                    Assert.StartsWith("00: Main Panel", Assert.Single(gauges.Items).ToString());
+                    Click(dlg, "bWriteCfg_Click");
+                    Assert.DoesNotContain("Melbetra TaxiGuide", File.ReadAllText(panel));
+                }
+            }
+            finally
+            {
+                okay.Dispose();
+                main.airFile = airFileBefore;
+                scField.SetValue(main, before);
+                sc.Dispose();
+            }
+        }
+
+        private static void Click(object form, string handler)
+        {
+            form.GetType().GetMethod(handler, BindingFlags.Instance | BindingFlags.NonPublic).Invoke(form, new object[] { null, EventArgs.Empty });
         }
 
         private static PanelCfg Read(string file)
