@@ -6,6 +6,7 @@ using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Text;
+using System.Text.RegularExpressions;
 using System.Threading;
 using System.Windows.Forms;
 
@@ -130,6 +131,7 @@ namespace BellaRia.TaxiGuide
                     responseHandler.Shutdown(SocketShutdown.Both);
                     responseHandler.Close();
                     Close();
+                    return;
                 }
                 // Read data from the client socket.   
                 int bytesRead = responseHandler.EndReceive(ar);
@@ -139,30 +141,33 @@ namespace BellaRia.TaxiGuide
                     // There  might be more data, so store the data received so far.  
                     state.sb.Append(Encoding.UTF8.GetString(state.buffer, 0, bytesRead));
 
-                    // A complete key code consists of three colon-separated parts.  
+                    // A complete key code consists of three colon-separated parts. Codes that
+                    // arrived together are taken one after another; a part code waits for the rest.
                     content = state.sb.ToString();
-                    int nCodes = content.Split(':').Length;
-                    if (nCodes == 3)
+                    Match match;
+                    while (!_stopnow && (match = Regex.Match(content, @"[^:\d]*:\d+:\d+")).Success)
                     {
-                        RemoteKeyCode code = new RemoteKeyCode(content);
+                        RemoteKeyCode code = new RemoteKeyCode(match.Value);
                         inputDlg._KeyEvents.Enqueue(code);
+                        content = content.Substring(match.Index + match.Length);
 
                         if (code.actionCode == 99)
                         {
                             // stop the server!
                             _stopnow = true;
                         }
-                        else
-                        {
-                            // Start over and wait for the next key code.  
-                            state.sb = new StringBuilder();
-                            responseHandler.BeginReceive(state.buffer, 0, StateObject.BufferSize, 0, new AsyncCallback(ReadCallback), state);
-                        }
+                    }
+                    if (!_stopnow)
+                    {
+                        // Keep what is left and wait for the next key code.
+                        state.sb = new StringBuilder(content);
+                        responseHandler.BeginReceive(state.buffer, 0, StateObject.BufferSize, 0, new AsyncCallback(ReadCallback), state);
                     }
                 }
             }
-            catch
+            catch (Exception e)
             {
+                Console.WriteLine(e.ToString());
             }
 
         }

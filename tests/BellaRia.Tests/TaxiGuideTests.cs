@@ -27,11 +27,11 @@ namespace BellaRia.Tests
         /// Sends a key code as the gauge does and waits, pumping the dialog's timers, for the
         /// list string the taxi guide answers.
         /// </summary>
-        private static string Key(NetworkStream gauge, string code)
+        private static string Key(NetworkStream gauge, string code, int seconds = 10)
         {
             byte[] bytes = Encoding.UTF8.GetBytes(code);
             gauge.Write(bytes, 0, bytes.Length);
-            DateTime until = DateTime.Now.AddSeconds(10);
+            DateTime until = DateTime.Now.AddSeconds(seconds);
             byte[] buffer = new byte[4096];
             while (DateTime.Now < until)
             {
@@ -101,6 +101,11 @@ namespace BellaRia.Tests
                     Assert.EndsWith(";T" + first + ";", added);
 
                     Assert.Equal(start, Key(gauge, "GAUGE:110:0"));
+
+                    // a code split over two reads waits for its rest; two codes in one read are both taken
+                    Assert.Null(Key(gauge, "GAUGE:10", 1));
+                    Assert.Equal(added, Key(gauge, "0:0"));
+                    Assert.StartsWith(start, Key(gauge, "GAUGE:110:0GAUGE:0:0"));
                 }
             }
             finally
