@@ -6,6 +6,7 @@ using System.Reflection;
 using System.Text;
 using System.Windows.Forms;
 using BellaRia.ConfigFiles;
+using BellaRia.Database;
 using BellaRia.TaxiGuide;
 using Microsoft.FlightSimulator.SimConnect;
 using Xunit;
@@ -198,6 +199,15 @@ namespace BellaRia.Tests
                 scField.SetValue(main, before);
                 sc.Dispose();
             }
+        }
+
+        [Fact]
+        public void TaxiWayCompareAgreesBothWaysForNamedGatesAndUnnamedLinks()
+        {
+            TaxiWayCompare compare = new TaxiWayCompare(new GeoLocation(50.0, 8.0));
+            Edge named = new Edge { TaxiWayName = "A" }, gate = new Edge { TaxiWayName = "GATE 1" }, unnamed = new Edge { TaxiWayName = "" };
+            Assert.True(compare.Compare(named, gate) < 0 && compare.Compare(gate, named) > 0);
+            Assert.True(compare.Compare(gate, unnamed) < 0 && compare.Compare(unnamed, gate) > 0);
         }
 
         private static void Click(object form, string handler)
