@@ -6,9 +6,11 @@ using System.Reflection;
 using System.Text;
 using System.Windows.Forms;
 using BellaRia.ConfigFiles;
+using BellaRia.Database;
 using BellaRia.TaxiGuide;
 using Microsoft.FlightSimulator.SimConnect;
 using Xunit;
+using Timer = System.Windows.Forms.Timer;
 
 namespace BellaRia.Tests
 {
@@ -26,11 +28,11 @@ namespace BellaRia.Tests
         /// Sends a key code as the gauge does and waits, pumping the dialog's timers, for the
         /// list string the taxi guide answers.
         /// </summary>
-        private static string Key(NetworkStream gauge, string code)
+        private static string Key(NetworkStream gauge, string code, int seconds = 10)
         {
             byte[] bytes = Encoding.UTF8.GetBytes(code);
             gauge.Write(bytes, 0, bytes.Length);
-            DateTime until = DateTime.Now.AddSeconds(10);
+            DateTime until = DateTime.Now.AddSeconds(seconds);
             byte[] buffer = new byte[4096];
             while (DateTime.Now < until)
             {
@@ -100,6 +102,11 @@ namespace BellaRia.Tests
                     Assert.EndsWith(";T" + first + ";", added);
 
                     Assert.Equal(start, Key(gauge, "GAUGE:110:0"));
+
+                    // a code split over two reads waits for its rest; two codes in one read are both taken
+                    Assert.Null(Key(gauge, "GAUGE:10", 1));
+                    Assert.Equal(added, Key(gauge, "0:0"));
+                    Assert.StartsWith(start, Key(gauge, "GAUGE:110:0GAUGE:0:0"));
                 }
             }
             finally
@@ -128,6 +135,84 @@ namespace BellaRia.Tests
 
             panel.RemoveGauges();
             Assert.Equal(Write(original), Write(panel));
+        }
+
+        [Fact]
+        public void PanelCfgWithoutWindowTitlesIsWrittenWithItsSections()
+        {
+            string file = Path.Combine(fx.Dir, "panel-" + Guid.NewGuid().ToString("N") + ".cfg");
+            File.WriteAllText(file, "[Default View]\nX=0\nY=0\n\n[VCockpit01]\nfile=c172_vc.bmp\n");
+
+            string written = Write(Read(file));
+            Assert.Contains("[Default View]", written);
+            Assert.Contains("file=c172_vc.bmp", written);
+            Assert.DoesNotContain("[Window", written);
+        }
+
+        [Fact]
+        public void GaugeInstallerRestoreShowsAndWritesTheRestoredPanel()
+        {
+            string aircraft = Path.Combine(fx.Dir, "aircraft-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(Path.Combine(aircraft, "Panel"));
+            File.WriteAllText(Path.Combine(aircraft, "aircraft.cfg"), "[fltsim.0]\ntitle=Test\n");
+            string panel = Path.Combine(aircraft, "Panel", "panel.cfg");
+            File.WriteAllText(panel, "[Window Titles]\nWindow00=Main Panel\n\n[Window00]\nsize_mm=1024\n\n[VCockpit01]\nfile=c172_vc.bmp\n");
+            MainDialog main = MainDialog.Instance;
+            FieldInfo scField = typeof(MainDialog).GetField("simconnect", BindingFlags.Instance | BindingFlags.NonPublic);
+            object before = scField.GetValue(main);
+            string airFileBefore = main.airFile;
+            SimConnect sc = new SimConnect("BellaRia", main.Handle, 838, null, 0);
+            scField.SetValue(main, sc);
+            main.airFile = Path.Combine(aircraft, "aircraft.cfg");
+            // answers the installer's message boxes
+            Timer okay = new Timer { Interval = 50 };
+            okay.Tick += (sender, e) =>
+            {
+                foreach (Form box in new System.Collections.ArrayList(Application.OpenForms))
+                {
+                    if (box.GetType().Name == "MessageBoxForm")
+                    {
+                        box.Close();
+                    }
+                }
+            };
+            okay.Start();
+            try
+            {
+                using (GaugeInstaller dlg = new GaugeInstaller())
+                {
+                    ListBox gauges = (ListBox)typeof(GaugeInstaller).GetField("lbGauges", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(dlg);
+                    Click(dlg, "bAddSatloc_Click");
+                    Click(dlg, "bWriteCfg_Click");
+                    Assert.Contains("Melbetra TaxiGuide", File.ReadAllText(panel));
+
+                    Click(dlg, "buttonRestorePanel_Click");
+                    Assert.StartsWith("00: Main Panel", Assert.Single(gauges.Items).ToString());
+                    Click(dlg, "bWriteCfg_Click");
+                    Assert.DoesNotContain("Melbetra TaxiGuide", File.ReadAllText(panel));
+                }
+            }
+            finally
+            {
+                okay.Dispose();
+                main.airFile = airFileBefore;
+                scField.SetValue(main, before);
+                sc.Dispose();
+            }
+        }
+
+        [Fact]
+        public void TaxiWayCompareAgreesBothWaysForNamedGatesAndUnnamedLinks()
+        {
+            TaxiWayCompare compare = new TaxiWayCompare(new GeoLocation(50.0, 8.0));
+            Edge named = new Edge { TaxiWayName = "A" }, gate = new Edge { TaxiWayName = "GATE 1" }, unnamed = new Edge { TaxiWayName = "" };
+            Assert.True(compare.Compare(named, gate) < 0 && compare.Compare(gate, named) > 0);
+            Assert.True(compare.Compare(gate, unnamed) < 0 && compare.Compare(unnamed, gate) > 0);
+        }
+
+        private static void Click(object form, string handler)
+        {
+            form.GetType().GetMethod(handler, BindingFlags.Instance | BindingFlags.NonPublic).Invoke(form, new object[] { null, EventArgs.Empty });
         }
 
         private static PanelCfg Read(string file)
