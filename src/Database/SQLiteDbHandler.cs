@@ -33,8 +33,10 @@ namespace BellaRia.Database
         /// <param name="sql">statement to execute</param>
         protected void ExectueNonQuery(string sql)
         {
-            SQLiteCommand cmd = new SQLiteCommand(sql, m_dbConnection);
-            cmd.ExecuteNonQuery();
+            using (SQLiteCommand cmd = new SQLiteCommand(sql, m_dbConnection))
+            {
+                cmd.ExecuteNonQuery();
+            }
         }
 
         public void BeginTransaction()
@@ -86,31 +88,31 @@ namespace BellaRia.Database
         protected String getStringField(SQLiteDataReader reader, String fieldName)
         {
             object res = reader[fieldName];
-            // Reverses the quote doubling of escStr for values that were stored with doubled
-            // quotes.
-            return (res == null) ? "" : res.ToString().Replace("''", "'");
+            // The quote doubling of escStr lives only in the SQL literal, so the stored text is
+            // returned as it is.
+            return (res == null) ? "" : res.ToString();
         }
 
         protected int getIntField(SQLiteDataReader reader, String fieldName)
         {
             object res = reader[fieldName];
             // Parses the text form of the field, so a non-numeric value throws FormatException; a
-            // null reference gives 0.
-            return (res == null) ? 0 : int.Parse(res.ToString());
+            // null reference or SQL NULL (DBNull) gives 0.
+            return (res == null || res is DBNull) ? 0 : int.Parse(res.ToString());
         }
 
         protected double getDoubleField(SQLiteDataReader reader, String fieldName)
         {
             object res = reader[fieldName];
-            return (res == null) ? 0 : double.Parse(res.ToString());
+            return (res == null || res is DBNull) ? 0 : double.Parse(res.ToString());
         }
 
         protected DateTime getDateTimeField(SQLiteDataReader reader, String fieldName)
         {
             object res = reader[fieldName];
-            // A null reference maps to DateTime.MinValue; any other value must be parseable in the
-            // current culture.
-            return (res == null) ? DateTime.MinValue : DateTime.Parse(res.ToString());
+            // A null reference or SQL NULL (DBNull) maps to DateTime.MinValue; any other value must
+            // be parseable in the current culture.
+            return (res == null || res is DBNull) ? DateTime.MinValue : DateTime.Parse(res.ToString());
         }
     }
 }

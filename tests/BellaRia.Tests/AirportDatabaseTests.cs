@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Data.SQLite;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using BellaRia.Database;
 using Xunit;
 
@@ -50,6 +51,33 @@ namespace BellaRia.Tests
                 Assert.Equal("DLH,CLH", gate.airlineCodes);
                 Assert.Equal("ÜBERROLLBAHN", db.GetTaxiwayLinksForAirport("EDDF").Single().taxiWayName);
                 Assert.Equal(1, db.GetNumberOfAirports());
+            }
+        }
+
+        [Fact]
+        public void SqlNullFieldsReadAsZeroAndMinValue()
+        {
+            string file = Path.Combine(fx.Dir, "null-" + Guid.NewGuid().ToString("N") + ".sqlite");
+            SQLiteConnection.CreateFile(file);
+            using (SQLiteConnection con = new SQLiteConnection("Data Source=" + file + ";Version=3;"))
+            {
+                con.Open();
+                RunwayInformationDbHandler db = new RunwayInformationDbHandler(con);
+                // an airport row with its position only: altitude, runway length and flags are NULL
+                new SQLiteCommand("insert into airport (icao, latitude, longitude) values ('XNUL', 50.5, 8.5)", con).ExecuteNonQuery();
+                AirportInformation ap = db.GetAirport("XNUL");
+                Assert.NotNull(ap);
+                Assert.Equal(50.5, ap.latitude, 6);
+                Assert.Equal(0, ap.altitude);
+                Assert.Equal(0, ap.rwlength);
+                Assert.False(ap.civillian);
+
+                using (SQLiteDataReader reader = new SQLiteCommand("SELECT NULL AS stamp", con).ExecuteReader())
+                {
+                    Assert.True(reader.Read());
+                    MethodInfo getDate = typeof(SQLiteDbHandler).GetMethod("getDateTimeField", BindingFlags.Instance | BindingFlags.NonPublic);
+                    Assert.Equal(DateTime.MinValue, getDate.Invoke(db, new object[] { reader, "stamp" }));
+                }
             }
         }
 
