@@ -70,8 +70,8 @@ namespace BellaRia.Database
 
     public Node GetClosestNode(GeoLocation loc, double radiusFeet)
     {
-        // closest stays 0 until the first in-range node is found. Returns null if nothing is
-        // within radiusFeet.
+        // closestNode stays null until the first in-range node is found, so a node at distance 0
+        // is kept. Returns null if nothing is within radiusFeet.
         double closest = 0;
         Node closestNode = null;
         foreach (Node n in Nodes)
@@ -79,7 +79,7 @@ namespace BellaRia.Database
             double dist = GeoCalc.distanceFeet(loc, n.Point);
             if (dist <= radiusFeet)
             {
-                if (closest == 0 || dist < closest)
+                if (closestNode == null || dist < closest)
                 {
                     closest = dist;
                     closestNode = n;
@@ -102,7 +102,7 @@ namespace BellaRia.Database
                 double dist = GeoCalc.distanceFeet(loc, n.Point);
                 if (dist <= radiusFeet)
                 {
-                    if (closest == 0 || dist < closest)
+                    if (closestNode == null || dist < closest)
                     {
                         closest = dist;
                         closestNode = n;
@@ -548,8 +548,9 @@ namespace BellaRia.Database
                 if (wingSpanMeters > node.Radius * 2)
                     continue;
 
-                // Substring match on StrId; a null gateType accepts every stand.
-                if (gateType == null || node.StrId.Contains(gateType))
+                // Substring match on StrId; a null gateType accepts every stand, a stand without
+                // StrId matches no type.
+                if (gateType == null || (node.StrId != null && node.StrId.Contains(gateType)))
                 {
 
                     gatesInRange.Add(new SortedNode(node, GeoCalc.distanceFeet(loc, node.Point)));
@@ -596,7 +597,7 @@ namespace BellaRia.Database
             {
 
                 double dist = GeoCalc.distanceFeet(loc, n.Point);
-                if (closest == 0 || dist < closest)
+                if (closestNode == null || dist < closest)
                 {
                     closest = dist;
                     closestNode = n;
@@ -614,7 +615,7 @@ namespace BellaRia.Database
             {
 
                 double dist = GeoCalc.distanceFeet(loc, n.Point);
-                if (closest == 0 || dist < closest)
+                if (closestNode == null || dist < closest)
                 {
                     closest = dist;
                     closestNode = n;
@@ -634,7 +635,7 @@ namespace BellaRia.Database
                 if (n.Type == 2)
                 {
                     double dist = GeoCalc.distanceFeet(loc, n.Point);
-                    if (closest == 0 || dist < closest)
+                    if (closestNode == null || dist < closest)
                     {
                         closest = dist;
                         closestNode = n;
@@ -655,7 +656,7 @@ namespace BellaRia.Database
                 if (n.Type == 2 && rwid != null && rwid.Equals(n.StrId))
                 {
                     double dist = GeoCalc.distanceFeet(loc, n.Point);
-                    if (closest == 0 || dist < closest)
+                    if (closestNode == null || dist < closest)
                     {
                         closest = dist;
                         closestNode = n;
@@ -676,7 +677,7 @@ namespace BellaRia.Database
                 if (n.Type != 3) // Ramp
                 {
                     double dist = GeoCalc.distanceFeet(loc, n.Point);
-                    if (closest == 0 || dist < closest)
+                    if (closestNode == null || dist < closest)
                     {
                         closest = dist;
                         closestNode = n;
@@ -910,7 +911,8 @@ namespace BellaRia.Database
         /// <summary>
         /// Treats latitude as x and longitude as y on a flat plane and solves both line equations
         /// by Cramer's rule. For example, (0,0)-(2,2) and (0,2)-(2,0) give a1=2, b1=-2, c1=0,
-        /// a2=-2, b2=-2, c2=-4 and det=-8, which yields (1,1).
+        /// a2=-2, b2=-2, c2=-4 and det=-8, which yields (1,1). Parallel or collinear edges (det 0)
+        /// have no single crossing and give null.
         /// </summary>
         public GeoLocation IntersectWith(Edge other)
         {
@@ -944,7 +946,7 @@ namespace BellaRia.Database
             intersection.Longitude =  (a1 * c2 - a2 * c1) / (a1 * b2 - a2 * b1);
 
 
-            bool valid = true;
+            bool valid = (a1 * b2 - a2 * b1) != 0;
 
             // check within bounds
             if (intersection.Longitude > A.Longitude && intersection.Longitude > B.Longitude)

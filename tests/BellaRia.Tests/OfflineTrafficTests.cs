@@ -47,6 +47,8 @@ namespace BellaRia.Tests
                 Map map = new MapFactory().GenerateMapForIcao(ProfileFixture.Icao, dialog.userPosition, true);
                 Node gateA = map.Gates.Single(g => g.StrId == "GATE_A");
                 Node cargo = map.Gates.Single(g => g.StrId == "RAMP_CARGO");
+                // a 70 m stand without id: too wide to be picked before the cargo stand, too narrow for the A380
+                map.Gates.Add(new Node(map) { Index = 9, Point = new GeoLocation(50.003, 8.02), Radius = 35 });
 
                 // the airline comes from the gate's codes: the Lufthansa model, at the DLH gate
                 fx.Profile.StaticByGateCodes = true;
