@@ -27,6 +27,7 @@ namespace BellaRia.Database
 
             if (!dbfound.HasRows)
             {
+                dbfound.Close();
                 DropDatabase();
                 CreateTables();
                 return;
