@@ -92,9 +92,9 @@ namespace BellaRia
                             aiHandler.removeAI(p.OccupiedById, 10);
                             p.Occupied = false;
                             p.Static = false;
-                            // The pad is now free and no longer counts, so the code below can
-                            // refill it with the copied model.
-                            helosInUse--;
+                            // The pad is now free, so the code below can refill it with the
+                            // copied model. Static helicopters never counted, so the refill
+                            // counts as one more.
                         }
                     }
 
@@ -205,8 +205,9 @@ namespace BellaRia
                     }
                     OfflineModel offliner = null;
 
-                    // change statics to moving
-                    if (p.Occupied && p.Static && rnd.Next(100) <= (profile.OfflineTrafficPercentMil * profile.OfflineTrafficPercent / 100.0))
+                    // change statics to moving, only where the spot can be refilled below
+                    if (p.Occupied && p.Static && !p.StrId.Contains("GATE") && GeoCalc.distanceFeet(userPosition, p.Point) >= 100
+                        && rnd.Next(100) <= (profile.OfflineTrafficPercentMil * profile.OfflineTrafficPercent / 100.0))
                     {
                         AiAircraft changeAi = aiHandler.getAiAircraft(p.OccupiedById);
                         // an aircraft already gone leaves the static stand as it is
@@ -316,8 +317,9 @@ namespace BellaRia
                     }
                     OfflineModel offliner = null;
 
-                    // change statics to moving
-                    if (p.Occupied && p.Static && rnd.Next(100) <= (profile.OfflineTrafficPercentGA *profile.OfflineTrafficPercent / 100.0))
+                    // change statics to moving, only where the spot can be refilled below
+                    if (p.Occupied && p.Static && !p.StrId.Contains("GATE") && GeoCalc.distanceFeet(userPosition, p.Point) >= 100
+                        && rnd.Next(100) <= (profile.OfflineTrafficPercentGA *profile.OfflineTrafficPercent / 100.0))
                     {
                         AiAircraft changeAi = aiHandler.getAiAircraft(p.OccupiedById);
                         // an aircraft already gone leaves the static stand as it is
@@ -596,9 +598,9 @@ namespace BellaRia
                     }
                 }
             }
-            catch
+            catch (Exception ex)
             {
-
+                profile.logIt("parkAircraft " + newAc.callsign + ": " + ex.Message);
             }
         }
 

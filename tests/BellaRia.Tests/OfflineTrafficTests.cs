@@ -81,6 +81,106 @@ namespace BellaRia.Tests
             }
         }
 
+        /// <summary>Every percent draw (Next(100)) passes; the other draws stay random.</summary>
+        private class PercentPasses : Random
+        {
+            public override int Next(int maxValue)
+            {
+                return maxValue == 100 ? 0 : base.Next(maxValue);
+            }
+        }
+
+        private static Node Stand(Map map, string id, double lat, double lon, AiHandler handler, uint staticId)
+        {
+            Node stand = new Node(map) { StrId = id, Point = new GeoLocation(lat, lon) { Heading = 180 } };
+            if (staticId != 0)
+            {
+                stand.Occupied = stand.Static = true;
+                stand.OccupiedById = staticId;
+                handler.staticAircraft.Add(new AiAircraft("LLTX_STATIC", "LLTX_STATIC" + staticId, 0, "Stub Static " + staticId, stand.Point) { objectId = staticId, trafficState = TRAFFICSTATE.PARKED });
+            }
+            return stand;
+        }
+
+        /// <summary>
+        /// Turning static aircraft into moving ones: a static helicopter that moves counts toward
+        /// the target like any other, and a static plane stays where no moving one may take its
+        /// spot (a GATE or beside the user) or where its aircraft is gone.
+        /// </summary>
+        [Fact]
+        public void StaticsTurnMovingOnlyUpToTheTargetAndOnlyWhereTheSpotIsRefilled()
+        {
+            MainDialog dialog = MainDialog.Instance;
+            SimConnect sc = new SimConnect("BellaRia", IntPtr.Zero, 0, null, 0);
+            FieldInfo scField = typeof(MainDialog).GetField("simconnect", BindingFlags.Instance | BindingFlags.NonPublic);
+            FieldInfo rndField = typeof(MainDialog).GetField("rnd", BindingFlags.Instance | BindingFlags.NonPublic);
+            object rnd = rndField.GetValue(dialog);
+            Definitions p = fx.Profile;
+            double[] percents = { p.OfflineTrafficPercent, p.OfflineTrafficPercentHelo, p.OfflineTrafficPercentMil, p.OfflineTrafficPercentGA };
+            AiHandler handler = new AiHandler(sc);
+            handler._StopMe = true;
+            try
+            {
+                scField.SetValue(dialog, sc);
+                rndField.SetValue(dialog, new PercentPasses());
+                dialog.aiHandler = handler;
+                Assert.NotEmpty(p.offlineDB.helicopters);
+                p.OfflineTrafficPercent = 100;
+
+                // four static helicopters on four pads, half of them wanted moving: two move
+                p.OfflineTrafficPercentHelo = 50;
+                p.OfflineTrafficPercentGA = 0;
+                dialog.userPosition = new GeoLocation(50.05, 8.1);
+                Map map = new MapFactory().GenerateMapForIcao(ProfileFixture.Icao, dialog.userPosition, true);
+                for (uint i = 1; i <= 4; i++)
+                {
+                    map.Helipads.Add(Stand(map, "H" + i, 50.006, 8.02 + i * 0.002, handler, 900 + i));
+                }
+                ComMenuTests.Call(dialog, "DispatchOfflineTraffic", map);
+                Assert.Equal(2, handler.offlineTraffic.Count(ac => ac.isHelicopter));
+                Assert.Equal(2, map.Helipads.Count(h => h.Occupied && h.Static));
+
+                // GA field, then military field: the statics on the GATE, beside the user and the
+                // one whose aircraft is gone keep their spots; the free stand gets a moving plane
+                p.OfflineTrafficPercentHelo = 0;
+                p.OfflineTrafficPercentGA = p.OfflineTrafficPercentMil = 100;
+                foreach (bool military in new[] { false, true })
+                {
+                    handler.offlineTraffic.Clear();
+                    handler.staticAircraft.Clear();
+                    map = new MapFactory().GenerateMapForIcao(ProfileFixture.Icao, dialog.userPosition, true);
+                    map.isMiliatry = military;
+                    map.isCivillian = !military;
+                    map.Gates.Clear();
+                    map.Gates.Add(Stand(map, "GATE_A", 50.003, 8.015, handler, 911));
+                    map.Gates.Add(Stand(map, "RAMP_USER", 50.003, 8.01, handler, 912));
+                    map.Gates.Add(Stand(map, "RAMP_GONE", 50.004, 8.01, handler, 0));
+                    map.Gates[2].Occupied = map.Gates[2].Static = true;
+                    map.Gates[2].OccupiedById = 913;
+                    map.Gates.Add(Stand(map, "RAMP_FREE", 50.005, 8.01, handler, 0));
+                    dialog.userPosition = new GeoLocation(50.003, 8.01);
+                    ComMenuTests.Call(dialog, "DispatchOfflineTraffic", map);
+                    Assert.All(map.Gates.Take(3), g => Assert.True(g.Occupied && g.Static, g.StrId));
+                    Assert.Same(map.Gates[3], handler.offlineTraffic.Single().arrivalGate ?? handler.offlineTraffic.Single().departureGate);
+                }
+            }
+            finally
+            {
+                p.OfflineTrafficPercent = percents[0];
+                p.OfflineTrafficPercentHelo = percents[1];
+                p.OfflineTrafficPercentMil = percents[2];
+                p.OfflineTrafficPercentGA = percents[3];
+                rndField.SetValue(dialog, rnd);
+                dialog.aiHandler = null;
+                AiAircraft ac;
+                while (dialog.createSimObjectFIFO.TryDequeue(out ac))
+                {
+                }
+                scField.SetValue(dialog, null);
+                sc.Dispose();
+            }
+        }
+
         [Fact]
         public void OfflineGaDepartureTaxisFromItsStandToTheRunwayIntoTheWindAndFliesToAGaField()
         {
