@@ -63,9 +63,9 @@ namespace BellaRia.UserAdjustment
                 var model = profile.GetModelFromDatabase(aic.title);
                 toEdit.aircraftFolder = model.folderName;
             }
-            // The spin boxes are filled before the Load handler opens the connection, so the
-            // ValueChanged events raised here find simconnect null and neither overwrite toEdit
-            // nor touch the simulator.
+            // The spin boxes are filled before the window exists and the Load handler opens the
+            // connection, so the ValueChanged events raised here neither overwrite toEdit nor
+            // touch the simulator.
             nudUD.Value = Convert.ToDecimal(toEdit.shiftY);
             nudFB.Value = Convert.ToDecimal(toEdit.shiftZ);
             nudLR.Value = Convert.ToDecimal(toEdit.shiftX);
@@ -96,7 +96,7 @@ namespace BellaRia.UserAdjustment
             {
                 // The window handle is only valid once the form is loading, which is why the
                 // connection is opened here rather than in the constructor. A failed connect
-                // leaves simconnect null, and the spin boxes then stop doing anything.
+                // leaves simconnect null: the edits are then kept without effects to show them.
                 simconnect = new SimConnect("LLTXAddEngineEffect", this.Handle, WM_USER_SIMCONNECT, null, 0);
                 if (simconnect != null)
                 {
@@ -104,7 +104,10 @@ namespace BellaRia.UserAdjustment
                     AttachEngineEffects();
                 }
             }
-            catch { }
+            catch (Exception ex)
+            {
+                profile.logIt("AdjustEngineEffect: " + ex.Message);
+            }
         }
 
         /// <summary>
@@ -222,13 +225,16 @@ namespace BellaRia.UserAdjustment
 
         private void nud_ValueChanged(object sender, EventArgs e)
         {
-            // Without a connection, edits are not copied into toEdit, so Apply saves the values
-            // the form started with.
-            if (simconnect != null)
+            // Edits are copied into toEdit once the window exists, with or without a connection,
+            // so Apply saves what the spin boxes show. The effects follow only when connected.
+            if (IsHandleCreated)
             {
                 toEdit.shiftY = Convert.ToDouble(nudUD.Value);
                 toEdit.shiftZ = Convert.ToDouble(nudFB.Value);
                 toEdit.shiftX = Convert.ToDouble(nudLR.Value);
+            }
+            if (simconnect != null)
+            {
                 // Effects are rebuilt from scratch on every change rather than moved in place.
                 RemoveEngineEffects();
                 AttachEngineEffects();
