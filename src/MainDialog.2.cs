@@ -42,8 +42,16 @@ namespace BellaRia
 			}
 			catch (Exception)
 			{
-				// Any failure above drops the reference without disposing it and skips closing the
-				// online client.
+				// A failure above, such as a cancel refused by a simulator that has quit, still
+				// disposes the connection. The callers have asked the online client to stop, and
+				// it closes its window when its loop ends.
+				try
+				{
+					if (simconnect != null) { simconnect.Dispose(); }
+				}
+				catch (Exception)
+				{
+				}
 				simconnect = null;
 			}
 		}

@@ -628,10 +628,11 @@ namespace BellaRia
                 if (cnt == 9)
                     break;
             }
-            // all only counts the entries reached before the loop broke. If it is below the total,
-            // more pages remain. Padding with "." up to 9 entries keeps "Next" on the tenth
-            // selection, which is where ComsMenuClicked expects MENU_SELECT_10.
-            if (all < allFrequencies.Count)
+            // lastMenuEntry counts the entries shown on this and the earlier pages, not one left
+            // out for want of room. If it is below the total, more pages remain. Padding with "."
+            // up to 9 entries keeps "Next" on the tenth selection, which is where ComsMenuClicked
+            // expects MENU_SELECT_10.
+            if (lastMenuEntry < allFrequencies.Count)
             {   // fill the remaining space and add a next option
                 for (int k = cnt; k < 9; k++)
                 {
