@@ -111,6 +111,36 @@ namespace BellaRia.Tests
             });
         }
 
+        [Fact]
+        public void FollowAiAndAutoSpottingOnAnAircraftGoneSinceTheMenuOpenedLeaveTheViewAlone()
+        {
+            MainDialog main = MainDialog.Instance;
+            Action<string> click = text => ComMenuTests.Call(main, "listboxContextMenu_Click", null, new ToolStripItemClickedEventArgs(new ToolStripMenuItem(text)));
+            Microsoft.FlightSimulator.SimConnect.SimConnect sc = new Microsoft.FlightSimulator.SimConnect.SimConnect("BellaRia", IntPtr.Zero, 0, null, 0);
+            AiHandler handler = main.aiHandler;
+            try
+            {
+                main.aiHandler = new AiHandler(sc) { _StopMe = true };
+                main.menuSelectedId = 4242;
+                click("Follow AI");
+
+                // the auto-spotting dialog closes with OK: spotting starts and moves on at once
+                using (Form chosen = new Form { DialogResult = DialogResult.OK })
+                {
+                    ComMenuTests.Call(main, "AtspselDlg_FormClosed", chosen, new FormClosedEventArgs(CloseReason.UserClosing));
+                }
+                Assert.True(ConnectTests.Field<bool>(main, "autoSpottingOn"));
+                Assert.True(ConnectTests.Field<DateTime>(main, "lastAiSwitch") < DateTime.Now.AddMinutes(-19));
+            }
+            finally
+            {
+                click("Stop AutoSpotting");
+                main.menuSelectedId = 0;
+                main.aiHandler = handler;
+                sc.Dispose();
+            }
+        }
+
         private void FollowAi()
         {
             ConnectTests.WhileConnected(fx, OPERATION_MODE.LIVE, (main, handler) =>
