@@ -115,6 +115,9 @@ namespace BellaRia.Tests
             FieldInfo scField = typeof(MainDialog).GetField("simconnect", BindingFlags.Instance | BindingFlags.NonPublic);
             FieldInfo rndField = typeof(MainDialog).GetField("rnd", BindingFlags.Instance | BindingFlags.NonPublic);
             object rnd = rndField.GetValue(dialog);
+            GeoLocation user = dialog.userPosition;
+            AiHandler connected = dialog.aiHandler;
+            object scBefore = scField.GetValue(dialog);
             Definitions p = fx.Profile;
             double[] percents = { p.OfflineTrafficPercent, p.OfflineTrafficPercentHelo, p.OfflineTrafficPercentMil, p.OfflineTrafficPercentGA };
             AiHandler handler = new AiHandler(sc);
@@ -171,12 +174,13 @@ namespace BellaRia.Tests
                 p.OfflineTrafficPercentMil = percents[2];
                 p.OfflineTrafficPercentGA = percents[3];
                 rndField.SetValue(dialog, rnd);
-                dialog.aiHandler = null;
+                dialog.userPosition = user;
+                dialog.aiHandler = connected;
                 AiAircraft ac;
                 while (dialog.createSimObjectFIFO.TryDequeue(out ac))
                 {
                 }
-                scField.SetValue(dialog, null);
+                scField.SetValue(dialog, scBefore);
                 sc.Dispose();
             }
         }
