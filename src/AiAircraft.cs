@@ -777,12 +777,12 @@ namespace BellaRia
             // data are only derived from the second report on.
             if (lastWaypoint.Latitude != 0)
             {
-                var t = new TimeSpan(DateTime.Now.Ticks - lastUpdate.Ticks);
+                var t = new TimeSpan(DateTime.Now.Ticks - nextWaypointSet.Ticks);
                 var timeElapsed = t.TotalSeconds;
                 if (timeElapsed > 0)
                 {
-                    // Feet per minute. For example, a climb from 3000 to 4000 ft over 30 s gives
-                    // 1000 / 30 * 60 = 2000 fpm.
+                    // Feet per minute since lastWaypoint was stored. For example, a climb from
+                    // 3000 to 4000 ft over 30 s gives 1000 / 30 * 60 = 2000 fpm.
                     verticalSpeed = (NextWaypoint.Altitude - lastWaypoint.Altitude) / timeElapsed * 60;
                 }
 

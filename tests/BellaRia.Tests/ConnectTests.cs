@@ -163,6 +163,7 @@ namespace BellaRia.Tests
                 // the live aircraft's id is the object created at its own position
                 Assert.Equal(50.2, live.currentLoc.Latitude, 4);
                 Assert.Equal(8.3, live.currentLoc.Longitude, 4);
+                Assert.Equal(5000, live.currentLoc.Altitude, 0);
             });
         }
 

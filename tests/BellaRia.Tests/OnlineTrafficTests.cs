@@ -1,5 +1,6 @@
 using System;
 using System.Linq;
+using System.Threading;
 using Xunit;
 
 namespace BellaRia.Tests
@@ -144,6 +145,8 @@ namespace BellaRia.Tests
             Assert.Equal(TRAFFICSTATE.TAXI_LIVE, ac.trafficState);
             ac.AddWaypoint(Report(10.0, 10.05, 900, 160, 1500), null);
             Assert.Equal(TRAFFICSTATE.TAKEOFF, ac.trafficState);
+            // no runway here: it starts where it climbs, heading from where it stood (east)
+            Assert.Equal(90, ac.startLoc.Heading, 0);
         }
 
         [Fact]
@@ -154,6 +157,80 @@ namespace BellaRia.Tests
             Assert.True(ac.AddWaypoint(Report(45, 10, 35000, 450, 0), null));
             Assert.True(ac.AddWaypoint(Report(45, 10.1, 35000, 450, 100), null));
             Assert.Equal(TRAFFICSTATE.ENROUTE, ac.trafficState);
+            // 2 ft lower half a second later is 240 fpm down, no landing (the feed says 0)
+            Thread.Sleep(500);
+            ac.AddWaypoint(Report(45, 10.2, 34998, 450, 0), null);
+            Assert.Equal(TRAFFICSTATE.ENROUTE, ac.trafficState);
+        }
+    }
+
+    /// <summary>
+    /// The model and the flight plan a live flight gets from the profile and the AI handler.
+    /// </summary>
+    [Collection("Profile")]
+    public class FlightDataTests
+    {
+        private readonly ProfileFixture fx;
+
+        public FlightDataTests(ProfileFixture fx)
+        {
+            this.fx = fx;
+        }
+
+        [Fact]
+        public void WithoutAModelDatabaseAFlightGetsADefaultModel()
+        {
+            Definitions profile = fx.Profile;
+            AiModelDatabase models = profile.aiDB;
+            bool artificial = profile.AllowArtificialAi;
+            try
+            {
+                profile.aiDB = null;
+                profile.AllowArtificialAi = true;
+                AiAircraft ac = new AiAircraft("DLH123", "3c6444", 0, null, new GeoLocation(50.05, 8.6, 6000));
+                ac.displayedType = "B738";
+                ac.airline = profile.GetAirlineForFlight(ac.callsign);
+                profile.GetModelFromDatabase(ac);
+                Assert.True(ac.isDefaultModel);
+                Assert.NotNull(ac.title);
+            }
+            finally
+            {
+                profile.aiDB = models;
+                profile.AllowArtificialAi = artificial;
+            }
+        }
+
+        [Fact]
+        public void UpdatedPlanStartsWhereTheAircraftIsNow()
+        {
+            Definitions profile = fx.Profile;
+            OPERATION_MODE mode = profile.mode;
+            ROUTING_TYPE route = profile.RouteType;
+            AiHandler handler = new AiHandler(null);
+            handler._StopMe = true;
+            try
+            {
+                profile.mode = OPERATION_MODE.SIMAI;
+                profile.RouteType = ROUTING_TYPE.DIRECT;
+                // spawned south-east of where it flies now, 108 nm short of TGAF
+                AiAircraft ac = new AiAircraft("DLH456", "3c6445", 0, "Stand-in Enroute", new GeoLocation(50.5, 9.0, 24000));
+                ac.currentLoc = new GeoLocation(51.5, 8.0, 24000);
+                ac.fromICAO = ProfileFixture.Icao;
+                ac.toICAO = "TGAF";
+                handler.UpdateFlightPlan(ac, false);
+
+                Assert.Equal(2, ac.aifp.waypoints.Count);
+                Assert.Equal(51.5, ac.aifp.waypoints[0].Latitude, 6);
+                Assert.Equal(8.0, ac.aifp.waypoints[0].Longitude, 6);
+                // the fix 60 nm before TGAF lies on the way from here
+                Assert.Equal(8.0, ac.aifp.waypoints[1].Longitude, 3);
+            }
+            finally
+            {
+                profile.mode = mode;
+                profile.RouteType = route;
+            }
         }
     }
 }
