@@ -1200,7 +1200,7 @@ namespace BellaRia
             var calcHeading = GeoCalc.degreeBearing(refPos, aiPos);
             if (this.currentLoc == null)
             {
-                this.currentLoc = refPos.clone();
+                this.currentLoc = aiPos.clone();
             }
             this.bearing = Convert.ToInt32(calcHeading);
             this.heading = Convert.ToInt32(aiPos.Heading);

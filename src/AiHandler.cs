@@ -1473,8 +1473,9 @@ namespace BellaRia
                         // The timer keeps running; a replaced handler is stopped through _StopMe.
                         profile.logIt("RouteFinderTimer: " + aircraft.callsign + " " + ex.Message);
                     }
-                    catch
+                    catch (Exception ex)
                     {
+                        profile.logIt("RouteFinderTimer: " + aircraft.callsign + " " + ex.Message);
                     }
                 }
             }
@@ -1631,9 +1632,9 @@ namespace BellaRia
                     MainDialog.nameStruct ns = new MainDialog.nameStruct();
                     ns.atcId = CutToLength(createdAi.callsign, 10);
                     // The flight number is the callsign after the airline ICAO prefix, e.g. a
-                    // 3-letter code plus 1234 -> 1234; a shorter callsign would throw in
-                    // Substring.
-                    if (createdAi.airline != null && createdAi.airline.Name != null)
+                    // 3-letter code plus 1234 -> 1234; a callsign shorter than the prefix takes
+                    // the flight number.
+                    if (createdAi.airline != null && createdAi.airline.Name != null && createdAi.callsign.Length >= createdAi.airline.ICAO.Length)
                     {
                         ns.atcAirline = CutToLength(createdAi.airline.Name, 50);
                         ns.flightNumber = CutToLength(createdAi.callsign.Substring(createdAi.airline.ICAO.Length), 6);
@@ -1780,7 +1781,7 @@ namespace BellaRia
                 {
                     MainDialog.nameStruct ns = new MainDialog.nameStruct();
                     ns.atcId = CutToLength(createdAi.callsign, 10);
-                    if (createdAi.airline != null && createdAi.airline.Name != null)
+                    if (createdAi.airline != null && createdAi.airline.Name != null && createdAi.callsign.Length >= createdAi.airline.ICAO.Length)
                     {
                         ns.atcAirline = CutToLength(createdAi.airline.Name, 50);
                         ns.flightNumber = CutToLength(createdAi.callsign.Substring(createdAi.airline.ICAO.Length), 6);
@@ -2552,8 +2553,8 @@ namespace BellaRia
 
         /// <summary>
         /// Clamps a slew rate to ±16383 and packs it into the uint event data that
-        /// TransmitClientEvent takes; negative values become two's-complement style, e.g. -100
-        /// -&gt; 4294967195.
+        /// TransmitClientEvent takes; negative values become their two's complement, e.g. -100
+        /// -&gt; 4294967196.
         /// </summary>
         private uint EncodeInt(int val)
         {
@@ -2565,7 +2566,7 @@ namespace BellaRia
             }
             else
             {
-                return Convert.ToUInt32(4294967295 + val);
+                return Convert.ToUInt32(4294967296 + val);
             }
         }
 

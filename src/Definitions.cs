@@ -1898,9 +1898,10 @@ namespace BellaRia
             {
                 try { 
                     XmlSerializer deserializer = new XmlSerializer(typeof(Parameters));
-                    rdr = new StreamReader(configFile);
-                    parameters = (Parameters)deserializer.Deserialize(rdr);
-                    rdr.Close();
+                    using (rdr = new StreamReader(configFile))
+                    {
+                        parameters = (Parameters)deserializer.Deserialize(rdr);
+                    }
                 }
                 catch {
                     // load default parameter
@@ -2258,7 +2259,7 @@ namespace BellaRia
             if (val < 10) res = "0" + res;
             if (val < 100) res = "0" + res;
             if (val < 1000) res = "0" + res;
-            if (val >= 10000) res = res.Substring(res.Length - 3);
+            if (val >= 10000) res = res.Substring(res.Length - 4);
             return res;
         }
 
