@@ -839,6 +839,11 @@ namespace BellaRia
 
         public AiModel GetModelFromDatabase(string title)
         {
+            // Without a model database no title is found.
+            if (aiDB == null)
+            {
+                return null;
+            }
             foreach (var am in aiDB.models)
             {
                 try

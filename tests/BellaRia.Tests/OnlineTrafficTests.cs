@@ -193,6 +193,8 @@ namespace BellaRia.Tests
                 profile.GetModelFromDatabase(ac);
                 Assert.True(ac.isDefaultModel);
                 Assert.NotNull(ac.title);
+                // its create reply resets the model's broken count
+                profile.ResetModel(ac.title);
             }
             finally
             {
