@@ -119,9 +119,9 @@ namespace BellaRia
 			if (val >= 0)
 				return Convert.ToUInt32(val);
 			// Negative values map to their two's-complement bit pattern as an unsigned 32-bit
-			// value: 4294967295 + val is 2^32 - 1 + val, so -1 gives 4294967294, not 4294967295.
+			// value: 4294967296 + val is 2^32 + val, so -1 gives 4294967295.
 			// Input is first clamped to plus or minus 16383.
-			return Convert.ToUInt32(4294967295L + val);
+			return Convert.ToUInt32(4294967296L + val);
 		}
 
 
