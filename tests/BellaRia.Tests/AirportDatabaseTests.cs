@@ -19,14 +19,23 @@ namespace BellaRia.Tests
             this.fx = fx;
         }
 
+        /// <summary>
+        /// An open connection to a new, empty database file in the fixture's folder.
+        /// </summary>
+        private SQLiteConnection NewDatabase(string prefix)
+        {
+            string file = Path.Combine(fx.Dir, prefix + "-" + Guid.NewGuid().ToString("N") + ".sqlite");
+            SQLiteConnection.CreateFile(file);
+            SQLiteConnection con = new SQLiteConnection("Data Source=" + file + ";Version=3;");
+            con.Open();
+            return con;
+        }
+
         [Fact]
         public void RunwayDatabaseWritesAndReadsBackAnAirport()
         {
-            string file = Path.Combine(fx.Dir, "rw-" + Guid.NewGuid().ToString("N") + ".sqlite");
-            SQLiteConnection.CreateFile(file);
-            using (SQLiteConnection con = new SQLiteConnection("Data Source=" + file + ";Version=3;"))
+            using (SQLiteConnection con = NewDatabase("rw"))
             {
-                con.Open();
                 RunwayInformationDbHandler db = new RunwayInformationDbHandler(con);
                 db.AddAirport(new AirportInformation { icao = "eddf", latitude = 50.0333, longitude = 8.5706, altitude = 364, rwlength = 13123, civillian = true, military = false });
                 db.AddRunway(new RunwayInformation { icao = "EDDF", latitude = 50.0327, longitude = 8.5347, heading = 69.9, length = 13123, width = 148, rwnum = 7, rwid = "07C" });
@@ -57,11 +66,8 @@ namespace BellaRia.Tests
         [Fact]
         public void SqlNullFieldsReadAsZeroAndMinValue()
         {
-            string file = Path.Combine(fx.Dir, "null-" + Guid.NewGuid().ToString("N") + ".sqlite");
-            SQLiteConnection.CreateFile(file);
-            using (SQLiteConnection con = new SQLiteConnection("Data Source=" + file + ";Version=3;"))
+            using (SQLiteConnection con = NewDatabase("null"))
             {
-                con.Open();
                 RunwayInformationDbHandler db = new RunwayInformationDbHandler(con);
                 // an airport row with its position only: altitude, runway length and flags are NULL
                 new SQLiteCommand("insert into airport (icao, latitude, longitude) values ('XNUL', 50.5, 8.5)", con).ExecuteNonQuery();
@@ -140,11 +146,8 @@ namespace BellaRia.Tests
         [Fact]
         public void AirwayRouteFollowsTheAirwaysOfTheAskedKind()
         {
-            string file = Path.Combine(fx.Dir, "aw-" + Guid.NewGuid().ToString("N") + ".sqlite");
-            SQLiteConnection.CreateFile(file);
-            using (SQLiteConnection con = new SQLiteConnection("Data Source=" + file + ";Version=3;"))
+            using (SQLiteConnection con = NewDatabase("aw"))
             {
-                con.Open();
                 RoutingDbHandler db = new RoutingDbHandler(con);
                 db.AddWaypoint("aaa", "ed", 1, 50.0, 8.0);
                 db.AddWaypoint("BBB", "ED", 1, 50.5, 8.5);

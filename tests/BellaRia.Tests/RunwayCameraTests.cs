@@ -17,17 +17,30 @@ namespace BellaRia.Tests
         {
         }
 
-        [Fact]
-        public void CreateMakesThresholdAndSideObservers()
+        /// <summary>
+        /// Types each code into the dialog's airport box in turn, then presses Create cameras; the
+        /// observers it hands on, or null when it hands on none.
+        /// </summary>
+        private static List<Observer> CreateAfterTyping(params string[] codes)
         {
             List<Observer> created = null;
             using (RunwayCameras dlg = new RunwayCameras(new List<Observer>()))
             {
                 dlg.OnCreateObservers += list => created = list;
                 TextBox tbIcao = (TextBox)typeof(RunwayCameras).GetField("tbIcao", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(dlg);
-                tbIcao.Text = ProfileFixture.Icao;
+                foreach (string code in codes)
+                {
+                    tbIcao.Text = code;
+                }
                 typeof(RunwayCameras).GetMethod("bCreateObs_Click", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(dlg, new object[] { null, EventArgs.Empty });
             }
+            return created;
+        }
+
+        [Fact]
+        public void CreateMakesThresholdAndSideObservers()
+        {
+            List<Observer> created = CreateAfterTyping(ProfileFixture.Icao);
 
             Assert.NotNull(created);
             Assert.Equal(new[] { "TEST 09_THR_09", "TEST 09_THR_27", "TEST 09_MID_L", "TEST 09_MID_R" }, created.ConvertAll(o => o.szName).ToArray());
@@ -46,15 +59,7 @@ namespace BellaRia.Tests
         [Fact]
         public void CreateAfterTheCodeWasEditedToAnUnknownOneMakesNoObservers()
         {
-            List<Observer> created = null;
-            using (RunwayCameras dlg = new RunwayCameras(new List<Observer>()))
-            {
-                dlg.OnCreateObservers += list => created = list;
-                TextBox tbIcao = (TextBox)typeof(RunwayCameras).GetField("tbIcao", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(dlg);
-                tbIcao.Text = ProfileFixture.Icao;
-                tbIcao.Text = "TESX";
-                typeof(RunwayCameras).GetMethod("bCreateObs_Click", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(dlg, new object[] { null, EventArgs.Empty });
-            }
+            List<Observer> created = CreateAfterTyping(ProfileFixture.Icao, "TESX");
 
             Assert.Null(created);
         }
