@@ -197,14 +197,12 @@ namespace BellaRia
             try
             {
                 newAc.mode = OPERATION_MODE.SIMAI;
-                // The names are swapped on purpose: destinationIcao holds fromICAO and originIcao
-                // holds toICAO, and later code uses ainfo_1 as departure and ainfo_2 as arrival.
-                string destinationIcao = newAc.fromICAO;
-                string originIcao = newAc.toICAO;
-                newAc.originalFrom = destinationIcao;
-                newAc.originalTo = originIcao;
+                string departureIcao = newAc.fromICAO;
+                string arrivalIcao = newAc.toICAO;
+                newAc.originalFrom = departureIcao;
+                newAc.originalTo = arrivalIcao;
                 if (Definitions.logCreates)
-                    profile.logIt(DateTime.Now.ToString("HH:mm:ss")+" Dispatch: " + newAc.callsign + " " + destinationIcao + " - " + originIcao);
+                    profile.logIt(DateTime.Now.ToString("HH:mm:ss")+" Dispatch: " + newAc.callsign + " " + departureIcao + " - " + arrivalIcao);
                 // Bearing back along the track, kept in 0..360, e.g. heading 90 -> 270 and heading
                 // 30 -> 210.
                 double reverseHeading = newAc.heading - 180;
@@ -213,28 +211,28 @@ namespace BellaRia
                     reverseHeading = reverseHeading + 360;
                 }
                 double offset2 = 0d;
-                AirportInformation ainfo_1 = profile.rwDB.GetAirport(destinationIcao);
+                AirportInformation departureAirport = profile.rwDB.GetAirport(departureIcao);
                 if (profile.Datasource == DATASOURCE.REALTRAFFIC)
                 {
-                    if (ainfo_1 != null)
+                    if (departureAirport != null)
                     {
                         // A level aircraft within 500 ft of the first airport's elevation, or one
                         // climbing at 1000 fpm or more, is checked for being far from that
                         // airport; beyond 100 nm the two airports are swapped.
-                        if ((newAc.startLoc.VerticalSpeed == 0 && Math.Abs(newAc.startLoc.Altitude - ainfo_1.altitude) < 500) || newAc.startLoc.VerticalSpeed >= 1000)
+                        if ((newAc.startLoc.VerticalSpeed == 0 && Math.Abs(newAc.startLoc.Altitude - departureAirport.altitude) < 500) || newAc.startLoc.VerticalSpeed >= 1000)
                         {
                             // reverse the route if the airport is more than 100nm away
-                            if (GeoCalc.distanceFeet(newAc.startLoc, new GeoLocation(ainfo_1.latitude, ainfo_1.longitude)) / Definitions.NmInFeet > 100)
+                            if (GeoCalc.distanceFeet(newAc.startLoc, new GeoLocation(departureAirport.latitude, departureAirport.longitude)) / Definitions.NmInFeet > 100)
                             {
-                                destinationIcao = newAc.toICAO;
-                                ainfo_1 = profile.rwDB.GetAirport(destinationIcao);
-                                originIcao = newAc.fromICAO;
+                                departureIcao = newAc.toICAO;
+                                departureAirport = profile.rwDB.GetAirport(departureIcao);
+                                arrivalIcao = newAc.fromICAO;
                             }
                         }
                     }
                     // Unknown but well-formed codes from realtraffic are flagged so the given
                     // airports are kept instead of being replaced.
-                    if (ainfo_1 == null && destinationIcao != null && destinationIcao.Length >= 4)
+                    if (departureAirport == null && departureIcao != null && departureIcao.Length >= 4)
                     {
                         newAc.overrideAirports = true;
                     }
@@ -247,7 +245,7 @@ namespace BellaRia
                     newAc.runwayLength = 6000;
                 }
                 // we don't know either airport. At least one required to create the plane
-                if (ainfo_1 == null && (profile.AllowArtificialAi) && newAc.range >0)
+                if (departureAirport == null && (profile.AllowArtificialAi) && newAc.range >0)
                 {
                     // When climbing, the assumed origin lies behind the aircraft at
                     // altitude/30000*100 nm, e.g. 15000 ft -> 50 nm back.
@@ -255,14 +253,14 @@ namespace BellaRia
                     {
                         double multi_1 = newAc.altitude / 30000d * 100;
                         GeoLocation geoLoc_1 = GeoCalc.FindPointAtDistanceFrom(newAc.startLoc, reverseHeading, multi_1);
-                        ainfo_1 = profile.rwDB.GetClosestHub(geoLoc_1, 2000, newAc.runwayLength);
+                        departureAirport = profile.rwDB.GetClosestHub(geoLoc_1, 2000, newAc.runwayLength);
                     }
                     else if (newAc.verticalSpeed < -1000)
                     {
                         // we don't know where we are coming from, so our only known destination is in range of the aircraft
                         double nmDistance = rnd.Next(Convert.ToInt32(newAc.range * 0.25), Convert.ToInt32(newAc.range * 0.75));
                         GeoLocation geoLoc_1 = GeoCalc.FindPointAtDistanceFrom(newAc.startLoc, reverseHeading, nmDistance);
-                        ainfo_1 = profile.rwDB.GetClosestHub(geoLoc_1, 2000, newAc.runwayLength);
+                        departureAirport = profile.rwDB.GetClosestHub(geoLoc_1, 2000, newAc.runwayLength);
                     }
                     else
                     {
@@ -274,33 +272,33 @@ namespace BellaRia
                         double minRange = rnd.Next(Math.Min(50, maxRange), maxRange);
                         offset2 = maxRange - minRange;
                         GeoLocation geoLoc_1 = GeoCalc.FindPointAtDistanceFrom(newAc.startLoc, reverseHeading, minRange);
-                        ainfo_1 = profile.rwDB.GetClosestHub(geoLoc_1, 2000, newAc.runwayLength);
+                        departureAirport = profile.rwDB.GetClosestHub(geoLoc_1, 2000, newAc.runwayLength);
                     }
-                    if (ainfo_1 == null)
+                    if (departureAirport == null)
                     {
                         // Last resort when no hub is found near the guessed point: any hub in a
                         // box around the aircraft.
-                        ainfo_1 = profile.rwDB.GetHubInBox(newAc.startLoc, newAc.range, newAc.range * 0.5, newAc.runwayLength, false);
+                        departureAirport = profile.rwDB.GetHubInBox(newAc.startLoc, newAc.range, newAc.range * 0.5, newAc.runwayLength, false);
                     }
                 }
-                if (ainfo_1 != null)
+                if (departureAirport != null)
                 {
-                    newAc.fromICAO = ainfo_1.icao;
+                    newAc.fromICAO = departureAirport.icao;
                     newAc.fromDescription = profile.GetAirportDescriptionForIcao(newAc.fromICAO);
-                    AirportInformation ainfo_2 = profile.rwDB.GetAirport(originIcao);
-                    if (profile.Datasource == DATASOURCE.REALTRAFFIC && ainfo_2 == null && originIcao != null && originIcao.Length >= 4)
+                    AirportInformation arrivalAirport = profile.rwDB.GetAirport(arrivalIcao);
+                    if (profile.Datasource == DATASOURCE.REALTRAFFIC && arrivalAirport == null && arrivalIcao != null && arrivalIcao.Length >= 4)
                     {
                         newAc.overrideAirports = true;
                     }
                     // we know the origin but not the destination
-                    if (ainfo_2 == null && (profile.AllowArtificialAi))
+                    if (arrivalAirport == null && (profile.AllowArtificialAi))
                     {
                         if (newAc.verticalSpeed > 1000)
                         {
                             // we don't know where we are going, so our only departure is in range of the aircraft
                             double nmDistance = rnd.Next(Convert.ToInt32(newAc.range * 0.25), Convert.ToInt32(newAc.range * 0.75));
                             GeoLocation geoLoc_1 = GeoCalc.FindPointAtDistanceFrom(newAc.startLoc, newAc.heading, nmDistance);
-                            ainfo_2 = profile.rwDB.GetClosestHub(geoLoc_1, 2000, newAc.runwayLength);
+                            arrivalAirport = profile.rwDB.GetClosestHub(geoLoc_1, 2000, newAc.runwayLength);
                         }
                         else if (newAc.verticalSpeed < -1000)
                         {
@@ -311,7 +309,7 @@ namespace BellaRia
                             GeoLocation geoLoc_1 = GeoCalc.FindPointAtDistanceFrom(newAc.startLoc, newAc.heading, multi_1);
                             // This search uses 200 instead of 2000 as its second argument, unlike
                             // the other hub lookups.
-                            ainfo_2 = profile.rwDB.GetClosestHub(geoLoc_1, 200, newAc.runwayLength);
+                            arrivalAirport = profile.rwDB.GetClosestHub(geoLoc_1, 200, newAc.runwayLength);
                         }
                         else
                         {
@@ -319,38 +317,38 @@ namespace BellaRia
                             // from the origin search; it is 0 when the origin came from the
                             // database, so the point is the aircraft itself.
                             GeoLocation geoLoc_1 = GeoCalc.FindPointAtDistanceFrom(newAc.startLoc, newAc.heading, offset2);
-                            ainfo_2 = profile.rwDB.GetClosestHub(geoLoc_1, 2000, newAc.runwayLength); // this will probably break because of the direction
+                            arrivalAirport = profile.rwDB.GetClosestHub(geoLoc_1, 2000, newAc.runwayLength); // this will probably break because of the direction
                         }
-                        if (ainfo_2 == null)
+                        if (arrivalAirport == null)
                         {
-                            ainfo_2 = profile.rwDB.GetHubInBox(newAc.startLoc, newAc.range, newAc.range * 0.5, newAc.runwayLength, false);
+                            arrivalAirport = profile.rwDB.GetHubInBox(newAc.startLoc, newAc.range, newAc.range * 0.5, newAc.runwayLength, false);
                         }
                     }
-                    if (ainfo_2 != null)
+                    if (arrivalAirport != null)
                     {
-                        newAc.toICAO = ainfo_2.icao;
+                        newAc.toICAO = arrivalAirport.icao;
                         newAc.toDescription = profile.GetAirportDescriptionForIcao(newAc.toICAO);
-                        if (Definitions.logCreates && ainfo_1.icao.Equals("ZGGG"))
+                        if (Definitions.logCreates && departureAirport.icao.Equals("ZGGG"))
                         {
                             profile.logIt("plan <" + newAc.title + "> <" + newAc.callsign + ">");
                             
                         }
-                        newAc.fromICAO = ainfo_1.icao;
-                        newAc.toICAO = ainfo_2.icao;
+                        newAc.fromICAO = departureAirport.icao;
+                        newAc.toICAO = arrivalAirport.icao;
 
                         // close to the destination: park the aircraft there or ignore it
-                        if (GeoCalc.distanceFeet(newAc.startLoc, ainfo_2.MyLocation) < 20 * Definitions.NmInFeet && !profile.AutoAdjustRange)
+                        if (GeoCalc.distanceFeet(newAc.startLoc, arrivalAirport.MyLocation) < 20 * Definitions.NmInFeet && !profile.AutoAdjustRange)
                         {
-                            double distanceToDestination = GeoCalc.distanceFeet(ainfo_2.MyLocation, MainDialog.Instance.userPosition) / Definitions.NmInFeet;
+                            double distanceToDestination = GeoCalc.distanceFeet(arrivalAirport.MyLocation, MainDialog.Instance.userPosition) / Definitions.NmInFeet;
                             // Parks only if the destination is cached or within 30 nm of the user;
                             // otherwise the aircraft is ignored.
-                            if (MainDialog.Instance.IsAirportInCache(ainfo_2.icao) || distanceToDestination < 30) // in desination is in reaslity in cache allow ai land at destination
+                            if (MainDialog.Instance.IsAirportInCache(arrivalAirport.icao) || distanceToDestination < 30) // in desination is in reaslity in cache allow ai land at destination
                             {
                                 newAc.trafficState = TRAFFICSTATE.PARKED;
                                 newAc.parkTimestamp = DateTime.Now;
-                                newAc.landOnIcao = ainfo_2.icao;
+                                newAc.landOnIcao = arrivalAirport.icao;
                                 MainDialog.Instance.createSimObjectFIFO.Enqueue(newAc);
-                                simconnect.AICreateParkedATCAircraft(newAc.title, newAc.callsign, ainfo_2.icao, MainDialog.DATA_REQUESTS.CREATE_SIMAI_AIRCRAFT);
+                                simconnect.AICreateParkedATCAircraft(newAc.title, newAc.callsign, arrivalAirport.icao, MainDialog.DATA_REQUESTS.CREATE_SIMAI_AIRCRAFT);
                                 if (Definitions.logCreates)
                                 {
                                     profile.logIt("CreatePlaneParked: " + newAc.icao24 + " " + newAc.callsign + " " + newAc.fromICAO.Substring(0, 4) + " " + newAc.toICAO.Substring(0, 4));
@@ -380,8 +378,8 @@ namespace BellaRia
                             Random r = new Random();
                             alt = 20000 + r.Next(20000);
                         }
-                        double d_source = GeoCalc.distanceFeet(newAc.startLoc, ainfo_1.MyLocation);
-                        double d_dest = GeoCalc.distanceFeet(newAc.startLoc, ainfo_2.MyLocation);
+                        double d_source = GeoCalc.distanceFeet(newAc.startLoc, departureAirport.MyLocation);
+                        double d_dest = GeoCalc.distanceFeet(newAc.startLoc, arrivalAirport.MyLocation);
                         double d_flight = (d_source + d_dest) / Definitions.NmInFeet;
                         // Flights of up to 280 nm cruise at roughly 1000 ft per 7 nm, e.g. 140 nm
                         // -> 20000 ft; a zero distance gives 0 ft.
@@ -411,7 +409,7 @@ namespace BellaRia
                         }
                         // get it to next thousand feet
                         alt = Convert.ToInt32(Convert.ToDouble(alt) / 1000d) * 1000;
-                        newAc.aifp = new AiFlightPlan(ainfo_1.icao, ainfo_1.latitude, ainfo_1.longitude, ainfo_2.icao, ainfo_2.latitude, ainfo_2.longitude, alt);
+                        newAc.aifp = new AiFlightPlan(departureAirport.icao, departureAirport.latitude, departureAirport.longitude, arrivalAirport.icao, arrivalAirport.latitude, arrivalAirport.longitude, alt);
 
                         // addjust aiplan to our current position
                         if (profile.mode == OPERATION_MODE.SIMAI)
@@ -424,8 +422,8 @@ namespace BellaRia
                                 // turn back to the airport.
                                 if (d_source < 35 * Definitions.NmInFeet)
                                 {
-                                    double heading = GeoCalc.degreeBearing(ainfo_1.MyLocation, newAc.startLoc);
-                                    GeoLocation geoLoc_1 = GeoCalc.FindPointAtDistanceFrom(ainfo_1.MyLocation, heading, 40);
+                                    double heading = GeoCalc.degreeBearing(departureAirport.MyLocation, newAc.startLoc);
+                                    GeoLocation geoLoc_1 = GeoCalc.FindPointAtDistanceFrom(departureAirport.MyLocation, heading, 40);
                                     newAc.aifp.waypoints.Add(geoLoc_1);
                                 }
                                 newAc.aifp.waypoints.Add(newAc.startLoc);
@@ -433,8 +431,8 @@ namespace BellaRia
                                 // on the aircraft side is added, giving an approach leg.
                                 if (d_dest > 80 * Definitions.NmInFeet)
                                 {
-                                    double heading = GeoCalc.degreeBearing(ainfo_2.MyLocation, newAc.startLoc);
-                                    GeoLocation geoLoc_2 = GeoCalc.FindPointAtDistanceFrom(ainfo_2.MyLocation, heading, 60);
+                                    double heading = GeoCalc.degreeBearing(arrivalAirport.MyLocation, newAc.startLoc);
+                                    GeoLocation geoLoc_2 = GeoCalc.FindPointAtDistanceFrom(arrivalAirport.MyLocation, heading, 60);
                                     newAc.aifp.waypoints.Add(geoLoc_2);
                                 }
                             }
@@ -759,20 +757,20 @@ namespace BellaRia
                 {
                     // do we find a hub (we want to be military)
                     int dist = rnd.Next(300, 500);
-                    AirportInformation ainfo_2 = profile.rwDB.GetRandomHubInBox(aiac.startLoc, dist, 150, 100, true);
-                    if (ainfo_2 != null)
+                    AirportInformation arrivalAirport = profile.rwDB.GetRandomHubInBox(aiac.startLoc, dist, 150, 100, true);
+                    if (arrivalAirport != null)
                     {
                         aiac.trafficState = TRAFFICSTATE.ENROUTE;
                         aiac.airline = Definitions.milCode;
-                        aiac.toICAO = ainfo_2.icao;
+                        aiac.toICAO = arrivalAirport.icao;
                         aiac.toDescription = profile.GetAirportDescriptionForIcao(aiac.toICAO);
                         aiac.aifp = new AiFlightPlan(apinfo.icao, apinfo.latitude, apinfo.longitude,
-                            ainfo_2.icao, ainfo_2.latitude, ainfo_2.longitude, 25000 + rnd.Next(15000));
-                        double heading = GeoCalc.degreeBearing(apinfo.MyLocation, ainfo_2.MyLocation);
+                            arrivalAirport.icao, arrivalAirport.latitude, arrivalAirport.longitude, 25000 + rnd.Next(15000));
+                        double heading = GeoCalc.degreeBearing(apinfo.MyLocation, arrivalAirport.MyLocation);
                         GeoLocation loc = GeoCalc.FindPointAtDistanceFrom(apinfo.MyLocation, heading, 40);
                         aiac.aifp.waypoints.Add(loc);
-                        heading = GeoCalc.degreeBearing(ainfo_2.MyLocation, aiac.startLoc);
-                        loc = GeoCalc.FindPointAtDistanceFrom(ainfo_2.MyLocation, heading, 60);
+                        heading = GeoCalc.degreeBearing(arrivalAirport.MyLocation, aiac.startLoc);
+                        loc = GeoCalc.FindPointAtDistanceFrom(arrivalAirport.MyLocation, heading, 60);
                         aiac.aifp.waypoints.Add(loc);
                         aiac.aifp.writeIFRPlanToFile();
                         simconnect.AISetAircraftFlightPlan(aiac.objectId, aiac.aifp.flightPlanFile, MainDialog.DATA_REQUESTS.SET_FLIGHTPLAN);
@@ -791,21 +789,21 @@ namespace BellaRia
                 else // gen
                 {
                     // do we find a land_ap in range
-                    AirportInformation ainfo_2 = profile.rwDB.GetRandomGAAirfieldInBox(aiac.startLoc, 200f, 150f);
-                    if (ainfo_2 != null)
+                    AirportInformation arrivalAirport = profile.rwDB.GetRandomGAAirfieldInBox(aiac.startLoc, 200f, 150f);
+                    if (arrivalAirport != null)
                     {
                         aiac.trafficState = TRAFFICSTATE.ENROUTE;
                         aiac.airline = Definitions.privCode;
-                        aiac.toICAO = ainfo_2.icao;
+                        aiac.toICAO = arrivalAirport.icao;
                         aiac.toDescription = profile.GetAirportDescriptionForIcao(aiac.toICAO);
                         aiac.aifp = new AiFlightPlan(apinfo.icao, apinfo.latitude, apinfo.longitude,
-                            ainfo_2.icao, ainfo_2.latitude, ainfo_2.longitude, 5000+rnd.Next(10000));
-                        double heading = GeoCalc.degreeBearing(apinfo.MyLocation, ainfo_2.MyLocation);
+                            arrivalAirport.icao, arrivalAirport.latitude, arrivalAirport.longitude, 5000+rnd.Next(10000));
+                        double heading = GeoCalc.degreeBearing(apinfo.MyLocation, arrivalAirport.MyLocation);
                         GeoLocation loc = GeoCalc.FindPointAtDistanceFrom(apinfo.MyLocation, heading, 15);
                         loc.Altitude = aiac.aifp.cruiseAlt;
                         aiac.aifp.waypoints.Add(loc);
-                        heading = GeoCalc.degreeBearing(ainfo_2.MyLocation, aiac.startLoc);
-                        loc = GeoCalc.FindPointAtDistanceFrom(ainfo_2.MyLocation, heading, 40);
+                        heading = GeoCalc.degreeBearing(arrivalAirport.MyLocation, aiac.startLoc);
+                        loc = GeoCalc.FindPointAtDistanceFrom(arrivalAirport.MyLocation, heading, 40);
                         loc.Altitude = aiac.aifp.cruiseAlt;
                         aiac.aifp.waypoints.Add(loc);
                         // A sloped departure is flown by explicit waypoints: taxi route, runway
@@ -1135,18 +1133,18 @@ namespace BellaRia
                 {
                     // do we find a hub (may be also civillian for national guard, police ect)
                     int dist = rnd.Next(300,500);
-                    AirportInformation ainfo_2 = profile.rwDB.GetRandomHubInBox(aiac.startLoc, dist, 150, 100, true);
-                    if (ainfo_2 != null)
+                    AirportInformation departureAirport = profile.rwDB.GetRandomHubInBox(aiac.startLoc, dist, 150, 100, true);
+                    if (departureAirport != null)
                     {
                         aiac.airline = Definitions.milCode;
-                        aiac.fromICAO = ainfo_2.icao;
+                        aiac.fromICAO = departureAirport.icao;
                         aiac.fromDescription = profile.GetAirportDescriptionForIcao(aiac.fromICAO);
                         aiac.toICAO = apinfo.icao;
                         aiac.toDescription = profile.GetAirportDescriptionForIcao(aiac.toICAO);
-                        aiac.aifp = new AiFlightPlan(ainfo_2.icao, ainfo_2.latitude, ainfo_2.longitude,
+                        aiac.aifp = new AiFlightPlan(departureAirport.icao, departureAirport.latitude, departureAirport.longitude,
                             apinfo.icao, apinfo.latitude, apinfo.longitude, 25000 + rnd.Next(15000));
-                        double distance = GeoCalc.distanceFeet(apinfo.MyLocation, ainfo_2.MyLocation) / Definitions.NmInFeet;
-                        double heading = GeoCalc.degreeBearing(apinfo.MyLocation, ainfo_2.MyLocation);
+                        double distance = GeoCalc.distanceFeet(apinfo.MyLocation, departureAirport.MyLocation) / Definitions.NmInFeet;
+                        double heading = GeoCalc.degreeBearing(apinfo.MyLocation, departureAirport.MyLocation);
                         if (distance > profile.RadarRange)
                         {
                             distance = profile.RadarRange;
@@ -1171,18 +1169,18 @@ namespace BellaRia
                 else
                 {
                     // do we find a land_ap in range
-                    AirportInformation ainfo_2 = profile.rwDB.GetRandomGAAirfieldInBox(aiac.startLoc, 200f, 150f);
-                    if (ainfo_2 != null)
+                    AirportInformation departureAirport = profile.rwDB.GetRandomGAAirfieldInBox(aiac.startLoc, 200f, 150f);
+                    if (departureAirport != null)
                     {
                         aiac.airline = Definitions.privCode;
-                        aiac.fromICAO = ainfo_2.icao;
+                        aiac.fromICAO = departureAirport.icao;
                         aiac.fromDescription = profile.GetAirportDescriptionForIcao(aiac.fromICAO);
                         aiac.toICAO = apinfo.icao;
                         aiac.toDescription = profile.GetAirportDescriptionForIcao(aiac.toICAO);
-                        aiac.aifp = new AiFlightPlan(ainfo_2.icao, ainfo_2.latitude, ainfo_2.longitude,
+                        aiac.aifp = new AiFlightPlan(departureAirport.icao, departureAirport.latitude, departureAirport.longitude,
                             apinfo.icao, apinfo.latitude, apinfo.longitude, 5000 + rnd.Next(10000));
-                        double distance = GeoCalc.distanceFeet(apinfo.MyLocation, ainfo_2.MyLocation) / Definitions.NmInFeet;
-                        double heading = GeoCalc.degreeBearing(apinfo.MyLocation, ainfo_2.MyLocation);
+                        double distance = GeoCalc.distanceFeet(apinfo.MyLocation, departureAirport.MyLocation) / Definitions.NmInFeet;
+                        double heading = GeoCalc.degreeBearing(apinfo.MyLocation, departureAirport.MyLocation);
                         if (distance > profile.RadarRange)
                         {
                             distance = profile.RadarRange;
@@ -3153,8 +3151,8 @@ namespace BellaRia
         {
             try
             {
-                string destinationIcao = newAc.fromICAO;
-                string originIcao = newAc.toICAO;
+                string departureIcao = newAc.fromICAO;
+                string arrivalIcao = newAc.toICAO;
                 // calculate the reverse heading
                 double reverseHeading = newAc.heading - 180;
                 if (reverseHeading < 0)
@@ -3162,27 +3160,27 @@ namespace BellaRia
                     reverseHeading = reverseHeading + 360;
                 }
                 double offset2 = 0d;
-                AirportInformation ainfo_1 = profile.rwDB.GetAirport(destinationIcao);
+                AirportInformation departureAirport = profile.rwDB.GetAirport(departureIcao);
                 if (newAc.range == 0)
                 {
                     newAc.range = 2000;
                     newAc.runwayLength = 6000;
                 }
                 // we don't know either airport. At least one required to create the plane
-                if (ainfo_1 == null && (newAc.range > 0))
+                if (departureAirport == null && (newAc.range > 0))
                 {
                     if (newAc.verticalSpeed > 1000)
                     {
                         double multi_1 = newAc.altitude / 30000d * 100;
                         GeoLocation geoLoc_1 = GeoCalc.FindPointAtDistanceFrom(newAc.startLoc, reverseHeading, multi_1);
-                        ainfo_1 = profile.rwDB.GetClosestHub(geoLoc_1, 2000, newAc.runwayLength);
+                        departureAirport = profile.rwDB.GetClosestHub(geoLoc_1, 2000, newAc.runwayLength);
                     }
                     else if (newAc.verticalSpeed < -1000)
                     {
                         // we don't know where we are coming from, so our only known destination is in range of the aircraft
                         double nmDistance = rnd.Next(Convert.ToInt32(newAc.range * 0.25), Convert.ToInt32(newAc.range * 0.75));
                         GeoLocation geoLoc_1 = GeoCalc.FindPointAtDistanceFrom(newAc.startLoc, reverseHeading, nmDistance);
-                        ainfo_1 = profile.rwDB.GetClosestHub(geoLoc_1, 2000, newAc.runwayLength);
+                        departureAirport = profile.rwDB.GetClosestHub(geoLoc_1, 2000, newAc.runwayLength);
                     }
                     else
                     {
@@ -3191,52 +3189,52 @@ namespace BellaRia
                         double minRange = rnd.Next(Math.Min(50, maxRange), maxRange);
                         offset2 = maxRange - minRange;
                         GeoLocation geoLoc_1 = GeoCalc.FindPointAtDistanceFrom(newAc.startLoc, reverseHeading, minRange);
-                        ainfo_1 = profile.rwDB.GetClosestHub(geoLoc_1, 2000, newAc.runwayLength);
+                        departureAirport = profile.rwDB.GetClosestHub(geoLoc_1, 2000, newAc.runwayLength);
                     }
-                    if (ainfo_1 == null)
+                    if (departureAirport == null)
                     {
-                        ainfo_1 = profile.rwDB.GetHubInBox(newAc.startLoc, newAc.range, newAc.range * 0.5, newAc.runwayLength, false);
+                        departureAirport = profile.rwDB.GetHubInBox(newAc.startLoc, newAc.range, newAc.range * 0.5, newAc.runwayLength, false);
                     }
                 }
-                if (ainfo_1 != null)
+                if (departureAirport != null)
                 {
-                    newAc.fromICAO = ainfo_1.icao;
+                    newAc.fromICAO = departureAirport.icao;
                     newAc.fromDescription = profile.GetAirportDescriptionForIcao(newAc.fromICAO);
-                    AirportInformation ainfo_2 = profile.rwDB.GetAirport(originIcao);
+                    AirportInformation arrivalAirport = profile.rwDB.GetAirport(arrivalIcao);
                     // we know the origin but not the destination
-                    if (ainfo_2 == null)
+                    if (arrivalAirport == null)
                     {
                         if (newAc.verticalSpeed > 1000)
                         {
                             // we don't know where we are going, so our only departure is in range of the aircraft
                             double nmDistance = rnd.Next(Convert.ToInt32(newAc.range * 0.25), Convert.ToInt32(newAc.range * 0.75));
                             GeoLocation geoLoc_1 = GeoCalc.FindPointAtDistanceFrom(newAc.startLoc, newAc.heading, nmDistance);
-                            ainfo_2 = profile.rwDB.GetClosestHub(geoLoc_1, 2000, newAc.runwayLength);
+                            arrivalAirport = profile.rwDB.GetClosestHub(geoLoc_1, 2000, newAc.runwayLength);
                         }
                         else if (newAc.verticalSpeed < -1000)
                         {
                             double multi_1 = newAc.altitude / 30000d * 100;
                             // probaby in the wrong direction
                             GeoLocation geoLoc_1 = GeoCalc.FindPointAtDistanceFrom(newAc.startLoc, newAc.heading, multi_1);
-                            ainfo_2 = profile.rwDB.GetClosestHub(geoLoc_1, 200, newAc.runwayLength);
+                            arrivalAirport = profile.rwDB.GetClosestHub(geoLoc_1, 200, newAc.runwayLength);
                         }
                         else
                         {
                             GeoLocation geoLoc_1 = GeoCalc.FindPointAtDistanceFrom(newAc.startLoc, newAc.heading, offset2);
-                            ainfo_2 = profile.rwDB.GetClosestHub(geoLoc_1, 2000, newAc.runwayLength); // this will probably break because of the direction
+                            arrivalAirport = profile.rwDB.GetClosestHub(geoLoc_1, 2000, newAc.runwayLength); // this will probably break because of the direction
                         }
-                        if (ainfo_2 == null)
+                        if (arrivalAirport == null)
                         {
-                            ainfo_2 = profile.rwDB.GetHubInBox(newAc.startLoc, newAc.range, newAc.range * 0.5, newAc.runwayLength, false);
+                            arrivalAirport = profile.rwDB.GetHubInBox(newAc.startLoc, newAc.range, newAc.range * 0.5, newAc.runwayLength, false);
                         }
                     }
-                    if (ainfo_2 != null)
+                    if (arrivalAirport != null)
                     {
-                        newAc.toICAO = ainfo_2.icao;
+                        newAc.toICAO = arrivalAirport.icao;
                         newAc.toDescription = profile.GetAirportDescriptionForIcao(newAc.toICAO);
 
-                        newAc.aifp = new AiFlightPlan(ainfo_1.icao, ainfo_1.latitude, ainfo_1.longitude,
-                        ainfo_2.icao, ainfo_2.latitude, ainfo_2.longitude, Convert.ToInt32(newAc.startLoc.Altitude));
+                        newAc.aifp = new AiFlightPlan(departureAirport.icao, departureAirport.latitude, departureAirport.longitude,
+                        arrivalAirport.icao, arrivalAirport.latitude, arrivalAirport.longitude, Convert.ToInt32(newAc.startLoc.Altitude));
                         newAc.aifp.waypoints.Add(newAc.startLoc);
                         newAc.aifp.writeIFRPlanToFile();
                         simconnect.AISetAircraftFlightPlan(newAc.objectId, newAc.aifp.flightPlanFile, MainDialog.DATA_REQUESTS.SET_FLIGHTPLAN);
@@ -3254,11 +3252,11 @@ namespace BellaRia
         {
             try
             {
-                string destinationIcao = existingAc.fromICAO;
-                string originIcao = existingAc.toICAO;
-                if (Definitions.logCreates) profile.logIt(DateTime.Now.ToString("HH:mm:ss") + " Update " + existingAc.callsign + " " + existingAc.originalFrom + " - " + existingAc.originalTo + " -> " + destinationIcao + " - " + originIcao);
-                existingAc.originalFrom = destinationIcao;
-                existingAc.originalTo = originIcao;
+                string departureIcao = existingAc.fromICAO;
+                string arrivalIcao = existingAc.toICAO;
+                if (Definitions.logCreates) profile.logIt(DateTime.Now.ToString("HH:mm:ss") + " Update " + existingAc.callsign + " " + existingAc.originalFrom + " - " + existingAc.originalTo + " -> " + departureIcao + " - " + arrivalIcao);
+                existingAc.originalFrom = departureIcao;
+                existingAc.originalTo = arrivalIcao;
                 // calculate the reverse heading
                 double reverseHeading = existingAc.heading - 180;
                 if (reverseHeading < 0)
@@ -3266,10 +3264,10 @@ namespace BellaRia
                     reverseHeading = reverseHeading + 360;
                 }
                 double offset2 = 0d;
-                AirportInformation ainfo_1 = profile.rwDB.GetAirport(destinationIcao);
-                if(profile.Datasource == DATASOURCE.REALTRAFFIC && ainfo_1 == null)
+                AirportInformation departureAirport = profile.rwDB.GetAirport(departureIcao);
+                if(profile.Datasource == DATASOURCE.REALTRAFFIC && departureAirport == null)
                 {
-                    if (destinationIcao != null && destinationIcao.Length >= 4)
+                    if (departureIcao != null && departureIcao.Length >= 4)
                     {
                         existingAc.overrideAirports = true;
                     }
@@ -3280,20 +3278,20 @@ namespace BellaRia
                     existingAc.runwayLength = 6000;
                 }
                 // we don't know either airport. At least one required to create the plane
-                if (ainfo_1 == null && (profile.AllowArtificialAi) && existingAc.range > 0)
+                if (departureAirport == null && (profile.AllowArtificialAi) && existingAc.range > 0)
                 {
                     if (existingAc.verticalSpeed > 1000)
                     {
                         double multi_1 = existingAc.altitude / 30000d * 100;
                         GeoLocation geoLoc_1 = GeoCalc.FindPointAtDistanceFrom(existingAc.currentLoc, reverseHeading, multi_1);
-                        ainfo_1 = profile.rwDB.GetClosestHub(geoLoc_1, 2000, existingAc.runwayLength);
+                        departureAirport = profile.rwDB.GetClosestHub(geoLoc_1, 2000, existingAc.runwayLength);
                     }
                     else if (existingAc.verticalSpeed < -1000)
                     {
                         // we don't know where we are coming from, so our only known destination is in range of the aircraft
                         double nmDistance = rnd.Next(Convert.ToInt32(existingAc.range * 0.25), Convert.ToInt32(existingAc.range * 0.75));
                         GeoLocation geoLoc_1 = GeoCalc.FindPointAtDistanceFrom(existingAc.currentLoc, reverseHeading, nmDistance);
-                        ainfo_1 = profile.rwDB.GetClosestHub(geoLoc_1, 2000, existingAc.runwayLength);
+                        departureAirport = profile.rwDB.GetClosestHub(geoLoc_1, 2000, existingAc.runwayLength);
                     }
                     else
                     {
@@ -3302,66 +3300,66 @@ namespace BellaRia
                         double minRange = rnd.Next(Math.Min(50, maxRange), maxRange);
                         offset2 = maxRange - minRange;
                         GeoLocation geoLoc_1 = GeoCalc.FindPointAtDistanceFrom(existingAc.currentLoc, reverseHeading, minRange);
-                        ainfo_1 = profile.rwDB.GetClosestHub(geoLoc_1, 2000, existingAc.runwayLength);
+                        departureAirport = profile.rwDB.GetClosestHub(geoLoc_1, 2000, existingAc.runwayLength);
                     }
-                    if (ainfo_1 == null)
+                    if (departureAirport == null)
                     {
-                        ainfo_1 = profile.rwDB.GetHubInBox(existingAc.currentLoc, existingAc.range, existingAc.range * 0.5, existingAc.runwayLength, false);
+                        departureAirport = profile.rwDB.GetHubInBox(existingAc.currentLoc, existingAc.range, existingAc.range * 0.5, existingAc.runwayLength, false);
                     }
                 }
-                if (ainfo_1 != null)
+                if (departureAirport != null)
                 {
-                    existingAc.fromICAO = ainfo_1.icao;
+                    existingAc.fromICAO = departureAirport.icao;
                     existingAc.fromDescription = profile.GetAirportDescriptionForIcao(existingAc.fromICAO);
-                    AirportInformation ainfo_2 = profile.rwDB.GetAirport(originIcao);
+                    AirportInformation arrivalAirport = profile.rwDB.GetAirport(arrivalIcao);
                     // we know the origin but not the destination
-                    if(profile.Datasource == DATASOURCE.REALTRAFFIC && ainfo_2 == null)
+                    if(profile.Datasource == DATASOURCE.REALTRAFFIC && arrivalAirport == null)
                     {
-                        if (originIcao != null && originIcao.Length >= 4)
+                        if (arrivalIcao != null && arrivalIcao.Length >= 4)
                         {
                             existingAc.overrideAirports = true;
                         }
                     }
-                    if (ainfo_2 == null && (profile.AllowArtificialAi))
+                    if (arrivalAirport == null && (profile.AllowArtificialAi))
                     {
                         if (existingAc.verticalSpeed > 1000)
                         {
                             // we don't know where we are going, so our only departure is in range of the aircraft
                             double nmDistance = rnd.Next(Convert.ToInt32(existingAc.range * 0.25), Convert.ToInt32(existingAc.range * 0.75));
                             GeoLocation geoLoc_1 = GeoCalc.FindPointAtDistanceFrom(existingAc.currentLoc, existingAc.heading, nmDistance);
-                            ainfo_2 = profile.rwDB.GetClosestHub(geoLoc_1, 2000, existingAc.runwayLength);
+                            arrivalAirport = profile.rwDB.GetClosestHub(geoLoc_1, 2000, existingAc.runwayLength);
                         }
                         else if (existingAc.verticalSpeed < -1000)
                         {
                             double multi_1 = existingAc.altitude / 30000d * 100;
                             // probaby in the wrong direction
                             GeoLocation geoLoc_1 = GeoCalc.FindPointAtDistanceFrom(existingAc.currentLoc, existingAc.heading, multi_1);
-                            ainfo_2 = profile.rwDB.GetClosestHub(geoLoc_1, 200, existingAc.runwayLength);
+                            arrivalAirport = profile.rwDB.GetClosestHub(geoLoc_1, 200, existingAc.runwayLength);
                         }
                         else
                         {
                             GeoLocation geoLoc_1 = GeoCalc.FindPointAtDistanceFrom(existingAc.currentLoc, existingAc.heading, offset2);
-                            ainfo_2 = profile.rwDB.GetClosestHub(geoLoc_1, 2000, existingAc.runwayLength); // this will probably break because of the direction
+                            arrivalAirport = profile.rwDB.GetClosestHub(geoLoc_1, 2000, existingAc.runwayLength); // this will probably break because of the direction
                         }
-                        if (ainfo_2 == null)
+                        if (arrivalAirport == null)
                         {
-                            ainfo_2 = profile.rwDB.GetHubInBox(existingAc.currentLoc, existingAc.range, existingAc.range * 0.5, existingAc.runwayLength, false);
+                            arrivalAirport = profile.rwDB.GetHubInBox(existingAc.currentLoc, existingAc.range, existingAc.range * 0.5, existingAc.runwayLength, false);
                         }
                     }
-                    if (ainfo_2 != null)
+                    if (arrivalAirport != null)
                     {
                         if (Definitions.logCreates) profile.logIt("plan <" + existingAc.title + "> <" + existingAc.callsign + ">");
-                        existingAc.fromICAO = ainfo_1.icao;
+                        existingAc.fromICAO = departureAirport.icao;
                         existingAc.fromDescription = profile.GetAirportDescriptionForIcao(existingAc.fromICAO);
-                        existingAc.toICAO = ainfo_2.icao;
+                        existingAc.toICAO = arrivalAirport.icao;
                         existingAc.toDescription = profile.GetAirportDescriptionForIcao(existingAc.toICAO);
                         int alt = Convert.ToInt32(existingAc.currentLoc.Altitude);
-                        existingAc.aifp = new AiFlightPlan(ainfo_1.icao, ainfo_1.latitude, ainfo_1.longitude,
-                            ainfo_2.icao, ainfo_2.latitude, ainfo_2.longitude, alt);
+                        existingAc.aifp = new AiFlightPlan(departureAirport.icao, departureAirport.latitude, departureAirport.longitude,
+                            arrivalAirport.icao, arrivalAirport.latitude, arrivalAirport.longitude, alt);
 
                         // addjust aiplan to our current position
-                        double d_source = GeoCalc.distanceFeet(existingAc.currentLoc, ainfo_1.MyLocation);
-                        double d_dest = GeoCalc.distanceFeet(existingAc.currentLoc, ainfo_2.MyLocation);
+                        double d_source = GeoCalc.distanceFeet(existingAc.currentLoc, departureAirport.MyLocation);
+                        double d_dest = GeoCalc.distanceFeet(existingAc.currentLoc, arrivalAirport.MyLocation);
                         if (profile.mode == OPERATION_MODE.SIMAI)
                         {
                             if (profile.RouteType == 0 || Definitions.Instance.Datasource == DATASOURCE.OPENSKY)
@@ -3369,8 +3367,8 @@ namespace BellaRia
                                 existingAc.aifp.waypoints.Clear();
                                 if (d_source < 35 * Definitions.NmInFeet)
                                 {
-                                    double heading = GeoCalc.degreeBearing(ainfo_1.MyLocation, existingAc.currentLoc);
-                                    GeoLocation geoLoc_1 = GeoCalc.FindPointAtDistanceFrom(ainfo_1.MyLocation, heading, 40);
+                                    double heading = GeoCalc.degreeBearing(departureAirport.MyLocation, existingAc.currentLoc);
+                                    GeoLocation geoLoc_1 = GeoCalc.FindPointAtDistanceFrom(departureAirport.MyLocation, heading, 40);
                                     existingAc.aifp.waypoints.Add(geoLoc_1);
                                 }
                                 existingAc.aifp.waypoints.Add(existingAc.currentLoc);
@@ -3379,8 +3377,8 @@ namespace BellaRia
                                 existingAc.aifp.fpPos = Convert.ToDouble(existingAc.aifp.waypoints.Count);
                                 if (d_dest > 80 * Definitions.NmInFeet)
                                 {
-                                    double heading = GeoCalc.degreeBearing(ainfo_2.MyLocation, existingAc.currentLoc);
-                                    GeoLocation geoLoc_2 = GeoCalc.FindPointAtDistanceFrom(ainfo_2.MyLocation, heading, 60);
+                                    double heading = GeoCalc.degreeBearing(arrivalAirport.MyLocation, existingAc.currentLoc);
+                                    GeoLocation geoLoc_2 = GeoCalc.FindPointAtDistanceFrom(arrivalAirport.MyLocation, heading, 60);
                                     existingAc.aifp.waypoints.Add(geoLoc_2);
                                 }
                             }
