@@ -251,16 +251,16 @@ namespace BellaRia
                     // altitude/30000*100 nm, e.g. 15000 ft -> 50 nm back.
                     if (newAc.verticalSpeed > 1000)
                     {
-                        double multi_1 = newAc.altitude / 30000d * 100;
-                        GeoLocation geoLoc_1 = GeoCalc.FindPointAtDistanceFrom(newAc.startLoc, reverseHeading, multi_1);
-                        departureAirport = profile.rwDB.GetClosestHub(geoLoc_1, 2000, newAc.runwayLength);
+                        double nmDistance = newAc.altitude / 30000d * 100;
+                        GeoLocation searchPoint = GeoCalc.FindPointAtDistanceFrom(newAc.startLoc, reverseHeading, nmDistance);
+                        departureAirport = profile.rwDB.GetClosestHub(searchPoint, 2000, newAc.runwayLength);
                     }
                     else if (newAc.verticalSpeed < -1000)
                     {
                         // we don't know where we are coming from, so our only known destination is in range of the aircraft
                         double nmDistance = rnd.Next(Convert.ToInt32(newAc.range * 0.25), Convert.ToInt32(newAc.range * 0.75));
-                        GeoLocation geoLoc_1 = GeoCalc.FindPointAtDistanceFrom(newAc.startLoc, reverseHeading, nmDistance);
-                        departureAirport = profile.rwDB.GetClosestHub(geoLoc_1, 2000, newAc.runwayLength);
+                        GeoLocation searchPoint = GeoCalc.FindPointAtDistanceFrom(newAc.startLoc, reverseHeading, nmDistance);
+                        departureAirport = profile.rwDB.GetClosestHub(searchPoint, 2000, newAc.runwayLength);
                     }
                     else
                     {
@@ -271,8 +271,8 @@ namespace BellaRia
                         // offset if possible below 50nm
                         double minRange = rnd.Next(Math.Min(50, maxRange), maxRange);
                         offset2 = maxRange - minRange;
-                        GeoLocation geoLoc_1 = GeoCalc.FindPointAtDistanceFrom(newAc.startLoc, reverseHeading, minRange);
-                        departureAirport = profile.rwDB.GetClosestHub(geoLoc_1, 2000, newAc.runwayLength);
+                        GeoLocation searchPoint = GeoCalc.FindPointAtDistanceFrom(newAc.startLoc, reverseHeading, minRange);
+                        departureAirport = profile.rwDB.GetClosestHub(searchPoint, 2000, newAc.runwayLength);
                     }
                     if (departureAirport == null)
                     {
@@ -297,27 +297,27 @@ namespace BellaRia
                         {
                             // we don't know where we are going, so our only departure is in range of the aircraft
                             double nmDistance = rnd.Next(Convert.ToInt32(newAc.range * 0.25), Convert.ToInt32(newAc.range * 0.75));
-                            GeoLocation geoLoc_1 = GeoCalc.FindPointAtDistanceFrom(newAc.startLoc, newAc.heading, nmDistance);
-                            arrivalAirport = profile.rwDB.GetClosestHub(geoLoc_1, 2000, newAc.runwayLength);
+                            GeoLocation searchPoint = GeoCalc.FindPointAtDistanceFrom(newAc.startLoc, newAc.heading, nmDistance);
+                            arrivalAirport = profile.rwDB.GetClosestHub(searchPoint, 2000, newAc.runwayLength);
                         }
                         else if (newAc.verticalSpeed < -1000)
                         {
                             // When descending, the destination is assumed ahead at
                             // altitude/30000*100 nm, e.g. 9000 ft -> 30 nm.
-                            double multi_1 = newAc.altitude / 30000d * 100;
+                            double nmDistance = newAc.altitude / 30000d * 100;
                             // probaby in the wrong direction
-                            GeoLocation geoLoc_1 = GeoCalc.FindPointAtDistanceFrom(newAc.startLoc, newAc.heading, multi_1);
+                            GeoLocation searchPoint = GeoCalc.FindPointAtDistanceFrom(newAc.startLoc, newAc.heading, nmDistance);
                             // This search uses 200 instead of 2000 as its second argument, unlike
                             // the other hub lookups.
-                            arrivalAirport = profile.rwDB.GetClosestHub(geoLoc_1, 200, newAc.runwayLength);
+                            arrivalAirport = profile.rwDB.GetClosestHub(searchPoint, 200, newAc.runwayLength);
                         }
                         else
                         {
                             // With level flight the destination search uses the leftover offset2
                             // from the origin search; it is 0 when the origin came from the
                             // database, so the point is the aircraft itself.
-                            GeoLocation geoLoc_1 = GeoCalc.FindPointAtDistanceFrom(newAc.startLoc, newAc.heading, offset2);
-                            arrivalAirport = profile.rwDB.GetClosestHub(geoLoc_1, 2000, newAc.runwayLength); // this will probably break because of the direction
+                            GeoLocation searchPoint = GeoCalc.FindPointAtDistanceFrom(newAc.startLoc, newAc.heading, offset2);
+                            arrivalAirport = profile.rwDB.GetClosestHub(searchPoint, 2000, newAc.runwayLength); // this will probably break because of the direction
                         }
                         if (arrivalAirport == null)
                         {
@@ -423,8 +423,8 @@ namespace BellaRia
                                 if (d_source < 35 * Definitions.NmInFeet)
                                 {
                                     double heading = GeoCalc.degreeBearing(departureAirport.MyLocation, newAc.startLoc);
-                                    GeoLocation geoLoc_1 = GeoCalc.FindPointAtDistanceFrom(departureAirport.MyLocation, heading, 40);
-                                    newAc.aifp.waypoints.Add(geoLoc_1);
+                                    GeoLocation departureFix = GeoCalc.FindPointAtDistanceFrom(departureAirport.MyLocation, heading, 40);
+                                    newAc.aifp.waypoints.Add(departureFix);
                                 }
                                 newAc.aifp.waypoints.Add(newAc.startLoc);
                                 // If the destination is more than 80 nm away a fix 60 nm before it
@@ -432,8 +432,8 @@ namespace BellaRia
                                 if (d_dest > 80 * Definitions.NmInFeet)
                                 {
                                     double heading = GeoCalc.degreeBearing(arrivalAirport.MyLocation, newAc.startLoc);
-                                    GeoLocation geoLoc_2 = GeoCalc.FindPointAtDistanceFrom(arrivalAirport.MyLocation, heading, 60);
-                                    newAc.aifp.waypoints.Add(geoLoc_2);
+                                    GeoLocation approachFix = GeoCalc.FindPointAtDistanceFrom(arrivalAirport.MyLocation, heading, 60);
+                                    newAc.aifp.waypoints.Add(approachFix);
                                 }
                             }
                         }
@@ -3171,16 +3171,16 @@ namespace BellaRia
                 {
                     if (newAc.verticalSpeed > 1000)
                     {
-                        double multi_1 = newAc.altitude / 30000d * 100;
-                        GeoLocation geoLoc_1 = GeoCalc.FindPointAtDistanceFrom(newAc.startLoc, reverseHeading, multi_1);
-                        departureAirport = profile.rwDB.GetClosestHub(geoLoc_1, 2000, newAc.runwayLength);
+                        double nmDistance = newAc.altitude / 30000d * 100;
+                        GeoLocation searchPoint = GeoCalc.FindPointAtDistanceFrom(newAc.startLoc, reverseHeading, nmDistance);
+                        departureAirport = profile.rwDB.GetClosestHub(searchPoint, 2000, newAc.runwayLength);
                     }
                     else if (newAc.verticalSpeed < -1000)
                     {
                         // we don't know where we are coming from, so our only known destination is in range of the aircraft
                         double nmDistance = rnd.Next(Convert.ToInt32(newAc.range * 0.25), Convert.ToInt32(newAc.range * 0.75));
-                        GeoLocation geoLoc_1 = GeoCalc.FindPointAtDistanceFrom(newAc.startLoc, reverseHeading, nmDistance);
-                        departureAirport = profile.rwDB.GetClosestHub(geoLoc_1, 2000, newAc.runwayLength);
+                        GeoLocation searchPoint = GeoCalc.FindPointAtDistanceFrom(newAc.startLoc, reverseHeading, nmDistance);
+                        departureAirport = profile.rwDB.GetClosestHub(searchPoint, 2000, newAc.runwayLength);
                     }
                     else
                     {
@@ -3188,8 +3188,8 @@ namespace BellaRia
                         // offset if possible below 50nm
                         double minRange = rnd.Next(Math.Min(50, maxRange), maxRange);
                         offset2 = maxRange - minRange;
-                        GeoLocation geoLoc_1 = GeoCalc.FindPointAtDistanceFrom(newAc.startLoc, reverseHeading, minRange);
-                        departureAirport = profile.rwDB.GetClosestHub(geoLoc_1, 2000, newAc.runwayLength);
+                        GeoLocation searchPoint = GeoCalc.FindPointAtDistanceFrom(newAc.startLoc, reverseHeading, minRange);
+                        departureAirport = profile.rwDB.GetClosestHub(searchPoint, 2000, newAc.runwayLength);
                     }
                     if (departureAirport == null)
                     {
@@ -3208,20 +3208,20 @@ namespace BellaRia
                         {
                             // we don't know where we are going, so our only departure is in range of the aircraft
                             double nmDistance = rnd.Next(Convert.ToInt32(newAc.range * 0.25), Convert.ToInt32(newAc.range * 0.75));
-                            GeoLocation geoLoc_1 = GeoCalc.FindPointAtDistanceFrom(newAc.startLoc, newAc.heading, nmDistance);
-                            arrivalAirport = profile.rwDB.GetClosestHub(geoLoc_1, 2000, newAc.runwayLength);
+                            GeoLocation searchPoint = GeoCalc.FindPointAtDistanceFrom(newAc.startLoc, newAc.heading, nmDistance);
+                            arrivalAirport = profile.rwDB.GetClosestHub(searchPoint, 2000, newAc.runwayLength);
                         }
                         else if (newAc.verticalSpeed < -1000)
                         {
-                            double multi_1 = newAc.altitude / 30000d * 100;
+                            double nmDistance = newAc.altitude / 30000d * 100;
                             // probaby in the wrong direction
-                            GeoLocation geoLoc_1 = GeoCalc.FindPointAtDistanceFrom(newAc.startLoc, newAc.heading, multi_1);
-                            arrivalAirport = profile.rwDB.GetClosestHub(geoLoc_1, 200, newAc.runwayLength);
+                            GeoLocation searchPoint = GeoCalc.FindPointAtDistanceFrom(newAc.startLoc, newAc.heading, nmDistance);
+                            arrivalAirport = profile.rwDB.GetClosestHub(searchPoint, 200, newAc.runwayLength);
                         }
                         else
                         {
-                            GeoLocation geoLoc_1 = GeoCalc.FindPointAtDistanceFrom(newAc.startLoc, newAc.heading, offset2);
-                            arrivalAirport = profile.rwDB.GetClosestHub(geoLoc_1, 2000, newAc.runwayLength); // this will probably break because of the direction
+                            GeoLocation searchPoint = GeoCalc.FindPointAtDistanceFrom(newAc.startLoc, newAc.heading, offset2);
+                            arrivalAirport = profile.rwDB.GetClosestHub(searchPoint, 2000, newAc.runwayLength); // this will probably break because of the direction
                         }
                         if (arrivalAirport == null)
                         {
@@ -3282,16 +3282,16 @@ namespace BellaRia
                 {
                     if (existingAc.verticalSpeed > 1000)
                     {
-                        double multi_1 = existingAc.altitude / 30000d * 100;
-                        GeoLocation geoLoc_1 = GeoCalc.FindPointAtDistanceFrom(existingAc.currentLoc, reverseHeading, multi_1);
-                        departureAirport = profile.rwDB.GetClosestHub(geoLoc_1, 2000, existingAc.runwayLength);
+                        double nmDistance = existingAc.altitude / 30000d * 100;
+                        GeoLocation searchPoint = GeoCalc.FindPointAtDistanceFrom(existingAc.currentLoc, reverseHeading, nmDistance);
+                        departureAirport = profile.rwDB.GetClosestHub(searchPoint, 2000, existingAc.runwayLength);
                     }
                     else if (existingAc.verticalSpeed < -1000)
                     {
                         // we don't know where we are coming from, so our only known destination is in range of the aircraft
                         double nmDistance = rnd.Next(Convert.ToInt32(existingAc.range * 0.25), Convert.ToInt32(existingAc.range * 0.75));
-                        GeoLocation geoLoc_1 = GeoCalc.FindPointAtDistanceFrom(existingAc.currentLoc, reverseHeading, nmDistance);
-                        departureAirport = profile.rwDB.GetClosestHub(geoLoc_1, 2000, existingAc.runwayLength);
+                        GeoLocation searchPoint = GeoCalc.FindPointAtDistanceFrom(existingAc.currentLoc, reverseHeading, nmDistance);
+                        departureAirport = profile.rwDB.GetClosestHub(searchPoint, 2000, existingAc.runwayLength);
                     }
                     else
                     {
@@ -3299,8 +3299,8 @@ namespace BellaRia
                         // offset if possible below 50nm
                         double minRange = rnd.Next(Math.Min(50, maxRange), maxRange);
                         offset2 = maxRange - minRange;
-                        GeoLocation geoLoc_1 = GeoCalc.FindPointAtDistanceFrom(existingAc.currentLoc, reverseHeading, minRange);
-                        departureAirport = profile.rwDB.GetClosestHub(geoLoc_1, 2000, existingAc.runwayLength);
+                        GeoLocation searchPoint = GeoCalc.FindPointAtDistanceFrom(existingAc.currentLoc, reverseHeading, minRange);
+                        departureAirport = profile.rwDB.GetClosestHub(searchPoint, 2000, existingAc.runwayLength);
                     }
                     if (departureAirport == null)
                     {
@@ -3326,20 +3326,20 @@ namespace BellaRia
                         {
                             // we don't know where we are going, so our only departure is in range of the aircraft
                             double nmDistance = rnd.Next(Convert.ToInt32(existingAc.range * 0.25), Convert.ToInt32(existingAc.range * 0.75));
-                            GeoLocation geoLoc_1 = GeoCalc.FindPointAtDistanceFrom(existingAc.currentLoc, existingAc.heading, nmDistance);
-                            arrivalAirport = profile.rwDB.GetClosestHub(geoLoc_1, 2000, existingAc.runwayLength);
+                            GeoLocation searchPoint = GeoCalc.FindPointAtDistanceFrom(existingAc.currentLoc, existingAc.heading, nmDistance);
+                            arrivalAirport = profile.rwDB.GetClosestHub(searchPoint, 2000, existingAc.runwayLength);
                         }
                         else if (existingAc.verticalSpeed < -1000)
                         {
-                            double multi_1 = existingAc.altitude / 30000d * 100;
+                            double nmDistance = existingAc.altitude / 30000d * 100;
                             // probaby in the wrong direction
-                            GeoLocation geoLoc_1 = GeoCalc.FindPointAtDistanceFrom(existingAc.currentLoc, existingAc.heading, multi_1);
-                            arrivalAirport = profile.rwDB.GetClosestHub(geoLoc_1, 200, existingAc.runwayLength);
+                            GeoLocation searchPoint = GeoCalc.FindPointAtDistanceFrom(existingAc.currentLoc, existingAc.heading, nmDistance);
+                            arrivalAirport = profile.rwDB.GetClosestHub(searchPoint, 200, existingAc.runwayLength);
                         }
                         else
                         {
-                            GeoLocation geoLoc_1 = GeoCalc.FindPointAtDistanceFrom(existingAc.currentLoc, existingAc.heading, offset2);
-                            arrivalAirport = profile.rwDB.GetClosestHub(geoLoc_1, 2000, existingAc.runwayLength); // this will probably break because of the direction
+                            GeoLocation searchPoint = GeoCalc.FindPointAtDistanceFrom(existingAc.currentLoc, existingAc.heading, offset2);
+                            arrivalAirport = profile.rwDB.GetClosestHub(searchPoint, 2000, existingAc.runwayLength); // this will probably break because of the direction
                         }
                         if (arrivalAirport == null)
                         {
@@ -3368,8 +3368,8 @@ namespace BellaRia
                                 if (d_source < 35 * Definitions.NmInFeet)
                                 {
                                     double heading = GeoCalc.degreeBearing(departureAirport.MyLocation, existingAc.currentLoc);
-                                    GeoLocation geoLoc_1 = GeoCalc.FindPointAtDistanceFrom(departureAirport.MyLocation, heading, 40);
-                                    existingAc.aifp.waypoints.Add(geoLoc_1);
+                                    GeoLocation departureFix = GeoCalc.FindPointAtDistanceFrom(departureAirport.MyLocation, heading, 40);
+                                    existingAc.aifp.waypoints.Add(departureFix);
                                 }
                                 existingAc.aifp.waypoints.Add(existingAc.currentLoc);
                                 // fpPos points past the current-position waypoint so the plan
@@ -3378,8 +3378,8 @@ namespace BellaRia
                                 if (d_dest > 80 * Definitions.NmInFeet)
                                 {
                                     double heading = GeoCalc.degreeBearing(arrivalAirport.MyLocation, existingAc.currentLoc);
-                                    GeoLocation geoLoc_2 = GeoCalc.FindPointAtDistanceFrom(arrivalAirport.MyLocation, heading, 60);
-                                    existingAc.aifp.waypoints.Add(geoLoc_2);
+                                    GeoLocation approachFix = GeoCalc.FindPointAtDistanceFrom(arrivalAirport.MyLocation, heading, 60);
+                                    existingAc.aifp.waypoints.Add(approachFix);
                                 }
                             }
                         }
