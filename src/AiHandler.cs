@@ -1540,7 +1540,7 @@ namespace BellaRia
                     assignNameToAi(createdAi);
                 }
                 liveAI.Add(createdAi);
-                MainDialog.Instance.RemoveFromCreateBuffer(createdAi.icao24, (int)0);
+                MainDialog.Instance.RemoveFromCreateBuffer(createdAi.icao24, 0);
 
                 // if a matching static aircraft exists set the dispached offline owner to occupied
                 foreach (AiAircraft ac in staticAircraft)
@@ -2305,7 +2305,7 @@ namespace BellaRia
             // scalar factor 3.084 E6 M per (rad/s) , 300k upper, 5000ft=1,5km per rad/sec
 
             rate = (newPos.Altitude - oldPos.Altitude) / passedSeconds; // rate is in feet, converted to meters before applying the factor
-            newRate = LinearizeRate(Convert.ToInt32(Math.Sqrt(Math.Abs(rate * 0.3048 * flightsimVertFactor))));
+            newRate = LinearizeRate(Convert.ToInt32(Math.Sqrt(Math.Abs(rate * Definitions.FeetInMeters * flightsimVertFactor))));
             if (rate > 0)
             {
                 newRate = newRate * -1;
@@ -2322,7 +2322,7 @@ namespace BellaRia
                     simconnect.TransmitClientEvent(objectId, MainDialog.EVENTS.AXIS_SLEW_HEADING_SET,
                         EncodeInt(0), MainDialog.NOTIFICATION_GROUPS.GROUP_SLEW, SIMCONNECT_EVENT_FLAG.GROUPID_IS_PRIORITY);
                     simconnect.TransmitClientEvent(objectId, MainDialog.EVENTS.AXIS_SLEW_AHEAD_SET,
-                        EncodeInt((int)0), MainDialog.NOTIFICATION_GROUPS.GROUP_SLEW, SIMCONNECT_EVENT_FLAG.GROUPID_IS_PRIORITY);
+                        EncodeInt(0), MainDialog.NOTIFICATION_GROUPS.GROUP_SLEW, SIMCONNECT_EVENT_FLAG.GROUPID_IS_PRIORITY);
                     return;
                 }
             }
@@ -2355,7 +2355,7 @@ namespace BellaRia
                 return;
             }
             rate = distance / passedSeconds;
-            newRate = LinearizeRate(Convert.ToInt32(Math.Sqrt(Math.Abs(rate * 0.3048 * 45678))));
+            newRate = LinearizeRate(Convert.ToInt32(Math.Sqrt(Math.Abs(rate * Definitions.FeetInMeters * 45678))));
             // A negative forward rate is only kept when backwardAllowed; otherwise forward motion
             // stops rather than reversing.
             if (rate < 0)
@@ -2464,7 +2464,7 @@ namespace BellaRia
 
                 rate = dalt / passedSeconds; // rate is in feet, converted to meters before applying the factor
                 // takeoff more dampen less
-                newRate = LinearizeRate(Convert.ToInt32(Math.Sqrt(Math.Abs(rate * 0.3048 * flightsimVertFactor))));
+                newRate = LinearizeRate(Convert.ToInt32(Math.Sqrt(Math.Abs(rate * Definitions.FeetInMeters * flightsimVertFactor))));
                 // Only climbs of more than 5 feet are averaged over profile.VerticalAccuracy
                 // samples; anything else resets the vertical average to the new rate so level
                 // flight responds at once.
@@ -2511,7 +2511,7 @@ namespace BellaRia
                 double forward = Math.Cos(hdg_delta) * distance;
                 double sideways = Math.Sin(hdg_delta) * distance;
                 rate = forward / passedSeconds;
-                newRate = LinearizeRate(Convert.ToInt32(Math.Sqrt(Math.Abs(rate * 0.3048 * flightsimForwardFactor))));
+                newRate = LinearizeRate(Convert.ToInt32(Math.Sqrt(Math.Abs(rate * Definitions.FeetInMeters * flightsimForwardFactor))));
                 newRate = retSet.AverageValue(retSet.dampenForward, newRate, profile.ForwardAccuracy);
                 // Going backwards is only honoured when backwardAllowed; otherwise forward rate is
                 // held at zero.
@@ -2533,7 +2533,7 @@ namespace BellaRia
 
 
                 rate = sideways / passedSeconds;
-                newRate = LinearizeRate(Convert.ToInt32(Math.Sqrt(Math.Abs(rate * 0.3048 * flightsimForwardFactor))));
+                newRate = LinearizeRate(Convert.ToInt32(Math.Sqrt(Math.Abs(rate * Definitions.FeetInMeters * flightsimForwardFactor))));
                 newRate = retSet.AverageValue(retSet.dampenSideways, newRate, profile.SidewaysAccuracy);
                 if (rate > 0)
                 {
@@ -2951,7 +2951,7 @@ namespace BellaRia
         public int GetFreeDataRequestOffset()
         {
             MainDialog.DATA_REQUESTS d = MainDialog.DATA_REQUESTS.NATIVE_AI_DATA_BASE;
-            for (int j = 0; (int)d + j <= 2999; j++)
+            for (int j = 0; (int)d + j <= (int)MainDialog.DATA_REQUESTS.NATIVE_AI_DATA_END; j++)
             {
                 bool collision = false;
                 foreach (AiAircraft ac in liveAI)
@@ -2976,7 +2976,7 @@ namespace BellaRia
         public int GetFreeOfflineDataRequestOffset()
         {
             MainDialog.DATA_REQUESTS d = MainDialog.DATA_REQUESTS.OFFLINE_AI_DATA_BASE;
-            for (int j = 0; (int)d + j <= 5999; j++)
+            for (int j = 0; (int)d + j <= (int)MainDialog.DATA_REQUESTS.OFFLINE_AI_DATA_END; j++)
             {
                 bool collision = false;
                 foreach (AiAircraft ac in offlineTraffic)
@@ -3002,7 +3002,7 @@ namespace BellaRia
         public int GetFreeFsxHeloDataRequestOffset()
         {
             MainDialog.DATA_REQUESTS d = MainDialog.DATA_REQUESTS.FSX_HELO_DATA_BASE;
-            for (int j = 0; (int)d + j <= 6999; j++)
+            for (int j = 0; (int)d + j <= (int)MainDialog.DATA_REQUESTS.FSX_HELO_DATA_END; j++)
             {
                 bool collision = false;
                 foreach (AiAircraft ac in offlineTraffic)
