@@ -38,7 +38,7 @@ namespace BellaRia
         public bool replaceObject = false;
         public string aiTrafficState;
         public TRAFFICSTATE trafficState;
-        public bool lightSon = false;
+        public bool lightsOn = false;
         public bool requestCreate = false;
         public int stuckCounter = 0;
         public string displayedType;
@@ -435,7 +435,7 @@ namespace BellaRia
                 if (createOnGround)
                 {
                     createOnGround = false;
-                    RunwayInformation parallelRunway = null;
+                    RunwayInformation oppositeRunwayEnd = null;
                     if (fromICAO != null)
                     {
                         var closest = profile.rwDB.GetRunwayPoints(fromICAO);
@@ -465,7 +465,7 @@ namespace BellaRia
                                 // travel.
                                 if (info2.rwid.Equals(info.rwid) && info2.heading != info.heading)
                                 {
-                                    parallelRunway = info2;
+                                    oppositeRunwayEnd = info2;
                                     break;
                                 }
                             }
@@ -481,8 +481,8 @@ namespace BellaRia
                             if (diff > 90)
                             {
                                 // flipped
-                                runwayPoint = parallelRunway;
-                                parallelRunway = info;
+                                runwayPoint = oppositeRunwayEnd;
+                                oppositeRunwayEnd = info;
                                 if (Definitions.logWaypoints)
                                 {
                                     profile.logIt(callsign + " flipped " + info.RwId);
@@ -504,8 +504,8 @@ namespace BellaRia
                     else
                     {
                         runwayConfidence = 0;
-                        // check for parallel runways
-                        if (parallelRunway == null)
+                        // check for the opposite runway end
+                        if (oppositeRunwayEnd == null)
                         {
                             // any other runway point
                             var closest = profile.rwDB.GetRunwayPoints(runwayPoint.icao);
@@ -513,7 +513,7 @@ namespace BellaRia
                             {
                                 if (info2.rwid.Equals(runwayPoint.rwid) && info2.heading != runwayPoint.heading)
                                 {
-                                    parallelRunway = info2;
+                                    oppositeRunwayEnd = info2;
                                     break;
                                 }
                             }
@@ -521,7 +521,7 @@ namespace BellaRia
 
                         // Bearing from the takeoff end to the opposite end, which is the real
                         // direction of the runway; it is used only for logging.
-                        var rwpHeading = GeoCalc.degreeBearing(runwayPoint.MyLocation, parallelRunway.MyLocation);
+                        var rwpHeading = GeoCalc.degreeBearing(runwayPoint.MyLocation, oppositeRunwayEnd.MyLocation);
                         if (Definitions.logWaypoints)
                         {
                             profile.logIt(callsign + " took off from " + runwayPoint.RwId + " rwph " + rwpHeading + " state " + trafficState);
@@ -878,7 +878,7 @@ namespace BellaRia
                                 profile.logIt(callsign + " take off " + NextWaypoint.Altitude + " " + NextWaypoint.GroundSpeed);
                             }
                             trafficState = TRAFFICSTATE.TAKEOFF;
-                            lightSon = true;
+                            lightsOn = true;
                             // start virtual airplane here if present
                             if (profile.LiveTakeOff && currentLoc != null)
                             {
