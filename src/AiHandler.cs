@@ -1410,10 +1410,10 @@ namespace BellaRia
                         }
 
                         // A non-numeric flight number keeps flight number 1.
-                        int ftype = 1;
+                        int flightNumber = 1;
                         try
                         {
-                            ftype = int.Parse(aircraft.flightnumber);
+                            flightNumber = int.Parse(aircraft.flightnumber);
                         }
                         catch 
                         {
@@ -1424,7 +1424,7 @@ namespace BellaRia
                         if (aircraft.objectId == 0 || aircraft.objectId == Definitions.createId)
                         {
                             MainDialog.Instance.createSimObjectFIFO.Enqueue(aircraft);
-                            this.simconnect.AICreateEnrouteATCAircraft(aircraft.title, aircraft.callsign, ftype, aircraft.aifp.flightPlanFile,
+                            this.simconnect.AICreateEnrouteATCAircraft(aircraft.title, aircraft.callsign, flightNumber, aircraft.aifp.flightPlanFile,
                             aircraft.aifp.fpPos, false, MainDialog.DATA_REQUESTS.CREATE_SIMAI_AIRCRAFT);
                             if (Definitions.logCreates) profile.logIt("SimAi enroute enqueue: " + aircraft.callsign);
                             aircraft.trafficState = TRAFFICSTATE.SIMAI_ENROUTE;
@@ -1721,16 +1721,16 @@ namespace BellaRia
                     return;
                 }
                 ac.aifp.writeIFRPlanToFile();
-                int ftype;
-                if (!int.TryParse(ac.flightnumber, out ftype))
+                int flightNumber;
+                if (!int.TryParse(ac.flightnumber, out flightNumber))
                 {
-                    ftype = 1;
+                    flightNumber = 1;
                 }
                 ac.mode = OPERATION_MODE.SIMAI;
                 ac.trafficState = TRAFFICSTATE.SIMAI_ENROUTE;
                 if (Definitions.logCreates) profile.logIt("Hybrid switch to SimAi: " + ac.callsign + " " + ac.aifp.icaoDep + " - " + ac.aifp.icaoArr);
                 MainDialog.Instance.createSimObjectFIFO.Enqueue(ac);
-                simconnect.AICreateEnrouteATCAircraft(ac.title, ac.callsign, ftype, ac.aifp.flightPlanFile, ac.aifp.fpPos, false,
+                simconnect.AICreateEnrouteATCAircraft(ac.title, ac.callsign, flightNumber, ac.aifp.flightPlanFile, ac.aifp.fpPos, false,
                     MainDialog.DATA_REQUESTS.SWITCH_TO_SIMAI_AIRCRAFT);
             }
         }
