@@ -108,7 +108,7 @@ namespace BellaRia
                 simconnect.AICreateSimulatedObject(newAc.title, newAc.startLocation, MainDialog.DATA_REQUESTS.CREATE_PARKED_AIRCRAFT);
                 return true;
             }
-            else if (profile.mode == 0)
+            else if (profile.mode == OPERATION_MODE.LIVE)
             {
                 return dispatchLive(newAc);
             }
@@ -414,7 +414,7 @@ namespace BellaRia
                         // addjust aiplan to our current position
                         if (profile.mode == OPERATION_MODE.SIMAI)
                         {
-                            if (profile.RouteType == 0 || Definitions.Instance.Datasource == DATASOURCE.OPENSKY)
+                            if (profile.RouteType == ROUTING_TYPE.DIRECT || Definitions.Instance.Datasource == DATASOURCE.OPENSKY)
                             {
                                 newAc.aifp.waypoints.Clear();
                                 // Near the origin (under 35 nm) a fix 40 nm out from it towards
@@ -1485,14 +1485,13 @@ namespace BellaRia
         /// </summary>
         public void RecreateAiAircraft(AiAircraft newAc)
         {
-            if (profile.mode == 0)
+            if (profile.mode == OPERATION_MODE.LIVE)
             {
                 newAc.startLocation.Altitude = Math.Round(newAc.currentLoc.Altitude, 0);
                 newAc.startLocation.Latitude = newAc.currentLoc.Latitude;
                 newAc.startLocation.Longitude = newAc.currentLoc.Longitude;
                 newAc.startLocation.Pitch = newAc.currentLoc.Pitch;
                 newAc.startLocation.Bank = newAc.currentLoc.Bank;
-                double brand = GeoCalc.degreeBearing(newAc.currentLoc, newAc.NextWaypoint);
                 newAc.startLocation.Heading = newAc.currentLoc.Heading;
                 newAc.startLocation.OnGround = Convert.ToUInt32(newAc.currentLoc.OnGround);
                 newAc.startLocation.Airspeed = Convert.ToUInt32(newAc.currentLoc.AirSpeed);
@@ -2866,7 +2865,7 @@ namespace BellaRia
                 {
 
                     profile.logIt("Failed to create " + createdAi.callsign + ": " + exception + " - " + createdAi.title);
-                    if (profile.mode == 0)
+                    if (profile.mode == OPERATION_MODE.LIVE)
                     {
                         profile.logIt("   at " + createdAi.startLocation.Latitude + ", " + createdAi.startLocation.Longitude + ", " + 
                             createdAi.startLocation.Altitude + ", " + createdAi.startLocation.Airspeed + ", " + createdAi.startLocation.OnGround);
@@ -3362,7 +3361,7 @@ namespace BellaRia
                         double d_dest = GeoCalc.distanceFeet(existingAc.currentLoc, arrivalAirport.MyLocation);
                         if (profile.mode == OPERATION_MODE.SIMAI)
                         {
-                            if (profile.RouteType == 0 || Definitions.Instance.Datasource == DATASOURCE.OPENSKY)
+                            if (profile.RouteType == ROUTING_TYPE.DIRECT || Definitions.Instance.Datasource == DATASOURCE.OPENSKY)
                             {
                                 existingAc.aifp.waypoints.Clear();
                                 if (d_source < 35 * Definitions.NmInFeet)
