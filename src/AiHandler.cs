@@ -2732,73 +2732,73 @@ namespace BellaRia
         /// </summary>
         public void StopDataLoops(uint objectId)
         {
-            AiAircraft tba = null;
+            AiAircraft removedAc = null;
             foreach (AiAircraft ac in liveAI)
             {
                 if (ac.objectId == objectId)
                 {
-                    tba = ac;
+                    removedAc = ac;
                     // Removing inside foreach is only allowed because the loop breaks right after.
                     liveAI.Remove(ac);
                     break;
                 }
             }
-            if (tba == null)
+            if (removedAc == null)
             {
                 foreach (AiAircraft ac in staticAircraft)
                 {
                     if (ac.objectId == objectId)
                     {
-                        tba = ac;
+                        removedAc = ac;
                         staticAircraft.Remove(ac);
                         break;
                     }
                 }
 
             }
-            if (tba == null)
+            if (removedAc == null)
             {
                 foreach (AiAircraft ac in offlineTraffic)
                 {
                     if (ac.objectId == objectId)
                     {
-                        tba = ac;
+                        removedAc = ac;
                         offlineTraffic.Remove(ac);
                         break;
                     }
                 }
 
             }
-            if (tba != null)
+            if (removedAc != null)
             {
                 if (Definitions.logRemoves)
                 {
-                    profile.logIt(" " + tba.callsign + " " + tba.title);
+                    profile.logIt(" " + removedAc.callsign + " " + removedAc.title);
                 }
-                if (tba.boundDataRequest() != 0)
+                if (removedAc.boundDataRequest() != 0)
                 {
-                    simconnect.RequestDataOnSimObject(tba.boundDataRequest(), tba.boundDefinition, objectId,
+                    simconnect.RequestDataOnSimObject(removedAc.boundDataRequest(), removedAc.boundDefinition, objectId,
                        SIMCONNECT_PERIOD.NEVER, SIMCONNECT_DATA_REQUEST_FLAG.DEFAULT, 0, 0, 0);
                 }
-                if (tba.chaserLoopRequest != 0)
+                if (removedAc.chaserLoopRequest != 0)
                 {
-                    if (tba.chaserObjectId != 0 && tba.chaserObjectId != Definitions.createId)
+                    if (removedAc.chaserObjectId != 0 && removedAc.chaserObjectId != Definitions.createId)
                     {
-                        simconnect.RequestDataOnSimObject(tba.chaserLoopRequest, MainDialog.DEFINITIONS.AC_POSITIONSTRUCT, tba.chaserObjectId,
+                        simconnect.RequestDataOnSimObject(removedAc.chaserLoopRequest, MainDialog.DEFINITIONS.AC_POSITIONSTRUCT, removedAc.chaserObjectId,
                         SIMCONNECT_PERIOD.NEVER, SIMCONNECT_DATA_REQUEST_FLAG.DEFAULT, 0, 0, 0);
-                        simconnect.AIRemoveObject(tba.chaserObjectId, MainDialog.DATA_REQUESTS.REQUEST_GENERIC_REMOVE);
+                        simconnect.AIRemoveObject(removedAc.chaserObjectId, MainDialog.DATA_REQUESTS.REQUEST_GENERIC_REMOVE);
                     }
                 }
-                tba.ClearAttachments(simconnect);
-                tba.RemoveEngineEffects(simconnect);
+                removedAc.ClearAttachments(simconnect);
+                removedAc.RemoveEngineEffects(simconnect);
                 // free gates no longer occupied
-                if (tba.arrivalGate != null)
+                if (removedAc.arrivalGate != null)
                 {
-                    tba.arrivalGate.Occupied = false;
+                    removedAc.arrivalGate.Occupied = false;
                 }
-                if (tba.departureGate != null)
+                if (removedAc.departureGate != null)
                 {
-                    tba.departureGate.Occupied = false;
+                    removedAc.departureGate.Occupied = false;
                 }
 
             }
