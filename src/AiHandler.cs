@@ -2573,23 +2573,23 @@ namespace BellaRia
         /// below 1, where 0.15 is used instead. Without a flip the new rate passes through
         /// unchanged.
         /// </summary>
-        private int DampenRate(int rate1, int rate2)
+        private int DampenRate(int lastRate, int newRate)
         {
-            if (rate1 < 0 && rate2 > 0)
+            if (lastRate < 0 && newRate > 0)
             {
                 // Example: previous -200, new +100 gives factor 1/300, so the sent rate rounds to
                 // 0.
-                double dampenFactor = 1d / (rate2 - rate1);
+                double dampenFactor = 1d / (newRate - lastRate);
                 if (dampenFactor > 1.0d) dampenFactor = 0.15d;
-                return Convert.ToInt32(rate2 * dampenFactor);
+                return Convert.ToInt32(newRate * dampenFactor);
             }
-            if (rate1 > 0 && rate2 < 0)
+            if (lastRate > 0 && newRate < 0)
             {
-                double dampenFactor = 1d / (rate1 - rate2);
+                double dampenFactor = 1d / (lastRate - newRate);
                 if (dampenFactor > 1.0d) dampenFactor = 0.15d;
-                return Convert.ToInt32(rate2 * dampenFactor);
+                return Convert.ToInt32(newRate * dampenFactor);
             }
-            return rate2;
+            return newRate;
         }
 
         /// <summary>
