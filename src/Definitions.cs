@@ -1936,9 +1936,9 @@ namespace BellaRia
 
             if (File.Exists(icao24DbFile))
             {
-                XmlSerializer deserializer2 = new XmlSerializer(typeof(Icao24AssignmentDatabase));
+                XmlSerializer deserializer = new XmlSerializer(typeof(Icao24AssignmentDatabase));
                 rdr = new StreamReader(icao24DbFile);
-                transponderDB = (Icao24AssignmentDatabase)deserializer2.Deserialize(rdr);
+                transponderDB = (Icao24AssignmentDatabase)deserializer.Deserialize(rdr);
                 rdr.Close();
             }
 
@@ -2200,21 +2200,21 @@ namespace BellaRia
 
         public void WriteAircraftDatabase()
         {
-            XmlSerializer serializer2 = new XmlSerializer(typeof(AiModelDatabase));
+            XmlSerializer serializer = new XmlSerializer(typeof(AiModelDatabase));
             // aircraftFile is set by ReadAircraftDatabase, so that method must run before this
             // one.
             StreamWriter wtr = new StreamWriter(Path.Combine(documentsPath, aircraftFile));
 
-            serializer2.Serialize(wtr, aiDB);
+            serializer.Serialize(wtr, aiDB);
             wtr.Close();
         }
 
         public void WriteIcaoDatabase()
         {
-            XmlSerializer serializer2 = new XmlSerializer(typeof(IcaoAssignmentDatabase));
+            XmlSerializer serializer = new XmlSerializer(typeof(IcaoAssignmentDatabase));
             StreamWriter wtr = new StreamWriter(icaoFile);
 
-            serializer2.Serialize(wtr, icaoDB);
+            serializer.Serialize(wtr, icaoDB);
             wtr.Close();
         }
 
