@@ -1292,15 +1292,15 @@ namespace BellaRia
                 }
                 // Battery, strobes, beacon and nav lights are set on (the *_SET events with 1),
                 // so repeated sends keep them on.
-                object[] waypointParameters1 = new object[waypoints.Length];
-                waypoints.CopyTo(waypointParameters1, 0);
+                object[] waypointParameters = new object[waypoints.Length];
+                waypoints.CopyTo(waypointParameters, 0);
                 simconnect.TransmitClientEvent(aircraft.objectId, MainDialog.EVENTS.MASTER_BATTERY_SET, 1, MainDialog.NOTIFICATION_GROUPS.GROUP_SYSTEMS, SIMCONNECT_EVENT_FLAG.GROUPID_IS_PRIORITY);
                 simconnect.TransmitClientEvent(aircraft.objectId, MainDialog.EVENTS.STROBES_SET, 1, MainDialog.NOTIFICATION_GROUPS.GROUP_SYSTEMS, SIMCONNECT_EVENT_FLAG.GROUPID_IS_PRIORITY);
                 simconnect.TransmitClientEvent(aircraft.objectId, MainDialog.EVENTS.BEACON_LIGHTS_SET, 1, MainDialog.NOTIFICATION_GROUPS.GROUP_SYSTEMS, SIMCONNECT_EVENT_FLAG.GROUPID_IS_PRIORITY);
                 simconnect.TransmitClientEvent(aircraft.objectId, MainDialog.EVENTS.NAV_LIGHTS_SET, 1, MainDialog.NOTIFICATION_GROUPS.GROUP_SYSTEMS, SIMCONNECT_EVENT_FLAG.GROUPID_IS_PRIORITY);
                 simconnect.TransmitClientEvent(aircraft.objectId, MainDialog.EVENTS.ENGINE_START, 1, MainDialog.NOTIFICATION_GROUPS.GROUP_SYSTEMS, SIMCONNECT_EVENT_FLAG.GROUPID_IS_PRIORITY);
                 simconnect.TransmitClientEvent(aircraft.objectId, MainDialog.EVENTS.GEAR_UP, 1, MainDialog.NOTIFICATION_GROUPS.GROUP_SYSTEMS, SIMCONNECT_EVENT_FLAG.GROUPID_IS_PRIORITY);
-                simconnect.SetDataOnSimObject(MainDialog.DEFINITIONS.AIWAYPOINTS, aircraft.objectId, SIMCONNECT_DATA_SET_FLAG.DEFAULT, waypointParameters1);
+                simconnect.SetDataOnSimObject(MainDialog.DEFINITIONS.AIWAYPOINTS, aircraft.objectId, SIMCONNECT_DATA_SET_FLAG.DEFAULT, waypointParameters);
                 if (Definitions.logSendWaypoints && MainDialog.Instance.followedAi == aircraft)
                 {
                     string txtWp = "";
@@ -1358,8 +1358,8 @@ namespace BellaRia
                     if (count == waypoints.Length) break;
                     waypoints[count++] = wp1;
                 }
-                object[] waypointParameters1 = new object[waypoints.Length];
-                waypoints.CopyTo(waypointParameters1, 0);
+                object[] waypointParameters = new object[waypoints.Length];
+                waypoints.CopyTo(waypointParameters, 0);
                 // Battery, strobes, beacon and nav lights are set on (the *_SET events with 1),
                 // so repeated sends keep them on.
                 simconnect.TransmitClientEvent(aircraft.objectId, MainDialog.EVENTS.MASTER_BATTERY_SET, 1, MainDialog.NOTIFICATION_GROUPS.GROUP_SYSTEMS, SIMCONNECT_EVENT_FLAG.GROUPID_IS_PRIORITY);
@@ -1368,7 +1368,7 @@ namespace BellaRia
                 simconnect.TransmitClientEvent(aircraft.objectId, MainDialog.EVENTS.NAV_LIGHTS_SET, 1, MainDialog.NOTIFICATION_GROUPS.GROUP_SYSTEMS, SIMCONNECT_EVENT_FLAG.GROUPID_IS_PRIORITY);
                 simconnect.TransmitClientEvent(aircraft.objectId, MainDialog.EVENTS.ENGINE_START, 1, MainDialog.NOTIFICATION_GROUPS.GROUP_SYSTEMS, SIMCONNECT_EVENT_FLAG.GROUPID_IS_PRIORITY);
                 simconnect.TransmitClientEvent(aircraft.objectId, MainDialog.EVENTS.FLAPS_DOWN, 1, MainDialog.NOTIFICATION_GROUPS.GROUP_SYSTEMS, SIMCONNECT_EVENT_FLAG.GROUPID_IS_PRIORITY);
-                simconnect.SetDataOnSimObject(MainDialog.DEFINITIONS.AIWAYPOINTS, aircraft.objectId, SIMCONNECT_DATA_SET_FLAG.DEFAULT, waypointParameters1);
+                simconnect.SetDataOnSimObject(MainDialog.DEFINITIONS.AIWAYPOINTS, aircraft.objectId, SIMCONNECT_DATA_SET_FLAG.DEFAULT, waypointParameters);
                 if (Definitions.logSendWaypoints && MainDialog.Instance.followedAi == aircraft)
                 {
                     string txtWp = "";
@@ -1836,9 +1836,9 @@ namespace BellaRia
             wp.Longitude = point.Longitude;
             wp.ktsSpeed = point.AirSpeed;
             waypoints[0] = wp;
-            object[] waypointParameters1 = new object[waypoints.Length];
-            waypoints.CopyTo(waypointParameters1, 0);
-            simconnect.SetDataOnSimObject(MainDialog.DEFINITIONS.AIWAYPOINTS, objectId, SIMCONNECT_DATA_SET_FLAG.DEFAULT, waypointParameters1);
+            object[] waypointParameters = new object[waypoints.Length];
+            waypoints.CopyTo(waypointParameters, 0);
+            simconnect.SetDataOnSimObject(MainDialog.DEFINITIONS.AIWAYPOINTS, objectId, SIMCONNECT_DATA_SET_FLAG.DEFAULT, waypointParameters);
             if (Definitions.logSendWaypoints && MainDialog.Instance.followedAi != null
                 && MainDialog.Instance.followedAi.objectId == objectId)
             {
@@ -1903,9 +1903,9 @@ namespace BellaRia
             {
                 waypoints[count++] = wp1;
             }
-            object[] waypointParameters1 = new object[waypoints.Length];
-            waypoints.CopyTo(waypointParameters1, 0);
-            simconnect.SetDataOnSimObject(MainDialog.DEFINITIONS.AIWAYPOINTS, objectId, SIMCONNECT_DATA_SET_FLAG.DEFAULT, waypointParameters1);
+            object[] waypointParameters = new object[waypoints.Length];
+            waypoints.CopyTo(waypointParameters, 0);
+            simconnect.SetDataOnSimObject(MainDialog.DEFINITIONS.AIWAYPOINTS, objectId, SIMCONNECT_DATA_SET_FLAG.DEFAULT, waypointParameters);
             if (Definitions.logSendWaypoints && MainDialog.Instance.followedAi != null
                 && MainDialog.Instance.followedAi.objectId == objectId)
             {
@@ -1942,9 +1942,9 @@ namespace BellaRia
             {
                 waypoints[count++] = wp1;
             }
-            object[] waypointParameters1 = new object[waypoints.Length];
-            waypoints.CopyTo(waypointParameters1, 0);
-            simconnect.SetDataOnSimObject(MainDialog.DEFINITIONS.AIWAYPOINTS, objectId, SIMCONNECT_DATA_SET_FLAG.DEFAULT, waypointParameters1);
+            object[] waypointParameters = new object[waypoints.Length];
+            waypoints.CopyTo(waypointParameters, 0);
+            simconnect.SetDataOnSimObject(MainDialog.DEFINITIONS.AIWAYPOINTS, objectId, SIMCONNECT_DATA_SET_FLAG.DEFAULT, waypointParameters);
             if (Definitions.logSendWaypoints && MainDialog.Instance.followedAi != null
                 && MainDialog.Instance.followedAi.objectId == objectId)
             {
@@ -1997,9 +1997,9 @@ namespace BellaRia
             aiac.lastRoutePointIdx = waypoints.Length;
             aiac.lastRoutePoint.Latitude = wpList[aiac.lastRoutePointIdx - 1].Latitude;
             aiac.lastRoutePoint.Longitude = wpList[aiac.lastRoutePointIdx - 1].Longitude;
-            object[] waypointParameters1 = new object[waypoints.Length];
-            waypoints.CopyTo(waypointParameters1, 0);
-            simconnect.SetDataOnSimObject(MainDialog.DEFINITIONS.AIWAYPOINTS, aiac.objectId, SIMCONNECT_DATA_SET_FLAG.DEFAULT, waypointParameters1);
+            object[] waypointParameters = new object[waypoints.Length];
+            waypoints.CopyTo(waypointParameters, 0);
+            simconnect.SetDataOnSimObject(MainDialog.DEFINITIONS.AIWAYPOINTS, aiac.objectId, SIMCONNECT_DATA_SET_FLAG.DEFAULT, waypointParameters);
             if (Definitions.logSendWaypoints && MainDialog.Instance.followedAi == aiac)
             {
                 string txtWp = "";
@@ -2046,9 +2046,9 @@ namespace BellaRia
             aiac.lastRoutePointIdx = waypoints.Length;
             aiac.lastRoutePoint.Latitude = wpList[aiac.lastRoutePointIdx - 1].Latitude;
             aiac.lastRoutePoint.Longitude = wpList[aiac.lastRoutePointIdx - 1].Longitude;
-            object[] waypointParameters1 = new object[waypoints.Length];
-            waypoints.CopyTo(waypointParameters1, 0);
-            simconnect.SetDataOnSimObject(MainDialog.DEFINITIONS.AIWAYPOINTS, aiac.objectId, SIMCONNECT_DATA_SET_FLAG.DEFAULT, waypointParameters1);
+            object[] waypointParameters = new object[waypoints.Length];
+            waypoints.CopyTo(waypointParameters, 0);
+            simconnect.SetDataOnSimObject(MainDialog.DEFINITIONS.AIWAYPOINTS, aiac.objectId, SIMCONNECT_DATA_SET_FLAG.DEFAULT, waypointParameters);
             if (Definitions.logSendWaypoints && MainDialog.Instance.followedAi == aiac)
             {
                 string txtWp = "";
@@ -2135,9 +2135,9 @@ namespace BellaRia
                     waypoints[count++] = wp1;
                 }
 
-                object[] waypointParameters1 = new object[waypoints.Length];
-                waypoints.CopyTo(waypointParameters1, 0);
-                simconnect.SetDataOnSimObject(MainDialog.DEFINITIONS.AIWAYPOINTS, aiac.objectId, SIMCONNECT_DATA_SET_FLAG.DEFAULT, waypointParameters1);
+                object[] waypointParameters = new object[waypoints.Length];
+                waypoints.CopyTo(waypointParameters, 0);
+                simconnect.SetDataOnSimObject(MainDialog.DEFINITIONS.AIWAYPOINTS, aiac.objectId, SIMCONNECT_DATA_SET_FLAG.DEFAULT, waypointParameters);
                 if (Definitions.logSendWaypoints && MainDialog.Instance.followedAi == aiac)
                 {
                     string txtWp = "";
@@ -2255,9 +2255,9 @@ namespace BellaRia
                         waypoints[count++] = wp1;
                     }
 
-                    object[] waypointParameters1 = new object[waypoints.Length];
-                    waypoints.CopyTo(waypointParameters1, 0);
-                    simconnect.SetDataOnSimObject(MainDialog.DEFINITIONS.AIWAYPOINTS, aiac.objectId, SIMCONNECT_DATA_SET_FLAG.DEFAULT, waypointParameters1);
+                    object[] waypointParameters = new object[waypoints.Length];
+                    waypoints.CopyTo(waypointParameters, 0);
+                    simconnect.SetDataOnSimObject(MainDialog.DEFINITIONS.AIWAYPOINTS, aiac.objectId, SIMCONNECT_DATA_SET_FLAG.DEFAULT, waypointParameters);
                     if (Definitions.logSendWaypoints && MainDialog.Instance.followedAi == aiac)
                     {
                         string txtWp = "";
