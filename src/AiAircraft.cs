@@ -444,28 +444,28 @@ namespace BellaRia
                         // Picks the nearest runway endpoint whose heading lies within 60° of the
                         // aircraft's heading. An endpoint pointing the other way is never picked,
                         // however close it is.
-                        foreach (RunwayInformation info2 in closest)
+                        foreach (RunwayInformation endpoint in closest)
                         {
-                            var td = GeoCalc.distanceFeet(info2.MyLocation, currentLoc);
+                            var td = GeoCalc.distanceFeet(endpoint.MyLocation, currentLoc);
                             if (minimumDistance < 0 || td < minimumDistance)
                             {
-                                if (Math.Abs(GeoCalc.GetAngleBetween(actualHeading, info2.heading)) < 60)
+                                if (Math.Abs(GeoCalc.GetAngleBetween(actualHeading, endpoint.heading)) < 60)
                                 {
                                     minimumDistance = td;
-                                    info = info2;
+                                    info = endpoint;
                                 }
                             }
                         }
                         if (info != null)
                         {
-                            foreach (RunwayInformation info2 in closest)
+                            foreach (RunwayInformation endpoint in closest)
                             {
                                 // The opposite end shares the same rwid but has a different
                                 // heading. That end is later used to get the runway's direction of
                                 // travel.
-                                if (info2.rwid.Equals(info.rwid) && info2.heading != info.heading)
+                                if (endpoint.rwid.Equals(info.rwid) && endpoint.heading != info.heading)
                                 {
-                                    oppositeRunwayEnd = info2;
+                                    oppositeRunwayEnd = endpoint;
                                     break;
                                 }
                             }
@@ -509,11 +509,11 @@ namespace BellaRia
                         {
                             // any other runway point
                             var closest = profile.rwDB.GetRunwayPoints(runwayPoint.icao);
-                            foreach (RunwayInformation info2 in closest)
+                            foreach (RunwayInformation endpoint in closest)
                             {
-                                if (info2.rwid.Equals(runwayPoint.rwid) && info2.heading != runwayPoint.heading)
+                                if (endpoint.rwid.Equals(runwayPoint.rwid) && endpoint.heading != runwayPoint.heading)
                                 {
-                                    oppositeRunwayEnd = info2;
+                                    oppositeRunwayEnd = endpoint;
                                     break;
                                 }
                             }
