@@ -35,12 +35,12 @@ namespace BellaRia.Bgl
                 for (int i = 0; i < numParkings; ++i)
                 {
                     int dword = BitConverter.ToInt32(data, pos);
-                    // Suffix bits 0-5, name count bits 8-11, name index bits 12-23, airline code
+                    // Name bits 0-5, type bits 8-11, number bits 12-23, airline code
                     // count in the top byte.
-                    int suffix = dword & 0x3f;
-                    int nameIndex = (dword >> 12) & 0xfff;
-                    int numNames = (dword >> 8) & 0xf;
-                    int taxiWaysPoints = dword >> 24;
+                    int parkingName = dword & 0x3f;
+                    int parkingNumber = (dword >> 12) & 0xfff;
+                    int parkingType = (dword >> 8) & 0xf;
+                    int numAirlineCodes = dword >> 24;
                     float radius = BitConverter.ToSingle(data, pos + 4);
                     float baseOrHeading = BitConverter.ToSingle(data, pos + 8); //first byte might already be part of the trigon!
                     float trigoX = BitConverter.ToSingle(data, pos + 12);
@@ -50,7 +50,7 @@ namespace BellaRia.Bgl
                     double lon = BglCalc.LongitudeFromDword(BitConverter.ToInt32(data, pos + 28));
                     double lat = BglCalc.LatitudeFromDword(BitConverter.ToInt32(data, pos + 32));
 
-                    TaxiwayParking parking = new TaxiwayParking(parkingIndex++, suffix, nameIndex, numNames, 
+                    TaxiwayParking parking = new TaxiwayParking(parkingIndex++, parkingName, parkingNumber, parkingType, 
                        lat, lon, Convert.ToDouble(baseOrHeading), Convert.ToDouble(radius), 
                        Convert.ToDouble(trigoX), Convert.ToDouble(trigoZ), Convert.ToDouble(trigoX2), Convert.ToDouble(trigoZ2));
 
@@ -68,11 +68,11 @@ namespace BellaRia.Bgl
                     }
 
                     // read sub records for icaoCode
-                    if (taxiWaysPoints > 0)
+                    if (numAirlineCodes > 0)
                     {
                         // Each airline code is a 4-byte ASCII field after the spot, so the next
                         // spot starts after them.
-                        for (int subItem = 0; subItem < taxiWaysPoints; ++subItem)
+                        for (int subItem = 0; subItem < numAirlineCodes; ++subItem)
                         {                            
                             string icaoCode = Encoding.ASCII.GetString(data, pos, 4).TrimEnd('\0');
                             parking.icaoCodes.Add(icaoCode);
