@@ -24,7 +24,7 @@ namespace BellaRia.Bgl
             double lon = BglCalc.LongitudeFromDword(BitConverter.ToInt32(data, 12));
             double lat = BglCalc.LatitudeFromDword(BitConverter.ToInt32(data, 16));
             // Altitude is stored in millimetres and then converted by dividing by FeetInMeters.
-            double alt = Convert.ToDouble(BitConverter.ToInt32(data, 20) / 1000d / Definitions.FeetInMeters);
+            double alt = BitConverter.ToInt32(data, 20) / 1000d / Definitions.FeetInMeters;
 
             location = new GeoLocation(lat, lon, alt);
 

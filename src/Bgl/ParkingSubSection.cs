@@ -57,7 +57,7 @@ namespace BellaRia.Bgl
                     // type 173 has additional altitude information
                     if (sType == (short)0xad)
                     {
-                        parking.altitude = Convert.ToDouble(BitConverter.ToInt32(data, pos + 36) / 1000d / Definitions.FeetInMeters);
+                        parking.altitude = BitConverter.ToInt32(data, pos + 36) / 1000d / Definitions.FeetInMeters;
                         // Type 0xad spots are 40 bytes with an altitude at +36; other types are 36
                         // bytes.
                         pos += 40;
