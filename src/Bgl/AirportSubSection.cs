@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.IO;
-using BellaRia.Bgl;
 using System;
 using System.Runtime;
 
