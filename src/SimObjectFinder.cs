@@ -306,45 +306,45 @@ namespace BellaRia
 
         private void ActivateSim()
         {
-            string KeyFSX_SE_Path = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "Microsoft");
-            string KeyFSX_SE_Path_dir = Path.Combine(KeyFSX_SE_Path, "FSX-SE");
-            string KeyFSX_SE_Path_file = Path.Combine(KeyFSX_SE_Path_dir, "FSX_SE.cfg");
-            if (File.Exists(KeyFSX_SE_Path_file))
+            string microsoftAppData = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "Microsoft");
+            string simAppDataDir = Path.Combine(microsoftAppData, "FSX-SE");
+            string simCfgFile = Path.Combine(simAppDataDir, "FSX_SE.cfg");
+            if (File.Exists(simCfgFile))
             {
                 RegistryKey baseKey = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, RegistryView.Registry32);
-                RegistryKey FSXSimDirectory = baseKey.OpenSubKey(@"SOFTWARE\DovetailGames\FSX");
+                RegistryKey simKey = baseKey.OpenSubKey(@"SOFTWARE\DovetailGames\FSX");
                 object PathToFSXDir = null;
-                if (FSXSimDirectory != null)
+                if (simKey != null)
                 {
-                    PathToFSXDir = FSXSimDirectory.GetValue("install_path");
-                    FSXSimDirectory.Close();
+                    PathToFSXDir = simKey.GetValue("install_path");
+                    simKey.Close();
                 }
                 baseKey.Close();
 
                 if (PathToFSXDir != null && Directory.Exists(PathToFSXDir.ToString()))
                 {
-                    mySim = new Simulator(SIMULATOR.FSX_SE, PathToFSXDir.ToString(), KeyFSX_SE_Path_file);
+                    mySim = new Simulator(SIMULATOR.FSX_SE, PathToFSXDir.ToString(), simCfgFile);
                     return;
                 }
             }
             else
             {
-                KeyFSX_SE_Path_dir = Path.Combine(KeyFSX_SE_Path, "FSX");
-                KeyFSX_SE_Path_file = Path.Combine(KeyFSX_SE_Path_dir, "FSX.cfg");
-                if (File.Exists(KeyFSX_SE_Path_file))
+                simAppDataDir = Path.Combine(microsoftAppData, "FSX");
+                simCfgFile = Path.Combine(simAppDataDir, "FSX.cfg");
+                if (File.Exists(simCfgFile))
                 {
                     RegistryKey baseKey = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, RegistryView.Registry32);
-                    RegistryKey FSXSimDirectory = baseKey.OpenSubKey(@"SOFTWARE\Microsoft\Microsoft Games\Flight Simulator\10.0");
+                    RegistryKey simKey = baseKey.OpenSubKey(@"SOFTWARE\Microsoft\Microsoft Games\Flight Simulator\10.0");
                     object PathToFSXDir = null;
-                    if (FSXSimDirectory != null)
+                    if (simKey != null)
                     {
-                        PathToFSXDir = FSXSimDirectory.GetValue("SetupPath");
-                        FSXSimDirectory.Close();
+                        PathToFSXDir = simKey.GetValue("SetupPath");
+                        simKey.Close();
                     }
                     baseKey.Close();
 
                     if (PathToFSXDir != null && Directory.Exists(PathToFSXDir.ToString()))
-                        mySim = new Simulator(SIMULATOR.FSX, PathToFSXDir.ToString(), KeyFSX_SE_Path_file);
+                        mySim = new Simulator(SIMULATOR.FSX, PathToFSXDir.ToString(), simCfgFile);
                 }
             }
         }
