@@ -42,17 +42,17 @@ namespace BellaRia.Bgl
                     int parkingType = (dword >> 8) & 0xf;
                     int numAirlineCodes = dword >> 24;
                     float radius = BitConverter.ToSingle(data, pos + 4);
-                    float baseOrHeading = BitConverter.ToSingle(data, pos + 8); //first byte might already be part of the trigon!
-                    float trigoX = BitConverter.ToSingle(data, pos + 12);
-                    float trigoZ = BitConverter.ToSingle(data, pos + 16);
-                    float trigoX2 = BitConverter.ToSingle(data, pos + 20);
-                    float trigoZ2 = BitConverter.ToSingle(data, pos + 24);
+                    float heading = BitConverter.ToSingle(data, pos + 8); //first byte might already be part of the trigon!
+                    float tee1 = BitConverter.ToSingle(data, pos + 12);
+                    float tee2 = BitConverter.ToSingle(data, pos + 16);
+                    float tee3 = BitConverter.ToSingle(data, pos + 20);
+                    float tee4 = BitConverter.ToSingle(data, pos + 24);
                     double lon = BglCalc.LongitudeFromDword(BitConverter.ToInt32(data, pos + 28));
                     double lat = BglCalc.LatitudeFromDword(BitConverter.ToInt32(data, pos + 32));
 
                     TaxiwayParking parking = new TaxiwayParking(parkingIndex++, parkingName, parkingNumber, parkingType, 
-                       lat, lon, Convert.ToDouble(baseOrHeading), Convert.ToDouble(radius), 
-                       Convert.ToDouble(trigoX), Convert.ToDouble(trigoZ), Convert.ToDouble(trigoX2), Convert.ToDouble(trigoZ2));
+                       lat, lon, Convert.ToDouble(heading), Convert.ToDouble(radius), 
+                       Convert.ToDouble(tee1), Convert.ToDouble(tee2), Convert.ToDouble(tee3), Convert.ToDouble(tee4));
 
                     // type 173 has additional altitude information
                     if (sType == (short)0xad)
