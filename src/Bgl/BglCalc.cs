@@ -24,7 +24,7 @@ namespace BellaRia.Bgl
          */
         public static string IcaoFromDword(int dword, bool fromAirportRecord)
         {
-            string strA = "";
+            string ident = "";
             int b = dword;
             if (fromAirportRecord)
             {
@@ -50,19 +50,19 @@ namespace BellaRia.Bgl
                 // Digit 0 is a space, 2 to 11 are '0' to '9', 12 and above are letters from 'A'.
                 if (d == 0)
                 {
-                    strA += " ";
+                    ident += " ";
                 }
                 else if (d > 1 && d < 12)
                 {
-                    strA += Convert.ToChar(48 + (d - 2));
+                    ident += Convert.ToChar(48 + (d - 2));
                 }
                 else
                 {
-                    strA += Convert.ToChar(65 + (d - 12));
+                    ident += Convert.ToChar(65 + (d - 12));
                 }
             }
 
-            return strA;
+            return ident;
         }
     }
 }
