@@ -18,7 +18,6 @@ namespace BellaRia {
             ms.Position = 0;
 
             // Write int32 before
-            var outStream = new MemoryStream();
             byte[] compressed = new byte[ms.Length];
             ms.Read(compressed, 0, compressed.Length);
             byte[] compressedWithSize = new byte[compressed.Length + 4];
