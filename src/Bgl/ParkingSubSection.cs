@@ -35,29 +35,29 @@ namespace BellaRia.Bgl
                 for (int i = 0; i < numParkings; ++i)
                 {
                     int dword = BitConverter.ToInt32(data, pos);
-                    // Suffix bits 0-5, name count bits 8-11, name index bits 12-23, airline code
+                    // Name bits 0-5, type bits 8-11, number bits 12-23, airline code
                     // count in the top byte.
-                    int suffix = dword & 0x3f;
-                    int nameIndex = (dword >> 12) & 0xfff;
-                    int numNames = (dword >> 8) & 0xf;
-                    int taxiWaysPoints = dword >> 24;
+                    int parkingName = dword & 0x3f;
+                    int parkingNumber = (dword >> 12) & 0xfff;
+                    int parkingType = (dword >> 8) & 0xf;
+                    int numAirlineCodes = dword >> 24;
                     float radius = BitConverter.ToSingle(data, pos + 4);
-                    float baseOrHeading = BitConverter.ToSingle(data, pos + 8); //first byte might already be part of the trigon!
-                    float trigoX = BitConverter.ToSingle(data, pos + 12);
-                    float trigoZ = BitConverter.ToSingle(data, pos + 16);
-                    float trigoX2 = BitConverter.ToSingle(data, pos + 20);
-                    float trigoZ2 = BitConverter.ToSingle(data, pos + 24);
+                    float heading = BitConverter.ToSingle(data, pos + 8); //first byte might already be part of the trigon!
+                    float tee1 = BitConverter.ToSingle(data, pos + 12);
+                    float tee2 = BitConverter.ToSingle(data, pos + 16);
+                    float tee3 = BitConverter.ToSingle(data, pos + 20);
+                    float tee4 = BitConverter.ToSingle(data, pos + 24);
                     double lon = BglCalc.LongitudeFromDword(BitConverter.ToInt32(data, pos + 28));
                     double lat = BglCalc.LatitudeFromDword(BitConverter.ToInt32(data, pos + 32));
 
-                    TaxiwayParking parking = new TaxiwayParking(parkingIndex++, suffix, nameIndex, numNames, 
-                       lat, lon, Convert.ToDouble(baseOrHeading), Convert.ToDouble(radius), 
-                       Convert.ToDouble(trigoX), Convert.ToDouble(trigoZ), Convert.ToDouble(trigoX2), Convert.ToDouble(trigoZ2));
+                    TaxiwayParking parking = new TaxiwayParking(parkingIndex++, parkingName, parkingNumber, parkingType, 
+                       lat, lon, Convert.ToDouble(heading), Convert.ToDouble(radius), 
+                       Convert.ToDouble(tee1), Convert.ToDouble(tee2), Convert.ToDouble(tee3), Convert.ToDouble(tee4));
 
                     // type 173 has additional altitude information
                     if (sType == (short)0xad)
                     {
-                        parking.altitude = Convert.ToDouble(BitConverter.ToInt32(data, pos + 36) / 1000d / Definitions.FeetInMeters);
+                        parking.altitude = BitConverter.ToInt32(data, pos + 36) / 1000d / Definitions.FeetInMeters;
                         // Type 0xad spots are 40 bytes with an altitude at +36; other types are 36
                         // bytes.
                         pos += 40;
@@ -68,11 +68,11 @@ namespace BellaRia.Bgl
                     }
 
                     // read sub records for icaoCode
-                    if (taxiWaysPoints > 0)
+                    if (numAirlineCodes > 0)
                     {
                         // Each airline code is a 4-byte ASCII field after the spot, so the next
                         // spot starts after them.
-                        for (int subItem = 0; subItem < taxiWaysPoints; ++subItem)
+                        for (int subItem = 0; subItem < numAirlineCodes; ++subItem)
                         {                            
                             string icaoCode = Encoding.ASCII.GetString(data, pos, 4).TrimEnd('\0');
                             parking.icaoCodes.Add(icaoCode);
