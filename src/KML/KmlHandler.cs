@@ -174,11 +174,11 @@ namespace BellaRia.KML
             kmlFile.Document.folders.Add(folderFp);
 
 
-            XmlSerializer kmltest = new XmlSerializer(typeof(kml));
+            XmlSerializer serializer = new XmlSerializer(typeof(kml));
             // The writer is not in a using block, so an exception during serialization leaves the
             // file open until the writer is finalized.
             StreamWriter file = new StreamWriter(filename);
-            kmltest.Serialize(file, kmlFile);
+            serializer.Serialize(file, kmlFile);
             file.Close();
         }
 
@@ -303,9 +303,9 @@ namespace BellaRia.KML
             kmlFile.Document.NetworkLink.Link.refreshInterval = "" + profile.GeLiveInterval;
 
 
-            XmlSerializer kmltest = new XmlSerializer(typeof(kml));
+            XmlSerializer serializer = new XmlSerializer(typeof(kml));
             StreamWriter file = new StreamWriter(filename);
-            kmltest.Serialize(file, kmlFile);
+            serializer.Serialize(file, kmlFile);
             file.Close();
 
             return filename;
@@ -390,9 +390,9 @@ namespace BellaRia.KML
                 kmlFile.Document.folders.Add(folderMap);
             }
 
-            XmlSerializer kmltest = new XmlSerializer(typeof(kml));
+            XmlSerializer serializer = new XmlSerializer(typeof(kml));
             StreamWriter file = new StreamWriter(filename);
-            kmltest.Serialize(file, kmlFile);
+            serializer.Serialize(file, kmlFile);
             file.Close();
 
             return filename;
