@@ -289,14 +289,14 @@ namespace BellaRia.KML
             kmlFile.Document.LookAt.altitudeMode = "relativeToGround";
             kmlFile.Document.NetworkLink = new NetworkLink();
             kmlFile.Document.NetworkLink.Link = new Link();
-            string landeLinkPath = Path.Combine(profile.GeLivePath, "LLTX_Google_Earth_Live.kml");
+            string liveLinkPath = Path.Combine(profile.GeLivePath, "LLTX_Google_Earth_Live.kml");
             if (profile.GeIsNetworked)
             {
                 // When networked, the link points at the remote path so another machine can reach
                 // the live file.
-                landeLinkPath = Path.Combine(profile.GeRemotePath, "LLTX_Google_Earth_Live.kml");
+                liveLinkPath = Path.Combine(profile.GeRemotePath, "LLTX_Google_Earth_Live.kml");
             }
-            kmlFile.Document.NetworkLink.Link.href = landeLinkPath;
+            kmlFile.Document.NetworkLink.Link.href = liveLinkPath;
             kmlFile.Document.NetworkLink.Link.refreshMode = "onInterval";
             // Refresh interval is written as the raw setting value, which Google Earth reads as
             // seconds.
