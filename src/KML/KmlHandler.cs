@@ -310,7 +310,7 @@ namespace BellaRia.KML
 
             return filename;
         }
-        public string ExportTaxiMaps(List<Map> aiportMaps)
+        public string ExportTaxiMaps(List<Map> airportMaps)
         {
             string filename = Path.Combine(profile.GeLivePath, "LLTX_Google_Earth_TaxiMaps.kml");
 
@@ -319,7 +319,7 @@ namespace BellaRia.KML
             kmlFile.Document.name = "BellaRia taxi maps";
             kmlFile.Document.folders = new List<Folder>();
 
-            foreach (Map currMap in aiportMaps)
+            foreach (Map currMap in airportMaps)
             {
                 Folder folderMap = new Folder();
                 folderMap.name = "Taxi map for " + currMap.icao;
