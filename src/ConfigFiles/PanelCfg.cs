@@ -21,11 +21,11 @@ namespace BellaRia.ConfigFiles
         }
 
         /** Read panel.cfg data. */
-        public StreamReader ReadData(StreamReader farReader)
+        public StreamReader ReadData(StreamReader panelReader)
         {
             // The reader can be replaced by an alias target below, so the caller must use and
             // close the returned reader, not the one it passed in.
-            StreamReader reader = farReader;
+            StreamReader reader = panelReader;
             // read the first line of the file
             string line = reader.ReadLine();
             while (line != null)
