@@ -69,7 +69,7 @@ namespace BellaRia.TaxiGuide
         /// <summary>
         /// Orders by distance from refLoc to each edge's connected node, ignoring names.
         /// </summary>
-        public int CompareTwo(Edge e1, Edge e2)
+        public int CompareByDistance(Edge e1, Edge e2)
         {
             // Locations 
             double Distance1 = GeoCalc.distanceFeet(refLoc, e1.ConnectedNode.Point);
@@ -81,7 +81,7 @@ namespace BellaRia.TaxiGuide
         /// The letters run up to the first digit and everything after is parsed as the number, for
         /// example "B12" gives "B" and 12. A name like "A1B" throws in int.Parse.
         /// </summary>
-        public int CompareOne(Edge e1, Edge e2)
+        public int CompareByNumberThenLetters(Edge e1, Edge e2)
         {
             string key1 = e1.TaxiWayName;
             string key2 = e2.TaxiWayName;
