@@ -126,9 +126,9 @@ namespace BellaRia.TaxiGuide
             {
                 if (!String.IsNullOrEmpty(stringPart2) && key2.StartsWith(stringPart2))
                 {
-                    int test = stringPart1.CompareTo(stringPart2);
-                    if (test != 0)
-                        return test;
+                    int letterOrder = stringPart1.CompareTo(stringPart2);
+                    if (letterOrder != 0)
+                        return letterOrder;
                     return number1.CompareTo(number2);
                 }
                 else
@@ -140,9 +140,9 @@ namespace BellaRia.TaxiGuide
             {
                 if (!String.IsNullOrEmpty(stringPart1) && key1.StartsWith(stringPart1))
                 {
-                    int test = stringPart1.CompareTo(stringPart2);
-                    if (test != 0)
-                        return test;
+                    int letterOrder = stringPart1.CompareTo(stringPart2);
+                    if (letterOrder != 0)
+                        return letterOrder;
                     return number1.CompareTo(number2);
                 }
                 else
