@@ -46,9 +46,9 @@ namespace BellaRia.TaxiGuide
             {
                 int index = lbGauges.SelectedIndex;
                 int gaugenumber = int.Parse(lbGauges.SelectedItem.ToString().Substring(0, 2));
-                bool b = panelcfg.MoveWindowUp(gaugenumber);
+                bool moved = panelcfg.MoveWindowUp(gaugenumber);
                 FillGaugesListBox();
-                if (b)
+                if (moved)
                     index--;
                 lbGauges.SetSelected(index, true);
             }
@@ -60,9 +60,9 @@ namespace BellaRia.TaxiGuide
             {
                 int index = lbGauges.SelectedIndex;
                 int gaugenumber = int.Parse(lbGauges.SelectedItem.ToString().Substring(0, 2));
-                bool b = panelcfg.MoveWindowDown(gaugenumber);
+                bool moved = panelcfg.MoveWindowDown(gaugenumber);
                 FillGaugesListBox();
-                if (b)
+                if (moved)
                     index++;
                 lbGauges.SetSelected(index, true);
             }
