@@ -255,7 +255,7 @@ namespace BellaRia.TaxiGuide
             this.groupBox7 = new System.Windows.Forms.GroupBox();
             this.buttonRestorePanel = new System.Windows.Forms.Button();
             this.bWriteCfg = new System.Windows.Forms.Button();
-            this.closeProfile = new System.Windows.Forms.Button();
+            this.bClose = new System.Windows.Forms.Button();
             this.groupBox2.SuspendLayout();
             this.groupBox7.SuspendLayout();
             this.SuspendLayout();
@@ -371,24 +371,24 @@ namespace BellaRia.TaxiGuide
             this.bWriteCfg.UseVisualStyleBackColor = true;
             this.bWriteCfg.Click += new System.EventHandler(this.bWriteCfg_Click);
             // 
-            // closeProfile
+            // bClose
             // 
-            this.closeProfile.ImeMode = System.Windows.Forms.ImeMode.NoControl;
-            this.closeProfile.Location = new System.Drawing.Point(248, 365);
-            this.closeProfile.Margin = new System.Windows.Forms.Padding(4);
-            this.closeProfile.Name = "closeProfile";
-            this.closeProfile.Size = new System.Drawing.Size(144, 28);
-            this.closeProfile.TabIndex = 44;
-            this.closeProfile.Text = "Close";
-            this.closeProfile.UseVisualStyleBackColor = true;
-            this.closeProfile.Click += new System.EventHandler(this.closeProfile_Click);
+            this.bClose.ImeMode = System.Windows.Forms.ImeMode.NoControl;
+            this.bClose.Location = new System.Drawing.Point(248, 365);
+            this.bClose.Margin = new System.Windows.Forms.Padding(4);
+            this.bClose.Name = "bClose";
+            this.bClose.Size = new System.Drawing.Size(144, 28);
+            this.bClose.TabIndex = 44;
+            this.bClose.Text = "Close";
+            this.bClose.UseVisualStyleBackColor = true;
+            this.bClose.Click += new System.EventHandler(this.closeProfile_Click);
             // 
             // GaugeInstaller
             // 
             this.AutoScaleDimensions = new System.Drawing.SizeF(6F, 13F);
             this.AutoScaleMode = System.Windows.Forms.AutoScaleMode.Font;
             this.ClientSize = new System.Drawing.Size(670, 411);
-            this.Controls.Add(this.closeProfile);
+            this.Controls.Add(this.bClose);
             this.Controls.Add(this.groupBox2);
             this.Controls.Add(this.groupBox7);
             this.FormBorderStyle = System.Windows.Forms.FormBorderStyle.FixedToolWindow;
@@ -412,6 +412,6 @@ namespace BellaRia.TaxiGuide
         private GroupBox groupBox7;
         private Button buttonRestorePanel;
         private Button bWriteCfg;
-        private Button closeProfile;
+        private Button bClose;
     }
 }
