@@ -68,7 +68,7 @@ namespace BellaRia.TaxiGuide
             }
         }
 
-        private void bAddSatloc_Click(object sender, EventArgs e)
+        private void bAddGauge_Click(object sender, EventArgs e)
         {
             if (panelcfg != null)
             {
@@ -77,7 +77,7 @@ namespace BellaRia.TaxiGuide
             }
         }
 
-        private void bRemoveSatloc_Click(object sender, EventArgs e)
+        private void bRemoveGauge_Click(object sender, EventArgs e)
         {
             if (panelcfg != null)
             {
@@ -188,8 +188,8 @@ namespace BellaRia.TaxiGuide
                 }
                 else
                 { 
-                    bAddSatloc.Enabled = false;
-                    bRemoveSatloc.Enabled = false;
+                    bAddGauge.Enabled = false;
+                    bRemoveGauge.Enabled = false;
                     bWriteCfg.Enabled = false;
                     buttonRestorePanel.Enabled = false;
                 }
@@ -249,8 +249,8 @@ namespace BellaRia.TaxiGuide
             this.groupBox2 = new System.Windows.Forms.GroupBox();
             this.bGaugeDown = new System.Windows.Forms.Button();
             this.bGaugeUp = new System.Windows.Forms.Button();
-            this.bRemoveSatloc = new System.Windows.Forms.Button();
-            this.bAddSatloc = new System.Windows.Forms.Button();
+            this.bRemoveGauge = new System.Windows.Forms.Button();
+            this.bAddGauge = new System.Windows.Forms.Button();
             this.lbGauges = new System.Windows.Forms.ListBox();
             this.groupBox7 = new System.Windows.Forms.GroupBox();
             this.buttonRestorePanel = new System.Windows.Forms.Button();
@@ -264,8 +264,8 @@ namespace BellaRia.TaxiGuide
             // 
             this.groupBox2.Controls.Add(this.bGaugeDown);
             this.groupBox2.Controls.Add(this.bGaugeUp);
-            this.groupBox2.Controls.Add(this.bRemoveSatloc);
-            this.groupBox2.Controls.Add(this.bAddSatloc);
+            this.groupBox2.Controls.Add(this.bRemoveGauge);
+            this.groupBox2.Controls.Add(this.bAddGauge);
             this.groupBox2.Controls.Add(this.lbGauges);
             this.groupBox2.Location = new System.Drawing.Point(13, 13);
             this.groupBox2.Margin = new System.Windows.Forms.Padding(4);
@@ -300,29 +300,29 @@ namespace BellaRia.TaxiGuide
             this.bGaugeUp.UseVisualStyleBackColor = true;
             this.bGaugeUp.Click += new System.EventHandler(this.bGaugeUp_Click);
             // 
-            // bRemoveSatloc
+            // bRemoveGauge
             // 
-            this.bRemoveSatloc.ImeMode = System.Windows.Forms.ImeMode.NoControl;
-            this.bRemoveSatloc.Location = new System.Drawing.Point(524, 158);
-            this.bRemoveSatloc.Margin = new System.Windows.Forms.Padding(4);
-            this.bRemoveSatloc.Name = "bRemoveSatloc";
-            this.bRemoveSatloc.Size = new System.Drawing.Size(100, 48);
-            this.bRemoveSatloc.TabIndex = 2;
-            this.bRemoveSatloc.Text = "Remove gauge";
-            this.bRemoveSatloc.UseVisualStyleBackColor = true;
-            this.bRemoveSatloc.Click += new System.EventHandler(this.bRemoveSatloc_Click);
+            this.bRemoveGauge.ImeMode = System.Windows.Forms.ImeMode.NoControl;
+            this.bRemoveGauge.Location = new System.Drawing.Point(524, 158);
+            this.bRemoveGauge.Margin = new System.Windows.Forms.Padding(4);
+            this.bRemoveGauge.Name = "bRemoveGauge";
+            this.bRemoveGauge.Size = new System.Drawing.Size(100, 48);
+            this.bRemoveGauge.TabIndex = 2;
+            this.bRemoveGauge.Text = "Remove gauge";
+            this.bRemoveGauge.UseVisualStyleBackColor = true;
+            this.bRemoveGauge.Click += new System.EventHandler(this.bRemoveGauge_Click);
             // 
-            // bAddSatloc
+            // bAddGauge
             // 
-            this.bAddSatloc.ImeMode = System.Windows.Forms.ImeMode.NoControl;
-            this.bAddSatloc.Location = new System.Drawing.Point(524, 28);
-            this.bAddSatloc.Margin = new System.Windows.Forms.Padding(4);
-            this.bAddSatloc.Name = "bAddSatloc";
-            this.bAddSatloc.Size = new System.Drawing.Size(100, 48);
-            this.bAddSatloc.TabIndex = 1;
-            this.bAddSatloc.Text = "Add gauge";
-            this.bAddSatloc.UseVisualStyleBackColor = true;
-            this.bAddSatloc.Click += new System.EventHandler(this.bAddSatloc_Click);
+            this.bAddGauge.ImeMode = System.Windows.Forms.ImeMode.NoControl;
+            this.bAddGauge.Location = new System.Drawing.Point(524, 28);
+            this.bAddGauge.Margin = new System.Windows.Forms.Padding(4);
+            this.bAddGauge.Name = "bAddGauge";
+            this.bAddGauge.Size = new System.Drawing.Size(100, 48);
+            this.bAddGauge.TabIndex = 1;
+            this.bAddGauge.Text = "Add gauge";
+            this.bAddGauge.UseVisualStyleBackColor = true;
+            this.bAddGauge.Click += new System.EventHandler(this.bAddGauge_Click);
             // 
             // lbGauges
             // 
@@ -406,8 +406,8 @@ namespace BellaRia.TaxiGuide
         private GroupBox groupBox2;
         private Button bGaugeDown;
         private Button bGaugeUp;
-        private Button bRemoveSatloc;
-        private Button bAddSatloc;
+        private Button bRemoveGauge;
+        private Button bAddGauge;
         private ListBox lbGauges;
         private GroupBox groupBox7;
         private Button buttonRestorePanel;

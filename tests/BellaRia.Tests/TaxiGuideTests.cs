@@ -182,7 +182,7 @@ namespace BellaRia.Tests
                 using (GaugeInstaller dlg = new GaugeInstaller())
                 {
                     ListBox gauges = (ListBox)typeof(GaugeInstaller).GetField("lbGauges", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(dlg);
-                    Click(dlg, "bAddSatloc_Click");
+                    Click(dlg, "bAddGauge_Click");
                     Click(dlg, "bWriteCfg_Click");
                     Assert.Contains("Melbetra TaxiGuide", File.ReadAllText(panel));
 
