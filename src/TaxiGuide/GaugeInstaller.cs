@@ -161,11 +161,6 @@ namespace BellaRia.TaxiGuide
             Close();
         }
 
-
-
-
-
-
         private void FillGaugesListBox()
         {
             if (panelcfg != null)
@@ -195,35 +190,6 @@ namespace BellaRia.TaxiGuide
                 }
             }
         }
-
-
-
-
-
-
-
-
-
-
-
-
-
-
-
-
-
-
-
-
-
-
-
-
-
-
-
-
-
 
         /// <summary>
         /// Clean up any resources being used.
