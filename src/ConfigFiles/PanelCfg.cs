@@ -338,14 +338,14 @@ namespace BellaRia.ConfigFiles
 
             // write the body: copy paste all lines, insert empty line before the first gauge
             // for beauty reasons
-            bool empyLineAdded = false;
+            bool emptyLineAdded = false;
             foreach (String line in body)
             {
                 // Only the first line containing "gauge" (case-insensitive) gets a preceding blank
                 // line.
-                if (!empyLineAdded && line.ToLower().Contains("gauge"))
+                if (!emptyLineAdded && line.ToLower().Contains("gauge"))
                 {
-                    empyLineAdded = true;
+                    emptyLineAdded = true;
                     writer.WriteLine();
                 }
 
