@@ -21,11 +21,11 @@ namespace BellaRia.ConfigFiles
         }
 
         /** Read panel.cfg data. */
-        public StreamReader ReadData(StreamReader farReader)
+        public StreamReader ReadData(StreamReader panelReader)
         {
             // The reader can be replaced by an alias target below, so the caller must use and
             // close the returned reader, not the one it passed in.
-            StreamReader reader = farReader;
+            StreamReader reader = panelReader;
             // read the first line of the file
             string line = reader.ReadLine();
             while (line != null)
@@ -338,14 +338,14 @@ namespace BellaRia.ConfigFiles
 
             // write the body: copy paste all lines, insert empty line before the first gauge
             // for beauty reasons
-            bool empyLineAdded = false;
+            bool emptyLineAdded = false;
             foreach (String line in body)
             {
                 // Only the first line containing "gauge" (case-insensitive) gets a preceding blank
                 // line.
-                if (!empyLineAdded && line.ToLower().Contains("gauge"))
+                if (!emptyLineAdded && line.ToLower().Contains("gauge"))
                 {
-                    empyLineAdded = true;
+                    emptyLineAdded = true;
                     writer.WriteLine();
                 }
 

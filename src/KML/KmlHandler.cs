@@ -174,11 +174,11 @@ namespace BellaRia.KML
             kmlFile.Document.folders.Add(folderFp);
 
 
-            XmlSerializer kmltest = new XmlSerializer(typeof(kml));
+            XmlSerializer serializer = new XmlSerializer(typeof(kml));
             // The writer is not in a using block, so an exception during serialization leaves the
             // file open until the writer is finalized.
             StreamWriter file = new StreamWriter(filename);
-            kmltest.Serialize(file, kmlFile);
+            serializer.Serialize(file, kmlFile);
             file.Close();
         }
 
@@ -289,28 +289,28 @@ namespace BellaRia.KML
             kmlFile.Document.LookAt.altitudeMode = "relativeToGround";
             kmlFile.Document.NetworkLink = new NetworkLink();
             kmlFile.Document.NetworkLink.Link = new Link();
-            string landeLinkPath = Path.Combine(profile.GeLivePath, "LLTX_Google_Earth_Live.kml");
+            string liveLinkPath = Path.Combine(profile.GeLivePath, "LLTX_Google_Earth_Live.kml");
             if (profile.GeIsNetworked)
             {
                 // When networked, the link points at the remote path so another machine can reach
                 // the live file.
-                landeLinkPath = Path.Combine(profile.GeRemotePath, "LLTX_Google_Earth_Live.kml");
+                liveLinkPath = Path.Combine(profile.GeRemotePath, "LLTX_Google_Earth_Live.kml");
             }
-            kmlFile.Document.NetworkLink.Link.href = landeLinkPath;
+            kmlFile.Document.NetworkLink.Link.href = liveLinkPath;
             kmlFile.Document.NetworkLink.Link.refreshMode = "onInterval";
             // Refresh interval is written as the raw setting value, which Google Earth reads as
             // seconds.
             kmlFile.Document.NetworkLink.Link.refreshInterval = "" + profile.GeLiveInterval;
 
 
-            XmlSerializer kmltest = new XmlSerializer(typeof(kml));
+            XmlSerializer serializer = new XmlSerializer(typeof(kml));
             StreamWriter file = new StreamWriter(filename);
-            kmltest.Serialize(file, kmlFile);
+            serializer.Serialize(file, kmlFile);
             file.Close();
 
             return filename;
         }
-        public string ExportTaxiMaps(List<Map> aiportMaps)
+        public string ExportTaxiMaps(List<Map> airportMaps)
         {
             string filename = Path.Combine(profile.GeLivePath, "LLTX_Google_Earth_TaxiMaps.kml");
 
@@ -319,7 +319,7 @@ namespace BellaRia.KML
             kmlFile.Document.name = "BellaRia taxi maps";
             kmlFile.Document.folders = new List<Folder>();
 
-            foreach (Map currMap in aiportMaps)
+            foreach (Map currMap in airportMaps)
             {
                 Folder folderMap = new Folder();
                 folderMap.name = "Taxi map for " + currMap.icao;
@@ -390,9 +390,9 @@ namespace BellaRia.KML
                 kmlFile.Document.folders.Add(folderMap);
             }
 
-            XmlSerializer kmltest = new XmlSerializer(typeof(kml));
+            XmlSerializer serializer = new XmlSerializer(typeof(kml));
             StreamWriter file = new StreamWriter(filename);
-            kmltest.Serialize(file, kmlFile);
+            serializer.Serialize(file, kmlFile);
             file.Close();
 
             return filename;

@@ -69,7 +69,7 @@ namespace BellaRia.TaxiGuide
         /// <summary>
         /// Orders by distance from refLoc to each edge's connected node, ignoring names.
         /// </summary>
-        public int CompareTwo(Edge e1, Edge e2)
+        public int CompareByDistance(Edge e1, Edge e2)
         {
             // Locations 
             double Distance1 = GeoCalc.distanceFeet(refLoc, e1.ConnectedNode.Point);
@@ -81,7 +81,7 @@ namespace BellaRia.TaxiGuide
         /// The letters run up to the first digit and everything after is parsed as the number, for
         /// example "B12" gives "B" and 12. A name like "A1B" throws in int.Parse.
         /// </summary>
-        public int CompareOne(Edge e1, Edge e2)
+        public int CompareByNumberThenLetters(Edge e1, Edge e2)
         {
             string key1 = e1.TaxiWayName;
             string key2 = e2.TaxiWayName;
@@ -126,9 +126,9 @@ namespace BellaRia.TaxiGuide
             {
                 if (!String.IsNullOrEmpty(stringPart2) && key2.StartsWith(stringPart2))
                 {
-                    int test = stringPart1.CompareTo(stringPart2);
-                    if (test != 0)
-                        return test;
+                    int letterOrder = stringPart1.CompareTo(stringPart2);
+                    if (letterOrder != 0)
+                        return letterOrder;
                     return number1.CompareTo(number2);
                 }
                 else
@@ -140,9 +140,9 @@ namespace BellaRia.TaxiGuide
             {
                 if (!String.IsNullOrEmpty(stringPart1) && key1.StartsWith(stringPart1))
                 {
-                    int test = stringPart1.CompareTo(stringPart2);
-                    if (test != 0)
-                        return test;
+                    int letterOrder = stringPart1.CompareTo(stringPart2);
+                    if (letterOrder != 0)
+                        return letterOrder;
                     return number1.CompareTo(number2);
                 }
                 else
