@@ -78,24 +78,24 @@ namespace BellaRia
                     OnGround = onGround ? 1u : 0u
                 };
                 string id = AsString(f[0]) ?? entry.Key;
-                string tail = Empty(f[9]);
-                string callsign = Empty(f[13]) ?? tail ?? id;
+                string tail = NonEmpty(f[9]);
+                string callsign = NonEmpty(f[13]) ?? tail ?? id;
                 result.Add(new OnlineAircraft()
                 {
                     icao24 = id,
                     callsign = callsign,
-                    type = Empty(f[8]),
+                    type = NonEmpty(f[8]),
                     tailnumber = tail,
-                    from = Empty(f[11]),
-                    to = Empty(f[12]),
-                    flightnumber = f.Length > 16 ? Empty(f[16]) : null,
+                    from = NonEmpty(f[11]),
+                    to = NonEmpty(f[12]),
+                    flightnumber = f.Length > 16 ? NonEmpty(f[16]) : null,
                     position = pos
                 });
             }
             return result;
         }
 
-        private static string Empty(object value)
+        private static string NonEmpty(object value)
         {
             string s = AsString(value);
             return string.IsNullOrEmpty(s) || s.Trim().Length == 0 ? null : s.Trim();
