@@ -78,17 +78,17 @@ namespace BellaRia.OfflineTraffic
     /// <summary>Position of the edited object, with the ground altitude in feet.</summary>
     private GeoLocation objectLoc;
 
-    public AddRotorDlg (OfflineModel aic)
+    public AddRotorDlg (OfflineModel model)
     {
       InitializeComponent();
       // load settings
-      this.toEdit = aic;
+      this.toEdit = model;
       // Setting Value here raises nud_ValueChanged, but simconnect is still null so nothing is
       // repositioned.
-      nudUD.Value = Convert.ToDecimal(aic.shiftY);
-      nudFB.Value = Convert.ToDecimal(aic.shiftZ);
-      nudLR.Value = Convert.ToDecimal(aic.shiftX);
-      nudPitch.Value = Convert.ToDecimal(aic.shiftPitch);
+      nudUD.Value = Convert.ToDecimal(model.shiftY);
+      nudFB.Value = Convert.ToDecimal(model.shiftZ);
+      nudLR.Value = Convert.ToDecimal(model.shiftX);
+      nudPitch.Value = Convert.ToDecimal(model.shiftPitch);
 
       Load    += AddRotorDlg_Load;
       FormClosing += AddRotorDlg_FormClosing;
