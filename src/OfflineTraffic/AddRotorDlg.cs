@@ -246,7 +246,7 @@ namespace BellaRia.OfflineTraffic
       {
       case DATA_REQUESTS.GET_USER_POS: 
         // data.dwData[0] is only a positionStruct because USER_POSITION registers that struct and
-        // its five fields are added in the same order and as FLOAT64; adding, removing or
+        // its six fields are added in the same order and as FLOAT64; adding, removing or
         // reordering a field in either place misreads the data.
         positionStruct pointAcft = (positionStruct)data.dwData[0];
 
