@@ -262,7 +262,7 @@ namespace BellaRia
                 // before the switch, which uses fixed request ids. The chaser requests are matched
                 // in first-in first-out order, so CreateAiChaserFiFo[0] has to be the aircraft
                 // whose chaser creation was requested first.
-                if (data.dwRequestID >= 8000 && data.dwRequestID <= 8499)
+                if (data.dwRequestID >= (uint)DATA_REQUESTS.CREATE_AI_CHASER_BASE && data.dwRequestID <= (uint)DATA_REQUESTS.CREATE_AI_CHASER_END)
                 {
                     // A chaser object is added to the viewable list so that SwitchToAiView can
                     // count it as a sub view. Helicopters are followed through their chaser object

@@ -64,7 +64,7 @@ namespace BellaRia
 		public DATA_REQUESTS GetFreeAiChaserCreateRequest()
 		{
 			DATA_REQUESTS retVal = DATA_REQUESTS.CREATE_AI_CHASER_BASE;
-			for (int i = 0; (int)retVal + i <= 8499; ++i)
+			for (int i = 0; (int)retVal + i <= (int)DATA_REQUESTS.CREATE_AI_CHASER_END; ++i)
 			{
 				bool isInUse = false;
 				foreach (AiAircraft aic in this.aiHandler.offlineTraffic)
@@ -88,7 +88,7 @@ namespace BellaRia
 		public DATA_REQUESTS GetFreeAiChaserLoopRequest()
 		{
 			DATA_REQUESTS retVal = DATA_REQUESTS.AI_CHASER_LOOP_BASE;
-			for (int i = 0; (int)retVal + i <= 7999; ++i)
+			for (int i = 0; (int)retVal + i <= (int)DATA_REQUESTS.AI_CHASER_LOOP_END; ++i)
 			{
 				bool isInUse = false;
 				foreach (AiAircraft aic in this.aiHandler.offlineTraffic)
