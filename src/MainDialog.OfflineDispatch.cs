@@ -621,14 +621,14 @@ namespace BellaRia
             // The freeze event is a toggle, so each hold must be matched by exactly one
             // ContinueTaxiAi call, or the aircraft ends up frozen when it should move or the
             // reverse.
-            simconnect.TransmitClientEvent(aiac.objectId, EVENTS.FREEZE_LATITUDE_LONGITUDE_TOGGLE, 1, NOTIFICATION_GROUPS.GROUP_SYSTEMS, (SIMCONNECT_EVENT_FLAG)0);
+            simconnect.TransmitClientEvent(aiac.objectId, EVENTS.FREEZE_LATITUDE_LONGITUDE_TOGGLE, 1, NOTIFICATION_GROUPS.GROUP_SYSTEMS, SIMCONNECT_EVENT_FLAG.DEFAULT);
         }
         void ContinueTaxiAi(AiAircraft aiac)
         { 
             // Restores the state saved by HoldShortAi and sends the same toggle to undo the
             // freeze.
             aiac.trafficState = aiac.previousTrafficState;
-            simconnect.TransmitClientEvent(aiac.objectId, EVENTS.FREEZE_LATITUDE_LONGITUDE_TOGGLE, 1, NOTIFICATION_GROUPS.GROUP_SYSTEMS, (SIMCONNECT_EVENT_FLAG)0);
+            simconnect.TransmitClientEvent(aiac.objectId, EVENTS.FREEZE_LATITUDE_LONGITUDE_TOGGLE, 1, NOTIFICATION_GROUPS.GROUP_SYSTEMS, SIMCONNECT_EVENT_FLAG.DEFAULT);
         }
         /// <summary>
         /// Each tick sends one pan step to the user view in the direction chosen by
@@ -649,19 +649,19 @@ namespace BellaRia
                     break;
                 case 0:
                     // fly left
-                    simconnect.TransmitClientEvent(SimConnect.SIMCONNECT_OBJECT_ID_USER, EVENTS.PAN_LEFT, 1, NOTIFICATION_GROUPS.GROUP_VIEW, (SIMCONNECT_EVENT_FLAG)0);
+                    simconnect.TransmitClientEvent(SimConnect.SIMCONNECT_OBJECT_ID_USER, EVENTS.PAN_LEFT, 1, NOTIFICATION_GROUPS.GROUP_VIEW, SIMCONNECT_EVENT_FLAG.DEFAULT);
                     break;
                 case 1:
                     // fly right
-                    simconnect.TransmitClientEvent(SimConnect.SIMCONNECT_OBJECT_ID_USER, EVENTS.PAN_RIGHT, 1, NOTIFICATION_GROUPS.GROUP_VIEW, (SIMCONNECT_EVENT_FLAG)0);
+                    simconnect.TransmitClientEvent(SimConnect.SIMCONNECT_OBJECT_ID_USER, EVENTS.PAN_RIGHT, 1, NOTIFICATION_GROUPS.GROUP_VIEW, SIMCONNECT_EVENT_FLAG.DEFAULT);
                     break;
                 case 2:
                     // fly up
-                    simconnect.TransmitClientEvent(SimConnect.SIMCONNECT_OBJECT_ID_USER, EVENTS.PAN_UP, 1, NOTIFICATION_GROUPS.GROUP_VIEW, (SIMCONNECT_EVENT_FLAG)0);
+                    simconnect.TransmitClientEvent(SimConnect.SIMCONNECT_OBJECT_ID_USER, EVENTS.PAN_UP, 1, NOTIFICATION_GROUPS.GROUP_VIEW, SIMCONNECT_EVENT_FLAG.DEFAULT);
                     break;
                 case 3:
                     // fly down
-                    simconnect.TransmitClientEvent(SimConnect.SIMCONNECT_OBJECT_ID_USER, EVENTS.PAN_DOWN, 1, NOTIFICATION_GROUPS.GROUP_VIEW, (SIMCONNECT_EVENT_FLAG)0);
+                    simconnect.TransmitClientEvent(SimConnect.SIMCONNECT_OBJECT_ID_USER, EVENTS.PAN_DOWN, 1, NOTIFICATION_GROUPS.GROUP_VIEW, SIMCONNECT_EVENT_FLAG.DEFAULT);
                     break;
             }
         }
