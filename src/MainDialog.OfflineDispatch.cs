@@ -673,42 +673,35 @@ namespace BellaRia
         /// </summary>
         public void Freeze(AiAircraft aic, bool latlon, bool alt, bool att)
         {
-            string unfreeze = "";
             if (latlon && !aic.isLatLonFrozen)
             {
                 aic.isLatLonFrozen = true;
-                unfreeze += " latlon ";
                 simconnect.TransmitClientEvent(aic.objectId, EVENTS.FREEZE_LATITUDE_LONGITUDE_TOGGLE, 1, NOTIFICATION_GROUPS.GROUP_FREEZE, SIMCONNECT_EVENT_FLAG.GROUPID_IS_PRIORITY);
             }
             if (alt && !aic.isAltFrozen)
             {
                 aic.isAltFrozen = true;
-                unfreeze += " alt ";
                 simconnect.TransmitClientEvent(aic.objectId, EVENTS.FREEZE_ALTITUDE_TOGGLE, 1, NOTIFICATION_GROUPS.GROUP_FREEZE, SIMCONNECT_EVENT_FLAG.GROUPID_IS_PRIORITY);
             }
             if (att && !aic.isAttFrozen)
             {
                 aic.isAttFrozen = true;
-                unfreeze += " att ";
                 simconnect.TransmitClientEvent(aic.objectId, EVENTS.FREEZE_ATTITUDE_TOGGLE, 1, NOTIFICATION_GROUPS.GROUP_FREEZE, SIMCONNECT_EVENT_FLAG.GROUPID_IS_PRIORITY);
             }
 
             if (!latlon && aic.isLatLonFrozen)
             {
                 aic.isLatLonFrozen = false;
-                unfreeze += " ulatlon ";
                 simconnect.TransmitClientEvent(aic.objectId, EVENTS.FREEZE_LATITUDE_LONGITUDE_TOGGLE, 1, NOTIFICATION_GROUPS.GROUP_FREEZE, SIMCONNECT_EVENT_FLAG.GROUPID_IS_PRIORITY);
             }
             if (!alt && aic.isAltFrozen)
             {
                 aic.isAltFrozen = false;
-                unfreeze += " ualt ";
                 simconnect.TransmitClientEvent(aic.objectId, EVENTS.FREEZE_ALTITUDE_TOGGLE, 1, NOTIFICATION_GROUPS.GROUP_FREEZE, SIMCONNECT_EVENT_FLAG.GROUPID_IS_PRIORITY);
             }
             if (!att && aic.isAttFrozen )
             {
                 aic.isAttFrozen = false;
-                unfreeze += " uatt ";
                 simconnect.TransmitClientEvent(aic.objectId, EVENTS.FREEZE_ATTITUDE_TOGGLE, 1, NOTIFICATION_GROUPS.GROUP_FREEZE, SIMCONNECT_EVENT_FLAG.GROUPID_IS_PRIORITY);
             }
         }
@@ -740,23 +733,19 @@ namespace BellaRia
         /// </summary>
         public void Freeze(AiAircraft aic)
         {
-            string unfreeze = "";
             if (!aic.isLatLonFrozen)
             {
                 aic.isLatLonFrozen = true;
-                unfreeze += " latlon ";
                 simconnect.TransmitClientEvent(aic.objectId, EVENTS.FREEZE_LATITUDE_LONGITUDE_TOGGLE, 1, NOTIFICATION_GROUPS.GROUP_FREEZE, SIMCONNECT_EVENT_FLAG.GROUPID_IS_PRIORITY);
             }
             if (!aic.isAltFrozen)
             {
                 aic.isAltFrozen = true;
-                unfreeze += " alt ";
                 simconnect.TransmitClientEvent(aic.objectId, EVENTS.FREEZE_ALTITUDE_TOGGLE, 1, NOTIFICATION_GROUPS.GROUP_FREEZE, SIMCONNECT_EVENT_FLAG.GROUPID_IS_PRIORITY);
             }
             if (!aic.isAttFrozen)
             {
                 aic.isAttFrozen = true;
-                unfreeze += " att ";
                 simconnect.TransmitClientEvent(aic.objectId, EVENTS.FREEZE_ATTITUDE_TOGGLE, 1, NOTIFICATION_GROUPS.GROUP_FREEZE, SIMCONNECT_EVENT_FLAG.GROUPID_IS_PRIORITY);
             }
         }

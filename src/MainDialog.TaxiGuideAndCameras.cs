@@ -21,26 +21,21 @@ namespace BellaRia
 		/// <summary>
 		/// Each freeze flag is cleared before its toggle event is sent, so the flag mirrors the
 		/// state that the toggle produces. A toggle is sent only for axes recorded as frozen,
-		/// because sending one for an unfrozen axis would freeze it instead. The string x is built
-		/// but never read.
+		/// because sending one for an unfrozen axis would freeze it instead.
 		/// </summary>
 		public void UnFreeze(AiAircraft aic) {
-			string x = "";
 			if (aic.isLatLonFrozen) {
 				aic.isLatLonFrozen = false;
-				x += " latlon ";
 				this.simconnect.TransmitClientEvent (aic.objectId, EVENTS.FREEZE_LATITUDE_LONGITUDE_TOGGLE, 1,
 					NOTIFICATION_GROUPS.GROUP_FREEZE, SIMCONNECT_EVENT_FLAG.GROUPID_IS_PRIORITY);
             }
 			if (aic.isAltFrozen) {
 				aic.isAltFrozen = false;
-				x += " alt ";
 				this.simconnect.TransmitClientEvent (aic.objectId, EVENTS.FREEZE_ALTITUDE_TOGGLE, 1,
 					NOTIFICATION_GROUPS.GROUP_FREEZE, SIMCONNECT_EVENT_FLAG.GROUPID_IS_PRIORITY);
 			}
 			if (aic.isAttFrozen) {
 				aic.isAttFrozen = false;
-				x += " att ";
 				this.simconnect.TransmitClientEvent (aic.objectId, EVENTS.FREEZE_ATTITUDE_TOGGLE, 1,
 					NOTIFICATION_GROUPS.GROUP_FREEZE, SIMCONNECT_EVENT_FLAG.GROUPID_IS_PRIORITY);
 			}
