@@ -754,25 +754,25 @@ namespace BellaRia
         }
 
 
-        public Node GetGateWithAircraft(AiAircraft newr)
+        public Node GetGateWithAircraft(AiAircraft newAc)
         {
             foreach (AiAircraft statAi in aiHandler.staticAircraft)
             {
 				// A static aircraft matches when it is at the runway point's airport, by origin or
 				// landing ICAO, and has the same type and airline. The new aircraft takes on the
 				// static one's model data and gets its arrival gate. The first match wins.
-				if ( (statAi.fromICAO != null && statAi.fromICAO.Equals(newr.runwayPoint.icao)
-					 || statAi.landOnIcao != null && statAi.landOnIcao.Equals(newr.runwayPoint.icao))
-                    && statAi.displayedType != null && statAi.displayedType.Equals(newr.displayedType)
-                    && (statAi.atcAirline != null && statAi.atcAirline.Equals(newr.atcAirline))
+				if ( (statAi.fromICAO != null && statAi.fromICAO.Equals(newAc.runwayPoint.icao)
+					 || statAi.landOnIcao != null && statAi.landOnIcao.Equals(newAc.runwayPoint.icao))
+                    && statAi.displayedType != null && statAi.displayedType.Equals(newAc.displayedType)
+                    && (statAi.atcAirline != null && statAi.atcAirline.Equals(newAc.atcAirline))
                )
                 {
                     if (Definitions.logCreates)
                         Console.WriteLine("Found static partner");
-                    newr.title = statAi.title;
-                    newr.atcAirline = statAi.atcAirline;
-                    newr.displayedType = statAi.displayedType;
-                    newr.isCargoPlane = statAi.isCargoPlane;
+                    newAc.title = statAi.title;
+                    newAc.atcAirline = statAi.atcAirline;
+                    newAc.displayedType = statAi.displayedType;
+                    newAc.isCargoPlane = statAi.isCargoPlane;
                     return statAi.arrivalGate;
                 }
             }
