@@ -805,7 +805,7 @@ namespace BellaRia
         /// </summary>
         private void UserDataLoop(acPositionStruct v)
         {
-            userAcpSus = v;
+            userPositionStr = v;
             GeoLocation pos = new GeoLocation(v.latitude, v.longitude, v.altitude);
             pos.AltAGL = v.altAGL;
             pos.Heading = GeoCalc.RadiansToDegrees(v.heading);

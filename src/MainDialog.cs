@@ -32,9 +32,9 @@ namespace BellaRia
         private zveloStruct slowDownStr;
         private holdLineStruct turnStr;
         private turnStruct rudderStr;
-        private aiDataStruct aips;
-        private acPositionStruct acPsus;
-        private acPositionStruct userAcpSus;
+        private aiDataStruct aiDataStr;
+        private acPositionStruct acPositionStr;
+        private acPositionStruct userPositionStr;
         private acPositionStruct oneSecStruct;
         private static MainDialog instance;
         public bool SimConnectActive = false;
