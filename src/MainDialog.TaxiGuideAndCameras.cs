@@ -331,11 +331,11 @@ namespace BellaRia
 						{
                             this.lampLocs.Add(last2);
 
-                            double distTotoal = GeoCalc.distanceFeet(last2, points[i]);
+                            double distTotal = GeoCalc.distanceFeet(last2, points[i]);
 							double degBearing = GeoCalc.degreeBearing(last2, points[i]);
 							// Example: a 650 ft leg with FillInDistance 65 gives 10, so up to 9
 							// fill lamps are added, each FillInDistance (converted to NM) apart.
-							int fillInLamps = Convert.ToInt32(distTotoal / profile.FillInDistance);
+							int fillInLamps = Convert.ToInt32(distTotal / profile.FillInDistance);
 							GeoLocation fill = last2.clone();
 
 							for (int j = 0; j < fillInLamps - 1; ++j)
@@ -409,10 +409,10 @@ namespace BellaRia
 			{
 				if (loc.SourceNode != null && profile.FillInTaxilights)
 				{
-					double distTotoal = GeoCalc.distanceFeet(loc.SourceNode.Point, loc.ConnectedNode.Point);
+					double distTotal = GeoCalc.distanceFeet(loc.SourceNode.Point, loc.ConnectedNode.Point);
 					double degBearing = GeoCalc.degreeBearing(loc.SourceNode.Point, loc.ConnectedNode.Point);
 
-					int fillInLamps = Convert.ToInt32(distTotoal / profile.FillInDistance);
+					int fillInLamps = Convert.ToInt32(distTotal / profile.FillInDistance);
 					GeoLocation fill = loc.SourceNode.Point.clone();
 
 					for (int i = 0; i < fillInLamps - 1; ++i)
@@ -783,9 +783,9 @@ namespace BellaRia
         private void utcTimer_Tick(object sender, EventArgs e)
 		{
 			// Counts seconds since the last UTC fetch and refreshes the time after 900 s.
-			utcOffestSeconds += 1;
+			utcOffsetSeconds += 1;
 
-			if (utcOffestSeconds > 900)
+			if (utcOffsetSeconds > 900)
 				GetCurrentTime();
 
 			SetTimeLabel();
@@ -797,7 +797,7 @@ namespace BellaRia
 			// simTime.time is read as seconds since midnight. Example: 45296 shows as 12:34.
 			int hours = simTime.time / 60 / 60;
 			int mins = (simTime.time - hours * 60 * 60) / 60;
-			DateTime currentUTC = dateTimeUtc.AddSeconds(utcOffestSeconds);
+			DateTime currentUTC = dateTimeUtc.AddSeconds(utcOffsetSeconds);
 
 			this.lbTime.Text = currentUTC.Hour.ToString("D2") + ":" + currentUTC.Minute.ToString("D2")
 				+ " / " + hours.ToString("D2") + ":" + mins.ToString("D2");

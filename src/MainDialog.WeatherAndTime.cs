@@ -149,7 +149,7 @@ namespace BellaRia
             {
                 return;
             }
-            DateTime utc = dateTimeUtc.AddSeconds(utcOffestSeconds);
+            DateTime utc = dateTimeUtc.AddSeconds(utcOffsetSeconds);
             simconnect.TransmitClientEvent(SimConnect.SIMCONNECT_OBJECT_ID_USER, EVENTS.ZULU_YEAR_SET, (uint)utc.Year, NOTIFICATION_GROUPS.GROUP_TIME, SIMCONNECT_EVENT_FLAG.GROUPID_IS_PRIORITY);
             simconnect.TransmitClientEvent(SimConnect.SIMCONNECT_OBJECT_ID_USER, EVENTS.ZULU_DAY_SET, (uint)utc.DayOfYear, NOTIFICATION_GROUPS.GROUP_TIME, SIMCONNECT_EVENT_FLAG.GROUPID_IS_PRIORITY);
             simconnect.TransmitClientEvent(SimConnect.SIMCONNECT_OBJECT_ID_USER, EVENTS.ZULU_HOURS_SET, (uint)utc.Hour, NOTIFICATION_GROUPS.GROUP_TIME, SIMCONNECT_EVENT_FLAG.GROUPID_IS_PRIORITY);
@@ -176,7 +176,7 @@ namespace BellaRia
             if (profile.AutoRefreshTime && simTime.year > 0 && (DateTime.Now - lastTimeSet).TotalSeconds >= 60)
             {
                 DateTime sim = new DateTime(simTime.year, 1, 1, 0, 0, 0, DateTimeKind.Utc).AddDays(simTime.dayOfYear - 1).AddSeconds(simTime.time);
-                if (Math.Abs((dateTimeUtc.AddSeconds(utcOffestSeconds) - sim).TotalSeconds) >= 60)
+                if (Math.Abs((dateTimeUtc.AddSeconds(utcOffsetSeconds) - sim).TotalSeconds) >= 60)
                 {
                     SetSimTime();
                 }

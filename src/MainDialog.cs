@@ -377,7 +377,7 @@ namespace BellaRia
         private string assignedRunway = null;
         private DateTime rwpRefresh;
         private System.Windows.Forms.Timer utcTimer;
-        private double utcOffestSeconds;
+        private double utcOffsetSeconds;
         private int lastMenuEntry;
         private bool reopenMenu;
         private GroupBox gbMyFlight;
@@ -859,7 +859,7 @@ namespace BellaRia
         private void GetCurrentTime()
         {
             dateTimeUtc = googleTimeClient.GetUtcTime();
-            utcOffestSeconds = 0;
+            utcOffsetSeconds = 0;
         }
 
         /// <summary>
