@@ -19,7 +19,7 @@ namespace BellaRia
         /// </summary>
         /// <param name="sender">Microsoft.FlightSimulator.SimConnect.SimConnect object that sent the message</param>
         /// <param name="data">Contains the received message</param>
-        private void simconnect_OnRecClientData(SimConnect sender, SIMCONNECT_RECV_CLIENT_DATA data)
+        private void simconnect_OnRecvClientData(SimConnect sender, SIMCONNECT_RECV_CLIENT_DATA data)
         {
             DATA_REQUESTS rid = (DATA_REQUESTS)data.dwRequestID;
 

@@ -35,7 +35,7 @@ namespace BellaRia
                 // Exceptions the simulator reports for a request arrive here asynchronously and
                 // are not raised as COMException, so the catch block below never sees them.
                 simconnect.OnRecvException += new SimConnect.RecvExceptionEventHandler(simconnect_OnRecvException);
-                simconnect.OnRecvClientData += new SimConnect.RecvClientDataEventHandler(simconnect_OnRecClientData);
+                simconnect.OnRecvClientData += new SimConnect.RecvClientDataEventHandler(simconnect_OnRecvClientData);
                 // The same handler receives the answers to by-type requests for every definition
                 // registered below. The define ID on each reply tells it which struct to cast to.
                 simconnect.OnRecvSimobjectDataBytype += new SimConnect.RecvSimobjectDataBytypeEventHandler(simconnect_OnRecvSimobjectDataBytype);

@@ -166,7 +166,7 @@ namespace BellaRia
 		{
         }
 
-		private void Selroudlg_FormClosed(object sender, FormClosedEventArgs e)
+		private void SimAiSettings_FormClosed(object sender, FormClosedEventArgs e)
 		{
         }
 
@@ -189,7 +189,7 @@ namespace BellaRia
 		private void bSimAiSettings_Click(object sender, EventArgs e)
 		{
 			SimAISettings ssg = new SimAISettings();
-			ssg.FormClosed += new FormClosedEventHandler(Selroudlg_FormClosed);
+			ssg.FormClosed += new FormClosedEventHandler(SimAiSettings_FormClosed);
 			ssg.StartPosition = FormStartPosition.CenterParent;
 			ssg.ShowDialog(this);
 		}
