@@ -38,7 +38,7 @@ namespace BellaRia.UserAdjustment
         private SimConnect simconnect = null;
 
         public List<UInt32> engineEffects = new List<UInt32>();
-        private AiAircraft toMerge;
+        private AiAircraft adjustedAc;
         private Definitions profile = Definitions.Instance;
         private EngineEffectAdjustment toEdit;
         public long engineType = 0;
@@ -69,12 +69,12 @@ namespace BellaRia.UserAdjustment
             nudUD.Value = Convert.ToDecimal(toEdit.shiftY);
             nudFB.Value = Convert.ToDecimal(toEdit.shiftZ);
             nudLR.Value = Convert.ToDecimal(toEdit.shiftX);
-            toMerge = aic;
-            this.Load += new System.EventHandler(this.AddRotorDlg_Load);
-            this.FormClosing += new FormClosingEventHandler(this.AddRotorDlg_FormClosing);
+            adjustedAc = aic;
+            this.Load += new System.EventHandler(this.AdjustEngineEffect_Load);
+            this.FormClosing += new FormClosingEventHandler(this.AdjustEngineEffect_FormClosing);
         }
 
-        private void AddRotorDlg_FormClosing(object sender, FormClosingEventArgs e)
+        private void AdjustEngineEffect_FormClosing(object sender, FormClosingEventArgs e)
         {
             if (simconnect != null)
             {
@@ -90,7 +90,7 @@ namespace BellaRia.UserAdjustment
             }
         }
 
-        private void AddRotorDlg_Load(object sender, EventArgs e)
+        private void AdjustEngineEffect_Load(object sender, EventArgs e)
         {
             try
             {
@@ -196,7 +196,7 @@ namespace BellaRia.UserAdjustment
                 case DATA_REQUESTS.GET_ENGINE_POS:
 
                     enginePositionStruct rd = (enginePositionStruct)data.dwData[0];
-                    simconnect.AICreateSimulatedObject(EffectTitle, EffectPosition(toMerge.currentLoc, rd.enginePos, toEdit),
+                    simconnect.AICreateSimulatedObject(EffectTitle, EffectPosition(adjustedAc.currentLoc, rd.enginePos, toEdit),
                         DATA_REQUESTS.CREATE_ENGINE_EFFECT);
                     break;
             }
@@ -254,7 +254,7 @@ namespace BellaRia.UserAdjustment
                         // Request the position of the engine exhaust
                         simconnect.RequestDataOnSimObject(DATA_REQUESTS.GET_ENGINE_POS,
                             req_engpos++,
-                            toMerge.objectId,
+                            adjustedAc.objectId,
                             SIMCONNECT_PERIOD.ONCE, 0, 0, 0, 0);
                     }
 
