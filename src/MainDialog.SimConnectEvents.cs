@@ -1077,13 +1077,13 @@ namespace BellaRia
             viewableAIObjectIds.Remove(objectId);
         }
 
-        private void ShowInfoText( AiAircraft closestAi )
+        private void ShowInfoText( AiAircraft selectedAc )
         {            
             // The '\0' ends the string for SimConnect. The text scrolls for 10 seconds.
             infoText.text = "" +
-                closestAi.callsign.ToString() + " " + closestAi.airline.Name + " " + closestAi.DisplayedType() +
+                selectedAc.callsign.ToString() + " " + selectedAc.airline.Name + " " + selectedAc.DisplayedType() +
                 " " +
-                closestAi.fromICAO + "-" + closestAi.toICAO +           
+                selectedAc.fromICAO + "-" + selectedAc.toICAO +           
                 '\0';
             simconnect.Text(SIMCONNECT_TEXT_TYPE.SCROLL_GREEN, 10, EVENTS.DISPLAY_INFO, infoText);
         }

@@ -462,7 +462,7 @@ namespace BellaRia
 		/// traffic callsign. After 10000 draws the last one is kept even if taken. A null prefix
 		/// concatenates as empty.
 		/// </summary>
-		private void SetOfflineCallsign(string prefix, AiAircraft farAi)
+		private void SetOfflineCallsign(string prefix, AiAircraft offlineAc)
 		{
 			bool unused = false;
 			string csign = prefix == null ? "" : prefix;
@@ -481,8 +481,8 @@ namespace BellaRia
 					}
 				}
 			}
-			farAi.flightnumber = "" + fltnr;
-			farAi.callsign = csign;
+			offlineAc.flightnumber = "" + fltnr;
+			offlineAc.callsign = csign;
 		}
 
 		private void bRunwayCameras_Click(object sender, EventArgs e)
