@@ -20,7 +20,7 @@ namespace BellaRia
         /// This uses the deepest nonzero tee, checked from Tee4 down to Tee1, and ignores wingSpan
         /// and pushbackOffsetZ. Feet are converted to nautical miles along the gate heading.
         /// </summary>
-        private GeoLocation GetParkingPointte(Node gateNode, double wingSpan, double pushbackOffsetZ)
+        private GeoLocation GetDeepestTeePoint(Node gateNode, double wingSpan, double pushbackOffsetZ)
         {
             double tee = gateNode.Tee1;
 
@@ -37,7 +37,7 @@ namespace BellaRia
                 tee = gateNode.Tee2;
             }
 
-            double dmeters = (tee + 0) * Definitions.MetersInFeet;
+            double dmeters = tee * Definitions.MetersInFeet;
             double dnm = dmeters / Definitions.NmInFeet;
 
             return GeoCalc.FindPointAtDistanceFrom(gateNode.Point, gateNode.Point.Heading, dnm);
