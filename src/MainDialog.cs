@@ -613,7 +613,6 @@ namespace BellaRia
             delayTimer.Stop();
             profile.WriteCreateLog(createdAi);
             profile.WriteXML();
-            AiAircraft killThreadAllocator = new AiAircraft("StopIt", "StopIt", 0, "StopIt", new GeoLocation(0, 0));
             if (RouteFinderWindow != null)
             {
                 RouteFinderWindow._StopMe = true;
