@@ -418,9 +418,9 @@ namespace BellaRia
                     case (uint)DATA_REQUESTS.ATTACH_AI_OBJECT:
                         // As with chasers, attach callbacks are matched to AttachToAiFiFo strictly
                         // in request order. An empty queue throws, and the catch below logs it.
-                        AiAircraft ac2 = AttachToAiFiFo[0];
+                        AiAircraft attachAircraft = AttachToAiFiFo[0];
                         AttachToAiFiFo.RemoveAt(0);
-                        ac2.attachedObjectId = data.dwObjectID;
+                        attachAircraft.attachedObjectId = data.dwObjectID;
 
                         break;
 
@@ -447,9 +447,9 @@ namespace BellaRia
                         break;
 
                     case (uint)DATA_REQUESTS.CREATE_ENGINE_EFFECT:
-                        AiAircraft ac3 = CreateEngineEffectFiFo[0];
+                        AiAircraft effectAircraft = CreateEngineEffectFiFo[0];
                         CreateEngineEffectFiFo.RemoveAt(0);
-                        ac3.engineEffects.Add(data.dwObjectID);
+                        effectAircraft.engineEffects.Add(data.dwObjectID);
                         break;
 
                     case (uint)DATA_REQUESTS.ATTACH_TRACKER_OBJECT:
