@@ -746,10 +746,10 @@ namespace BellaRia
                     selectedAc.RemoveEngineEffects(simconnect);
                     selectedAc.engineEffectsEdit = true;
 
-                    UserAdjustment.AdjustEngineEffect tfadj = new UserAdjustment.AdjustEngineEffect(selectedAc);
-                    tfadj.FormClosed += AdjEffDlg_FormClosed;
-                    tfadj.StartPosition = FormStartPosition.CenterParent;
-                    tfadj.ShowDialog(this);
+                    UserAdjustment.AdjustEngineEffect adjustDlg = new UserAdjustment.AdjustEngineEffect(selectedAc);
+                    adjustDlg.FormClosed += AdjEffDlg_FormClosed;
+                    adjustDlg.StartPosition = FormStartPosition.CenterParent;
+                    adjustDlg.ShowDialog(this);
                 }
             }
         }

@@ -201,8 +201,8 @@ namespace BellaRia
 
 		private void bGASettings_Click(object sender, EventArgs e)
 		{
-			OfflineTrafficPercentages dldlg = new OfflineTrafficPercentages() { StartPosition = FormStartPosition.CenterParent };
-			dldlg.ShowDialog(this);
+			OfflineTrafficPercentages percentagesDlg = new OfflineTrafficPercentages() { StartPosition = FormStartPosition.CenterParent };
+			percentagesDlg.ShowDialog(this);
         }
 
 		private void rbHybridMode_CheckedChanged(object sender, EventArgs e)
