@@ -32,9 +32,9 @@ namespace BellaRia
         private zveloStruct slowDownStr;
         private holdLineStruct turnStr;
         private turnStruct rudderStr;
-        private aiDataStruct aips;
-        private acPositionStruct acPsus;
-        private acPositionStruct userAcpSus;
+        private aiDataStruct aiDataStr;
+        private acPositionStruct acPositionStr;
+        private acPositionStruct userPositionStr;
         private acPositionStruct oneSecStruct;
         private static MainDialog instance;
         public bool SimConnectActive = false;
@@ -377,7 +377,7 @@ namespace BellaRia
         private string assignedRunway = null;
         private DateTime rwpRefresh;
         private System.Windows.Forms.Timer utcTimer;
-        private double utcOffestSeconds;
+        private double utcOffsetSeconds;
         private int lastMenuEntry;
         private bool reopenMenu;
         private GroupBox gbMyFlight;
@@ -613,7 +613,6 @@ namespace BellaRia
             delayTimer.Stop();
             profile.WriteCreateLog(createdAi);
             profile.WriteXML();
-            AiAircraft killThreadAllocator = new AiAircraft("StopIt", "StopIt", 0, "StopIt", new GeoLocation(0, 0));
             if (RouteFinderWindow != null)
             {
                 RouteFinderWindow._StopMe = true;
@@ -859,7 +858,7 @@ namespace BellaRia
         private void GetCurrentTime()
         {
             dateTimeUtc = googleTimeClient.GetUtcTime();
-            utcOffestSeconds = 0;
+            utcOffsetSeconds = 0;
         }
 
         /// <summary>

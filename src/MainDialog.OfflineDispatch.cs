@@ -621,14 +621,14 @@ namespace BellaRia
             // The freeze event is a toggle, so each hold must be matched by exactly one
             // ContinueTaxiAi call, or the aircraft ends up frozen when it should move or the
             // reverse.
-            simconnect.TransmitClientEvent(aiac.objectId, EVENTS.FREEZE_LATITUDE_LONGITUDE_TOGGLE, 1, NOTIFICATION_GROUPS.GROUP_SYSTEMS, (SIMCONNECT_EVENT_FLAG)0);
+            simconnect.TransmitClientEvent(aiac.objectId, EVENTS.FREEZE_LATITUDE_LONGITUDE_TOGGLE, 1, NOTIFICATION_GROUPS.GROUP_SYSTEMS, SIMCONNECT_EVENT_FLAG.DEFAULT);
         }
         void ContinueTaxiAi(AiAircraft aiac)
         { 
             // Restores the state saved by HoldShortAi and sends the same toggle to undo the
             // freeze.
             aiac.trafficState = aiac.previousTrafficState;
-            simconnect.TransmitClientEvent(aiac.objectId, EVENTS.FREEZE_LATITUDE_LONGITUDE_TOGGLE, 1, NOTIFICATION_GROUPS.GROUP_SYSTEMS, (SIMCONNECT_EVENT_FLAG)0);
+            simconnect.TransmitClientEvent(aiac.objectId, EVENTS.FREEZE_LATITUDE_LONGITUDE_TOGGLE, 1, NOTIFICATION_GROUPS.GROUP_SYSTEMS, SIMCONNECT_EVENT_FLAG.DEFAULT);
         }
         /// <summary>
         /// Each tick sends one pan step to the user view in the direction chosen by
@@ -649,19 +649,19 @@ namespace BellaRia
                     break;
                 case 0:
                     // fly left
-                    simconnect.TransmitClientEvent(SimConnect.SIMCONNECT_OBJECT_ID_USER, EVENTS.PAN_LEFT, 1, NOTIFICATION_GROUPS.GROUP_VIEW, (SIMCONNECT_EVENT_FLAG)0);
+                    simconnect.TransmitClientEvent(SimConnect.SIMCONNECT_OBJECT_ID_USER, EVENTS.PAN_LEFT, 1, NOTIFICATION_GROUPS.GROUP_VIEW, SIMCONNECT_EVENT_FLAG.DEFAULT);
                     break;
                 case 1:
                     // fly right
-                    simconnect.TransmitClientEvent(SimConnect.SIMCONNECT_OBJECT_ID_USER, EVENTS.PAN_RIGHT, 1, NOTIFICATION_GROUPS.GROUP_VIEW, (SIMCONNECT_EVENT_FLAG)0);
+                    simconnect.TransmitClientEvent(SimConnect.SIMCONNECT_OBJECT_ID_USER, EVENTS.PAN_RIGHT, 1, NOTIFICATION_GROUPS.GROUP_VIEW, SIMCONNECT_EVENT_FLAG.DEFAULT);
                     break;
                 case 2:
                     // fly up
-                    simconnect.TransmitClientEvent(SimConnect.SIMCONNECT_OBJECT_ID_USER, EVENTS.PAN_UP, 1, NOTIFICATION_GROUPS.GROUP_VIEW, (SIMCONNECT_EVENT_FLAG)0);
+                    simconnect.TransmitClientEvent(SimConnect.SIMCONNECT_OBJECT_ID_USER, EVENTS.PAN_UP, 1, NOTIFICATION_GROUPS.GROUP_VIEW, SIMCONNECT_EVENT_FLAG.DEFAULT);
                     break;
                 case 3:
                     // fly down
-                    simconnect.TransmitClientEvent(SimConnect.SIMCONNECT_OBJECT_ID_USER, EVENTS.PAN_DOWN, 1, NOTIFICATION_GROUPS.GROUP_VIEW, (SIMCONNECT_EVENT_FLAG)0);
+                    simconnect.TransmitClientEvent(SimConnect.SIMCONNECT_OBJECT_ID_USER, EVENTS.PAN_DOWN, 1, NOTIFICATION_GROUPS.GROUP_VIEW, SIMCONNECT_EVENT_FLAG.DEFAULT);
                     break;
             }
         }
@@ -673,42 +673,35 @@ namespace BellaRia
         /// </summary>
         public void Freeze(AiAircraft aic, bool latlon, bool alt, bool att)
         {
-            string unfreeze = "";
             if (latlon && !aic.isLatLonFrozen)
             {
                 aic.isLatLonFrozen = true;
-                unfreeze += " latlon ";
                 simconnect.TransmitClientEvent(aic.objectId, EVENTS.FREEZE_LATITUDE_LONGITUDE_TOGGLE, 1, NOTIFICATION_GROUPS.GROUP_FREEZE, SIMCONNECT_EVENT_FLAG.GROUPID_IS_PRIORITY);
             }
             if (alt && !aic.isAltFrozen)
             {
                 aic.isAltFrozen = true;
-                unfreeze += " alt ";
                 simconnect.TransmitClientEvent(aic.objectId, EVENTS.FREEZE_ALTITUDE_TOGGLE, 1, NOTIFICATION_GROUPS.GROUP_FREEZE, SIMCONNECT_EVENT_FLAG.GROUPID_IS_PRIORITY);
             }
             if (att && !aic.isAttFrozen)
             {
                 aic.isAttFrozen = true;
-                unfreeze += " att ";
                 simconnect.TransmitClientEvent(aic.objectId, EVENTS.FREEZE_ATTITUDE_TOGGLE, 1, NOTIFICATION_GROUPS.GROUP_FREEZE, SIMCONNECT_EVENT_FLAG.GROUPID_IS_PRIORITY);
             }
 
             if (!latlon && aic.isLatLonFrozen)
             {
                 aic.isLatLonFrozen = false;
-                unfreeze += " ulatlon ";
                 simconnect.TransmitClientEvent(aic.objectId, EVENTS.FREEZE_LATITUDE_LONGITUDE_TOGGLE, 1, NOTIFICATION_GROUPS.GROUP_FREEZE, SIMCONNECT_EVENT_FLAG.GROUPID_IS_PRIORITY);
             }
             if (!alt && aic.isAltFrozen)
             {
                 aic.isAltFrozen = false;
-                unfreeze += " ualt ";
                 simconnect.TransmitClientEvent(aic.objectId, EVENTS.FREEZE_ALTITUDE_TOGGLE, 1, NOTIFICATION_GROUPS.GROUP_FREEZE, SIMCONNECT_EVENT_FLAG.GROUPID_IS_PRIORITY);
             }
             if (!att && aic.isAttFrozen )
             {
                 aic.isAttFrozen = false;
-                unfreeze += " uatt ";
                 simconnect.TransmitClientEvent(aic.objectId, EVENTS.FREEZE_ATTITUDE_TOGGLE, 1, NOTIFICATION_GROUPS.GROUP_FREEZE, SIMCONNECT_EVENT_FLAG.GROUPID_IS_PRIORITY);
             }
         }
@@ -740,23 +733,19 @@ namespace BellaRia
         /// </summary>
         public void Freeze(AiAircraft aic)
         {
-            string unfreeze = "";
             if (!aic.isLatLonFrozen)
             {
                 aic.isLatLonFrozen = true;
-                unfreeze += " latlon ";
                 simconnect.TransmitClientEvent(aic.objectId, EVENTS.FREEZE_LATITUDE_LONGITUDE_TOGGLE, 1, NOTIFICATION_GROUPS.GROUP_FREEZE, SIMCONNECT_EVENT_FLAG.GROUPID_IS_PRIORITY);
             }
             if (!aic.isAltFrozen)
             {
                 aic.isAltFrozen = true;
-                unfreeze += " alt ";
                 simconnect.TransmitClientEvent(aic.objectId, EVENTS.FREEZE_ALTITUDE_TOGGLE, 1, NOTIFICATION_GROUPS.GROUP_FREEZE, SIMCONNECT_EVENT_FLAG.GROUPID_IS_PRIORITY);
             }
             if (!aic.isAttFrozen)
             {
                 aic.isAttFrozen = true;
-                unfreeze += " att ";
                 simconnect.TransmitClientEvent(aic.objectId, EVENTS.FREEZE_ATTITUDE_TOGGLE, 1, NOTIFICATION_GROUPS.GROUP_FREEZE, SIMCONNECT_EVENT_FLAG.GROUPID_IS_PRIORITY);
             }
         }

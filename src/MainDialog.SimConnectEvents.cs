@@ -19,7 +19,7 @@ namespace BellaRia
         /// </summary>
         /// <param name="sender">Microsoft.FlightSimulator.SimConnect.SimConnect object that sent the message</param>
         /// <param name="data">Contains the received message</param>
-        private void simconnect_OnRecClientData(SimConnect sender, SIMCONNECT_RECV_CLIENT_DATA data)
+        private void simconnect_OnRecvClientData(SimConnect sender, SIMCONNECT_RECV_CLIENT_DATA data)
         {
             DATA_REQUESTS rid = (DATA_REQUESTS)data.dwRequestID;
 
@@ -805,7 +805,7 @@ namespace BellaRia
         /// </summary>
         private void UserDataLoop(acPositionStruct v)
         {
-            userAcpSus = v;
+            userPositionStr = v;
             GeoLocation pos = new GeoLocation(v.latitude, v.longitude, v.altitude);
             pos.AltAGL = v.altAGL;
             pos.Heading = GeoCalc.RadiansToDegrees(v.heading);
@@ -1077,13 +1077,13 @@ namespace BellaRia
             viewableAIObjectIds.Remove(objectId);
         }
 
-        private void ShowInfoText( AiAircraft closestAi )
+        private void ShowInfoText( AiAircraft selectedAc )
         {            
             // The '\0' ends the string for SimConnect. The text scrolls for 10 seconds.
             infoText.text = "" +
-                closestAi.callsign.ToString() + " " + closestAi.airline.Name + " " + closestAi.DisplayedType() +
+                selectedAc.callsign.ToString() + " " + selectedAc.airline.Name + " " + selectedAc.DisplayedType() +
                 " " +
-                closestAi.fromICAO + "-" + closestAi.toICAO +           
+                selectedAc.fromICAO + "-" + selectedAc.toICAO +           
                 '\0';
             simconnect.Text(SIMCONNECT_TEXT_TYPE.SCROLL_GREEN, 10, EVENTS.DISPLAY_INFO, infoText);
         }

@@ -21,26 +21,21 @@ namespace BellaRia
 		/// <summary>
 		/// Each freeze flag is cleared before its toggle event is sent, so the flag mirrors the
 		/// state that the toggle produces. A toggle is sent only for axes recorded as frozen,
-		/// because sending one for an unfrozen axis would freeze it instead. The string x is built
-		/// but never read.
+		/// because sending one for an unfrozen axis would freeze it instead.
 		/// </summary>
 		public void UnFreeze(AiAircraft aic) {
-			string x = "";
 			if (aic.isLatLonFrozen) {
 				aic.isLatLonFrozen = false;
-				x += " latlon ";
 				this.simconnect.TransmitClientEvent (aic.objectId, EVENTS.FREEZE_LATITUDE_LONGITUDE_TOGGLE, 1,
 					NOTIFICATION_GROUPS.GROUP_FREEZE, SIMCONNECT_EVENT_FLAG.GROUPID_IS_PRIORITY);
             }
 			if (aic.isAltFrozen) {
 				aic.isAltFrozen = false;
-				x += " alt ";
 				this.simconnect.TransmitClientEvent (aic.objectId, EVENTS.FREEZE_ALTITUDE_TOGGLE, 1,
 					NOTIFICATION_GROUPS.GROUP_FREEZE, SIMCONNECT_EVENT_FLAG.GROUPID_IS_PRIORITY);
 			}
 			if (aic.isAttFrozen) {
 				aic.isAttFrozen = false;
-				x += " att ";
 				this.simconnect.TransmitClientEvent (aic.objectId, EVENTS.FREEZE_ATTITUDE_TOGGLE, 1,
 					NOTIFICATION_GROUPS.GROUP_FREEZE, SIMCONNECT_EVENT_FLAG.GROUPID_IS_PRIORITY);
 			}
@@ -64,7 +59,7 @@ namespace BellaRia
 		public DATA_REQUESTS GetFreeAiChaserCreateRequest()
 		{
 			DATA_REQUESTS retVal = DATA_REQUESTS.CREATE_AI_CHASER_BASE;
-			for (int i = 0; (int)retVal + i <= 8499; ++i)
+			for (int i = 0; (int)retVal + i <= (int)DATA_REQUESTS.CREATE_AI_CHASER_END; ++i)
 			{
 				bool isInUse = false;
 				foreach (AiAircraft aic in this.aiHandler.offlineTraffic)
@@ -88,7 +83,7 @@ namespace BellaRia
 		public DATA_REQUESTS GetFreeAiChaserLoopRequest()
 		{
 			DATA_REQUESTS retVal = DATA_REQUESTS.AI_CHASER_LOOP_BASE;
-			for (int i = 0; (int)retVal + i <= 7999; ++i)
+			for (int i = 0; (int)retVal + i <= (int)DATA_REQUESTS.AI_CHASER_LOOP_END; ++i)
 			{
 				bool isInUse = false;
 				foreach (AiAircraft aic in this.aiHandler.offlineTraffic)
@@ -171,7 +166,7 @@ namespace BellaRia
 		{
         }
 
-		private void Selroudlg_FormClosed(object sender, FormClosedEventArgs e)
+		private void SimAiSettings_FormClosed(object sender, FormClosedEventArgs e)
 		{
         }
 
@@ -194,7 +189,7 @@ namespace BellaRia
 		private void bSimAiSettings_Click(object sender, EventArgs e)
 		{
 			SimAISettings ssg = new SimAISettings();
-			ssg.FormClosed += new FormClosedEventHandler(Selroudlg_FormClosed);
+			ssg.FormClosed += new FormClosedEventHandler(SimAiSettings_FormClosed);
 			ssg.StartPosition = FormStartPosition.CenterParent;
 			ssg.ShowDialog(this);
 		}
@@ -206,8 +201,8 @@ namespace BellaRia
 
 		private void bGASettings_Click(object sender, EventArgs e)
 		{
-			OfflineTrafficPercentages dldlg = new OfflineTrafficPercentages() { StartPosition = FormStartPosition.CenterParent };
-			dldlg.ShowDialog(this);
+			OfflineTrafficPercentages percentagesDlg = new OfflineTrafficPercentages() { StartPosition = FormStartPosition.CenterParent };
+			percentagesDlg.ShowDialog(this);
         }
 
 		private void rbHybridMode_CheckedChanged(object sender, EventArgs e)
@@ -336,11 +331,11 @@ namespace BellaRia
 						{
                             this.lampLocs.Add(last2);
 
-                            double distTotoal = GeoCalc.distanceFeet(last2, points[i]);
+                            double distTotal = GeoCalc.distanceFeet(last2, points[i]);
 							double degBearing = GeoCalc.degreeBearing(last2, points[i]);
 							// Example: a 650 ft leg with FillInDistance 65 gives 10, so up to 9
 							// fill lamps are added, each FillInDistance (converted to NM) apart.
-							int fillInLamps = Convert.ToInt32(distTotoal / profile.FillInDistance);
+							int fillInLamps = Convert.ToInt32(distTotal / profile.FillInDistance);
 							GeoLocation fill = last2.clone();
 
 							for (int j = 0; j < fillInLamps - 1; ++j)
@@ -414,10 +409,10 @@ namespace BellaRia
 			{
 				if (loc.SourceNode != null && profile.FillInTaxilights)
 				{
-					double distTotoal = GeoCalc.distanceFeet(loc.SourceNode.Point, loc.ConnectedNode.Point);
+					double distTotal = GeoCalc.distanceFeet(loc.SourceNode.Point, loc.ConnectedNode.Point);
 					double degBearing = GeoCalc.degreeBearing(loc.SourceNode.Point, loc.ConnectedNode.Point);
 
-					int fillInLamps = Convert.ToInt32(distTotoal / profile.FillInDistance);
+					int fillInLamps = Convert.ToInt32(distTotal / profile.FillInDistance);
 					GeoLocation fill = loc.SourceNode.Point.clone();
 
 					for (int i = 0; i < fillInLamps - 1; ++i)
@@ -467,7 +462,7 @@ namespace BellaRia
 		/// traffic callsign. After 10000 draws the last one is kept even if taken. A null prefix
 		/// concatenates as empty.
 		/// </summary>
-		private void SetOfflineCallsign(string prefix, AiAircraft farAi)
+		private void SetOfflineCallsign(string prefix, AiAircraft offlineAc)
 		{
 			bool unused = false;
 			string csign = prefix == null ? "" : prefix;
@@ -486,8 +481,8 @@ namespace BellaRia
 					}
 				}
 			}
-			farAi.flightnumber = "" + fltnr;
-			farAi.callsign = csign;
+			offlineAc.flightnumber = "" + fltnr;
+			offlineAc.callsign = csign;
 		}
 
 		private void bRunwayCameras_Click(object sender, EventArgs e)
@@ -759,25 +754,25 @@ namespace BellaRia
         }
 
 
-        public Node GetGateWithAircraft(AiAircraft newr)
+        public Node GetGateWithAircraft(AiAircraft newAc)
         {
             foreach (AiAircraft statAi in aiHandler.staticAircraft)
             {
 				// A static aircraft matches when it is at the runway point's airport, by origin or
 				// landing ICAO, and has the same type and airline. The new aircraft takes on the
 				// static one's model data and gets its arrival gate. The first match wins.
-				if ( (statAi.fromICAO != null && statAi.fromICAO.Equals(newr.runwayPoint.icao)
-					 || statAi.landOnIcao != null && statAi.landOnIcao.Equals(newr.runwayPoint.icao))
-                    && statAi.displayedType != null && statAi.displayedType.Equals(newr.displayedType)
-                    && (statAi.atcAirline != null && statAi.atcAirline.Equals(newr.atcAirline))
+				if ( (statAi.fromICAO != null && statAi.fromICAO.Equals(newAc.runwayPoint.icao)
+					 || statAi.landOnIcao != null && statAi.landOnIcao.Equals(newAc.runwayPoint.icao))
+                    && statAi.displayedType != null && statAi.displayedType.Equals(newAc.displayedType)
+                    && (statAi.atcAirline != null && statAi.atcAirline.Equals(newAc.atcAirline))
                )
                 {
                     if (Definitions.logCreates)
                         Console.WriteLine("Found static partner");
-                    newr.title = statAi.title;
-                    newr.atcAirline = statAi.atcAirline;
-                    newr.displayedType = statAi.displayedType;
-                    newr.isCargoPlane = statAi.isCargoPlane;
+                    newAc.title = statAi.title;
+                    newAc.atcAirline = statAi.atcAirline;
+                    newAc.displayedType = statAi.displayedType;
+                    newAc.isCargoPlane = statAi.isCargoPlane;
                     return statAi.arrivalGate;
                 }
             }
@@ -788,9 +783,9 @@ namespace BellaRia
         private void utcTimer_Tick(object sender, EventArgs e)
 		{
 			// Counts seconds since the last UTC fetch and refreshes the time after 900 s.
-			utcOffestSeconds += 1;
+			utcOffsetSeconds += 1;
 
-			if (utcOffestSeconds > 900)
+			if (utcOffsetSeconds > 900)
 				GetCurrentTime();
 
 			SetTimeLabel();
@@ -802,7 +797,7 @@ namespace BellaRia
 			// simTime.time is read as seconds since midnight. Example: 45296 shows as 12:34.
 			int hours = simTime.time / 60 / 60;
 			int mins = (simTime.time - hours * 60 * 60) / 60;
-			DateTime currentUTC = dateTimeUtc.AddSeconds(utcOffestSeconds);
+			DateTime currentUTC = dateTimeUtc.AddSeconds(utcOffsetSeconds);
 
 			this.lbTime.Text = currentUTC.Hour.ToString("D2") + ":" + currentUTC.Minute.ToString("D2")
 				+ " / " + hours.ToString("D2") + ":" + mins.ToString("D2");

@@ -20,7 +20,7 @@ namespace BellaRia
         /// This uses the deepest nonzero tee, checked from Tee4 down to Tee1, and ignores wingSpan
         /// and pushbackOffsetZ. Feet are converted to nautical miles along the gate heading.
         /// </summary>
-        private GeoLocation GetParkingPointte(Node gateNode, double wingSpan, double pushbackOffsetZ)
+        private GeoLocation GetDeepestTeePoint(Node gateNode, double wingSpan, double pushbackOffsetZ)
         {
             double tee = gateNode.Tee1;
 
@@ -37,7 +37,7 @@ namespace BellaRia
                 tee = gateNode.Tee2;
             }
 
-            double dmeters = (tee + 0) * Definitions.MetersInFeet;
+            double dmeters = tee * Definitions.MetersInFeet;
             double dnm = dmeters / Definitions.NmInFeet;
 
             return GeoCalc.FindPointAtDistanceFrom(gateNode.Point, gateNode.Point.Heading, dnm);
@@ -262,7 +262,7 @@ namespace BellaRia
                 // before the switch, which uses fixed request ids. The chaser requests are matched
                 // in first-in first-out order, so CreateAiChaserFiFo[0] has to be the aircraft
                 // whose chaser creation was requested first.
-                if (data.dwRequestID >= 8000 && data.dwRequestID <= 8499)
+                if (data.dwRequestID >= (uint)DATA_REQUESTS.CREATE_AI_CHASER_BASE && data.dwRequestID <= (uint)DATA_REQUESTS.CREATE_AI_CHASER_END)
                 {
                     // A chaser object is added to the viewable list so that SwitchToAiView can
                     // count it as a sub view. Helicopters are followed through their chaser object
@@ -418,9 +418,9 @@ namespace BellaRia
                     case (uint)DATA_REQUESTS.ATTACH_AI_OBJECT:
                         // As with chasers, attach callbacks are matched to AttachToAiFiFo strictly
                         // in request order. An empty queue throws, and the catch below logs it.
-                        AiAircraft ac2 = AttachToAiFiFo[0];
+                        AiAircraft attachAircraft = AttachToAiFiFo[0];
                         AttachToAiFiFo.RemoveAt(0);
-                        ac2.attachedObjectId = data.dwObjectID;
+                        attachAircraft.attachedObjectId = data.dwObjectID;
 
                         break;
 
@@ -447,9 +447,9 @@ namespace BellaRia
                         break;
 
                     case (uint)DATA_REQUESTS.CREATE_ENGINE_EFFECT:
-                        AiAircraft ac3 = CreateEngineEffectFiFo[0];
+                        AiAircraft effectAircraft = CreateEngineEffectFiFo[0];
                         CreateEngineEffectFiFo.RemoveAt(0);
-                        ac3.engineEffects.Add(data.dwObjectID);
+                        effectAircraft.engineEffects.Add(data.dwObjectID);
                         break;
 
                     case (uint)DATA_REQUESTS.ATTACH_TRACKER_OBJECT:
@@ -746,10 +746,10 @@ namespace BellaRia
                     selectedAc.RemoveEngineEffects(simconnect);
                     selectedAc.engineEffectsEdit = true;
 
-                    UserAdjustment.AdjustEngineEffect tfadj = new UserAdjustment.AdjustEngineEffect(selectedAc);
-                    tfadj.FormClosed += AdjEffDlg_FormClosed;
-                    tfadj.StartPosition = FormStartPosition.CenterParent;
-                    tfadj.ShowDialog(this);
+                    UserAdjustment.AdjustEngineEffect adjustDlg = new UserAdjustment.AdjustEngineEffect(selectedAc);
+                    adjustDlg.FormClosed += AdjEffDlg_FormClosed;
+                    adjustDlg.StartPosition = FormStartPosition.CenterParent;
+                    adjustDlg.ShowDialog(this);
                 }
             }
         }
