@@ -21,11 +21,11 @@ namespace BellaRia
         /// </summary>
         public RoutingDbHandler(SQLiteConnection dbConnection) : base(dbConnection)
         {
-            ExectueNonQuery("create table if not exists waypoint (ident varchar(8), region varchar(4), type INT, latitude real, longitude real)");
-            ExectueNonQuery("create index if not exists wpidx on waypoint(ident)");
-            ExectueNonQuery("create index if not exists wplatidx on waypoint(latitude)");
-            ExectueNonQuery("create table if not exists airway (name varchar(8), type INT, fromident varchar(8), toident varchar(8))");
-            ExectueNonQuery("create index if not exists awidx on airway(fromident)");
+            ExecuteNonQuery("create table if not exists waypoint (ident varchar(8), region varchar(4), type INT, latitude real, longitude real)");
+            ExecuteNonQuery("create index if not exists wpidx on waypoint(ident)");
+            ExecuteNonQuery("create index if not exists wplatidx on waypoint(latitude)");
+            ExecuteNonQuery("create table if not exists airway (name varchar(8), type INT, fromident varchar(8), toident varchar(8))");
+            ExecuteNonQuery("create index if not exists awidx on airway(fromident)");
         }
 
         /// <summary>
@@ -33,8 +33,8 @@ namespace BellaRia
         /// </summary>
         public void ClearRoutes()
         {
-            ExectueNonQuery("delete from waypoint");
-            ExectueNonQuery("delete from airway");
+            ExecuteNonQuery("delete from waypoint");
+            ExecuteNonQuery("delete from airway");
         }
 
         /// <summary>

@@ -66,19 +66,19 @@ namespace BellaRia.Database
             BeginTransaction();
 
             string cmdText = "delete from gate";
-            ExectueNonQuery(cmdText);
+            ExecuteNonQuery(cmdText);
             cmdText = "delete from runway";
-            ExectueNonQuery(cmdText);
+            ExecuteNonQuery(cmdText);
             cmdText = "delete from helipad";
-            ExectueNonQuery(cmdText);
+            ExecuteNonQuery(cmdText);
             cmdText = "delete from taxiwaypoint";
-            ExectueNonQuery(cmdText);
+            ExecuteNonQuery(cmdText);
             cmdText = "delete from taxiwayLink";
-            ExectueNonQuery(cmdText);
+            ExecuteNonQuery(cmdText);
             cmdText = "delete from airport";
-            ExectueNonQuery(cmdText);
+            ExecuteNonQuery(cmdText);
             cmdText = "delete from comradios";
-            ExectueNonQuery(cmdText);
+            ExecuteNonQuery(cmdText);
 
             CommitTransaction();
         }
@@ -90,21 +90,21 @@ namespace BellaRia.Database
             BeginTransaction();
 
             string cmdText = "drop table if exists gate";
-            ExectueNonQuery(cmdText);
+            ExecuteNonQuery(cmdText);
             cmdText = "drop table if exists runway";
-            ExectueNonQuery(cmdText);
+            ExecuteNonQuery(cmdText);
             cmdText = "drop table if exists helipad";
-            ExectueNonQuery(cmdText);
+            ExecuteNonQuery(cmdText);
             cmdText = "drop table if exists taxiwaypoint";
-            ExectueNonQuery(cmdText);
+            ExecuteNonQuery(cmdText);
             cmdText = "drop table if exists taxiwayLink";
-            ExectueNonQuery(cmdText);
+            ExecuteNonQuery(cmdText);
             cmdText = "drop table if exists airport";
-            ExectueNonQuery(cmdText);
+            ExecuteNonQuery(cmdText);
             cmdText = "drop table if exists comradios";
-            ExectueNonQuery(cmdText);
+            ExecuteNonQuery(cmdText);
             cmdText = "drop table if exists dbversion";
-            ExectueNonQuery(cmdText);
+            ExecuteNonQuery(cmdText);
 
             CommitTransaction();
         }
@@ -115,35 +115,35 @@ namespace BellaRia.Database
         private void CreateTables()
         {
             string cmdText = "create table if not exists gate (icao varchar(10), tindex INT, latitude real, longitude real, heading real, radius real, tee1 real, tee2 real, tee3 real, tee4 real, descriptor text, codes text, parkingtype text)";
-            ExectueNonQuery(cmdText);
+            ExecuteNonQuery(cmdText);
 
             cmdText = "create table if not exists runway (icao varchar(10), latitude real, longitude real, altitude real, heading real, length real, width real, rwnum INT, rwid varchar(10))";
-            ExectueNonQuery(cmdText);
+            ExecuteNonQuery(cmdText);
 
             cmdText = "create table if not exists helipad (icao varchar(10), latitude real, longitude real, altitude real, heading real)";
-            ExectueNonQuery(cmdText);
+            ExecuteNonQuery(cmdText);
             cmdText = "create index if not exists hpidx on helipad(icao)";
-            ExectueNonQuery(cmdText);
+            ExecuteNonQuery(cmdText);
 
             cmdText = "create table if not exists taxiwaypoint (icao varchar(10), tindex INT, latitude real, longitude real, flag INT, type INT)";
-            ExectueNonQuery(cmdText);
+            ExecuteNonQuery(cmdText);
 
             cmdText = "create table if not exists taxiwayLink (icao varchar(10), sindex INT, tindex INT, type INT, rwnum INT, taxiwayname varchar(8))";
-            ExectueNonQuery(cmdText);
+            ExecuteNonQuery(cmdText);
 
             cmdText = "create table if not exists airport (icao varchar(10), latitude real, longitude real, altitude real, rwlength INT, numpark INT, civillian INT, military INT, slopedrwy INT)";
-            ExectueNonQuery(cmdText);
+            ExecuteNonQuery(cmdText);
 
             cmdText = "create table if not exists comradios (icao varchar(10), frequency real, type INT, comname varchar(48))";
-            ExectueNonQuery(cmdText);
+            ExecuteNonQuery(cmdText);
 
             cmdText = "create table if not exists dbversion (versionNumber int)";
-            ExectueNonQuery(cmdText);
+            ExecuteNonQuery(cmdText);
 
             // The version row is written right after the tables are created. The constructor
             // compares this value on the next start.
             cmdText = "insert into dbversion (versionNumber) values (" + Definitions.dbversion + ")";
-            ExectueNonQuery(cmdText);
+            ExecuteNonQuery(cmdText);
 
         }
 

@@ -31,7 +31,7 @@ namespace BellaRia.Database
         /// executes non-query SQL statements
         /// </summary>
         /// <param name="sql">statement to execute</param>
-        protected void ExectueNonQuery(string sql)
+        protected void ExecuteNonQuery(string sql)
         {
             using (SQLiteCommand cmd = new SQLiteCommand(sql, m_dbConnection))
             {
@@ -42,7 +42,7 @@ namespace BellaRia.Database
         public void BeginTransaction()
         {
             string sql = "BEGIN TRANSACTION";
-            ExectueNonQuery(sql);
+            ExecuteNonQuery(sql);
 
             // Set only after the BEGIN statement succeeded; if it throws, the flag stays false and
             // a later commit sends nothing.
@@ -56,7 +56,7 @@ namespace BellaRia.Database
             // cleared either way.
             if (transactionActive)
             {
-                ExectueNonQuery(sql);
+                ExecuteNonQuery(sql);
             }
             transactionActive = false;
         }

@@ -18,8 +18,8 @@ namespace BellaRia
         /// </summary>
         public void Initialize()
         {
-            ExectueNonQuery("create table if not exists transponder (icao24 INT, type varchar(10))");
-            ExectueNonQuery("create index if not exists tpidx on transponder(icao24)");
+            ExecuteNonQuery("create table if not exists transponder (icao24 INT, type varchar(10))");
+            ExecuteNonQuery("create index if not exists tpidx on transponder(icao24)");
         }
 
         /// <summary>
