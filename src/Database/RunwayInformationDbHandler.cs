@@ -34,21 +34,21 @@ namespace BellaRia.Database
             }
 
             dbfound.Close();
-            // latestdb ends up true when a rebuild is needed. It stays true if dbversion has no
+            // rebuild ends up true when a rebuild is needed. It stays true if dbversion has no
             // row or holds a number other than Definitions.dbversion, and it becomes false only on
             // an exact match.
-            bool latestdb = true;
+            bool rebuild = true;
             dbfound = new SQLiteCommand("SELECT versionNumber FROM dbversion", m_dbConnection).ExecuteReader();
             if (dbfound.Read())
             {
                 if (getIntField(dbfound, "versionNumber") == Definitions.dbversion)
-                    latestdb = false;
+                    rebuild = false;
             }
             dbfound.Close();
 
             // On a rebuild all data is lost. The tables are recreated empty apart from the version
             // row.
-            if (latestdb)
+            if (rebuild)
             {
                 DropDatabase();
                 CreateTables();
