@@ -191,17 +191,17 @@ namespace BellaRia.Database
                     entry.bearingDiff = Math.Abs(GeoCalc.GetAngleBetween(refHeading, entry.bearingDiff));
                     if (entry.bearingDiff < 45.0)
                     {
-                        double distToThermhold = GeoCalc.distanceFeet(pos, entry.MyLocation);
+                        double distToThreshold = GeoCalc.distanceFeet(pos, entry.MyLocation);
                         // This is the angle, in degrees, from pos down to the runway end, found
                         // from height over ground and distance. For example, 500 over 10000 gives
                         // atan(0.05), about 2.86 degrees, which passes the 2 degree check. At 150
                         // over 10000 the angle is about 0.86 degrees, so that end is dropped.
-                        double tanGamma = GeoCalc.RadiansToDegrees(Math.Atan(pos.AltAGL / distToThermhold));
+                        double angleBelowHorizon = GeoCalc.RadiansToDegrees(Math.Atan(pos.AltAGL / distToThreshold));
                         // This is how far the runway's own heading differs from refHeading. It
                         // keeps the opposite end of the same strip out, since that end points
                         // about 180 degrees away.
                         double thBearingDiff = Math.Abs(GeoCalc.GetAngleBetween(refHeading, entry.heading));
-                        if (tanGamma > 2.0 && thBearingDiff <= tolerance)
+                        if (angleBelowHorizon > 2.0 && thBearingDiff <= tolerance)
                         {
                             // The score weights off-nose bearing three times as much as heading
                             // mismatch. A bearing 10 degrees off with a heading 5 degrees off
