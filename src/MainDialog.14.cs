@@ -152,7 +152,7 @@ namespace BellaRia
                 int helosInUse = map.Helipads.Count(h => h.Occupied);
                 foreach (Node pad in map.Helipads.Where(h => !h.Occupied).ToList())
                 {
-                    List<OfflineModel> helos = profile.GetHelicoptersByIcao(map.icao).Where(h => h.isMilitary == (map.isMiliatry && !map.isCivillian)).ToList();
+                    List<OfflineModel> helos = profile.GetHelicoptersByIcao(map.icao).Where(h => h.isMilitary == (map.isMilitary && !map.isCivillian)).ToList();
                     if (helosInUse >= desiredHelos || helos.Count == 0 || GeoCalc.distanceFeet(userPosition, pad.Point) < 100)
                     {
                         continue;
@@ -238,7 +238,7 @@ namespace BellaRia
         /// </summary>
         private Node PlaceStaticOffline(Map map)
         {
-            bool military = map.isMiliatry && !map.isCivillian;
+            bool military = map.isMilitary && !map.isCivillian;
             if ((military && !profile.StaticMilitary) || (!military && !profile.StaticGA))
             {
                 return null;

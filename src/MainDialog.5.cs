@@ -34,7 +34,7 @@ namespace BellaRia
                 // Short military fields have no real ramp for fixed-wing traffic, so their gates
                 // count as helicopter pads too. The 3000 limit uses the same units as
                 // map.RunwayLength.
-                if (map.isMiliatry && map.RunwayLength < 3000)
+                if (map.isMilitary && map.RunwayLength < 3000)
                 {
                     helipads.AddRange(map.Gates);
                 }
@@ -112,11 +112,11 @@ namespace BellaRia
                             // A purely military field accepts only military models. A civilian
                             // field accepts only non-military ones. A field that is both accepts
                             // either.
-                            if (!map.isCivillian && map.isMiliatry && !offliner.isMilitary)
+                            if (!map.isCivillian && map.isMilitary && !offliner.isMilitary)
                             {
                                 offliner = null;
                             }
-                            if (!map.isMiliatry && offliner.isMilitary)
+                            if (!map.isMilitary && offliner.isMilitary)
                             {
                                 offliner = null;
                             }
@@ -183,7 +183,7 @@ namespace BellaRia
 
             // Military planes come only to fields that are military and not civilian, with a
             // runway over 6600.
-            if (map.isMiliatry && !map.isCivillian && map.RunwayLength > 6600)
+            if (map.isMilitary && !map.isCivillian && map.RunwayLength > 6600)
             {
                 // any milplanes
                 int desiredMilPlanes = Convert.ToInt32((double)map.Gates.Count * (((double)profile.OfflineTrafficPercentMil * profile.OfflineTrafficPercent / 100.0) / 100.0));
@@ -235,7 +235,7 @@ namespace BellaRia
                             offliner = availableAircraft[rnd.Next(availableAircraft.Count)];
                             // Because this block runs only on military fields, civilian models are
                             // always rejected here.
-                            if (map.isMiliatry && !offliner.isMilitary)
+                            if (map.isMilitary && !offliner.isMilitary)
                             {
                                 offliner = null;
                             }
@@ -296,7 +296,7 @@ namespace BellaRia
                 }
             }
             // GA traffic is added only to non-military fields with fewer than 20 gates.
-            if (!map.isMiliatry && (map.Gates.Count < 20))
+            if (!map.isMilitary && (map.Gates.Count < 20))
             {
                 // any GA planes
                 int desiredGAPlanes = Convert.ToInt32((double)map.Gates.Count * (((double)profile.OfflineTrafficPercentGA * profile.OfflineTrafficPercent / 100.0) / 100.0));

@@ -33,7 +33,7 @@ namespace BellaRia.Database
         public int UpdateCount { get; set; }
         public GeoLocation Location { get; set; }
         public bool isCivillian { get; set; } = false;
-        public bool isMiliatry { get; set; } = false;
+        public bool isMilitary { get; set; } = false;
         public bool hasSlopedRunway { get; set; } = false;
         public double RunwayLength { get; set; }
         /// <summary>

@@ -29,7 +29,7 @@ namespace BellaRia.Database
             }
             map.Location = apinfo.MyLocation;
             map.isCivillian = apinfo.civillian;
-            map.isMiliatry = apinfo.military;
+            map.isMilitary = apinfo.military;
             map.hasSlopedRunway = apinfo.slopedRunway;
             map.RunwayLength = apinfo.rwlength;
 

@@ -154,7 +154,7 @@ namespace BellaRia.Tests
                     handler.offlineTraffic.Clear();
                     handler.staticAircraft.Clear();
                     map = new MapFactory().GenerateMapForIcao(ProfileFixture.Icao, dialog.userPosition, true);
-                    map.isMiliatry = military;
+                    map.isMilitary = military;
                     map.isCivillian = !military;
                     map.Gates.Clear();
                     map.Gates.Add(Stand(map, "GATE_A", 50.003, 8.015, handler, 911));
