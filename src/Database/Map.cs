@@ -119,12 +119,12 @@ namespace BellaRia.Database
     /// Otherwise it takes the named edges of any node within 1000 ft. Results are appended to
     /// retList, one edge per taxiway name. Returns a runway label, the closest gate's id, or null.
     /// </summary>
-    public string GetClosestEdges(GeoLocation loc, List<Database.Edge> retList, List<Edge> gateNodes)
+    public string GetClosestEdges(GeoLocation loc, List<Edge> retList, List<Edge> gateEdges)
     {
         Dictionary<string, Edge> retDict = new Dictionary<string, Edge>();
         bool OnRw = false;
         string RwName = null;
-        string gateId = null;
+        string locationId = null;
 
         foreach (var rw in Runways.Values)
         {
@@ -138,7 +138,7 @@ namespace BellaRia.Database
                 {
                     OnRw = true;
                     RwName = rw.Label;
-                    gateId = rw.GetLabel(loc);
+                    locationId = rw.GetLabel(loc);
                     break;
                 }
             }
@@ -146,12 +146,12 @@ namespace BellaRia.Database
 
         if (OnRw && RwName != null)
         {
-            var fallback = GetClosestRunwayPointOnRunway(loc, RwName);
-            if (fallback != null)
+            var rwNode = GetClosestRunwayPointOnRunway(loc, RwName);
+            if (rwNode != null)
             {
                 List<Edge> taxiways = new List<Edge>();
                 visited.Clear();
-                FindTaxiConnectionsForRunway(fallback, RwName, taxiways);
+                FindTaxiConnectionsForRunway(rwNode, RwName, taxiways);
                 foreach (Edge e in taxiways)
                 {
                     // The first edge found for each taxiway name wins. Null entries come from
@@ -169,16 +169,16 @@ namespace BellaRia.Database
                 var gate = GetClosestGate(loc);
                 if (gate != null)
                 {
-                    // gateId is set even when the gate is beyond 200 ft, so the caller still gets
-                    // a nearest-gate id.
-                    gateId = gate.StrId;
+                    // locationId is set even when the gate is beyond 200 ft, so the caller still
+                    // gets a nearest-gate id.
+                    locationId = gate.StrId;
                     if (GeoCalc.distanceFeet(loc, gate.Point) <= 200.0)
                     {
                         List<Edge> taxiways = new List<Edge>();
                         visited.Clear();
                         // A stand without connections gives no gate edge.
                         if (gate.Connections.Count > 0)
-                            gateNodes.Add(gate.Connections[0]);
+                            gateEdges.Add(gate.Connections[0]);
                         FindTaxiConnectionsForGate(gate, taxiways);
                         foreach (Edge e in taxiways)
                         {
@@ -225,7 +225,7 @@ namespace BellaRia.Database
 
 
         retList.AddRange(retDict.Values.ToList());
-        return gateId;
+        return locationId;
     }
         /// <summary>
         /// Sets the edge's name to the label GetLabel gives at the matching end. The connected node
