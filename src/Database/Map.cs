@@ -865,9 +865,8 @@ namespace BellaRia.Database
         /// Identity is position plus Index. GetHashCode uses the same fields, which
         /// visited.Contains and Gates.Contains rely on.
         /// </summary>
-        public bool Equals(Node obj)
+        public bool Equals(Node n)
         {
-            Node n = obj as Node;
             if (n.Point.Latitude == Point.Latitude && n.Point.Longitude == Point.Longitude && this.Index == n.Index)
                 return true;
 
