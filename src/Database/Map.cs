@@ -830,7 +830,7 @@ namespace BellaRia.Database
             return minEd;
         }
 
-        internal bool ToCloseToAny(List<Node> nodes)
+        internal bool TooCloseToAny(List<Node> nodes)
         {
             foreach(var n in nodes)
             {
