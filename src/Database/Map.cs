@@ -854,7 +854,7 @@ namespace BellaRia.Database
             {
                 // Adding 10000 to runway edges (Type 2) makes the path search avoid runways unless
                 // there is no other route. Setting 0 clears any earlier penalty.
-                if (ignoreRunways && child.Type == 2)
+                if (ignoreRunways && child.Type == (int)EdgeTypeEnum.RUNWAY)
                     child.LengthAdjust = (10000);
                 else
                     child.LengthAdjust = 0;

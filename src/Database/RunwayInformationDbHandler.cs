@@ -1024,7 +1024,7 @@ namespace BellaRia.Database
                         pos.taxiWayName = getStringField(dbfound, "taxiwayname");
                         // Type 2 links without a taxiway name take the runway number as their
                         // name. For example, rwnum 9 becomes "9".
-                        if (pos.type == 2)
+                        if (pos.type == (int)EdgeTypeEnum.RUNWAY)
                         {
                             if (pos.taxiWayName == null || pos.taxiWayName.Length == 0)
                             {

@@ -303,7 +303,7 @@ namespace BellaRia.Database
                     tl.rwnum = p.runwayNumber;
                     // runway paths carry the runway number instead of a name
                     tl.taxiWayName = "";
-                    if (p.type != 2 && airport.taxiNames != null && p.nameIndex < airport.taxiNames.names.Count)
+                    if (p.type != (int)EdgeTypeEnum.RUNWAY && airport.taxiNames != null && p.nameIndex < airport.taxiNames.names.Count)
                         tl.taxiWayName = airport.taxiNames.names[p.nameIndex];
                     rwDB.AddTaxiLink(tl);
                 }
