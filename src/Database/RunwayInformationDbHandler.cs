@@ -287,7 +287,7 @@ namespace BellaRia.Database
             string sqlString = "SELECT icao, latitude, longitude, altitude, heading, length, width, rwnum, rwid FROM runway WHERE icao = '" + escStr(icao).ToUpper() + "'";
             SQLiteDataReader dbfound = new SQLiteCommand(sqlString, m_dbConnection).ExecuteReader();
 
-            List<RunwayInformation> closest = new List<RunwayInformation>();
+            List<RunwayInformation> ends = new List<RunwayInformation>();
 
             while (dbfound.Read())
             {
@@ -303,12 +303,12 @@ namespace BellaRia.Database
                 entry.rwid = getStringField(dbfound, "rwid");
                 if (entry.RwId != null)
                 {
-                    closest.Add(entry);
+                    ends.Add(entry);
                 }
             }
             dbfound.Close();
 
-            return closest;
+            return ends;
         }
 
         /// <summary>
@@ -613,7 +613,7 @@ namespace BellaRia.Database
         /// </summary>
         public AirportInformation GetRandomHubInBox(GeoLocation pos, double distanceMiles, double boxWidthMiles, int runwayLength, bool isMilitary)
         {
-            List<AirportInformation> closest = new List<AirportInformation>();
+            List<AirportInformation> candidates = new List<AirportInformation>();
             double distSouth = GeoCalc.FindPointAtDistanceFrom(pos, 180.0, distanceMiles - boxWidthMiles).Latitude;
             double distNorth = GeoCalc.FindPointAtDistanceFrom(pos, 180.0, distanceMiles + boxWidthMiles).Latitude;
             if (distSouth > distNorth)
@@ -656,13 +656,13 @@ namespace BellaRia.Database
                 entry.icao = getStringField(dbfound, "icao");
                 entry.latitude = getDoubleField(dbfound, "latitude");
                 entry.longitude = getDoubleField(dbfound, "longitude");
-                closest.Add(entry);
+                candidates.Add(entry);
             }
             dbfound.Close();
             // rnd.Next takes an exclusive upper bound, so every index from 0 to Count-1 can be
             // picked.
-            if (closest.Count > 0)
-                return closest[rnd.Next(0, closest.Count)];
+            if (candidates.Count > 0)
+                return candidates[rnd.Next(0, candidates.Count)];
             else
                 return null;
         }
@@ -673,7 +673,7 @@ namespace BellaRia.Database
         /// </summary>
         public AirportInformation GetRandomGAAirfieldInBox(GeoLocation pos, double distanceMiles, double boxWidthMiles)
         {
-            List<AirportInformation> closest = new List<AirportInformation>();
+            List<AirportInformation> candidates = new List<AirportInformation>();
             double distSouth = GeoCalc.FindPointAtDistanceFrom(pos, 180.0, distanceMiles - boxWidthMiles).Latitude;
             double distNorth = GeoCalc.FindPointAtDistanceFrom(pos, 180.0, distanceMiles + boxWidthMiles).Latitude;
             if (distSouth > distNorth)
@@ -719,11 +719,11 @@ namespace BellaRia.Database
                 entry.latitude = getDoubleField(dbfound, "latitude");
                 entry.longitude = getDoubleField(dbfound, "longitude");
                 entry.altitude = getDoubleField(dbfound, "altitude");
-                closest.Add(entry);
+                candidates.Add(entry);
             }
             dbfound.Close();
-            if (closest.Count > 0)
-                return closest[rnd.Next(0, closest.Count)];
+            if (candidates.Count > 0)
+                return candidates[rnd.Next(0, candidates.Count)];
             else
                 return null;
         }
@@ -735,7 +735,7 @@ namespace BellaRia.Database
         /// </summary>
         public GateInformation GetRandomHelipadInBox(GeoLocation pos, double distanceMiles, double boxWidthMiles, bool military)
         {
-            List<GateInformation> closest = new List<GateInformation>();
+            List<GateInformation> candidates = new List<GateInformation>();
             double distSouth = GeoCalc.FindPointAtDistanceFrom(pos, 180.0, distanceMiles - boxWidthMiles).Latitude;
             double distNorth = GeoCalc.FindPointAtDistanceFrom(pos, 180.0, distanceMiles + boxWidthMiles).Latitude;
             if (distSouth > distNorth)
@@ -782,11 +782,11 @@ namespace BellaRia.Database
                 entry.longitude = getDoubleField(dbfound, "longitude");
                 entry.altitude = getDoubleField(dbfound, "altitude");
                 entry.heading = getDoubleField(dbfound, "heading");
-                closest.Add(entry);
+                candidates.Add(entry);
             }
             dbfound.Close();
-            if (closest.Count > 0)
-                return closest[rnd.Next(0, closest.Count)];
+            if (candidates.Count > 0)
+                return candidates[rnd.Next(0, candidates.Count)];
             else
                 return null;
         }
