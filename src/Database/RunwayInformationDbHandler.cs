@@ -899,13 +899,13 @@ namespace BellaRia.Database
 
                     while (dbfound.Read())
                     {
-                        TaxiPointInformation pos = new TaxiPointInformation();
-                        pos.index = getIntField(dbfound, "tindex");
-                        pos.latitude = getDoubleField(dbfound, "latitude");
-                        pos.longitude = getDoubleField(dbfound, "longitude");
-                        pos.flag = getIntField(dbfound, "flag");
-                        pos.type = getIntField(dbfound, "type");
-                        entry.Add(pos);
+                        TaxiPointInformation point = new TaxiPointInformation();
+                        point.index = getIntField(dbfound, "tindex");
+                        point.latitude = getDoubleField(dbfound, "latitude");
+                        point.longitude = getDoubleField(dbfound, "longitude");
+                        point.flag = getIntField(dbfound, "flag");
+                        point.type = getIntField(dbfound, "type");
+                        entry.Add(point);
                     }
                     dbfound.Close();
                 }
@@ -936,19 +936,19 @@ namespace BellaRia.Database
 
                     while (dbfound.Read())
                     {
-                        GateInformation pos = new GateInformation();
-                        pos.index = getIntField(dbfound, "tindex");
-                        pos.latitude = getDoubleField(dbfound, "latitude");
-                        pos.longitude = getDoubleField(dbfound, "longitude");
-                        pos.radius = getDoubleField(dbfound, "radius");
-                        pos.heading = getDoubleField(dbfound, "heading");
-                        pos.teeOffset_1 = getDoubleField(dbfound, "tee1");
-                        pos.teeOffset_2 = getDoubleField(dbfound, "tee2");
-                        pos.teeOffset_3 = getDoubleField(dbfound, "tee3");
-                        pos.teeOffset_4 = getDoubleField(dbfound, "tee4");
-                        pos.description = getStringField(dbfound, "descriptor");
-                        pos.airlineCodes = getStringField(dbfound, "codes");
-                        entry.Add(pos);
+                        GateInformation gate = new GateInformation();
+                        gate.index = getIntField(dbfound, "tindex");
+                        gate.latitude = getDoubleField(dbfound, "latitude");
+                        gate.longitude = getDoubleField(dbfound, "longitude");
+                        gate.radius = getDoubleField(dbfound, "radius");
+                        gate.heading = getDoubleField(dbfound, "heading");
+                        gate.teeOffset_1 = getDoubleField(dbfound, "tee1");
+                        gate.teeOffset_2 = getDoubleField(dbfound, "tee2");
+                        gate.teeOffset_3 = getDoubleField(dbfound, "tee3");
+                        gate.teeOffset_4 = getDoubleField(dbfound, "tee4");
+                        gate.description = getStringField(dbfound, "descriptor");
+                        gate.airlineCodes = getStringField(dbfound, "codes");
+                        entry.Add(gate);
                     }
                     dbfound.Close();
                 }
@@ -980,12 +980,12 @@ namespace BellaRia.Database
 
                     while (dbfound.Read())
                     {
-                        GateInformation pos = new GateInformation();
-                        pos.latitude = getDoubleField(dbfound, "latitude");
-                        pos.longitude = getDoubleField(dbfound, "longitude");
-                        pos.altitude = getDoubleField(dbfound, "altitude");
-                        pos.heading = getDoubleField(dbfound, "heading");
-                        entry.Add(pos);
+                        GateInformation pad = new GateInformation();
+                        pad.latitude = getDoubleField(dbfound, "latitude");
+                        pad.longitude = getDoubleField(dbfound, "longitude");
+                        pad.altitude = getDoubleField(dbfound, "altitude");
+                        pad.heading = getDoubleField(dbfound, "heading");
+                        entry.Add(pad);
                     }
                     dbfound.Close();
                 }
@@ -1017,22 +1017,22 @@ namespace BellaRia.Database
 
                     while (dbfound.Read())
                     {
-                        TaxiLinkInformation pos = new TaxiLinkInformation();
-                        pos.sourceindex = getIntField(dbfound, "sindex");
-                        pos.targetindex = getIntField(dbfound, "tindex");
-                        pos.type = getIntField(dbfound, "type");
-                        pos.taxiWayName = getStringField(dbfound, "taxiwayname");
+                        TaxiLinkInformation link = new TaxiLinkInformation();
+                        link.sourceindex = getIntField(dbfound, "sindex");
+                        link.targetindex = getIntField(dbfound, "tindex");
+                        link.type = getIntField(dbfound, "type");
+                        link.taxiWayName = getStringField(dbfound, "taxiwayname");
                         // Type 2 links without a taxiway name take the runway number as their
                         // name. For example, rwnum 9 becomes "9".
-                        if (pos.type == (int)EdgeTypeEnum.RUNWAY)
+                        if (link.type == (int)EdgeTypeEnum.RUNWAY)
                         {
-                            if (pos.taxiWayName == null || pos.taxiWayName.Length == 0)
+                            if (link.taxiWayName == null || link.taxiWayName.Length == 0)
                             {
                                 // No taxiway name so it's part of a runway
-                                pos.taxiWayName = "" + getIntField(dbfound, "rwnum");
+                                link.taxiWayName = "" + getIntField(dbfound, "rwnum");
                             }
                         }
-                        entry.Add(pos);
+                        entry.Add(link);
                     }
                     dbfound.Close();
                 }
