@@ -456,7 +456,7 @@ namespace BellaRia.Database
         /// </summary>
         public List<ComRadioInformation> GetComRadiosForAirport(string icao)
         {
-            List<ComRadioInformation> entry = new List<ComRadioInformation> ();
+            List<ComRadioInformation> radios = new List<ComRadioInformation> ();
             string sqlString = "SELECT frequency, type, comname FROM comradios WHERE icao=@icao";
 
             SQLiteCommand cmd = new SQLiteCommand(sqlString, m_dbConnection);
@@ -470,11 +470,11 @@ namespace BellaRia.Database
                 data.frequency = getDoubleField(dbfound, "frequency");
                 data.type = getIntField(dbfound, "type");
                 data.name = getStringField(dbfound, "comname");
-                entry.Add(data);
+                radios.Add(data);
             }
             dbfound.Close();
 
-            return entry;
+            return radios;
         }
 
         /// <summary>
@@ -850,7 +850,7 @@ namespace BellaRia.Database
         /// </summary>
         public List<GeoLocation> GetRunwayPointsForAirport(string icao)
         {
-            List<GeoLocation> entry = new List<GeoLocation>() { };
+            List<GeoLocation> ends = new List<GeoLocation>() { };
             try
             {
 
@@ -867,7 +867,7 @@ namespace BellaRia.Database
                         GeoLocation pos = new GeoLocation(getDoubleField(dbfound, "latitude"), getDoubleField(dbfound, "longitude"));
                         pos.Heading = getDoubleField(dbfound, "heading");
                         pos.Description = getStringField(dbfound, "rwid");
-                        entry.Add(pos);
+                        ends.Add(pos);
                     }
                     dbfound.Close();
                 }
@@ -876,7 +876,7 @@ namespace BellaRia.Database
             {
 
             }
-            return entry;
+            return ends;
         }
 
         /// <summary>
@@ -885,7 +885,7 @@ namespace BellaRia.Database
         /// </summary>
         public List<TaxiPointInformation> GetTaxiwayPointsForAirport(string icao)
         {
-            List<TaxiPointInformation> entry = new List<TaxiPointInformation>() { };
+            List<TaxiPointInformation> points = new List<TaxiPointInformation>() { };
             try
             {
 
@@ -905,7 +905,7 @@ namespace BellaRia.Database
                         point.longitude = getDoubleField(dbfound, "longitude");
                         point.flag = getIntField(dbfound, "flag");
                         point.type = getIntField(dbfound, "type");
-                        entry.Add(point);
+                        points.Add(point);
                     }
                     dbfound.Close();
                 }
@@ -914,7 +914,7 @@ namespace BellaRia.Database
             {
 
             }
-            return entry;
+            return points;
         }
 
         /// <summary>
@@ -922,7 +922,7 @@ namespace BellaRia.Database
         /// </summary>
         public List<GateInformation> GetGatesForAirport(string icao)
         {
-            List<GateInformation> entry = new List<GateInformation>() { };
+            List<GateInformation> gates = new List<GateInformation>() { };
             try
             {
 
@@ -948,7 +948,7 @@ namespace BellaRia.Database
                         gate.teeOffset_4 = getDoubleField(dbfound, "tee4");
                         gate.description = getStringField(dbfound, "descriptor");
                         gate.airlineCodes = getStringField(dbfound, "codes");
-                        entry.Add(gate);
+                        gates.Add(gate);
                     }
                     dbfound.Close();
                 }
@@ -957,7 +957,7 @@ namespace BellaRia.Database
             {
 
             }
-            return entry;
+            return gates;
         }
 
         /// <summary>
@@ -966,7 +966,7 @@ namespace BellaRia.Database
         /// </summary>
         public List<GateInformation> GetHelipadsForAirport(string icao)
         {
-            List<GateInformation> entry = new List<GateInformation>() { };
+            List<GateInformation> pads = new List<GateInformation>() { };
             try
             {
 
@@ -985,7 +985,7 @@ namespace BellaRia.Database
                         pad.longitude = getDoubleField(dbfound, "longitude");
                         pad.altitude = getDoubleField(dbfound, "altitude");
                         pad.heading = getDoubleField(dbfound, "heading");
-                        entry.Add(pad);
+                        pads.Add(pad);
                     }
                     dbfound.Close();
                 }
@@ -994,7 +994,7 @@ namespace BellaRia.Database
             {
 
             }
-            return entry;
+            return pads;
         }
 
         /// <summary>
@@ -1003,7 +1003,7 @@ namespace BellaRia.Database
         /// </summary>
         public List<TaxiLinkInformation> GetTaxiwayLinksForAirport(string icao)
         {
-            List<TaxiLinkInformation> entry = new List<TaxiLinkInformation>() { };
+            List<TaxiLinkInformation> links = new List<TaxiLinkInformation>() { };
             try
             {
 
@@ -1032,7 +1032,7 @@ namespace BellaRia.Database
                                 link.taxiWayName = "" + getIntField(dbfound, "rwnum");
                             }
                         }
-                        entry.Add(link);
+                        links.Add(link);
                     }
                     dbfound.Close();
                 }
@@ -1041,7 +1041,7 @@ namespace BellaRia.Database
             {
 
             }
-            return entry;
+            return links;
         }
 
     }
