@@ -16,8 +16,7 @@ namespace BellaRia.Database
         {
             // The generator is seeded from a fresh Guid hash, so handlers created at nearly the
             // same moment do not share a time-based seed and do not pick the same random airports.
-            Guid myuuid = System.Guid.NewGuid();
-            rnd = new Random(myuuid.GetHashCode());
+            rnd = new Random(Guid.NewGuid().GetHashCode());
 
             SQLiteDataReader dbfound;
 

@@ -41,8 +41,7 @@ namespace BellaRia.Database
 
         public void BeginTransaction()
         {
-            string sql = "BEGIN TRANSACTION";
-            ExecuteNonQuery(sql);
+            ExecuteNonQuery("BEGIN TRANSACTION");
 
             // Set only after the BEGIN statement succeeded; if it throws, the flag stays false and
             // a later commit sends nothing.
@@ -51,12 +50,11 @@ namespace BellaRia.Database
 
         public void CommitTransaction()
         {
-            string sql = "COMMIT";
             // Calling commit without a begin is a no-op instead of an SQLite error; the flag is
             // cleared either way.
             if (transactionActive)
             {
-                ExecuteNonQuery(sql);
+                ExecuteNonQuery("COMMIT");
             }
             transactionActive = false;
         }
