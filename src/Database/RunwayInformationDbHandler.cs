@@ -428,9 +428,9 @@ namespace BellaRia.Database
                         entry.altitude = getDoubleField(dbfound, "altitude");
                         entry.rwlength = getIntField(dbfound, "rwlength");
                         entry.numpark = getIntField(dbfound, "numpark");
-                        entry.civillian = (getIntField(dbfound, "civillian") == 1 ? true : false);
-                        entry.military = (getIntField(dbfound, "military") == 1 ? true : false);
-                        entry.slopedRunway = (getIntField(dbfound, "slopedrwy") == 1 ? true : false);
+                        entry.civillian = getIntField(dbfound, "civillian") == 1;
+                        entry.military = getIntField(dbfound, "military") == 1;
+                        entry.slopedRunway = getIntField(dbfound, "slopedrwy") == 1;
                     }
                     dbfound.Close();
                     return entry;
