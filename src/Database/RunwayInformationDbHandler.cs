@@ -16,8 +16,7 @@ namespace BellaRia.Database
         {
             // The generator is seeded from a fresh Guid hash, so handlers created at nearly the
             // same moment do not share a time-based seed and do not pick the same random airports.
-            Guid myuuid = System.Guid.NewGuid();
-            rnd = new Random(myuuid.GetHashCode());
+            rnd = new Random(Guid.NewGuid().GetHashCode());
 
             SQLiteDataReader dbfound;
 
@@ -34,21 +33,21 @@ namespace BellaRia.Database
             }
 
             dbfound.Close();
-            // latestdb ends up true when a rebuild is needed. It stays true if dbversion has no
+            // rebuild ends up true when a rebuild is needed. It stays true if dbversion has no
             // row or holds a number other than Definitions.dbversion, and it becomes false only on
             // an exact match.
-            bool latestdb = true;
+            bool rebuild = true;
             dbfound = new SQLiteCommand("SELECT versionNumber FROM dbversion", m_dbConnection).ExecuteReader();
             if (dbfound.Read())
             {
                 if (getIntField(dbfound, "versionNumber") == Definitions.dbversion)
-                    latestdb = false;
+                    rebuild = false;
             }
             dbfound.Close();
 
             // On a rebuild all data is lost. The tables are recreated empty apart from the version
             // row.
-            if (latestdb)
+            if (rebuild)
             {
                 DropDatabase();
                 CreateTables();
@@ -66,19 +65,19 @@ namespace BellaRia.Database
             BeginTransaction();
 
             string cmdText = "delete from gate";
-            ExectueNonQuery(cmdText);
+            ExecuteNonQuery(cmdText);
             cmdText = "delete from runway";
-            ExectueNonQuery(cmdText);
+            ExecuteNonQuery(cmdText);
             cmdText = "delete from helipad";
-            ExectueNonQuery(cmdText);
+            ExecuteNonQuery(cmdText);
             cmdText = "delete from taxiwaypoint";
-            ExectueNonQuery(cmdText);
+            ExecuteNonQuery(cmdText);
             cmdText = "delete from taxiwayLink";
-            ExectueNonQuery(cmdText);
+            ExecuteNonQuery(cmdText);
             cmdText = "delete from airport";
-            ExectueNonQuery(cmdText);
+            ExecuteNonQuery(cmdText);
             cmdText = "delete from comradios";
-            ExectueNonQuery(cmdText);
+            ExecuteNonQuery(cmdText);
 
             CommitTransaction();
         }
@@ -90,21 +89,21 @@ namespace BellaRia.Database
             BeginTransaction();
 
             string cmdText = "drop table if exists gate";
-            ExectueNonQuery(cmdText);
+            ExecuteNonQuery(cmdText);
             cmdText = "drop table if exists runway";
-            ExectueNonQuery(cmdText);
+            ExecuteNonQuery(cmdText);
             cmdText = "drop table if exists helipad";
-            ExectueNonQuery(cmdText);
+            ExecuteNonQuery(cmdText);
             cmdText = "drop table if exists taxiwaypoint";
-            ExectueNonQuery(cmdText);
+            ExecuteNonQuery(cmdText);
             cmdText = "drop table if exists taxiwayLink";
-            ExectueNonQuery(cmdText);
+            ExecuteNonQuery(cmdText);
             cmdText = "drop table if exists airport";
-            ExectueNonQuery(cmdText);
+            ExecuteNonQuery(cmdText);
             cmdText = "drop table if exists comradios";
-            ExectueNonQuery(cmdText);
+            ExecuteNonQuery(cmdText);
             cmdText = "drop table if exists dbversion";
-            ExectueNonQuery(cmdText);
+            ExecuteNonQuery(cmdText);
 
             CommitTransaction();
         }
@@ -115,35 +114,35 @@ namespace BellaRia.Database
         private void CreateTables()
         {
             string cmdText = "create table if not exists gate (icao varchar(10), tindex INT, latitude real, longitude real, heading real, radius real, tee1 real, tee2 real, tee3 real, tee4 real, descriptor text, codes text, parkingtype text)";
-            ExectueNonQuery(cmdText);
+            ExecuteNonQuery(cmdText);
 
             cmdText = "create table if not exists runway (icao varchar(10), latitude real, longitude real, altitude real, heading real, length real, width real, rwnum INT, rwid varchar(10))";
-            ExectueNonQuery(cmdText);
+            ExecuteNonQuery(cmdText);
 
             cmdText = "create table if not exists helipad (icao varchar(10), latitude real, longitude real, altitude real, heading real)";
-            ExectueNonQuery(cmdText);
+            ExecuteNonQuery(cmdText);
             cmdText = "create index if not exists hpidx on helipad(icao)";
-            ExectueNonQuery(cmdText);
+            ExecuteNonQuery(cmdText);
 
             cmdText = "create table if not exists taxiwaypoint (icao varchar(10), tindex INT, latitude real, longitude real, flag INT, type INT)";
-            ExectueNonQuery(cmdText);
+            ExecuteNonQuery(cmdText);
 
             cmdText = "create table if not exists taxiwayLink (icao varchar(10), sindex INT, tindex INT, type INT, rwnum INT, taxiwayname varchar(8))";
-            ExectueNonQuery(cmdText);
+            ExecuteNonQuery(cmdText);
 
             cmdText = "create table if not exists airport (icao varchar(10), latitude real, longitude real, altitude real, rwlength INT, numpark INT, civillian INT, military INT, slopedrwy INT)";
-            ExectueNonQuery(cmdText);
+            ExecuteNonQuery(cmdText);
 
             cmdText = "create table if not exists comradios (icao varchar(10), frequency real, type INT, comname varchar(48))";
-            ExectueNonQuery(cmdText);
+            ExecuteNonQuery(cmdText);
 
             cmdText = "create table if not exists dbversion (versionNumber int)";
-            ExectueNonQuery(cmdText);
+            ExecuteNonQuery(cmdText);
 
             // The version row is written right after the tables are created. The constructor
             // compares this value on the next start.
             cmdText = "insert into dbversion (versionNumber) values (" + Definitions.dbversion + ")";
-            ExectueNonQuery(cmdText);
+            ExecuteNonQuery(cmdText);
 
         }
 
@@ -191,17 +190,17 @@ namespace BellaRia.Database
                     entry.bearingDiff = Math.Abs(GeoCalc.GetAngleBetween(refHeading, entry.bearingDiff));
                     if (entry.bearingDiff < 45.0)
                     {
-                        double distToThermhold = GeoCalc.distanceFeet(pos, entry.MyLocation);
+                        double distToThreshold = GeoCalc.distanceFeet(pos, entry.MyLocation);
                         // This is the angle, in degrees, from pos down to the runway end, found
                         // from height over ground and distance. For example, 500 over 10000 gives
                         // atan(0.05), about 2.86 degrees, which passes the 2 degree check. At 150
                         // over 10000 the angle is about 0.86 degrees, so that end is dropped.
-                        double tanGamma = GeoCalc.RadiansToDegrees(Math.Atan(pos.AltAGL / distToThermhold));
+                        double angleBelowHorizon = GeoCalc.RadiansToDegrees(Math.Atan(pos.AltAGL / distToThreshold));
                         // This is how far the runway's own heading differs from refHeading. It
                         // keeps the opposite end of the same strip out, since that end points
                         // about 180 degrees away.
                         double thBearingDiff = Math.Abs(GeoCalc.GetAngleBetween(refHeading, entry.heading));
-                        if (tanGamma > 2.0 && thBearingDiff <= tolerance)
+                        if (angleBelowHorizon > 2.0 && thBearingDiff <= tolerance)
                         {
                             // The score weights off-nose bearing three times as much as heading
                             // mismatch. A bearing 10 degrees off with a heading 5 degrees off
@@ -287,7 +286,7 @@ namespace BellaRia.Database
             string sqlString = "SELECT icao, latitude, longitude, altitude, heading, length, width, rwnum, rwid FROM runway WHERE icao = '" + escStr(icao).ToUpper() + "'";
             SQLiteDataReader dbfound = new SQLiteCommand(sqlString, m_dbConnection).ExecuteReader();
 
-            List<RunwayInformation> closest = new List<RunwayInformation>();
+            List<RunwayInformation> ends = new List<RunwayInformation>();
 
             while (dbfound.Read())
             {
@@ -303,12 +302,12 @@ namespace BellaRia.Database
                 entry.rwid = getStringField(dbfound, "rwid");
                 if (entry.RwId != null)
                 {
-                    closest.Add(entry);
+                    ends.Add(entry);
                 }
             }
             dbfound.Close();
 
-            return closest;
+            return ends;
         }
 
         /// <summary>
@@ -429,9 +428,9 @@ namespace BellaRia.Database
                         entry.altitude = getDoubleField(dbfound, "altitude");
                         entry.rwlength = getIntField(dbfound, "rwlength");
                         entry.numpark = getIntField(dbfound, "numpark");
-                        entry.civillian = (getIntField(dbfound, "civillian") == 1 ? true : false);
-                        entry.military = (getIntField(dbfound, "military") == 1 ? true : false);
-                        entry.slopedRunway = (getIntField(dbfound, "slopedrwy") == 1 ? true : false);
+                        entry.civillian = getIntField(dbfound, "civillian") == 1;
+                        entry.military = getIntField(dbfound, "military") == 1;
+                        entry.slopedRunway = getIntField(dbfound, "slopedrwy") == 1;
                     }
                     dbfound.Close();
                     return entry;
@@ -456,7 +455,7 @@ namespace BellaRia.Database
         /// </summary>
         public List<ComRadioInformation> GetComRadiosForAirport(string icao)
         {
-            List<ComRadioInformation> entry = new List<ComRadioInformation> ();
+            List<ComRadioInformation> radios = new List<ComRadioInformation> ();
             string sqlString = "SELECT frequency, type, comname FROM comradios WHERE icao=@icao";
 
             SQLiteCommand cmd = new SQLiteCommand(sqlString, m_dbConnection);
@@ -470,11 +469,11 @@ namespace BellaRia.Database
                 data.frequency = getDoubleField(dbfound, "frequency");
                 data.type = getIntField(dbfound, "type");
                 data.name = getStringField(dbfound, "comname");
-                entry.Add(data);
+                radios.Add(data);
             }
             dbfound.Close();
 
-            return entry;
+            return radios;
         }
 
         /// <summary>
@@ -613,7 +612,7 @@ namespace BellaRia.Database
         /// </summary>
         public AirportInformation GetRandomHubInBox(GeoLocation pos, double distanceMiles, double boxWidthMiles, int runwayLength, bool isMilitary)
         {
-            List<AirportInformation> closest = new List<AirportInformation>();
+            List<AirportInformation> candidates = new List<AirportInformation>();
             double distSouth = GeoCalc.FindPointAtDistanceFrom(pos, 180.0, distanceMiles - boxWidthMiles).Latitude;
             double distNorth = GeoCalc.FindPointAtDistanceFrom(pos, 180.0, distanceMiles + boxWidthMiles).Latitude;
             if (distSouth > distNorth)
@@ -656,13 +655,13 @@ namespace BellaRia.Database
                 entry.icao = getStringField(dbfound, "icao");
                 entry.latitude = getDoubleField(dbfound, "latitude");
                 entry.longitude = getDoubleField(dbfound, "longitude");
-                closest.Add(entry);
+                candidates.Add(entry);
             }
             dbfound.Close();
             // rnd.Next takes an exclusive upper bound, so every index from 0 to Count-1 can be
             // picked.
-            if (closest.Count > 0)
-                return closest[rnd.Next(0, closest.Count)];
+            if (candidates.Count > 0)
+                return candidates[rnd.Next(0, candidates.Count)];
             else
                 return null;
         }
@@ -673,7 +672,7 @@ namespace BellaRia.Database
         /// </summary>
         public AirportInformation GetRandomGAAirfieldInBox(GeoLocation pos, double distanceMiles, double boxWidthMiles)
         {
-            List<AirportInformation> closest = new List<AirportInformation>();
+            List<AirportInformation> candidates = new List<AirportInformation>();
             double distSouth = GeoCalc.FindPointAtDistanceFrom(pos, 180.0, distanceMiles - boxWidthMiles).Latitude;
             double distNorth = GeoCalc.FindPointAtDistanceFrom(pos, 180.0, distanceMiles + boxWidthMiles).Latitude;
             if (distSouth > distNorth)
@@ -719,11 +718,11 @@ namespace BellaRia.Database
                 entry.latitude = getDoubleField(dbfound, "latitude");
                 entry.longitude = getDoubleField(dbfound, "longitude");
                 entry.altitude = getDoubleField(dbfound, "altitude");
-                closest.Add(entry);
+                candidates.Add(entry);
             }
             dbfound.Close();
-            if (closest.Count > 0)
-                return closest[rnd.Next(0, closest.Count)];
+            if (candidates.Count > 0)
+                return candidates[rnd.Next(0, candidates.Count)];
             else
                 return null;
         }
@@ -735,7 +734,7 @@ namespace BellaRia.Database
         /// </summary>
         public GateInformation GetRandomHelipadInBox(GeoLocation pos, double distanceMiles, double boxWidthMiles, bool military)
         {
-            List<GateInformation> closest = new List<GateInformation>();
+            List<GateInformation> candidates = new List<GateInformation>();
             double distSouth = GeoCalc.FindPointAtDistanceFrom(pos, 180.0, distanceMiles - boxWidthMiles).Latitude;
             double distNorth = GeoCalc.FindPointAtDistanceFrom(pos, 180.0, distanceMiles + boxWidthMiles).Latitude;
             if (distSouth > distNorth)
@@ -782,11 +781,11 @@ namespace BellaRia.Database
                 entry.longitude = getDoubleField(dbfound, "longitude");
                 entry.altitude = getDoubleField(dbfound, "altitude");
                 entry.heading = getDoubleField(dbfound, "heading");
-                closest.Add(entry);
+                candidates.Add(entry);
             }
             dbfound.Close();
-            if (closest.Count > 0)
-                return closest[rnd.Next(0, closest.Count)];
+            if (candidates.Count > 0)
+                return candidates[rnd.Next(0, candidates.Count)];
             else
                 return null;
         }
@@ -850,7 +849,7 @@ namespace BellaRia.Database
         /// </summary>
         public List<GeoLocation> GetRunwayPointsForAirport(string icao)
         {
-            List<GeoLocation> entry = new List<GeoLocation>() { };
+            List<GeoLocation> ends = new List<GeoLocation>() { };
             try
             {
 
@@ -867,7 +866,7 @@ namespace BellaRia.Database
                         GeoLocation pos = new GeoLocation(getDoubleField(dbfound, "latitude"), getDoubleField(dbfound, "longitude"));
                         pos.Heading = getDoubleField(dbfound, "heading");
                         pos.Description = getStringField(dbfound, "rwid");
-                        entry.Add(pos);
+                        ends.Add(pos);
                     }
                     dbfound.Close();
                 }
@@ -876,7 +875,7 @@ namespace BellaRia.Database
             {
 
             }
-            return entry;
+            return ends;
         }
 
         /// <summary>
@@ -885,7 +884,7 @@ namespace BellaRia.Database
         /// </summary>
         public List<TaxiPointInformation> GetTaxiwayPointsForAirport(string icao)
         {
-            List<TaxiPointInformation> entry = new List<TaxiPointInformation>() { };
+            List<TaxiPointInformation> points = new List<TaxiPointInformation>() { };
             try
             {
 
@@ -899,13 +898,13 @@ namespace BellaRia.Database
 
                     while (dbfound.Read())
                     {
-                        TaxiPointInformation pos = new TaxiPointInformation();
-                        pos.index = getIntField(dbfound, "tindex");
-                        pos.latitude = getDoubleField(dbfound, "latitude");
-                        pos.longitude = getDoubleField(dbfound, "longitude");
-                        pos.flag = getIntField(dbfound, "flag");
-                        pos.type = getIntField(dbfound, "type");
-                        entry.Add(pos);
+                        TaxiPointInformation point = new TaxiPointInformation();
+                        point.index = getIntField(dbfound, "tindex");
+                        point.latitude = getDoubleField(dbfound, "latitude");
+                        point.longitude = getDoubleField(dbfound, "longitude");
+                        point.flag = getIntField(dbfound, "flag");
+                        point.type = getIntField(dbfound, "type");
+                        points.Add(point);
                     }
                     dbfound.Close();
                 }
@@ -914,7 +913,7 @@ namespace BellaRia.Database
             {
 
             }
-            return entry;
+            return points;
         }
 
         /// <summary>
@@ -922,7 +921,7 @@ namespace BellaRia.Database
         /// </summary>
         public List<GateInformation> GetGatesForAirport(string icao)
         {
-            List<GateInformation> entry = new List<GateInformation>() { };
+            List<GateInformation> gates = new List<GateInformation>() { };
             try
             {
 
@@ -936,19 +935,19 @@ namespace BellaRia.Database
 
                     while (dbfound.Read())
                     {
-                        GateInformation pos = new GateInformation();
-                        pos.index = getIntField(dbfound, "tindex");
-                        pos.latitude = getDoubleField(dbfound, "latitude");
-                        pos.longitude = getDoubleField(dbfound, "longitude");
-                        pos.radius = getDoubleField(dbfound, "radius");
-                        pos.heading = getDoubleField(dbfound, "heading");
-                        pos.teeOffset_1 = getDoubleField(dbfound, "tee1");
-                        pos.teeOffset_2 = getDoubleField(dbfound, "tee2");
-                        pos.teeOffset_3 = getDoubleField(dbfound, "tee3");
-                        pos.teeOffset_4 = getDoubleField(dbfound, "tee4");
-                        pos.description = getStringField(dbfound, "descriptor");
-                        pos.airlineCodes = getStringField(dbfound, "codes");
-                        entry.Add(pos);
+                        GateInformation gate = new GateInformation();
+                        gate.index = getIntField(dbfound, "tindex");
+                        gate.latitude = getDoubleField(dbfound, "latitude");
+                        gate.longitude = getDoubleField(dbfound, "longitude");
+                        gate.radius = getDoubleField(dbfound, "radius");
+                        gate.heading = getDoubleField(dbfound, "heading");
+                        gate.teeOffset_1 = getDoubleField(dbfound, "tee1");
+                        gate.teeOffset_2 = getDoubleField(dbfound, "tee2");
+                        gate.teeOffset_3 = getDoubleField(dbfound, "tee3");
+                        gate.teeOffset_4 = getDoubleField(dbfound, "tee4");
+                        gate.description = getStringField(dbfound, "descriptor");
+                        gate.airlineCodes = getStringField(dbfound, "codes");
+                        gates.Add(gate);
                     }
                     dbfound.Close();
                 }
@@ -957,7 +956,7 @@ namespace BellaRia.Database
             {
 
             }
-            return entry;
+            return gates;
         }
 
         /// <summary>
@@ -966,7 +965,7 @@ namespace BellaRia.Database
         /// </summary>
         public List<GateInformation> GetHelipadsForAirport(string icao)
         {
-            List<GateInformation> entry = new List<GateInformation>() { };
+            List<GateInformation> pads = new List<GateInformation>() { };
             try
             {
 
@@ -980,12 +979,12 @@ namespace BellaRia.Database
 
                     while (dbfound.Read())
                     {
-                        GateInformation pos = new GateInformation();
-                        pos.latitude = getDoubleField(dbfound, "latitude");
-                        pos.longitude = getDoubleField(dbfound, "longitude");
-                        pos.altitude = getDoubleField(dbfound, "altitude");
-                        pos.heading = getDoubleField(dbfound, "heading");
-                        entry.Add(pos);
+                        GateInformation pad = new GateInformation();
+                        pad.latitude = getDoubleField(dbfound, "latitude");
+                        pad.longitude = getDoubleField(dbfound, "longitude");
+                        pad.altitude = getDoubleField(dbfound, "altitude");
+                        pad.heading = getDoubleField(dbfound, "heading");
+                        pads.Add(pad);
                     }
                     dbfound.Close();
                 }
@@ -994,7 +993,7 @@ namespace BellaRia.Database
             {
 
             }
-            return entry;
+            return pads;
         }
 
         /// <summary>
@@ -1003,7 +1002,7 @@ namespace BellaRia.Database
         /// </summary>
         public List<TaxiLinkInformation> GetTaxiwayLinksForAirport(string icao)
         {
-            List<TaxiLinkInformation> entry = new List<TaxiLinkInformation>() { };
+            List<TaxiLinkInformation> links = new List<TaxiLinkInformation>() { };
             try
             {
 
@@ -1017,22 +1016,22 @@ namespace BellaRia.Database
 
                     while (dbfound.Read())
                     {
-                        TaxiLinkInformation pos = new TaxiLinkInformation();
-                        pos.sourceindex = getIntField(dbfound, "sindex");
-                        pos.targetindex = getIntField(dbfound, "tindex");
-                        pos.type = getIntField(dbfound, "type");
-                        pos.taxiWayName = getStringField(dbfound, "taxiwayname");
+                        TaxiLinkInformation link = new TaxiLinkInformation();
+                        link.sourceindex = getIntField(dbfound, "sindex");
+                        link.targetindex = getIntField(dbfound, "tindex");
+                        link.type = getIntField(dbfound, "type");
+                        link.taxiWayName = getStringField(dbfound, "taxiwayname");
                         // Type 2 links without a taxiway name take the runway number as their
                         // name. For example, rwnum 9 becomes "9".
-                        if (pos.type == 2)
+                        if (link.type == (int)EdgeTypeEnum.RUNWAY)
                         {
-                            if (pos.taxiWayName == null || pos.taxiWayName.Length == 0)
+                            if (link.taxiWayName == null || link.taxiWayName.Length == 0)
                             {
                                 // No taxiway name so it's part of a runway
-                                pos.taxiWayName = "" + getIntField(dbfound, "rwnum");
+                                link.taxiWayName = "" + getIntField(dbfound, "rwnum");
                             }
                         }
-                        entry.Add(pos);
+                        links.Add(link);
                     }
                     dbfound.Close();
                 }
@@ -1041,7 +1040,7 @@ namespace BellaRia.Database
             {
 
             }
-            return entry;
+            return links;
         }
 
     }

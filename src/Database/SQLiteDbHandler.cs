@@ -31,7 +31,7 @@ namespace BellaRia.Database
         /// executes non-query SQL statements
         /// </summary>
         /// <param name="sql">statement to execute</param>
-        protected void ExectueNonQuery(string sql)
+        protected void ExecuteNonQuery(string sql)
         {
             using (SQLiteCommand cmd = new SQLiteCommand(sql, m_dbConnection))
             {
@@ -41,8 +41,7 @@ namespace BellaRia.Database
 
         public void BeginTransaction()
         {
-            string sql = "BEGIN TRANSACTION";
-            ExectueNonQuery(sql);
+            ExecuteNonQuery("BEGIN TRANSACTION");
 
             // Set only after the BEGIN statement succeeded; if it throws, the flag stays false and
             // a later commit sends nothing.
@@ -51,12 +50,11 @@ namespace BellaRia.Database
 
         public void CommitTransaction()
         {
-            string sql = "COMMIT";
             // Calling commit without a begin is a no-op instead of an SQLite error; the flag is
             // cleared either way.
             if (transactionActive)
             {
-                ExectueNonQuery(sql);
+                ExecuteNonQuery("COMMIT");
             }
             transactionActive = false;
         }
