@@ -156,7 +156,7 @@ namespace BellaRia.TaxiGuide
             }
         }
 
-        private void closeProfile_Click(object sender, EventArgs e)
+        private void bClose_Click(object sender, EventArgs e)
         {
             Close();
         }
@@ -347,7 +347,7 @@ namespace BellaRia.TaxiGuide
             this.bClose.TabIndex = 44;
             this.bClose.Text = "Close";
             this.bClose.UseVisualStyleBackColor = true;
-            this.bClose.Click += new System.EventHandler(this.closeProfile_Click);
+            this.bClose.Click += new System.EventHandler(this.bClose_Click);
             // 
             // GaugeInstaller
             // 
